@@ -1,0 +1,8 @@
+using IO.Swagger.Model;
+
+namespace CYTEREN.Domain.Services.Rest.Interfaces;
+
+public interface IRestNeonService
+{
+    Task<NeonAuthentication?> GetNeonAuthenticationAsync();
+}

@@ -1,0 +1,11 @@
+using SolvaRia.IMProvider.Interfaces;
+
+namespace CYTEREN.Domain.Services.Various.Interfaces;
+
+public interface IImProviderService : IDisposable
+{
+    IObservable<string> ShowRelatedChatChanged { get; }
+
+    Task UpdateConnectionStateAsync(bool isConnected, bool isInstantMessagingEnabled, string loginId = null, string xmppDomain = null);
+    void UpdateUcOfficeContact(IUcOfficeUser ucOfficeUser);
+}

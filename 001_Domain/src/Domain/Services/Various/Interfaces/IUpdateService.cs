@@ -1,0 +1,20 @@
+using NetSparkleUpdater;
+using CYTEREN.Domain.Models.Various.Update;
+
+namespace CYTEREN.Domain.Services.Various.Interfaces;
+
+public interface IUpdateService
+{
+    IObservable<AppCastItem> NewestUpdateChanged { get; }
+    IObservable<UpdateState> UpdateStateChanged { get; }
+
+    Task CheckUpdateAsync(bool ignoreSkippedVersions = true);
+    Task DownloadUpdateAsync();
+    void InstallUpdate();
+
+    void SkipAutoUpdateCheckVersion(string skipVersion);
+    void ToggleAutoUpdateCheck(bool isEnabled);
+
+    bool IsAutoUpdateCheckSkipVersionObsolete();
+    void ResetUpdateState();
+}

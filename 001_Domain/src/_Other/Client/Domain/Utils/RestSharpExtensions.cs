@@ -1,0 +1,11 @@
+using RestSharp;
+
+namespace CYTEREN.Domain.Utils;
+
+public static class RestSharpExtensions
+{
+	public static Method ToRestSharpMethod(this HttpMethod method)
+	{
+		return (Method)(object)method;
+	}
+}

@@ -1,0 +1,10 @@
+namespace SolvaRia.Headsets.Headsets
+{
+    public class ConnectedHeadset
+    {
+        public string ManufacturerName;
+        public string ProductName;
+
+        public ConnectedHeadset() { }
+    }
+}

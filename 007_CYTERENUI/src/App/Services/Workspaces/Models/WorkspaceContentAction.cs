@@ -1,0 +1,6 @@
+namespace CYTEREN.UI.Services.Workspaces.Models;
+
+public abstract class WorkspaceContentAction
+{
+    public bool Handled { get; set; }
+}

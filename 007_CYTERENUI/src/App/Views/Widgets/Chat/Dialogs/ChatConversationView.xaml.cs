@@ -1,0 +1,28 @@
+using System.Reactive.Disposables;
+using ReactiveUI;
+using CYTEREN.UI.Extensions;
+using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs;
+
+namespace CYTEREN.UI.Views.Widgets.Chat.Dialogs
+{
+    /// <summary>
+    /// Interaktionslogik für "ChatConversationView.xaml".
+    /// </summary>
+    public partial class ChatConversationView : ReactiveUserControl<ChatConversationViewModel>
+    {
+        #region construction and disposal
+
+        public ChatConversationView()
+        {
+            InitializeComponent();
+            
+            this.WhenActivated(disposable =>
+            {
+                this.WhenAnyValue(x => x.ViewModel)
+                    .BindTo(this, x => x.DataContext)
+                    .DisposeWith(disposable);
+            });
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,5 @@
+using CYTEREN.Domain.Services.Common;
+
+namespace CYTEREN.UI.ViewModels.OwnPresence;
+
+public record ConnectionPresenceResult(bool IsConnected, UserDetails? UserDetails);

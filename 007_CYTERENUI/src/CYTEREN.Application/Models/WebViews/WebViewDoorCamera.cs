@@ -1,0 +1,16 @@
+using System;
+using CYTEREN.UI.ViewModels.Widgets.WebViews;
+
+namespace CYTEREN.UI.Models.WebViews
+{
+    [Serializable]
+    public class WebViewDoorCamera : WebView
+    {
+        public override string Id { get; set; }
+        public override string Title { get; set; }
+        public override string Url { get; set; }
+        public override WebViewDisplayType DisplayType { get; set; }
+        public override WebViewType WebViewType { get; set; }
+        public override Type ContentType => typeof(WebViewDoorCameraViewModel);
+    }
+}

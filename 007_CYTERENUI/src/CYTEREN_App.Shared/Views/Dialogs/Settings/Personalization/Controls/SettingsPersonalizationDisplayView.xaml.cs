@@ -1,0 +1,49 @@
+using ReactiveUI;
+using CYTEREN.UI.ViewModels.Dialogs.Settings.Personalization.Controls;
+using System.Reactive.Disposables;
+using System.Windows;
+
+namespace CYTEREN.UI.Views.Dialogs.Settings.Personalization.Controls
+{
+	/// <summary>
+	///		Interaktionslogik für SettingsPersonalizationDisplay.xaml
+	/// </summary>
+	public partial class SettingsPersonalizationDisplayView
+	{
+		#region Constructor (Public)
+
+		/// <summary>
+		///		Konstruktor.
+		/// </summary>
+		public SettingsPersonalizationDisplayView()
+		{
+			InitializeComponent();
+
+			// Lifecycle
+			this.WhenActivated(OnActivated);
+		}
+
+		#endregion
+
+		#region Methods (Public)
+
+		#region Events
+
+		/// <inheritdoc />
+		///	<summary>
+		///		Event aus dem <see cref="FrameworkElement.Loaded"/> getriggert wird.
+		///	</summary>
+		private void OnActivated(CompositeDisposable disposable)
+		{
+			this.Bind(ViewModel, viewModel => viewModel.SelectedTheme   , view => view.ComboBoxThemes                       .SelectedItem  )?.DisposeWith(disposable);
+			this.Bind(ViewModel, viewModel => viewModel.SelectedCulture , view => view.ComboBoxCultures                     .SelectedItem  )?.DisposeWith(disposable);
+			this.Bind(ViewModel, viewModel => viewModel.StartMinimized    , view => view.CheckBoxStartMinimized   .IsChecked     )?.DisposeWith(disposable);
+			this.Bind(ViewModel, viewModel => viewModel.MinimizeToTrayIcon, view => view.CheckBoxMinimizeToTrayIcon.IsChecked     )?.DisposeWith(disposable);
+			this.Bind(ViewModel, viewModel => viewModel.ShowWindowTopmost , view => view.CheckBoxShowWindowTopmost.IsChecked             )?.DisposeWith(disposable);
+		}
+
+		#endregion
+
+		#endregion
+	}
+}

@@ -1,0 +1,21 @@
+using System.Reactive.Disposables;
+using ReactiveUI;
+using CYTEREN.UI.ViewModels.Widgets.Groups;
+
+namespace CYTEREN.UI.Views.Widgets.Groups
+{
+    public partial class GroupsView
+    {
+        public GroupsView()
+        {
+            InitializeComponent();
+
+            this.WhenActivated(disposable =>
+            {
+                this.WhenAnyValue(x => x.ViewModel)
+                    .BindTo(this, x => x.DataContext)
+                    .DisposeWith(disposable);
+            });
+        }
+    }
+}

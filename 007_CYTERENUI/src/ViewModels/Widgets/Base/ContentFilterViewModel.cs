@@ -1,0 +1,38 @@
+using System;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using DynamicData;
+using DynamicData.Binding;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using ReactiveUI.Validation.Extensions;
+using CYTEREN.Domain.Base.Filter.Entities;
+using CYTEREN.Domain.Base.Manager.Interfaces;
+using CYTEREN.UI.Extensions;
+using CYTEREN.UI.Models;
+using CYTEREN.UI.ViewModels.Dialogs.Notifications;
+using CYTEREN.UI.Views.FilterEditor.Entities;
+using CYTEREN.UI.Views.ResourceDictionaries.Icons;
+using Splat;
+
+namespace CYTEREN.UI.ViewModels.Widgets.Base;
+
+public enum FilterType
+{
+    Custom,
+    Folder,
+    Group,
+    Sort,
+    Time
+}
+
+public interface IContentFilter : IContent, IDisposable
+{
+    ContentFilterViewModel FilterViewModel { get; set; }
+}
+
+public interface IContentFilter<TFilter> : IContentFilter where TFilter : ContentFilterViewModel
+{
+    new TFilter FilterViewModel { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace CYTEREN.UI.ViewModels.Widgets.Favorites.Editor;
+
+public enum FavoriteEditorMode
+{
+    User,
+    Category,
+    DirectCall
+}

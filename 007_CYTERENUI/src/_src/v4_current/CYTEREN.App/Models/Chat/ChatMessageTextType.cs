@@ -1,0 +1,9 @@
+namespace CYTEREN.UI.Models.Chat
+{
+    public enum ChatMessageTextType
+    {
+        Default,
+        File,
+        Image
+    }
+}

@@ -1,0 +1,8 @@
+namespace CYTEREN.UI.Models.Dialogs.Settings
+{
+    public enum ExpertModeStatus
+    {
+        Default,
+        Custom
+    }
+}

@@ -1,0 +1,9 @@
+namespace CYTEREN.UI.Models.Dialogs.Settings
+{
+    public enum SettingsChangedState
+    {
+        Changed,
+        ChangedExclusive,
+        NotChanged
+    }
+}

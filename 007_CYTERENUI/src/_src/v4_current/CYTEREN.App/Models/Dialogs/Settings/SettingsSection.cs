@@ -1,0 +1,30 @@
+namespace CYTEREN.UI.Models.Dialogs.Settings
+{
+    public enum SettingsSection
+    {
+        BrowserDoorCameras,
+        BrowserWebView,
+        CallManager,
+        ChatNotifications,
+        ChatStatus,
+        ChatReceiveFiles,
+        FmcPhones,
+        ExtrasMicrosoft,
+        PersonalizationDisplay,
+        PersonalizationHotKeys,
+        Redirections,
+        TelephonyAudio,
+        TelephonyBusylight,
+        TelephonyNoiseFiltering,
+        TelephonyDisplayNumber,
+        TelephonyCallWaiting,
+        TelephonyRingtones,
+        TelephonyNotifications,
+        TelephonySoftPhone,
+        UserAccountCredentials,
+        UserAccountProfile,
+        Voicemail,
+        ExtrasApple,
+        ExtrasAndroid
+    }
+}

@@ -1,0 +1,24 @@
+using CYTEREN.Localization;
+using System.ComponentModel;
+
+namespace CYTEREN.UI.Models
+{
+    [TypeConverter(typeof(EnumLocalizationConverter))]
+    public enum EntityStatusGroup
+    {
+        [EnumLocalization("EnumEntityStatusUser", typeof(LocalizationResource))]
+        User,
+
+        [EnumLocalization("EnumEntityStatusGroup", typeof(LocalizationResource))]
+        Group,
+
+        [EnumLocalization("EnumEntityStatusGroupAddressBook", typeof(LocalizationResource))]
+        AddressBook,
+
+        [EnumLocalization("EnumEntityStatusGroupOutlook", typeof(LocalizationResource))]
+        Outlook,
+        MultiUserChat,
+        TemporaryMultiUserChat,
+        Other
+    }
+}

@@ -1,0 +1,8 @@
+namespace CYTEREN.UI.Models.Workspace
+{
+    public enum WorkspaceMoveDirection
+    {
+        Up,
+        Down
+    }
+}

@@ -1,0 +1,10 @@
+namespace CYTEREN.UI.Services.Dialogs.Models
+{
+    public enum DialogType
+    {
+        Default,
+        Overlapped,
+        Close,
+        OverlappedClose
+    }
+}

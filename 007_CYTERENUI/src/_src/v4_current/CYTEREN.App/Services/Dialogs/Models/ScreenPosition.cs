@@ -1,0 +1,9 @@
+namespace CYTEREN.UI.Services.Dialogs.Models
+{
+    public enum ScreenPosition
+    {
+        None,
+        Center,
+        TopLeft
+    }
+}

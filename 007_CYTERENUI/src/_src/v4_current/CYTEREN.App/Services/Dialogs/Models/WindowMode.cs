@@ -1,0 +1,8 @@
+namespace CYTEREN.UI.Services.Dialogs.Models
+{
+    public enum WindowMode
+    {
+        Full,
+        Compact
+    }
+}

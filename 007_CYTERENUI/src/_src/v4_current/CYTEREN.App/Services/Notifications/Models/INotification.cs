@@ -1,0 +1,13 @@
+using System;
+
+namespace CYTEREN.UI.Services.Notifications.Models
+{
+    public interface INotification
+    {
+        string Id { get; }
+
+        string Title { get; }
+
+        DateTime Timestamp { get; }
+    }
+}

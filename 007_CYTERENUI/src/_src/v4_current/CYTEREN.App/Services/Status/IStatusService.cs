@@ -1,0 +1,22 @@
+using System;
+using System.Threading.Tasks;
+using CYTEREN.UI.Services.Chat;
+using CYTEREN.Domain.Models.Events;
+
+namespace CYTEREN.UI.Services.Status
+{
+    public interface IStatusService
+    {
+        IObservable<bool> WindowsSessionActiveChanged { get; }
+
+        bool IsNeonMeetingRunning { get; set; }
+
+        bool IsWindowsSessionLocked { get; set; }
+
+        Task SetChatPresenceAsync(XmppPresenceState xmppPresenceState, string customChatPresenceMessage);
+
+        Task SetPresenceMessageAsync(string customChatPresenceMessage);
+
+        void UpdateIdleTime();
+    }
+}

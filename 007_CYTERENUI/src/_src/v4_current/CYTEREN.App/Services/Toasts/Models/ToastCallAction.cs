@@ -1,0 +1,8 @@
+namespace CYTEREN.UI.Services.Toasts.Models
+{
+    public enum ToastCallAction
+    {
+        Decline,
+        Answer
+    }
+}

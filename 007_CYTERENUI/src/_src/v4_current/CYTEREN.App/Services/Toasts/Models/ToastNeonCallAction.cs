@@ -1,0 +1,9 @@
+namespace CYTEREN.UI.Services.Toasts.Models
+{
+    public enum ToastNeonCallAction
+    {
+        Decline,
+        AcceptWithCamera,
+        AcceptWithoutCamera
+    }
+}

@@ -1,0 +1,11 @@
+namespace CYTEREN.UI.Services.WebViews.Models
+{
+    public enum WebViewDisplayType
+    {
+        Widget,
+        Popup,
+        OpenBrowser,
+        WebRequest,
+        CommandLine
+    }
+}

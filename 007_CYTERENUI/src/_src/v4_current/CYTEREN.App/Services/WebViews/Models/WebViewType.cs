@@ -1,0 +1,9 @@
+namespace CYTEREN.UI.Services.WebViews.Models
+{
+    public enum WebViewType
+    {
+        Url,
+        CallResponse,
+        DoorCamera
+    }
+}

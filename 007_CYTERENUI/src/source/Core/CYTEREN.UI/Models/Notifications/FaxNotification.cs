@@ -1,0 +1,19 @@
+using CYTEREN.Domain.Models.Uci.Lists;
+using System;
+
+namespace CYTEREN.UI.Models.Notifications
+{
+    public class FaxNotification : INotification
+    {
+        public string Title { get; }
+        public DateTime Timestamp { get; }
+        public string FaxFilePath { get; }
+
+        public FaxNotification( UciFaxListEntry uciFaxListEntry, string faxFilePath )
+        {
+            Title = uciFaxListEntry.Name;
+            FaxFilePath = faxFilePath;
+            Timestamp = uciFaxListEntry.Timestamp;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using CYTEREN.Domain.Models.Uci.Lists;
+using System;
+
+namespace CYTEREN.UI.Models.Notifications
+{
+    public class VoicemailNotification : INotification
+    {
+        public string Title { get; }
+        public DateTime Timestamp { get; }
+        public string VoicemailId { get; }
+
+        public VoicemailNotification(UciVoiceListEntry uciVoiceListEntry)
+        {
+            Title = uciVoiceListEntry.HasName
+                    ? uciVoiceListEntry.Name
+                    : uciVoiceListEntry.PhoneNumber;
+            Timestamp = uciVoiceListEntry.Timestamp;
+            VoicemailId = uciVoiceListEntry.Id;
+        }
+    }
+}
