@@ -429,6 +429,15 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The call is being transcribed. Please notify the other participants..
+        /// </summary>
+        public static string CallActionTranscriptionStartedNotify {
+            get {
+                return ResourceManager.GetString("CallActionTranscriptionStartedNotify", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Transfer.
         /// </summary>
         public static string CallActionTransferConsult {
@@ -488,6 +497,24 @@ namespace CYTEREN.Localization {
         public static string CallListColumnVoicemail {
             get {
                 return ResourceManager.GetString("CallListColumnVoicemail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to by {0}.
+        /// </summary>
+        public static string CallListEntryDetailsBy {
+            get {
+                return ResourceManager.GetString("CallListEntryDetailsBy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Answered on {0} by {1}.
+        /// </summary>
+        public static string CallListEntryTooltipAnsweredBy {
+            get {
+                return ResourceManager.GetString("CallListEntryTooltipAnsweredBy", resourceCulture);
             }
         }
         
@@ -688,6 +715,24 @@ namespace CYTEREN.Localization {
         public static string CallStateVoicemailMain {
             get {
                 return ResourceManager.GetString("CallStateVoicemailMain", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This call is being transcribed.
+        /// </summary>
+        public static string CallTranscriptionNotice {
+            get {
+                return ResourceManager.GetString("CallTranscriptionNotice", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Call transcription ready.
+        /// </summary>
+        public static string CallTranscriptionReady {
+            get {
+                return ResourceManager.GetString("CallTranscriptionReady", resourceCulture);
             }
         }
         
@@ -1259,6 +1304,15 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Confirm.
+        /// </summary>
+        public static string CommonConfirm {
+            get {
+                return ResourceManager.GetString("CommonConfirm", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Contact.
         /// </summary>
         public static string CommonContact {
@@ -1439,11 +1493,29 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Edit favorites.
+        /// </summary>
+        public static string CommonFavoritesEdit {
+            get {
+                return ResourceManager.GetString("CommonFavoritesEdit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Fax list.
         /// </summary>
         public static string CommonFaxList {
             get {
                 return ResourceManager.GetString("CommonFaxList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Fax queue.
+        /// </summary>
+        public static string CommonFaxQueue {
+            get {
+                return ResourceManager.GetString("CommonFaxQueue", resourceCulture);
             }
         }
         
@@ -1592,6 +1664,15 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Manage folders.
+        /// </summary>
+        public static string CommonManageFolders {
+            get {
+                return ResourceManager.GetString("CommonManageFolders", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Meetings.
         /// </summary>
         public static string CommonMeetings {
@@ -1664,11 +1745,38 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Monitor list.
+        /// </summary>
+        public static string CommonMonitorList {
+            get {
+                return ResourceManager.GetString("CommonMonitorList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to More options.
         /// </summary>
         public static string CommonMoreOptionsTooltip {
             get {
                 return ResourceManager.GetString("CommonMoreOptionsTooltip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Move down.
+        /// </summary>
+        public static string CommonMoveDown {
+            get {
+                return ResourceManager.GetString("CommonMoveDown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Move up.
+        /// </summary>
+        public static string CommonMoveUp {
+            get {
+                return ResourceManager.GetString("CommonMoveUp", resourceCulture);
             }
         }
         
@@ -1763,6 +1871,15 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Operator.
+        /// </summary>
+        public static string CommonOperator {
+            get {
+                return ResourceManager.GetString("CommonOperator", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Overview.
         /// </summary>
         public static string CommonOverview {
@@ -1795,6 +1912,15 @@ namespace CYTEREN.Localization {
         public static string CommonPeriod {
             get {
                 return ResourceManager.GetString("CommonPeriod", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Permission changed.
+        /// </summary>
+        public static string CommonPermissionChanged {
+            get {
+                return ResourceManager.GetString("CommonPermissionChanged", resourceCulture);
             }
         }
         
@@ -1952,6 +2078,15 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to seconds.
+        /// </summary>
+        public static string CommonSeconds {
+            get {
+                return ResourceManager.GetString("CommonSeconds", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Send chat message.
         /// </summary>
         public static string CommonSendChatMessage {
@@ -2078,11 +2213,29 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Transcription started.
+        /// </summary>
+        public static string CommonTranscriptionStarted {
+            get {
+                return ResourceManager.GetString("CommonTranscriptionStarted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Tue.
         /// </summary>
         public static string CommonTuesdayShort {
             get {
                 return ResourceManager.GetString("CommonTuesdayShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unexpected error.
+        /// </summary>
+        public static string CommonUnexpectedError {
+            get {
+                return ResourceManager.GetString("CommonUnexpectedError", resourceCulture);
             }
         }
         
@@ -2380,6 +2533,24 @@ namespace CYTEREN.Localization {
         public static string ConferenceSendMail {
             get {
                 return ResourceManager.GetString("ConferenceSendMail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Every participant needs an e-mail address..
+        /// </summary>
+        public static string ConferencesErrorAllRequireAnEmail {
+            get {
+                return ResourceManager.GetString("ConferencesErrorAllRequireAnEmail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid time format..
+        /// </summary>
+        public static string ConferencesErrorInvalidTimeFormat {
+            get {
+                return ResourceManager.GetString("ConferencesErrorInvalidTimeFormat", resourceCulture);
             }
         }
         
@@ -3140,6 +3311,33 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Edit VIPs.
+        /// </summary>
+        public static string EditVipsTitle {
+            get {
+                return ResourceManager.GetString("EditVipsTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Contact list.
+        /// </summary>
+        public static string EnumAddressbookRequestEnumCONTACTLIST {
+            get {
+                return ResourceManager.GetString("EnumAddressbookRequestEnumCONTACTLIST", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Contact search.
+        /// </summary>
+        public static string EnumAddressbookRequestEnumCONTACTSEARCH {
+            get {
+                return ResourceManager.GetString("EnumAddressbookRequestEnumCONTACTSEARCH", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Other.
         /// </summary>
         public static string EnumAttachableGroupAddIns {
@@ -3230,6 +3428,123 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add to conference.
+        /// </summary>
+        public static string EnumCallGroupActionTypeAddConferenceConsult {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeAddConferenceConsult", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to AI.
+        /// </summary>
+        public static string EnumCallGroupActionTypeAi {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeAi", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Callback on busy.
+        /// </summary>
+        public static string EnumCallGroupActionTypeCcbs {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeCcbs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Conference.
+        /// </summary>
+        public static string EnumCallGroupActionTypeConference {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeConference", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Conference consult.
+        /// </summary>
+        public static string EnumCallGroupActionTypeConferenceConsult {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeConferenceConsult", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add-ins.
+        /// </summary>
+        public static string EnumCallGroupActionTypeExtras {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeExtras", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forward.
+        /// </summary>
+        public static string EnumCallGroupActionTypeForward {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeForward", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hold call.
+        /// </summary>
+        public static string EnumCallGroupActionTypeHold {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeHold", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Transfer.
+        /// </summary>
+        public static string EnumCallGroupActionTypeTransferConsult {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeTransferConsult", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Voicemail.
+        /// </summary>
+        public static string EnumCallGroupActionTypeVoicemail {
+            get {
+                return ResourceManager.GetString("EnumCallGroupActionTypeVoicemail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Incoming.
+        /// </summary>
+        public static string EnumCallListRequestEnumINCOMING {
+            get {
+                return ResourceManager.GetString("EnumCallListRequestEnumINCOMING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Missed calls.
+        /// </summary>
+        public static string EnumCallListRequestEnumMISSED {
+            get {
+                return ResourceManager.GetString("EnumCallListRequestEnumMISSED", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Outgoing.
+        /// </summary>
+        public static string EnumCallListRequestEnumOUTGOING {
+            get {
+                return ResourceManager.GetString("EnumCallListRequestEnumOUTGOING", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to All chats.
         /// </summary>
         public static string EnumChatSearchModeAll {
@@ -3262,6 +3577,15 @@ namespace CYTEREN.Localization {
         public static string EnumConferenceTypeTerminated {
             get {
                 return ResourceManager.GetString("EnumConferenceTypeTerminated", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Groups.
+        /// </summary>
+        public static string EnumEntityStatusGroup {
+            get {
+                return ResourceManager.GetString("EnumEntityStatusGroup", resourceCulture);
             }
         }
         
@@ -3325,6 +3649,213 @@ namespace CYTEREN.Localization {
         public static string EnumFaxFolderQUEUE {
             get {
                 return ResourceManager.GetString("EnumFaxFolderQUEUE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Phone number.
+        /// </summary>
+        public static string EnumForwardTargetTypeEnumPHONENUMBER {
+            get {
+                return ResourceManager.GetString("EnumForwardTargetTypeEnumPHONENUMBER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Voicemail.
+        /// </summary>
+        public static string EnumForwardTargetTypeEnumVOICEMAIL {
+            get {
+                return ResourceManager.GetString("EnumForwardTargetTypeEnumVOICEMAIL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Always.
+        /// </summary>
+        public static string EnumForwardTypeEnumALWAYS {
+            get {
+                return ResourceManager.GetString("EnumForwardTypeEnumALWAYS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to When busy.
+        /// </summary>
+        public static string EnumForwardTypeEnumBUSY {
+            get {
+                return ResourceManager.GetString("EnumForwardTypeEnumBUSY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to When there is no answer.
+        /// </summary>
+        public static string EnumForwardTypeEnumTIMEOUT {
+            get {
+                return ResourceManager.GetString("EnumForwardTypeEnumTIMEOUT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Address book.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumADDRESSBOOK {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumADDRESSBOOK", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Busy lamp field.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumBUSYLAMPFIELD {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumBUSYLAMPFIELD", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Completion of calls to busy subscriber.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumCOMPLETIONOFCALLSTOBUSYSUBSCRIBER {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumCOMPLETIONOFCALLSTOBUSYSUBSCRIBER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do not disturb.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumDONOTDISTURB {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumDONOTDISTURB", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forward.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumFORWARD {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumFORWARD", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forward number.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumFORWARDNUMBER {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumFORWARDNUMBER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Forward to target.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumFORWARDTOTARGET {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumFORWARDTOTARGET", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Group login.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumGROUPLOGIN {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumGROUPLOGIN", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Module activation.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumMODULEACTIVATION {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumMODULEACTIVATION", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Park and orbit.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumPARKANDORBIT {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumPARKANDORBIT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Phone call list.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumPHONECALLLIST {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumPHONECALLLIST", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Phone DTMF.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumPHONEDTMF {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumPHONEDTMF", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Phone generic URL.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumPHONEGENERICURL {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumPHONEGENERICURL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Quick dial.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumQUICKDIAL {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumQUICKDIAL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Separator.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumSEPARATOR {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumSEPARATOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Signal number.
+        /// </summary>
+        public static string EnumFunctionKeyTypeEnumSIGNALNUMBER {
+            get {
+                return ResourceManager.GetString("EnumFunctionKeyTypeEnumSIGNALNUMBER", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Active Directory.
+        /// </summary>
+        public static string EnumLoginTypeEnumActiveDirectory {
+            get {
+                return ResourceManager.GetString("EnumLoginTypeEnumActiveDirectory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Internal.
+        /// </summary>
+        public static string EnumLoginTypeEnumInternal {
+            get {
+                return ResourceManager.GetString("EnumLoginTypeEnumInternal", resourceCulture);
             }
         }
         
@@ -3410,6 +3941,51 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to External.
+        /// </summary>
+        public static string EnumServerTypeEnumEXTERNAL {
+            get {
+                return ResourceManager.GetString("EnumServerTypeEnumEXTERNAL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Internal.
+        /// </summary>
+        public static string EnumServerTypeEnumINTERNAL {
+            get {
+                return ResourceManager.GetString("EnumServerTypeEnumINTERNAL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to None.
+        /// </summary>
+        public static string EnumSmtpSecurityEnumNONE {
+            get {
+                return ResourceManager.GetString("EnumSmtpSecurityEnumNONE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to STARTTLS.
+        /// </summary>
+        public static string EnumSmtpSecurityEnumSTARTTLS {
+            get {
+                return ResourceManager.GetString("EnumSmtpSecurityEnumSTARTTLS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TLS.
+        /// </summary>
+        public static string EnumSmtpSecurityEnumTLS {
+            get {
+                return ResourceManager.GetString("EnumSmtpSecurityEnumTLS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Available.
         /// </summary>
         public static string EnumTelephonyUserStateAvailable {
@@ -3478,6 +4054,15 @@ namespace CYTEREN.Localization {
         public static string EnumTimeFilterTODAY {
             get {
                 return ResourceManager.GetString("EnumTimeFilterTODAY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Incoming call.
+        /// </summary>
+        public static string EnumUciCallStateIncoming {
+            get {
+                return ResourceManager.GetString("EnumUciCallStateIncoming", resourceCulture);
             }
         }
         
@@ -3608,11 +4193,74 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Call failed.
+        /// </summary>
+        public static string ErrorCallFailed {
+            get {
+                return ResourceManager.GetString("ErrorCallFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The call on {0} failed..
+        /// </summary>
+        public static string ErrorCallFailedOnGivenPhone {
+            get {
+                return ResourceManager.GetString("ErrorCallFailedOnGivenPhone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The chat session could not be opened..
+        /// </summary>
+        public static string ErrorChatSessionCouldNotBeOpened {
+            get {
+                return ResourceManager.GetString("ErrorChatSessionCouldNotBeOpened", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to File &apos;{0}&apos; not found!.
         /// </summary>
         public static string ErrorFileNotFoundException {
             get {
                 return ResourceManager.GetString("ErrorFileNotFoundException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid phone number..
+        /// </summary>
+        public static string ErrorFmcInvalidNumber {
+            get {
+                return ResourceManager.GetString("ErrorFmcInvalidNumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The start time must be before the end time..
+        /// </summary>
+        public static string ErrorFmcInvalidTimespan {
+            get {
+                return ResourceManager.GetString("ErrorFmcInvalidTimespan", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select at least one day..
+        /// </summary>
+        public static string ErrorFmcNoDaySelected {
+            get {
+                return ResourceManager.GetString("ErrorFmcNoDaySelected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No network connection..
+        /// </summary>
+        public static string ErrorNoNetworkConnection {
+            get {
+                return ResourceManager.GetString("ErrorNoNetworkConnection", resourceCulture);
             }
         }
         
@@ -4041,6 +4689,42 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to New category.
+        /// </summary>
+        public static string FavoriteEditorGroupNewCategory {
+            get {
+                return ResourceManager.GetString("FavoriteEditorGroupNewCategory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Move to category.
+        /// </summary>
+        public static string FavoriteEditorMoveToCategory {
+            get {
+                return ResourceManager.GetString("FavoriteEditorMoveToCategory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remove favorite.
+        /// </summary>
+        public static string FavoriteEditorRemoveFavorite {
+            get {
+                return ResourceManager.GetString("FavoriteEditorRemoveFavorite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A name is required..
+        /// </summary>
+        public static string FavoriteEditorValidationNameRequired {
+            get {
+                return ResourceManager.GetString("FavoriteEditorValidationNameRequired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Edit favorites and open in widget.
         /// </summary>
         public static string FavoritesEditTooltip {
@@ -4311,6 +4995,15 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to General.
+        /// </summary>
+        public static string GENERAL {
+            get {
+                return ResourceManager.GetString("GENERAL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Server.
         /// </summary>
         public static string LoginServer {
@@ -4329,11 +5022,38 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Connection to the server failed (client version {0})..
+        /// </summary>
+        public static string LoginValidationConnectionFailed {
+            get {
+                return ResourceManager.GetString("LoginValidationConnectionFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The gRPC connection to the server failed..
+        /// </summary>
+        public static string LoginValidationGrpcConnectionFailed {
+            get {
+                return ResourceManager.GetString("LoginValidationGrpcConnectionFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to You don&apos;t have sufficient permissions to access the server..
         /// </summary>
         public static string LoginValidationInsufficientPermission {
             get {
                 return ResourceManager.GetString("LoginValidationInsufficientPermission", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The server has no free resources. Please try again later..
+        /// </summary>
+        public static string LoginValidationResourceExhausted {
+            get {
+                return ResourceManager.GetString("LoginValidationResourceExhausted", resourceCulture);
             }
         }
         
@@ -4356,11 +5076,47 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to A softphone license is required..
+        /// </summary>
+        public static string LoginValidationSoftPhoneLicenseRequired {
+            get {
+                return ResourceManager.GetString("LoginValidationSoftPhoneLicenseRequired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The softphone is registered elsewhere..
+        /// </summary>
+        public static string LoginValidationSoftPhoneRegisteredElseWhere {
+            get {
+                return ResourceManager.GetString("LoginValidationSoftPhoneRegisteredElseWhere", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The terminal server is not licensed..
+        /// </summary>
+        public static string LoginValidationTerminalServerLicense {
+            get {
+                return ResourceManager.GetString("LoginValidationTerminalServerLicense", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Login ID and / or password are invalid..
         /// </summary>
         public static string LoginValidationUserDataInvalid {
             get {
                 return ResourceManager.GetString("LoginValidationUserDataInvalid", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The connection to the chat server timed out..
+        /// </summary>
+        public static string LoginValidationXmppTimeout {
+            get {
+                return ResourceManager.GetString("LoginValidationXmppTimeout", resourceCulture);
             }
         }
         
@@ -4419,6 +5175,33 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to New permissions have been granted..
+        /// </summary>
+        public static string PermissionChangedGranted {
+            get {
+                return ResourceManager.GetString("PermissionChangedGranted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New permissions have been granted. Please log in again to use them..
+        /// </summary>
+        public static string PermissionChangedGrantedRequiresRelogin {
+            get {
+                return ResourceManager.GetString("PermissionChangedGrantedRequiresRelogin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Permissions have been revoked..
+        /// </summary>
+        public static string PermissionChangedRevoked {
+            get {
+                return ResourceManager.GetString("PermissionChangedRevoked", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Statistics for agents.
         /// </summary>
         public static string QueueAgentsTitle {
@@ -4451,6 +5234,15 @@ namespace CYTEREN.Localization {
         public static string QueueLogonLogoffGroup {
             get {
                 return ResourceManager.GetString("QueueLogonLogoffGroup", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Queue query.
+        /// </summary>
+        public static string QueueQueryTitle {
+            get {
+                return ResourceManager.GetString("QueueQueryTitle", resourceCulture);
             }
         }
         
@@ -4523,6 +5315,15 @@ namespace CYTEREN.Localization {
         public static string QuickSearchRedialTooltip {
             get {
                 return ResourceManager.GetString("QuickSearchRedialTooltip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid phone number..
+        /// </summary>
+        public static string RedirectionValidationInvalidNumber {
+            get {
+                return ResourceManager.GetString("RedirectionValidationInvalidNumber", resourceCulture);
             }
         }
         
@@ -4968,6 +5769,33 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Change settings for add-ins..
+        /// </summary>
+        public static string SettingsExtrasDescription {
+            get {
+                return ResourceManager.GetString("SettingsExtrasDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Microsoft Outlook.
+        /// </summary>
+        public static string SettingsExtrasMicrosoftOutlook {
+            get {
+                return ResourceManager.GetString("SettingsExtrasMicrosoftOutlook", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add-ins.
+        /// </summary>
+        public static string SettingsExtrasTitle {
+            get {
+                return ResourceManager.GetString("SettingsExtrasTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Delete.
         /// </summary>
         public static string SettingsFmcPhoneDeleteTooltip {
@@ -5108,6 +5936,15 @@ namespace CYTEREN.Localization {
         public static string SettingsPersonalizationHotkeysDescription {
             get {
                 return ResourceManager.GetString("SettingsPersonalizationHotkeysDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This hotkey is not allowed..
+        /// </summary>
+        public static string SettingsPersonalizationHotKeysNotAllowed {
+            get {
+                return ResourceManager.GetString("SettingsPersonalizationHotKeysNotAllowed", resourceCulture);
             }
         }
         
@@ -5274,6 +6111,15 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Call waiting.
+        /// </summary>
+        public static string SettingsTelephonyCallWaiting {
+            get {
+                return ResourceManager.GetString("SettingsTelephonyCallWaiting", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Change settings for telephony context..
         /// </summary>
         public static string SettingsTelephonyDescription {
@@ -5315,6 +6161,15 @@ namespace CYTEREN.Localization {
         public static string SettingsTelephonyMicrophone {
             get {
                 return ResourceManager.GetString("SettingsTelephonyMicrophone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Noise filtering.
+        /// </summary>
+        public static string SettingsTelephonyNoiseFiltering {
+            get {
+                return ResourceManager.GetString("SettingsTelephonyNoiseFiltering", resourceCulture);
             }
         }
         
@@ -5396,6 +6251,24 @@ namespace CYTEREN.Localization {
         public static string SettingsTelephonyRingtonesPlayTooltip {
             get {
                 return ResourceManager.GetString("SettingsTelephonyRingtonesPlayTooltip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Signal number.
+        /// </summary>
+        public static string SettingsTelephonySignalNumber {
+            get {
+                return ResourceManager.GetString("SettingsTelephonySignalNumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Number withheld.
+        /// </summary>
+        public static string SettingsTelephonySignalNumberWithHeld {
+            get {
+                return ResourceManager.GetString("SettingsTelephonySignalNumberWithHeld", resourceCulture);
             }
         }
         
@@ -5625,6 +6498,15 @@ namespace CYTEREN.Localization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Send file.
+        /// </summary>
+        public static string TitleChatSendFilePreview {
+            get {
+                return ResourceManager.GetString("TitleChatSendFilePreview", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to from.
         /// </summary>
         public static string UserStatusCallInfoCalledBy {
@@ -5774,6 +6656,15 @@ namespace CYTEREN.Localization {
         public static string WorkspaceSetupDropFailedHeader {
             get {
                 return ResourceManager.GetString("WorkspaceSetupDropFailedHeader", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The tab could not be moved because of an unexpected error..
+        /// </summary>
+        public static string WorkspaceSetupDropFailedUnexpected {
+            get {
+                return ResourceManager.GetString("WorkspaceSetupDropFailedUnexpected", resourceCulture);
             }
         }
         

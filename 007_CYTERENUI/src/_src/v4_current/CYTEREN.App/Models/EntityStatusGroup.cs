@@ -6,7 +6,7 @@ namespace CYTEREN.UI.Models
     [TypeConverter(typeof(EnumLocalizationConverter))]
     public enum EntityStatusGroup
     {
-        [EnumLocalization("EnumEntityStatusUser", typeof(LocalizationResource))]
+        [EnumLocalization("EnumEntityStatusGroupUser", typeof(LocalizationResource))]
         User,
 
         [EnumLocalization("EnumEntityStatusGroup", typeof(LocalizationResource))]

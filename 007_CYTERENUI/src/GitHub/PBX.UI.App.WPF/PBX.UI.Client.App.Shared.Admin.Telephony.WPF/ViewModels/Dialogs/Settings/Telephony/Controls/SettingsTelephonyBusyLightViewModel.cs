@@ -42,7 +42,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
                                 ?? Splat.Locator.Current.GetService<IBusyLightService>()!;
 
             Anchor = new AnchorViewModel(
-                LocalizationResource.SettingsTelephonyBusyLight,
+                LocalizationResource.SettingsTelephonyBusylight,
                 ImageManager.GetImageUri("busylight.svg", ImageCategory.Settings));
 
             this.WhenActivated(disposable =>
