@@ -14,6 +14,7 @@ using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Utils;
+using SolvaRia.Utils.Utils;
 
 namespace CYTEREN.Domain.Services.Uci;
 

@@ -12,7 +12,6 @@ using CYTEREN.Domain.Models.Uci.AddressBook;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using CYTEREN.Localization;
-using CYTEREN.Utils.Various;
 using Attribute = IO.Swagger.Model.Attribute;
 
 namespace CYTEREN.Domain.Services.Rest;

@@ -26,7 +26,6 @@ using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Utils;
 using DynamicData;
 using DynamicData.Binding;
-using SolvaRia.Utils.Custom;
 using CYTEREN.Domain.Services.Conference.Interfaces;
 using DynamicData.Kernel;
 using CYTEREN.Domain.Services.Communication;

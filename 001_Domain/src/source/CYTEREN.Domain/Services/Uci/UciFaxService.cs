@@ -22,7 +22,6 @@ using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
-using SolvaRia.Utils.Custom;
 using DynamicData;
 using CYTEREN.Domain.Services.Conference.Interfaces;
 using de.cyteren.api.common.phonenumber;

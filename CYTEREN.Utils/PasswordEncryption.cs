@@ -1,0 +1,63 @@
+// Part of CYTEREN.Utils, the product's own utility library (missing from the first commit, written from its callers).
+using System;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace CYTEREN.Utils;
+
+/// <summary>
+/// The login secrets. Active Directory logins send the password itself (the server checks it against the directory).
+/// Others send no password: the XMPP/UCI secret is hex(SHA-256("loginId:password")), the REST secret
+/// hex(SHA-256("nonce:" + XMPP secret)) with the nonce the server gave; hex is lower case, text is UTF-8.
+/// </summary>
+public static class PasswordEncryption
+{
+    public static string GetXmppSecret(string loginId, SecureString password, bool isActiveDirectoryLogin)
+    {
+        var plainPassword = StringFromSecureString(password) ?? string.Empty;
+        return isActiveDirectoryLogin ? plainPassword : Sha256Hex(loginId + ":" + plainPassword);
+    }
+
+    public static string GetRestSecret(string loginId, string nonce, SecureString password, bool isActiveDirectoryLogin)
+    {
+        var xmppSecret = GetXmppSecret(loginId, password, isActiveDirectoryLogin);
+        return isActiveDirectoryLogin ? xmppSecret : Sha256Hex(nonce + ":" + xmppSecret);
+    }
+
+    public static SecureString StringToSecureString(string value)
+    {
+        var secureString = new SecureString();
+        foreach (var character in value ?? string.Empty)
+        {
+            secureString.AppendChar(character);
+        }
+
+        secureString.MakeReadOnly();
+        return secureString;
+    }
+
+    public static string StringFromSecureString(SecureString value)
+    {
+        if (value == null)
+        {
+            return null;
+        }
+
+        var pointer = Marshal.SecureStringToGlobalAllocUnicode(value);
+        try
+        {
+            return Marshal.PtrToStringUni(pointer);
+        }
+        finally
+        {
+            Marshal.ZeroFreeGlobalAllocUnicode(pointer);
+        }
+    }
+
+    private static string Sha256Hex(string text)
+    {
+        return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
+    }
+}
