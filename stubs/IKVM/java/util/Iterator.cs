@@ -1,0 +1,10 @@
+// Stand-in for the IKVM-converted OpenJDK class library (assembly IKVM): only the members the callers use.
+namespace java.util
+{
+    public interface Iterator
+    {
+        bool hasNext();
+
+        object next();
+    }
+}

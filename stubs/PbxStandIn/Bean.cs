@@ -1,0 +1,28 @@
+// Stand-in for the PBX: small builders of the UCI beans that several answers share.
+using de.cyteren.integration.uci.java.v30.types;
+using java.util;
+
+namespace PbxStandIn
+{
+    internal static class Bean
+    {
+        public static Mailbox Mailbox(string id, string name)
+        {
+            var mailbox = new Mailbox();
+            mailbox.setId(id);
+            mailbox.setName(name);
+            return mailbox;
+        }
+
+        public static List List(System.Collections.IEnumerable elements)
+        {
+            var list = new LinkedList();
+            foreach (var element in elements)
+            {
+                list.add(element);
+            }
+
+            return list;
+        }
+    }
+}

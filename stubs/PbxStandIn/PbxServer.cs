@@ -1,0 +1,62 @@
+// Stand-in for the PBX: one TCP listener on loopback that speaks the XMPP-style stanza stream of the UCI client
+// replacement. Tests start it in-process: using var pbx = PbxServer.Start("127.0.0.1", 0, data, webPort); pbx.Port.
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace PbxStandIn
+{
+    public sealed class PbxServer : IDisposable
+    {
+        private readonly TcpListener _listener;
+
+        private PbxServer(string host, int port, PbxData data, int webPort)
+        {
+            _listener = new TcpListener(IPAddress.Parse(host), port);
+            _listener.Start();
+            State = new PbxState(data, host, webPort);
+
+            // the REST API on webPort (the paths the swagger client calls) is to be started here, from files of its own
+            new Thread(Accept) { IsBackground = true, Name = "PBX stand-in" }.Start();
+        }
+
+        /// <summary>Everything the stand-in keeps in memory.</summary>
+        public PbxState State { get; }
+
+        /// <summary>The port it listens on (the free one it got when started with port 0).</summary>
+        public int Port => ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+        /// <param name="host">the address to listen on, as in the connection setting NetworkHost</param>
+        /// <param name="port">the connection setting UciPort; 0 takes a free port</param>
+        /// <param name="data">users, groups, queues and modules (PbxData.Load("users.json") or a test's own)</param>
+        /// <param name="webPort">the HTTP port that getWebServerConfiguration names for the REST API</param>
+        public static PbxServer Start(string host, int port, PbxData data, int webPort) => new(host, port, data, webPort);
+
+        public void Dispose()
+        {
+            _listener.Stop();
+            State.CloseSessions();
+        }
+
+        private void Accept()
+        {
+            try
+            {
+                while (true)
+                {
+                    var session = new PbxSession(_listener.AcceptTcpClient(), State);
+                    new Thread(session.Run) { IsBackground = true, Name = "PBX session" }.Start();
+                }
+            }
+            catch (SocketException)
+            {
+                // stopped
+            }
+            catch (ObjectDisposedException)
+            {
+                // stopped
+            }
+        }
+    }
+}

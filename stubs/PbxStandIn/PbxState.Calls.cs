@@ -1,0 +1,220 @@
+// Stand-in for the PBX: the calls. Each user sees a call as a leg of its own (a Call bean with its own id); the two
+// legs of a call point at each other. Every change raises the call state to the leg's owner; ending a leg writes the
+// owner's call list.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using de.cyteren.integration.uci.java.v30.messages.events;
+using de.cyteren.integration.uci.java.v30.types;
+using de.cyteren.integration.uci.java.v30.values;
+
+namespace PbxStandIn
+{
+    public class Leg
+    {
+        public Call Call { get; init; }
+        public PbxUser Owner { get; init; }
+        public Leg Peer { get; set; }
+        public DateTime Started { get; } = DateTime.UtcNow;
+        public DateTime? Connected { get; set; }
+        public bool Recorded { get; set; }
+    }
+
+    public partial class PbxState
+    {
+        public List<Leg> Legs { get; } = new();
+
+        /// <summary>Conference rooms and their participants.</summary>
+        internal Dictionary<string, List<(ConferenceCall Call, Leg Leg)>> Rooms { get; } = new();
+
+        /// <summary>Waiting callbacks on busy by id: the caller and the busy user it waits for.</summary>
+        internal Dictionary<string, (PbxUser Caller, PbxUser Busy)> Ccbs { get; } = new();
+
+        /// <summary>The legs that ended, by call id (a callback on busy refers to one).</summary>
+        internal Dictionary<string, Leg> Ended { get; } = new();
+
+        internal Dictionary<string, Fax> Faxes { get; } = new();
+
+        internal Dictionary<string, byte[]> FaxDocuments { get; } = new();
+
+        /// <summary>The called user answers (on its phone): both legs are connected. For tests and a SIP stand-in.</summary>
+        public void AnswerCall(string callId)
+        {
+            lock (this)
+            {
+                var leg = Leg(callId);
+                if (leg.Call.getState() == CallState.RINGING && leg.Peer != null)
+                {
+                    Connect(leg, leg.Peer);
+                }
+            }
+        }
+
+        internal IEnumerable<Leg> LegsOf(PbxUser user) => Legs.Where(l => l.Owner == user);
+
+        internal Leg Leg(string callId) => Legs.FirstOrDefault(l => l.Call.getId() == callId) ?? throw NotFound("call", callId);
+
+        internal Leg PlaceCall(PbxUser caller, string number, string consultationOf = null)
+        {
+            var target = UserByNumber(number);
+            var leg = NewLeg(caller, true, caller, number, target);
+            leg.Call.setConsultationCall(consultationOf != null);
+            leg.Call.setReferenceOfConsultation(consultationOf);
+            SetState(leg, CallState.OUTGOING);
+            Ring(leg, target);
+            return leg;
+        }
+
+        /// <summary>Lets the target's phone ring for the calling leg, after its redirect; refused when it cannot take it.</summary>
+        internal void Ring(Leg callerLeg, PbxUser target)
+        {
+            var redirect = target?.Redirects.FirstOrDefault(r => r.getType() == RedirectSettingType.ALWAYS && r.isEnabled()
+                && r.getDestinationType() == RedirectSettingDestinationType.NUMBER && UserByNumber(r.getDestination()) != null);
+            if (redirect != null)
+            {
+                callerLeg.Call.setForwardType(ForwardType.CALL_FORWARD_UNCONDITIONAL);
+                callerLeg.Call.setForwarderCallerIdNumber(target.Data.Number);
+                callerLeg.Call.setForwarderCallerIdName(target.Data.Name);
+                target = UserByNumber(redirect.getDestination());
+            }
+
+            if (target is null || target == callerLeg.Owner || target.DoNotDisturb || (!target.CallWaiting && LegsOf(target).Any()))
+            {
+                Hangup(callerLeg);
+                return;
+            }
+
+            callerLeg.Call.setCalledName(target.Data.Name);
+            callerLeg.Call.setJabberId(target.JabberId);
+            callerLeg.Call.setInternalCall(true);
+            var leg = NewLeg(target, false, callerLeg.Owner, callerLeg.Call.getCalledNumber(), target);
+            leg.Call.setForwardType(callerLeg.Call.getForwardType());
+            leg.Call.setForwarderCallerIdNumber(callerLeg.Call.getForwarderCallerIdNumber());
+            leg.Call.setForwarderCallerIdName(callerLeg.Call.getForwarderCallerIdName());
+            leg.Call.getSipCallIds().add($"{leg.Call.getId()}@{Host}");
+            leg.Peer = callerLeg;
+            callerLeg.Peer = leg;
+            SetState(leg, CallState.INCOMING);
+            SetState(leg, CallState.RINGING);
+            SetState(callerLeg, CallState.RINGBACK);
+            RaiseUserState(target);
+            RaiseUserState(callerLeg.Owner);
+        }
+
+        /// <summary>A call to a service of the PBX (the voicemail box), with no other user on it.</summary>
+        internal Leg PlaceCallToService(PbxUser caller, string number)
+        {
+            var leg = NewLeg(caller, true, caller, number, null);
+            SetState(leg, CallState.OUTGOING);
+            return leg;
+        }
+
+        internal void Connect(Leg a, Leg b)
+        {
+            a.Peer = b;
+            b.Peer = a;
+            SetState(a, CallState.CONNECTED);
+            SetState(b, CallState.CONNECTED);
+            RaiseUserState(a.Owner);
+            RaiseUserState(b.Owner);
+        }
+
+        /// <summary>Ends the leg and the leg of the other side.</summary>
+        internal void Hangup(Leg leg)
+        {
+            var peer = leg.Peer;
+            End(leg);
+            if (peer != null && Legs.Contains(peer))
+            {
+                End(peer);
+            }
+        }
+
+        /// <summary>Ends one leg: hung up for its owner, written to the owner's call list (and recordings).</summary>
+        internal void End(Leg leg)
+        {
+            Legs.Remove(leg);
+            Ended[leg.Call.getId()] = leg;
+            SetState(leg, CallState.HANGUP);
+            var call = leg.Call;
+            var isCaller = call.isCaller().booleanValue();
+            var peerUser = isCaller ? UserByNumber(call.getCalledNumber()) : UserByNumber(call.getCallerNumber());
+            var entry = new CallListEntry();
+            entry.setId(NextId("cdr"));
+            entry.setDirection(isCaller ? CallDirection.OUTBOUND : CallDirection.INBOUND);
+            entry.setResult(leg.Connected.HasValue ? CallResult.NORMAL : CallResult.MISSED);
+            entry.setCallerNumber(call.getCallerNumber());
+            entry.setCalledNumber(call.getCalledNumber());
+            entry.setCallDescription(isCaller ? call.getCalledName() : call.getCallerName());
+            entry.setCallerJabberId(call.getJabberId());
+            entry.setCallPartnerAccountId(peerUser?.AccountId.ToString() ?? string.Empty);
+            entry.setStartTime(Millis(leg.Started));
+            entry.setDuration((int)(call.getDuration() / 1000));
+            leg.Owner.CallList.Add(entry);
+            Raise<UciCallListEvents>(leg.Owner, nameof(UciCallListEvents.newCallListEntry), entry);
+            if (leg.Recorded)
+            {
+                var recording = new MonitorListEntry();
+                recording.setId(NextId("rec"));
+                recording.setCdrId(entry.getId());
+                recording.setCallercallerid(call.getCallerNumber());
+                recording.setCalledcallerid(call.getCalledNumber());
+                recording.setCallbacknumber(isCaller ? call.getCalledNumber() : call.getCallerNumber());
+                recording.setMonitortimestart(Millis(leg.Connected ?? leg.Started));
+                recording.setMonitortimeend(Millis(DateTime.UtcNow));
+                recording.setDuration(call.getDuration());
+                leg.Owner.Recordings.Add(recording);
+                Raise<UciMonitorListEvents>(leg.Owner, nameof(UciMonitorListEvents.newMonitorListEntry), recording);
+            }
+
+            RaiseUserState(leg.Owner);
+            if (!LegsOf(leg.Owner).Any())
+            {
+                foreach (var ccbs in Ccbs.Where(c => c.Value.Busy == leg.Owner).ToList())
+                {
+                    RaiseCcbs(ccbs.Key, ccbs.Value.Caller, CcbsCallState.AVAILABLE, leg.Owner);
+                }
+            }
+        }
+
+        internal void RaiseCcbs(string callId, PbxUser caller, CcbsCallState state, PbxUser busy)
+        {
+            var call = new CcbsCall();
+            call.setId(callId);
+            call.setCcbsCallState(state);
+            call.setCallerNumber(caller.Data.Number);
+            call.setCalledNumber(busy.Data.Number);
+            Raise<UciCcbsCallEvents>(caller, nameof(UciCcbsCallEvents.receiveCcbsCallState), call);
+        }
+
+        internal void SetState(Leg leg, CallState state)
+        {
+            leg.Call.setState(state);
+            if (state == CallState.CONNECTED)
+            {
+                leg.Connected ??= DateTime.UtcNow;
+            }
+
+            leg.Call.setDuration(leg.Connected.HasValue ? (long)(DateTime.UtcNow - leg.Connected.Value).TotalMilliseconds : 0);
+            Raise<UciCallEvents>(leg.Owner, nameof(UciCallEvents.receiveCallState), leg.Call);
+        }
+
+        internal static long Millis(DateTime utc) => new DateTimeOffset(utc, TimeSpan.Zero).ToUnixTimeMilliseconds();
+
+        private Leg NewLeg(PbxUser owner, bool isCaller, PbxUser caller, string calledNumber, PbxUser called)
+        {
+            var call = new Call();
+            call.setId(NextId("call"));
+            call.setCaller(java.lang.Boolean.valueOf(isCaller));
+            call.setCallerNumber(caller.Data.Number);
+            call.setCallerName(caller.Data.Name);
+            call.setCalledNumber(calledNumber);
+            call.setCalledName(called?.Data.Name ?? string.Empty);
+            call.setJabberId(isCaller ? called?.JabberId : caller.JabberId);
+            call.setInternalCall(called != null);
+            var leg = new Leg { Call = call, Owner = owner };
+            Legs.Add(leg);
+            return leg;
+        }
+    }
+}

@@ -1,0 +1,64 @@
+// Stand-in for the PBX: one user as the PBX keeps it, with what changes while it runs.
+using System.Collections.Generic;
+using de.cyteren.integration.uci.java.v30.types;
+using de.cyteren.integration.uci.java.v30.values;
+
+namespace PbxStandIn
+{
+    public class PbxUser
+    {
+        internal PbxUser(PbxUserData data, int accountId)
+        {
+            Data = data;
+            AccountId = accountId;
+            PrimaryPhoneId = DeskPhoneId;
+            foreach (var type in RedirectSettingType.values())
+            {
+                var redirect = new RedirectSetting();
+                redirect.setCalledNumber(data.Number);
+                redirect.setCalledNumberId(data.Number);
+                redirect.setType(type);
+                redirect.setDestinationType(RedirectSettingDestinationType.NUMBER);
+                redirect.setTimeout(20);
+                redirect.getMailboxes().add(Mailbox);
+                Redirects.Add(redirect);
+            }
+        }
+
+        public PbxUserData Data { get; }
+
+        public int AccountId { get; }
+
+        public string JabberId => Data.JabberId;
+
+        public string DeskPhoneId => $"SIP/{Data.Number}";
+
+        public string SoftPhoneId { get; set; }
+
+        public string PrimaryPhoneId { get; set; }
+
+        public string DisplayNumberId { get; set; }
+
+        public bool CallWaiting { get; set; } = true;
+
+        public bool DoNotDisturb { get; set; }
+
+        public string PresenceMessage { get; set; } = string.Empty;
+
+        public Mailbox Mailbox => Bean.Mailbox($"mbx{Data.Number}", Data.Name);
+
+        public List<RedirectSetting> Redirects { get; } = new();
+
+        public List<CallListEntry> CallList { get; } = new();
+
+        public List<VoicemailListEntry> Voicemails { get; } = new();
+
+        public List<FaxListEntry> Faxes { get; } = new();
+
+        public List<MonitorListEntry> Recordings { get; } = new();
+
+        public List<FmcPhone> FmcPhones { get; } = new();
+
+        public HashSet<string> LoggedOnGroups { get; } = new();
+    }
+}

@@ -1,0 +1,328 @@
+// Stand-in for the PBX: the answers to the call, call list, CCBS and conference requests of one session's user.
+using System.Collections.Generic;
+using System.Linq;
+using de.cyteren.integration.uci.java.v30.messages.events;
+using de.cyteren.integration.uci.java.v30.messages.requests;
+using de.cyteren.integration.uci.java.v30.types;
+using de.cyteren.integration.uci.java.v30.values;
+using java.util;
+
+namespace PbxStandIn
+{
+    internal sealed partial class UciRequests : UciCallRequests, UciCallListRequests, UciCcbsCallRequests, UciConferenceCallRequests
+    {
+        private Dictionary<string, List<(ConferenceCall Call, Leg Leg)>> Rooms => _state.Rooms;
+
+        public string placeCallWithPhone(string number, string phoneId, string displayNumberId) => _state.PlaceCall(User, number).Call.getId();
+
+        public string placeConsultationCallWithPhone(string number, string phoneId, string displayNumberId, string callId)
+        {
+            hold(callId);
+            return _state.PlaceCall(User, number, callId).Call.getId();
+        }
+
+        public void hangupCall(string callId)
+        {
+            var room = Rooms.FirstOrDefault(r => r.Value.Any(p => p.Call.getId() == callId));
+            if (room.Key != null)
+            {
+                Leave(room.Key, room.Value.First(p => p.Call.getId() == callId));
+                return;
+            }
+
+            _state.Hangup(OwnLeg(callId));
+        }
+
+        public void hold(string callId) => _state.SetState(OwnLeg(callId), CallState.PARKED);
+
+        public void resume(string callId, string phoneId) => _state.SetState(OwnLeg(callId), CallState.CONNECTED);
+
+        public void parkAndOrbit(string callId, string number, string phoneId) => hold(callId);
+
+        public void switchPhone(string callId) => _state.SetState(OwnLeg(callId), OwnLeg(callId).Call.getState());
+
+        public void playDtmf(string callId, string dtmf) => OwnLeg(callId);
+
+        public void monitor(string callId) => OwnLeg(callId).Recorded = true;
+
+        /// <summary>Connects the other sides of two of the user's calls; the user's own legs end.</summary>
+        public void transfer(string activeCallId, string heldCallId)
+        {
+            var active = OwnLeg(activeCallId);
+            var held = OwnLeg(heldCallId);
+            var (activePeer, heldPeer) = (active.Peer, held.Peer);
+            active.Peer = held.Peer = null;
+            _state.End(active);
+            _state.End(held);
+            if (activePeer == null || heldPeer == null)
+            {
+                return;
+            }
+
+            if (heldPeer.Call.getState() == CallState.RINGING)
+            {
+                (activePeer.Peer, heldPeer.Peer) = (heldPeer, activePeer);
+                _state.SetState(activePeer, CallState.RINGBACK);
+                return;
+            }
+
+            _state.Connect(activePeer, heldPeer);
+        }
+
+        public void transferConsultationCall(string callId)
+        {
+            var leg = OwnLeg(callId);
+            var consultation = leg.Call.isConsultationCall() ? leg
+                : _state.LegsOf(User).FirstOrDefault(l => l.Call.getReferenceOfConsultation() == callId) ?? throw PbxState.NotFound("consultation of", callId);
+            transfer(consultation.Call.getId(), consultation.Call.getReferenceOfConsultation());
+        }
+
+        public void transferToConferenceConsultationCall(string callId)
+        {
+            var leg = OwnLeg(callId);
+            var reference = leg.Call.isConsultationCall() ? leg.Call.getReferenceOfConsultation()
+                : _state.LegsOf(User).FirstOrDefault(l => l.Call.getReferenceOfConsultation() == callId)?.Call.getId();
+            conference(Bean.List(new[] { callId, reference }), string.Empty);
+        }
+
+        /// <summary>The user's call is forwarded to the voicemail box: the caller leaves a message there.</summary>
+        public void transferToVoicemailBox(string callId, string mailboxId)
+        {
+            var leg = OwnLeg(callId);
+            var owner = _state.Users.FirstOrDefault(u => u.Mailbox.getId() == mailboxId) ?? throw PbxState.NotFound("mailbox", mailboxId);
+            var caller = leg.Peer?.Owner ?? User;
+            var entry = new VoicemailListEntry();
+            entry.setId(_state.NextId("vm"));
+            entry.setCdrId(entry.getId());
+            entry.setMailboxId(mailboxId);
+            entry.setMailboxName(owner.Mailbox.getName());
+            entry.setFolder(VoicemailFolder.INBOX);
+            entry.setCallerNumber(caller.Data.Number);
+            entry.setCalledNumber(owner.Data.Number);
+            entry.setCallDescription(caller.Data.Name);
+            entry.setCallerJabberId(caller.JabberId);
+            entry.setCallPartnerAccountId(caller.AccountId.ToString());
+            entry.setStartTime(PbxState.Millis(System.DateTime.UtcNow));
+            entry.setDuration(1);
+            _state.Hangup(leg);
+            owner.Voicemails.Add(entry);
+            _state.Raise<UciVoicemailListEvents>(owner, nameof(UciVoicemailListEvents.newVoicemailListEntry), entry);
+            RaiseMessageWaiting(owner);
+        }
+
+        /// <summary>A ringing call rings at another number instead.</summary>
+        public void forward(string callId, string number)
+        {
+            var leg = OwnLeg(callId);
+            var caller = leg.Peer ?? throw PbxState.NotFound("caller of", callId);
+            leg.Peer = caller.Peer = null;
+            _state.End(leg);
+            caller.Call.setForwardType(ForwardType.CALL_FORWARD_UNCONDITIONAL);
+            caller.Call.setForwarderCallerIdNumber(User.Data.Number);
+            caller.Call.setForwarderCallerIdName(User.Data.Name);
+            caller.Call.setCalledNumber(number);
+            _state.Ring(caller, _state.UserByNumber(number));
+        }
+
+        public void grabVoicemailBoxCallerWithPhone(string callId, string phoneId) => OwnLeg(callId);
+
+        public List getCallIds() => Bean.List(_state.LegsOf(User).Select(l => l.Call.getId()));
+
+        public Call getCallState(string callId) => OwnLeg(callId).Call;
+
+        public void getCurrentMessageWaitingState() => RaiseMessageWaiting(User);
+
+        public byte[] getImageOfHash(string hash) => null;
+
+        public ListResult getCallList(long endTime, long startTime, CallDirection direction, CallResult result, string groupId,
+            CallListEntryProperties orderBy, OrderDirection orderDirection, int startOffset, int count) =>
+            Page(User.CallList.Where(e => (direction == null || direction == CallDirection.BOTH || e.getDirection() == direction)
+                                          && (result == null || result == CallResult.BOTH || e.getResult() == result)),
+                e => e.getStartTime(), startTime, endTime, orderDirection, startOffset, count);
+
+        public void deleteCallListEntries(List ids)
+        {
+            User.CallList.RemoveAll(e => Contains(ids, e.getId()));
+            _state.Raise<UciCallListEvents>(User, nameof(UciCallListEvents.deletedCallListEntries), ids);
+        }
+
+        public void setCallListEntryComment(string id, string comment) => UpdateCallListEntry(id, e =>
+        {
+            e.setComment(comment);
+            e.setCommentAuthor(User.Data.Name);
+            e.setCommentModified(PbxState.Millis(System.DateTime.UtcNow));
+        });
+
+        public void clearCallListEntryComment(string id) => setCallListEntryComment(id, string.Empty);
+
+        public void setCallListEntryCalledBack(string id, bool calledBack) => UpdateCallListEntry(id, e =>
+        {
+            e.setCalledBack(calledBack);
+            e.setCalledBackAuthor(User.Data.Name);
+            e.setCalledBackModified(PbxState.Millis(System.DateTime.UtcNow));
+        });
+
+        /// <summary>Asks for a callback once the called user is free again.</summary>
+        public void ccbs(string callId)
+        {
+            var leg = _state.Ended.TryGetValue(callId, out var ended) && ended.Owner == User ? ended : OwnLeg(callId);
+            var busy = _state.UserByNumber(leg.Call.getCalledNumber()) ?? throw PbxState.NotFound("user", leg.Call.getCalledNumber());
+            _state.Ccbs[callId] = (User, busy);
+            _state.RaiseCcbs(callId, User, CcbsCallState.INACTIVE, busy);
+        }
+
+        public void removeAvailableCcbs(string callId)
+        {
+            if (_state.Ccbs.Remove(callId, out var ccbs))
+            {
+                _state.RaiseCcbs(callId, ccbs.Caller, CcbsCallState.INACTIVE, ccbs.Busy);
+            }
+        }
+
+        public List getAllConferences() => Bean.List(Rooms.Where(r => r.Value.Any(p => p.Leg.Owner == User)).Select(r => r.Key));
+
+        public List getAllConferenceCallsInRoom(string roomId) => Bean.List(Room(roomId).Select(p => p.Call));
+
+        /// <summary>Puts the user's calls and their other sides into a new conference room.</summary>
+        public void conference(List callIds, string phoneId)
+        {
+            var roomId = _state.NextId("room");
+            Rooms[roomId] = new List<(ConferenceCall, Leg)>();
+            foreach (var leg in Enumerable.Range(0, callIds.size()).Select(i => OwnLeg((string)callIds.get(i))))
+            {
+                Join(roomId, leg, true);
+                if (leg.Peer != null)
+                {
+                    Join(roomId, leg.Peer, false);
+                }
+            }
+        }
+
+        public void callNumberToConference(string roomId, string number)
+        {
+            var leg = _state.PlaceCall(User, number);
+            Join(roomId, leg, false);
+        }
+
+        public void joinToConference(string roomId, string phoneId)
+        {
+            var leg = _state.PlaceCall(User, Room(roomId).First().Leg.Owner.Data.Number);
+            Join(roomId, leg, false);
+        }
+
+        public void transferToConference(string roomId, string callId) => Join(roomId, OwnLeg(callId).Peer ?? OwnLeg(callId), false);
+
+        public void leaveConference(string roomId) => Room(roomId).Where(p => p.Leg.Owner == User).ToList().ForEach(p => Leave(roomId, p));
+
+        public void quitConference(string roomId) => Room(roomId).ToList().ForEach(p => Leave(roomId, p));
+
+        public void listenToConference(string callId, bool listen) => UpdateParticipant(callId, c => c.setListening(java.lang.Boolean.valueOf(listen)));
+
+        public void muteToConference(string callId, bool mute) => UpdateParticipant(callId, c => c.setMuted(java.lang.Boolean.valueOf(mute)));
+
+        public void wantToTalkToConference(string callId) => UpdateParticipant(callId, c => c.setWantToSpeak(java.lang.Integer.valueOf(1)));
+
+        public void allCanSpeakInRoom(string roomId) => Room(roomId).ForEach(p => UpdateParticipant(p.Call.getId(), c => c.setMuted(java.lang.Boolean.FALSE)));
+
+        public void allHearInRoom(string roomId) => Room(roomId).ForEach(p => UpdateParticipant(p.Call.getId(), c => c.setListening(java.lang.Boolean.TRUE)));
+
+        public void onlyOneCanSpeakInRoom(string callId)
+        {
+            var roomId = Rooms.First(r => r.Value.Any(p => p.Call.getId() == callId)).Key;
+            Room(roomId).ForEach(p => UpdateParticipant(p.Call.getId(), c => c.setMuted(java.lang.Boolean.valueOf(c.getId() != callId))));
+        }
+
+        private Leg OwnLeg(string callId)
+        {
+            var leg = _state.Leg(callId);
+            return leg.Owner == User ? leg : throw PbxState.NotFound("call", callId);
+        }
+
+        private void RaiseMessageWaiting(PbxUser user)
+        {
+            var info = new MessageWaitingIndicationInfo();
+            var count = user.Voicemails.Count(v => v.getFolder() == VoicemailFolder.INBOX);
+            info.setMessageWatingIndication(count > 0);
+            info.setNewMessagesCount(count.ToString());
+            info.setVoiceMailBoxId(user.Mailbox.getId());
+            info.setVoiceMailBoxName(user.Mailbox.getName());
+            _state.Raise<UciCallEvents>(user, nameof(UciCallEvents.newMessageWaitingIndicationEvent), info);
+        }
+
+        private void UpdateCallListEntry(string id, System.Action<CallListEntry> update)
+        {
+            var entry = User.CallList.FirstOrDefault(e => e.getId() == id) ?? throw PbxState.NotFound("call list entry", id);
+            update(entry);
+            _state.Raise<UciCallListEvents>(User, nameof(UciCallListEvents.updatedCallListEntry), entry);
+        }
+
+        private List<(ConferenceCall Call, Leg Leg)> Room(string roomId) =>
+            Rooms.TryGetValue(roomId ?? string.Empty, out var room) ? room : throw PbxState.NotFound("conference room", roomId);
+
+        private void Join(string roomId, Leg leg, bool admin)
+        {
+            var call = new ConferenceCall();
+            call.setId(leg.Call.getId());
+            call.setRoomId(roomId);
+            call.setAdmin(java.lang.Boolean.valueOf(admin));
+            call.setNumber(leg.Owner.Data.Number);
+            call.setName(leg.Owner.Data.Name);
+            call.setJabberId(leg.Owner.JabberId);
+            call.setState(CallState.CONFERENCE_ACTIVE);
+            Room(roomId).Add((call, leg));
+            leg.Call.setConferenceRoomId(roomId);
+            leg.Call.setConferenceAdmin(admin);
+            _state.SetState(leg, CallState.CONFERENCE_ACTIVE);
+            RaiseRoom(roomId, call);
+        }
+
+        private void Leave(string roomId, (ConferenceCall Call, Leg Leg) participant)
+        {
+            Room(roomId).Remove(participant);
+            participant.Call.setState(CallState.HANGUP);
+            RaiseRoom(roomId, participant.Call);
+            participant.Leg.Peer = null;
+            if (_state.Legs.Contains(participant.Leg))
+            {
+                _state.End(participant.Leg);
+            }
+
+            if (Room(roomId).Count == 0)
+            {
+                Rooms.Remove(roomId);
+            }
+        }
+
+        private void UpdateParticipant(string callId, System.Action<ConferenceCall> update)
+        {
+            var (roomId, participant) = Rooms.SelectMany(r => r.Value.Select(p => (r.Key, p))).FirstOrDefault(x => x.p.Call.getId() == callId);
+            if (roomId is null)
+            {
+                throw PbxState.NotFound("conference call", callId);
+            }
+
+            update(participant.Call);
+            RaiseRoom(roomId, participant.Call);
+        }
+
+        private void RaiseRoom(string roomId, ConferenceCall call)
+        {
+            foreach (var user in Rooms.GetValueOrDefault(roomId, new()).Select(p => p.Leg.Owner).Append(_state.Legs.FirstOrDefault(l => l.Call.getId() == call.getId())?.Owner).Where(u => u != null).Distinct())
+            {
+                _state.Raise<UciConferenceCallEvents>(user, nameof(UciConferenceCallEvents.receiveConferenceCallState), call);
+            }
+        }
+
+        private static bool Contains(List ids, string id) => Enumerable.Range(0, ids.size()).Any(i => (string)ids.get(i) == id);
+
+        private static ListResult Page<T>(IEnumerable<T> entries, System.Func<T, long> time, long startTime, long endTime,
+            OrderDirection orderDirection, int startOffset, int count)
+        {
+            var selected = entries.Where(e => (startTime <= 0 || time(e) >= startTime) && (endTime <= 0 || time(e) <= endTime));
+            selected = orderDirection == OrderDirection.ASCENDING ? selected.OrderBy(time) : selected.OrderByDescending(time);
+            var result = new ListResult();
+            result.setEntries(Bean.List(selected.Skip(startOffset).Take(count > 0 ? count : int.MaxValue)));
+            return result;
+        }
+    }
+}

@@ -1,0 +1,180 @@
+// Stand-in for the PBX: the answers to the redirect, group, queue, FMC phone, module and function key requests of one
+// session's user. Function keys are the other users (busy lamp fields); groups, queues and modules come from the data.
+using System;
+using System.Linq;
+using de.cyteren.integration.uci.java.v30.messages.events;
+using de.cyteren.integration.uci.java.v30.messages.requests;
+using de.cyteren.integration.uci.java.v30.types;
+using de.cyteren.integration.uci.java.v30.values;
+using java.util;
+
+namespace PbxStandIn
+{
+    internal sealed partial class UciRequests : UciRedirectRequests, UciGroupRequests, UciQueueRequests, UciFmcPhoneRequests,
+        UciModuleInstanceRequests, UciFunctionKeyRequests
+    {
+        public List getRedirectSettings(RedirectSettingType type, string filter, RedirectSettingProperties orderBy, OrderDirection orderDirection) =>
+            Bean.List(User.Redirects.Where(r => type == null || r.getType() == type));
+
+        public void setRedirectSetting(RedirectSetting redirectSetting)
+        {
+            var index = User.Redirects.FindIndex(r => r.getType() == redirectSetting.getType() && r.getCalledNumberId() == redirectSetting.getCalledNumberId());
+            User.Redirects[index >= 0 ? index : throw PbxState.NotFound("redirect", redirectSetting.getCalledNumberId())] = redirectSetting;
+            _state.Raise<UciRedirectEvents>(User, nameof(UciRedirectEvents.redirectSettingsChanged), Bean.List(new[] { redirectSetting }));
+            _state.RaiseUserState(User);
+        }
+
+        public List getGroupSettings() => Bean.List(_state.Data.Groups.Where(g => g.Members.Contains(User.Data.LoginId)).Select(g =>
+        {
+            var number = new PhoneNumber();
+            number.setId(g.Number);
+            number.setNumber(g.Number);
+            var setting = new GroupSetting();
+            setting.setId(g.Id);
+            setting.setName(g.Name);
+            setting.setLogonId(User.Data.LoginId);
+            setting.setLoggedOn(User.LoggedOnGroups.Contains(g.Id));
+            setting.getPhoneNumbers().add(number);
+            return setting;
+        }));
+
+        public void setGroupSetting(GroupSetting groupSetting)
+        {
+            if (!_state.Data.Groups.Any(g => g.Id == groupSetting.getId() && g.Members.Contains(User.Data.LoginId)))
+            {
+                throw PbxState.NotFound("group", groupSetting.getId());
+            }
+
+            if (groupSetting.isLoggedOn())
+            {
+                User.LoggedOnGroups.Add(groupSetting.getId());
+            }
+            else
+            {
+                User.LoggedOnGroups.Remove(groupSetting.getId());
+            }
+
+            _state.Raise<UciGroupEvents>(User, nameof(UciGroupEvents.groupSettingsChanged), getGroupSettings());
+        }
+
+        public List getQueueSettings() => Bean.List(_state.Data.Queues.Select(q =>
+        {
+            var setting = new QueueSetting();
+            setting.setId(q.AccountId);
+            setting.setAccountId(q.AccountId);
+            setting.setName(q.Name);
+            setting.setMaxWaitingTime(120);
+            setting.setSize(10);
+            return setting;
+        }));
+
+        /// <summary>Calls waiting in a queue: the stand-in routes no calls through queues, so there are none.</summary>
+        public List getQueueCalls() => new LinkedList();
+
+        public List getQueueAgents(int queueAccountId) => Bean.List(Queue(queueAccountId).Members.Select(_state.FindUser).Where(u => u != null).Select(u =>
+        {
+            var agent = new QueueAgentState();
+            agent.setAccountId(u.AccountId);
+            agent.setQueueAccountId(queueAccountId);
+            agent.setName(u.Data.Name);
+            agent.setLoggedIn(_state.Sessions(u).Any());
+            agent.setTelephonyState(_state.UserState(u).getTelephonyState());
+            return agent;
+        }));
+
+        public QueueStatistics getQueueStatistics(int queueAccountId)
+        {
+            var agents = Queue(queueAccountId).Members.Select(_state.FindUser).Where(u => u != null).ToList();
+            var statistics = new QueueStatistics();
+            statistics.setId(queueAccountId);
+            statistics.setAccountId(queueAccountId);
+            statistics.setFreeAgents(agents.Count(u => _state.Sessions(u).Any() && !_state.LegsOf(u).Any()));
+            return statistics;
+        }
+
+        public void grabQueueCaller(int queueAccountId, string phoneId, string callId) => throw PbxState.NotFound("queue call", callId);
+
+        public List getFmcPhones() => Bean.List(User.FmcPhones);
+
+        public void saveFmcPhone(FmcPhone fmcPhone)
+        {
+            if (fmcPhone.getFmcId() == 0)
+            {
+                fmcPhone.setFmcId(User.FmcPhones.Select(p => p.getFmcId()).DefaultIfEmpty(0).Max() + 1);
+            }
+
+            User.FmcPhones.RemoveAll(p => p.getFmcId() == fmcPhone.getFmcId());
+            User.FmcPhones.Add(fmcPhone);
+            _state.Raise<UciFmcPhoneEvents>(User, nameof(UciFmcPhoneEvents.fmcPhonesChangedEvent), getFmcPhones());
+        }
+
+        public void deleteFmcPhone(FmcPhone fmcPhone)
+        {
+            User.FmcPhones.RemoveAll(p => p.getFmcId() == fmcPhone.getFmcId());
+            _state.Raise<UciFmcPhoneEvents>(User, nameof(UciFmcPhoneEvents.fmcPhonesChangedEvent), getFmcPhones());
+        }
+
+        public List getModuleInstances() => Bean.List(_state.Modules);
+
+        public void setModuleInstanceState(List instanceUuids, java.lang.Boolean active)
+        {
+            foreach (var module in _state.Modules.Where(m => Contains(instanceUuids, m.getInstanceUUID())))
+            {
+                module.setActive(active);
+                foreach (var user in _state.Users)
+                {
+                    if (_state.Sessions(user).Any(s => s.WatchedModules.Contains(module.getInstanceUUID())))
+                    {
+                        _state.Raise<UciModuleInstanceEvents>(user, nameof(UciModuleInstanceEvents.moduleInstanceStateChanged), module);
+                    }
+                }
+            }
+        }
+
+        public void subscribeForModuleInstanceState(List instanceUuids) =>
+            _session.WatchedModules.UnionWith(Enumerable.Range(0, instanceUuids.size()).Select(i => (string)instanceUuids.get(i)));
+
+        public Collection getFunctionKeys() => Bean.List(_state.Users.Where(u => u != User).Select(_state.FunctionKey));
+
+        /// <summary>Pressing a busy lamp field key calls its user.</summary>
+        public void pressKey(string keyId) => placeCallWithPhone(KeyUser(keyId).Data.Number, User.PrimaryPhoneId, null);
+
+        public void pressKey(string keyId, string param) => pressKey(keyId);
+
+        public List getCallInfoForKey(string keyId) => CallInfos(KeyUser(keyId));
+
+        public byte[] getImageForKey(string keyId) => null;
+
+        public List getRedirectSettingsForKey(string keyId) => Bean.List(KeyUser(keyId).Redirects);
+
+        public FunctionKeySearchResult searchFunctionKeys(string term, string searchId) =>
+            SearchResult(searchId, u => u.Data.Name.Contains(term, StringComparison.OrdinalIgnoreCase) || u.Data.Number == term);
+
+        public FunctionKeySearchResult searchFunctionKeysByAccountId(java.lang.Integer accountId, string searchId) =>
+            SearchResult(searchId, u => u.AccountId == accountId.intValue());
+
+        public FunctionKeySearchResult searchFunctionKeysByEmail(string email, string searchId) =>
+            SearchResult(searchId, u => string.Equals(u.Data.Email, email, StringComparison.OrdinalIgnoreCase));
+
+        public FunctionKeySearchResult searchFunctionKeysByJabberId(string jabberId, string searchId) =>
+            SearchResult(searchId, u => string.Equals(u.JabberId, jabberId, StringComparison.OrdinalIgnoreCase));
+
+        public void terminateSearchRequest(string searchId)
+        {
+        }
+
+        private PbxQueueData Queue(int queueAccountId) =>
+            _state.Data.Queues.FirstOrDefault(q => q.AccountId == queueAccountId) ?? throw PbxState.NotFound("queue", queueAccountId.ToString());
+
+        private PbxUser KeyUser(string keyId) =>
+            _state.Users.FirstOrDefault(u => $"fk{u.AccountId}" == keyId) ?? throw PbxState.NotFound("function key", keyId);
+
+        private FunctionKeySearchResult SearchResult(string searchId, Func<PbxUser, bool> match)
+        {
+            var result = new FunctionKeySearchResult();
+            result.setSearchId(searchId);
+            result.setResultList(Bean.List(_state.Users.Where(match).Select(_state.FunctionKey)));
+            return result;
+        }
+    }
+}
