@@ -56,9 +56,10 @@ namespace de.cyteren.integration.uci.v30.client
                 _transport.Open(_settings, _loginId, _secret);
                 Dispatch(() => ForEachConnectionListener(listener => listener.receiveConnectionState(true)));
             }
-            catch (UcpConnectionFailedException ex)
+            catch (Exception ex)
             {
-                Dispatch(() => ForEachConnectionListener(listener => listener.receiveConnectionError(ex)));
+                var failure = ex as UcpConnectionFailedException ?? new UcpConnectionFailedException(0, "Not connected to server.", ex);
+                Dispatch(() => ForEachConnectionListener(listener => listener.receiveConnectionError(failure)));
             }
         });
 
