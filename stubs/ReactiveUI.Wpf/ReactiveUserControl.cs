@@ -1,0 +1,28 @@
+// Stands in for ReactiveUI.WPF's ReactiveUserControl<TViewModel>: a UserControl that is an IViewFor<TViewModel>,
+// with a ViewModel dependency property kept in step with the DataContext.
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ReactiveUI;
+
+public class ReactiveUserControl<TViewModel> : UserControl, IViewFor<TViewModel>
+    where TViewModel : class
+{
+    public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(
+        nameof(ViewModel), typeof(TViewModel), typeof(ReactiveUserControl<TViewModel>),
+        new PropertyMetadata(null, (d, e) => ViewModelSync.OnViewModelChanged(d, e)));
+
+    public ReactiveUserControl() => DataContextChanged += (_, e) => ViewModelSync.OnDataContextChanged<TViewModel>(this, e);
+
+    public TViewModel ViewModel
+    {
+        get => (TViewModel)GetValue(ViewModelProperty);
+        set => SetValue(ViewModelProperty, value);
+    }
+
+    object IViewFor.ViewModel
+    {
+        get => ViewModel;
+        set => ViewModel = (TViewModel)value;
+    }
+}
