@@ -1,6 +1,8 @@
 // Stand-in for Interop.Plantronics, the COM interop of the Poly/Plantronics Hub SDK (the Hub program
 // talks to the headsets). Neither the Hub nor a device is attached: the types the client names are
-// here, no session, device or call command is ever handed out, and no event is raised.
+// here, a registered session has no device and no call command, and no event is raised.
+using System;
+
 namespace Interop.Plantronics;
 
 public enum COMDeviceEventType
@@ -90,18 +92,35 @@ public interface COMDevice
 {
     string ManufacturerName { get; }
     string ProductName { get; }
+    ICOMDeviceListenerEvents_Event DeviceListener { get; }
 }
 
-public class COMSessionManager
+public class COMSessionManager : ICOMSessionManagerEvents_Event
 {
+    public event Action<COMStateDeviceEventArgs> DeviceStateChanged { add { } remove { } }
+
+    public COMSession Register(string pluginName) => new NoDeviceSession();
+
+    public void UnRegister(COMSession session)
+    {
+    }
+
+    private sealed class NoDeviceSession : COMSession
+    {
+        public COMDevice ActiveDevice => null;
+        public COMCallCommand CallCommand => null;
+    }
 }
 
 public interface COMSession
 {
+    COMDevice ActiveDevice { get; }
+    COMCallCommand CallCommand { get; }
 }
 
 public interface ICOMSessionManagerEvents_Event
 {
+    event Action<COMStateDeviceEventArgs> DeviceStateChanged;
 }
 
 public interface ICOMCallEvents_Event
@@ -110,6 +129,7 @@ public interface ICOMCallEvents_Event
 
 public interface ICOMDeviceListenerEvents_Event
 {
+    event Action<COMDeviceListenerEventArgs> DeviceEvent;
 }
 
 public class COMStateDeviceEventArgs

@@ -1,0 +1,9 @@
+namespace SolvaRia.Headsets.Interfaces
+{
+    public enum HeadsetAudioState
+    {
+        Idle,
+        Ringing,
+        Connected
+    }
+}
