@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace PbxStandIn
 {
-    /// <summary>The configured users, groups, queues and modules, and the line settings.</summary>
+    /// <summary>The configured users, groups, queues, modules and contacts, and the line settings.</summary>
     public class PbxData
     {
         public string CountryCode { get; set; } = "49";
@@ -15,6 +15,7 @@ namespace PbxStandIn
         public List<PbxGroupData> Groups { get; set; } = new();
         public List<PbxQueueData> Queues { get; set; } = new();
         public List<PbxModuleData> Modules { get; set; } = new();
+        public List<PbxContactData> Contacts { get; set; } = new();
 
         public static PbxData Load(string path) => JsonConvert.DeserializeObject<PbxData>(File.ReadAllText(path));
     }
@@ -53,5 +54,13 @@ namespace PbxStandIn
         public string InstanceUUID { get; set; }
         public string Name { get; set; }
         public bool Active { get; set; }
+    }
+
+    /// <summary>An address book contact: its tags (folders such as "folder/all") and its attribute values by name.</summary>
+    public class PbxContactData
+    {
+        public string Id { get; set; }
+        public List<string> Tags { get; set; } = new();
+        public Dictionary<string, string> Values { get; set; } = new();
     }
 }

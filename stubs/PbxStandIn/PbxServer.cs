@@ -1,5 +1,6 @@
 // Stand-in for the PBX: one TCP listener on loopback that speaks the XMPP-style stanza stream of the UCI client
-// replacement. Tests start it in-process: using var pbx = PbxServer.Start("127.0.0.1", 0, data, webPort); pbx.Port.
+// replacement, and the REST API on the web port (RestEndpoint).
+// Tests start it in-process: using var pbx = PbxServer.Start("127.0.0.1", 0, data, webPort); pbx.Port.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -10,14 +11,14 @@ namespace PbxStandIn
     public sealed class PbxServer : IDisposable
     {
         private readonly TcpListener _listener;
+        private readonly RestEndpoint _rest;
 
         private PbxServer(string host, int port, PbxData data, int webPort)
         {
             _listener = new TcpListener(IPAddress.Parse(host), port);
             _listener.Start();
-            State = new PbxState(data, host, webPort);
-
-            // the REST API on webPort (the paths the swagger client calls) is to be started here, from files of its own
+            State = new PbxState(data, host, webPort != 0 ? webPort : RestEndpoint.FreePort(host));
+            _rest = new RestEndpoint(State, host, State.WebPort);
             new Thread(Accept) { IsBackground = true, Name = "PBX stand-in" }.Start();
         }
 
@@ -30,12 +31,13 @@ namespace PbxStandIn
         /// <param name="host">the address to listen on, as in the connection setting NetworkHost</param>
         /// <param name="port">the connection setting UciPort; 0 takes a free port</param>
         /// <param name="data">users, groups, queues and modules (PbxData.Load("users.json") or a test's own)</param>
-        /// <param name="webPort">the HTTP port that getWebServerConfiguration names for the REST API</param>
+        /// <param name="webPort">the HTTP port of the REST API, which getWebServerConfiguration names; 0 takes a free one (State.WebPort)</param>
         public static PbxServer Start(string host, int port, PbxData data, int webPort) => new(host, port, data, webPort);
 
         public void Dispose()
         {
             _listener.Stop();
+            _rest.Dispose();
             State.CloseSessions();
         }
 

@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.Text;
 using de.cyteren.integration.uci.java.v30.types;
 using de.cyteren.integration.uci.java.v30.values;
+using Newtonsoft.Json.Linq;
 
 namespace PbxStandIn
 {
@@ -15,6 +16,7 @@ namespace PbxStandIn
             Data = data;
             AccountId = accountId;
             PrimaryPhoneId = DeskPhoneId;
+            FunctionKeyPhones.Add(DeskPhoneId);
             foreach (var type in RedirectSettingType.values())
             {
                 var redirect = new RedirectSetting();
@@ -35,7 +37,19 @@ namespace PbxStandIn
         public string JabberId => Data.JabberId;
 
         /// <summary>The secret a client logs in with: hex SHA-256 of "loginId:password" (the product's PasswordEncryption rule).</summary>
-        internal string Secret => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(Data.LoginId + ":" + Data.Password))).ToLowerInvariant();
+        internal string Secret => Sha256Hex(Data.LoginId + ":" + Data.Password);
+
+        public string FirstName => Data.Name.Split(' ')[0];
+
+        public string FamilyName => Data.Name.Contains(' ') ? Data.Name[(Data.Name.IndexOf(' ') + 1)..] : string.Empty;
+
+        public byte[] Avatar { get; set; }
+
+        /// <summary>The function key set as the REST API keeps it; null until set: then a busy lamp field per other user.</summary>
+        public List<JObject> FunctionKeys { get; set; }
+
+        /// <summary>The phones the function key set is on.</summary>
+        public HashSet<string> FunctionKeyPhones { get; } = new();
 
         public string DeskPhoneId => $"SIP/{Data.Number}";
 
@@ -66,5 +80,7 @@ namespace PbxStandIn
         public List<FmcPhone> FmcPhones { get; } = new();
 
         public HashSet<string> LoggedOnGroups { get; } = new();
+
+        internal static string Sha256Hex(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
     }
 }

@@ -17,7 +17,7 @@ namespace PbxStandIn
             var users = Option("--users", Path.Combine(AppContext.BaseDirectory, "users.json"));
             using var server = PbxServer.Start(Option("--host", "127.0.0.1"), int.Parse(Option("--port", "5222")), PbxData.Load(users),
                 int.Parse(Option("--web-port", "8080")));
-            Console.WriteLine($"PBX stand-in listening on {Option("--host", "127.0.0.1")}:{server.Port} with the users of {users}; Ctrl+C stops it.");
+            Console.WriteLine($"PBX stand-in listening on {Option("--host", "127.0.0.1")}:{server.Port} (REST API on port {server.State.WebPort}) with the users of {users}; Ctrl+C stops it.");
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (_, e) =>
             {

@@ -1,5 +1,6 @@
 // Stand-in for the PBX: the answers to the redirect, group, queue, FMC phone, module and function key requests of one
-// session's user. Function keys are the other users (busy lamp fields); groups, queues and modules come from the data.
+// session's user. Function keys are the busy lamp fields of the user's key set (the one the REST API edits); groups,
+// queues and modules come from the data.
 using System;
 using System.Linq;
 using de.cyteren.integration.uci.java.v30.messages.events;
@@ -134,7 +135,7 @@ namespace PbxStandIn
         public void subscribeForModuleInstanceState(List instanceUuids) =>
             _session.WatchedModules.UnionWith(Enumerable.Range(0, instanceUuids.size()).Select(i => (string)instanceUuids.get(i)));
 
-        public Collection getFunctionKeys() => Bean.List(_state.Users.Where(u => u != User).Select(_state.FunctionKey));
+        public Collection getFunctionKeys() => _state.UciFunctionKeys(User);
 
         /// <summary>Pressing a busy lamp field key calls its user.</summary>
         public void pressKey(string keyId) => placeCallWithPhone(KeyUser(keyId).Data.Number, User.PrimaryPhoneId, null);
@@ -143,7 +144,7 @@ namespace PbxStandIn
 
         public List getCallInfoForKey(string keyId) => CallInfos(KeyUser(keyId));
 
-        public byte[] getImageForKey(string keyId) => null;
+        public byte[] getImageForKey(string keyId) => KeyUser(keyId).Avatar;
 
         public List getRedirectSettingsForKey(string keyId) => Bean.List(KeyUser(keyId).Redirects);
 

@@ -168,8 +168,8 @@ namespace PbxStandIn
             var data = new UserData();
             data.setAccountId(user.AccountId);
             data.setJabberId(user.JabberId);
-            data.setFirstName(user.Data.Name.Split(' ')[0]);
-            data.setLastName(user.Data.Name.Contains(' ') ? user.Data.Name[(user.Data.Name.IndexOf(' ') + 1)..] : string.Empty);
+            data.setFirstName(user.FirstName);
+            data.setLastName(user.FamilyName);
             data.setEmail(user.Data.Email);
             data.getPhoneNumbers().add(phoneNumber);
             data.setPrimaryInternalNumberId(java.lang.Integer.valueOf(user.AccountId));
