@@ -5,7 +5,7 @@ namespace CYTEREN.Domain.Models.Uci.Lists
     /// <summary>
     /// Representation of a UCI mailbox. 
     /// </summary>
-    public class UciMailbox
+    public class UciMailbox : IComparable
     {
         internal UciMailbox(string mailboxId, string mailboxName)
         {

@@ -1,0 +1,9 @@
+namespace CYTEREN.Domain.Models.Events
+{
+    public enum PhoneAudioState
+    {
+        Idle,
+        Ringing,
+        Connected
+    }
+}

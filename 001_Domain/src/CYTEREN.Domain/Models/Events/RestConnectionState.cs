@@ -1,0 +1,10 @@
+namespace CYTEREN.Domain.Models.Events
+{
+    public enum RestConnectionState
+    {
+        RestConnectionStateUndefined,
+        RestConnectionStateLoggedOut,
+        RestConnectionStateLoggedIn,
+        RestConnectionStateFailed
+    }
+}

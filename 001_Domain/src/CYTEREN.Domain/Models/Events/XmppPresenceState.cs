@@ -1,0 +1,15 @@
+namespace CYTEREN.Domain.Models.Events
+{
+    /// <summary>
+    /// A chat presence; of two presences of equal priority the greater value is the better one.
+    /// </summary>
+    public enum XmppPresenceState
+    {
+        Unavailable,
+        DoNotDisturb,
+        ExtendedAway,
+        Away,
+        Available,
+        FreeForChat
+    }
+}
