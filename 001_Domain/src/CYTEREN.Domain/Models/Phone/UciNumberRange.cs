@@ -1,4 +1,3 @@
-using CYTEREN.Domain.Models.Licensing;
 
 namespace CYTEREN.Domain.Models.Phone
 {

@@ -8,6 +8,7 @@ using DynamicData;
 using de.cyteren.integration.uci.java.v30.types;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Events.Interfaces;
+using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Uci.Redirect;
 using CYTEREN.Domain.Models.Events;
 using de.cyteren.integration.uci.java.v30.values;

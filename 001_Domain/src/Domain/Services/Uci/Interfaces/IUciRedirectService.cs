@@ -1,4 +1,5 @@
 using DynamicData;
+using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Uci.Redirect;
 using CYTEREN.Domain.Services.Events.Interfaces;
 

@@ -10,10 +10,11 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Windows.Media;
-using UserState = CYTEREN.Domain.Models.Uci.UserState.UciUserState;
 
 namespace CYTEREN.Domain.Models.Uci.FunctionKeys
 {
+	using FunctionKey = de.cyteren.integration.uci.java.v30.types.FunctionKey;
+	using UserState = CYTEREN.Domain.Models.Uci.UserState.UciUserState;
 	/// <summary>
 	/// Class represent a Cyteren function key bundle all funktion key data.
 	/// </summary>

@@ -5,6 +5,7 @@ using System.Reactive.Subjects;
 
 using NLog;
 
+using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Utils;
 
 using de.cyteren.integration.uci.java.v30.types;

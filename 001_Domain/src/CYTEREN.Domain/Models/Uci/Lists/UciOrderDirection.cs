@@ -1,0 +1,7 @@
+namespace CYTEREN.Domain.Models.Uci.Lists;
+
+public enum UciOrderDirection
+{
+    OrderAscending,
+    OrderDescending
+}
