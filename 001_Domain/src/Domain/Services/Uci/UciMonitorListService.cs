@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using de.cyteren.integration.uci.java.v30.messages.events;

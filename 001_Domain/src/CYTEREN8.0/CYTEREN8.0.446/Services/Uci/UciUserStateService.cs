@@ -9,8 +9,6 @@ using de.cyteren.integration.uci.java.v30.types;
 using de.cyteren.integration.uci.java.v30.messages.events;
 using de.cyteren.integration.uci.java.v30.messages.requests;
 using java.util;
-using java.net;
-using CYTEREN.Domain.ApplicationEvents;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Uci.UserState;
 using CYTEREN.Domain.Models.Events;

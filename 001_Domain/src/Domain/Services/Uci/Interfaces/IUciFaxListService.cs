@@ -1,3 +1,4 @@
+using System.IO;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Services.Events.Interfaces;
 

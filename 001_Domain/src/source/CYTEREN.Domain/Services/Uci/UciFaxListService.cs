@@ -10,13 +10,6 @@ using de.cyteren.integration.uci.java.v30.types;
 using de.cyteren.integration.uci.java.v30.values;
 using CYTEREN.Domain.Models.Uci;
 using CYTEREN.Domain.Models.Uci.Lists;
-using CYTEREN.Domain.Models.Uci.Addresses;
-using CYTEREN.Domain.Models.Uci.Calendar;
-using CYTEREN.Domain.Models.Uci.Calls;
-using CYTEREN.Domain.Models.Uci.Lines;
-using CYTEREN.Domain.Models.Uci.Management;
-using CYTEREN.Domain.Models.Uci.Networks;
-using CYTEREN.Domain.Models.Uci.Performances;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
@@ -26,12 +19,7 @@ using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Utils;
 using DynamicData;
 using DynamicData.Binding;
-using CYTEREN.Domain.Services.Conference.Interfaces;
 using DynamicData.Kernel;
-using CYTEREN.Domain.Services.Communication;
-using CYTEREN.Domain.Services.Communication.Interfaces;
-using CYTEREN.Domain.Services.Device.Interfaces;
-using CYTEREN.Domain.Services.Sound.Interfaces;
 using Splat;
 
 namespace CYTEREN.Domain.Services.Uci

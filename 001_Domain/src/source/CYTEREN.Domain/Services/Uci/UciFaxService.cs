@@ -10,27 +10,13 @@ using de.cyteren.integration.uci.java.v30.messages.requests;
 using de.cyteren.integration.uci.java.v30.types;
 using CYTEREN.Domain.Models.Uci;
 using CYTEREN.Domain.Models.Uci.Lists;
-using CYTEREN.Domain.Models.Uci.Addresses;
-using CYTEREN.Domain.Models.Uci.Calendar;
-using CYTEREN.Domain.Models.Uci.Calls;
-using CYTEREN.Domain.Models.Uci.Lines;
-using CYTEREN.Domain.Models.Uci.Management;
-using CYTEREN.Domain.Models.Uci.Networks;
-using CYTEREN.Domain.Models.Uci.Performances;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using DynamicData;
-using CYTEREN.Domain.Services.Conference.Interfaces;
-using de.cyteren.api.common.phonenumber;
-using CYTEREN.Domain.Services.Communication;
-using CYTEREN.Domain.Services.Communication.Interfaces;
-using CYTEREN.Domain.Services.Device.Interfaces;
-using CYTEREN.Domain.Services.Sound.Interfaces;
 using CYTEREN.Utils;
-using PhoneNumber = CYTEREN.Domain.Models.Uci.Networks.PhoneNumber;
 
 namespace CYTEREN.Domain.Services.Uci
 {
