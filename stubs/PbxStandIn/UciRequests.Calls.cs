@@ -242,7 +242,7 @@ namespace PbxStandIn
         {
             var info = new MessageWaitingIndicationInfo();
             var count = user.Voicemails.Count(v => v.getFolder() == VoicemailFolder.INBOX);
-            info.setMessageWatingIndication(count > 0);
+            info.setMessageWatingIndication(count > 0 ? "true" : "false");
             info.setNewMessagesCount(count.ToString());
             info.setVoiceMailBoxId(user.Mailbox.getId());
             info.setVoiceMailBoxName(user.Mailbox.getName());

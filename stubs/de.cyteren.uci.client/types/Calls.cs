@@ -98,13 +98,13 @@ namespace de.cyteren.integration.uci.java.v30.types
     [JsonObject(MemberSerialization.Fields)]
     public class MessageWaitingIndicationInfo
     {
-        private bool messageWatingIndication;
+        private string messageWatingIndication;
         private string newMessagesCount;
         private string voiceMailBoxId;
         private string voiceMailBoxName;
 
-        public bool getMessageWatingIndication() => messageWatingIndication;
-        public void setMessageWatingIndication(bool value) => messageWatingIndication = value;
+        public string getMessageWatingIndication() => messageWatingIndication;
+        public void setMessageWatingIndication(string value) => messageWatingIndication = value;
         public string getNewMessagesCount() => newMessagesCount;
         public void setNewMessagesCount(string value) => newMessagesCount = value;
         public string getVoiceMailBoxId() => voiceMailBoxId;

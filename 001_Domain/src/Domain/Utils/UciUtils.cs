@@ -4,10 +4,13 @@ using System.Windows.Media.Imaging;
 using CYTEREN.Domain.Api.Calls;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Models.Uci.Account;
 using CYTEREN.Domain.Models.Uci.FunctionKeys;
 using CYTEREN.Domain.Models.Uci.IQueue;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Uci.Redirect;
+using de.cyteren.integration.uci.java.v30.types;
 using de.cyteren.integration.uci.java.v30.values;
 using TelephonyUserState = CYTEREN.Domain.Models.Events.TelephonyUserState;
 
@@ -70,6 +73,31 @@ public static class UciUtils
 	public static RedirectSettingDestinationType ConvertUciRedirectSettingDestinationType(this UciRedirectSettingDestinationType destinationType) =>
 		ToJava<RedirectSettingDestinationType>(destinationType);
 
+	public static java.util.LinkedList ConvertUciUserDataSearchTypesToUserDataSearchTypes(UciUserDataSearchType[] searchTypes)
+	{
+		var javaList = new java.util.LinkedList();
+		foreach (var searchType in searchTypes.Distinct())
+		{
+			switch (searchType)
+			{
+				case UciUserDataSearchType.BY_JABBER_ID:
+					javaList.add(UserDataSearchType.BY_JABBER_ID);
+					break;
+				case UciUserDataSearchType.OUT_DEVICE_NO:
+					javaList.add(UserDataSearchType.BY_PHONE_NUMBER);
+					break;
+				case UciUserDataSearchType.CompleteData:
+					javaList.add(UserDataSearchType.BY_ACCOUNT_ID);
+					javaList.add(UserDataSearchType.BY_JABBER_ID);
+					javaList.add(UserDataSearchType.BY_PHONE_NUMBER);
+					javaList.add(UserDataSearchType.BY_NAME);
+					break;
+			}
+		}
+
+		return javaList;
+	}
+
 	public static java.util.LinkedList ConvertToJavaLinkedList(this List<string> values)
 	{
 		var javaList = new java.util.LinkedList();
@@ -84,7 +112,7 @@ public static class UciUtils
 		return javaList;
 	}
 
-	public static List<string> ConvertToStringList(java.util.List javaList)
+	public static List<string> ConvertToStringList(this java.util.List javaList)
 	{
 		var values = new List<string>();
 		for (var i = 0; i < (javaList?.size() ?? 0); i++)
@@ -104,6 +132,35 @@ public static class UciUtils
 		}
 
 		return values;
+	}
+
+	public static FmcPhone ConvertFmcPhone(UciFmcPhone uciFmcPhone)
+	{
+		var fmcPhone = new FmcPhone();
+		fmcPhone.setFmcId(uciFmcPhone.FmcId);
+		fmcPhone.setTelephoneId(uciFmcPhone.TelephoneId);
+		fmcPhone.setNumber(uciFmcPhone.Number);
+		fmcPhone.setDelay(uciFmcPhone.Delay);
+		fmcPhone.setConfirm(uciFmcPhone.ConfirmByDtmf);
+		fmcPhone.setActive(uciFmcPhone.Active);
+		var schedules = new java.util.LinkedList();
+		foreach (var schedule in uciFmcPhone.Schedules)
+		{
+			var entry = new FmcScheduleEntry();
+			entry.setMonday(schedule.Monday);
+			entry.setTuesday(schedule.Tuesday);
+			entry.setWednesday(schedule.Wednesday);
+			entry.setThursday(schedule.Thursday);
+			entry.setFriday(schedule.Friday);
+			entry.setSaturday(schedule.Saturday);
+			entry.setSunday(schedule.Sunday);
+			entry.setTimeBegin(schedule.TimeBegin);
+			entry.setTimeEnd(schedule.TimeEnd);
+			schedules.add(entry);
+		}
+
+		fmcPhone.setSchedules(schedules);
+		return fmcPhone;
 	}
 
 	public static BitmapImage ConvertJavaImageToImageSource(byte[] javaImage)

@@ -370,8 +370,8 @@ namespace CYTEREN.Domain.Services.Uci
 
         private void PreventScreensaverDuringCall(TelephonyUserState telephonyUserState)
         {
-            var isInCall = telephonyUserState == TelephonyUserState.BUSY ||
-                           telephonyUserState == TelephonyUserState.RINGING;
+            var isInCall = telephonyUserState == TelephonyUserState.Active ||
+                           telephonyUserState == TelephonyUserState.Ringing;
             NativeUtils.PreventScreensaver(isInCall);
         }
 

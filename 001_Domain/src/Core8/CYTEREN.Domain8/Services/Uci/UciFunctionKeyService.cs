@@ -472,14 +472,14 @@ public class UciFunctionKeyService : UciService<UciFunctionKeyEvents, UciFunctio
 
                     if (_searchedFunctionKeysByKeyId.TryGetValue(functionKey.getId(),
                             out var uciFunctionKeysSearched))
-                        foreach (var uciFunctionKey in uciFunctionKeysSearched)
+                        foreach (var searchedFunctionKey in uciFunctionKeysSearched)
                         {
-                            var avatarChanged = !string.Equals(functionKey.getImageHash(), uciFunctionKey.ImageHash);
+                            var avatarChanged = !string.Equals(functionKey.getImageHash(), searchedFunctionKey.ImageHash);
 
-                            uciFunctionKey.UpdateFunctionKey(functionKey);
+                            searchedFunctionKey.UpdateFunctionKey(functionKey);
 
                             if (avatarChanged)
-                                GetAvatarFromCacheOrServer(uciFunctionKey);
+                                GetAvatarFromCacheOrServer(searchedFunctionKey);
                         }
                 }
             }
