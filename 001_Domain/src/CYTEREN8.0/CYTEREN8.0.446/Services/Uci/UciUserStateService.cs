@@ -9,8 +9,6 @@ using de.cyteren.integration.uci.java.v30.types;
 using de.cyteren.integration.uci.java.v30.messages.events;
 using de.cyteren.integration.uci.java.v30.messages.requests;
 using java.util;
-using java.net;
-using CYTEREN.Domain.ApplicationEvents;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Uci.UserState;
 using CYTEREN.Domain.Models.Events;
@@ -372,8 +370,8 @@ namespace CYTEREN.Domain.Services.Uci
 
         private void PreventScreensaverDuringCall(TelephonyUserState telephonyUserState)
         {
-            var isInCall = telephonyUserState == TelephonyUserState.BUSY ||
-                           telephonyUserState == TelephonyUserState.RINGING;
+            var isInCall = telephonyUserState == TelephonyUserState.Active ||
+                           telephonyUserState == TelephonyUserState.Ringing;
             NativeUtils.PreventScreensaver(isInCall);
         }
 
