@@ -66,6 +66,7 @@ namespace PbxStandIn
             }
             finally
             {
+                EndChat();
                 _state.RemoveSession(this);
                 _stream.Dispose();
                 _client.Dispose();
@@ -101,13 +102,17 @@ namespace PbxStandIn
             return true;
         }
 
-        /// <summary>UCI requests are answered here; chat stanzas (message, presence, roster, MUC, archive) are to be
-        /// routed here too, in a file of their own.</summary>
+        /// <summary>UCI requests are answered here; chat stanzas (message, presence, roster, MUC, archive) go to
+        /// HandleChatStanza (PbxSession.Chat.cs).</summary>
         private void HandleStanza(XElement stanza)
         {
             if (stanza.Name.LocalName == "iq" && stanza.Element(XmppStream.Uci + "request") is { } request)
             {
                 _stream.Write(Answer(stanza, request));
+            }
+            else
+            {
+                HandleChatStanza(stanza);
             }
         }
 

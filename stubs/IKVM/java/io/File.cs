@@ -8,5 +8,19 @@ namespace java.io
         public File(string path) => _path = path;
 
         public string getPath() => _path;
+
+        /// <summary>Creates the empty file if it does not exist yet; true when it was created.</summary>
+        public bool createNewFile()
+        {
+            try
+            {
+                System.IO.File.Open(_path, System.IO.FileMode.CreateNew).Dispose();
+                return true;
+            }
+            catch (System.IO.IOException) when (System.IO.File.Exists(_path))
+            {
+                return false;
+            }
+        }
     }
 }
