@@ -3,7 +3,7 @@ namespace org.jivesoftware.smack
 {
     public static class Smack
     {
-        /// <summary>Nothing to load: this replacement needs no providers.</summary>
+        /// <summary>Nothing to load: the providers this replacement needs are built in.</summary>
         public static void ensureInitialized()
         {
         }
