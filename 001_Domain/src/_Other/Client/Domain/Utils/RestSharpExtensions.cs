@@ -1,4 +1,5 @@
 using RestSharp;
+using System.Net.Http;
 
 namespace CYTEREN.Domain.Utils;
 

@@ -1,0 +1,8 @@
+namespace CYTEREN.Domain.Models.Various.Neon;
+
+public enum NeonLauncherStatus
+{
+    Inactive,
+    Launching,
+    Active
+}

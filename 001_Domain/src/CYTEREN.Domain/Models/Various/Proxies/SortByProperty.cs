@@ -1,0 +1,8 @@
+namespace CYTEREN.Domain.Models.Various.Proxies;
+
+public enum SortByProperty
+{
+    LastName,
+    FirstName,
+    Company
+}
