@@ -1,5 +1,5 @@
 using CYTEREN.Domain.Models.Calls;
-using CYTEREN.Domain.Models.Calls.SipCall;
+using static CYTEREN.Domain.Models.Calls.SipCall;
 using SolvaRia.Utils.Utils;
 using NLog;
 
