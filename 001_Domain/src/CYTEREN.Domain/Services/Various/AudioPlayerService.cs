@@ -25,7 +25,7 @@ namespace CYTEREN.Domain.Services.Various
         public System.IObservable<bool> IsPlayingChanged => _isPlayingChanged.AsObservable().DefaultIfEmpty(false);
 
         private bool _isPlaybackStopped;
-        private WaveOut _waveOut;
+        private WaveOutEvent _waveOut;
         private WaveFileReader _waveFileReader;
 
         public AudioPlayerService()
@@ -40,7 +40,7 @@ namespace CYTEREN.Domain.Services.Various
         public async Task PlayAsync(FileStream fileStream)
         {
             Dispose();
-            _waveOut = new WaveOut();
+            _waveOut = new WaveOutEvent();
             _waveFileReader = new WaveFileReader(fileStream);
             _waveOut.PlaybackStopped += OnPlaybackStopped;
             _totalTimeChanged.OnNext(_waveFileReader.TotalTime);
@@ -93,7 +93,7 @@ namespace CYTEREN.Domain.Services.Various
         {
             if (_waveOut?.PlaybackState == PlaybackState.Paused)
             {
-                _waveOut?.Resume();
+                _waveOut?.Play();
 
                 _isPlayingChanged.OnNext(true);
 
@@ -122,7 +122,7 @@ namespace CYTEREN.Domain.Services.Various
             _waveFileReader.Position = (long)correctedPositionBytes;
 
             // Audio-Stream mit neuer Position fortsetzen:
-            _waveOut.Resume();
+            _waveOut.Play();
 
             _isPlayingChanged.OnNext(true);
         }

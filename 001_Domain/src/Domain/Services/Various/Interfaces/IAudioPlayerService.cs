@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace CYTEREN.Domain.Services.Various.Interfaces;
 
 public interface IAudioPlayerService
