@@ -16,6 +16,12 @@ public static class CommonUtils
         return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CYTEREN", fileName);
     }
 
+    /// <summary>True when every one of the files exists.</summary>
+    public static bool FilesExists(this IEnumerable<string> filePaths)
+    {
+        return filePaths.All(File.Exists);
+    }
+
     public static bool TryCreateDirectoryIfNotExists(string path)
     {
         try

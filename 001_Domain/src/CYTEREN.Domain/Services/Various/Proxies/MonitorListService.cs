@@ -1,3 +1,4 @@
+using DynamicData;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;

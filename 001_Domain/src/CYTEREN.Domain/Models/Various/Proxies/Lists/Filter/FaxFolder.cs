@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+
+public enum FaxFolder
+{
+    Incoming
+}

@@ -1,0 +1,7 @@
+namespace CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+
+public enum VoicemailFolder
+{
+    Voicemail,
+    RecordedCalls
+}

@@ -1,0 +1,13 @@
+using DynamicData;
+using CYTEREN.Domain.Models.Uci.Lists;
+using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+
+namespace CYTEREN.Domain.Services.Various.Proxies.Interfaces;
+
+public interface IFaxListService : IDisposable
+{
+    IObservable<IChangeSet<UciFaxListEntry>> Connect();
+    void Load(FaxListFilter listFilter, bool reload);
+    Task DeleteEntryAsync(string faxId);
+    Task MoveEntryAsync(string faxId, UciFaxFolder uciFaxFolder);
+}

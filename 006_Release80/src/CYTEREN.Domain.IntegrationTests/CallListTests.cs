@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+
+using DynamicData;
+
+using NUnit.Framework;
+
+using de.cyteren.integration.uci.java.v30.messages.requests;
+
+using PbxStandIn;
+
+using Splat;
+
+using CYTEREN.Domain.Models;
+using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Models.Uci.Lists;
+using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Events;
+using CYTEREN.Domain.Services.Events.Interfaces;
+using CYTEREN.Domain.Services.Uci;
+using CYTEREN.Domain.Services.Uci.Interfaces;
+using CYTEREN.Domain.Services.Various.Proxies;
+using CYTEREN.Utils;
+
+namespace CYTEREN.Domain.IntegrationTests
+{
+    /// <summary>
+    /// Calls placed and ended over UCI show up in the program's call list. The calls go through the UCI call requests
+    /// directly: UciCallService holds a WPF type (ImageSource) and cannot be created where the tests run.
+    /// </summary>
+    [TestFixture]
+    public class CallListTests
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+
+        private PbxServer _pbx;
+        private UciCallRequests _uciCallRequests;
+
+        private static string PbxHost => TestContext.Parameters.Get("PbxHost", IPAddress.Loopback.ToString());
+
+        [SetUp]
+        public async Task SetUp()
+        {
+            _pbx = PbxServer.Start(PbxHost, 0, PbxData.Load(Path.Combine(TestContext.CurrentContext.TestDirectory, "users.json")), 0);
+
+            var eventService = new EventService(new List<EventType> { EventType.UciConnectionStateEvent });
+            var uciConnectionService = new UciConnectionService(eventService);
+            Locator.CurrentMutable.RegisterConstant<IEventService>(eventService);
+            Locator.CurrentMutable.RegisterConstant<IUciConnectionService>(uciConnectionService);
+            uciConnectionService.Login(new ConnectionSettings
+            {
+                NetworkHost = PbxHost,
+                UciPort = _pbx.Port,
+                LoginId = "alice",
+                Password = PasswordEncryption.StringToSecureString("alice")
+            });
+            Assert.IsTrue(await uciConnectionService.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedIn, Timeout));
+
+            _uciCallRequests = (UciCallRequests)uciConnectionService.UciProxy.getRequests(typeof(UciCallRequests));
+            var uciCallListService = new UciCallListService(uciConnectionService, eventService);
+            Locator.CurrentMutable.RegisterConstant<IUciCallListService>(uciCallListService);
+            await uciCallListService.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+        }
+
+        [TearDown]
+        public void TearDown()
+        {
+            _pbx.Dispose();
+        }
+
+        [Test]
+        public async Task EndedCallShowsInCallList()
+        {
+            CallBob(answer: true);
+
+            using var callListService = new CallListService();
+            callListService.Load(null, true);
+            var entry = (await WaitForEntriesAsync(callListService, list => list.Count > 0)).Single();
+
+            Assert.AreEqual("202", entry.PhoneNumber);
+            Assert.AreEqual(UciCallDirection.CdrOutbound, entry.CallDirection);
+            Assert.AreEqual(UciCallResult.CdrNormal, entry.CallResult);
+        }
+
+        [Test]
+        public async Task MissedFolderShowsOnlyMissedCalls()
+        {
+            CallBob(answer: true);
+            CallBob(answer: false);
+
+            using var callListService = new CallListService();
+            callListService.Load(new CallListFilter(CallFolder.Missed, TimeFilter.LastSeven, GroupFilter.All, false), true);
+            var entry = (await WaitForEntriesAsync(callListService, list => list.Count == 1)).Single();
+
+            Assert.AreEqual(UciCallResult.CdrMissed, entry.CallResult);
+        }
+
+        private void CallBob(bool answer)
+        {
+            var callId = _uciCallRequests.placeCallWithPhone("202", string.Empty, string.Empty);
+            if (answer)
+            {
+                _pbx.State.AnswerCall(_pbx.State.Legs.Single(leg => leg.Call.getId() == callId).Peer.Call.getId());
+            }
+
+            _uciCallRequests.hangupCall(callId);
+        }
+
+        private static async Task<IReadOnlyCollection<UciCallListEntry>> WaitForEntriesAsync(CallListService callListService,
+            Func<IReadOnlyCollection<UciCallListEntry>, bool> predicate)
+        {
+            return await callListService.Connect().ToCollection().FirstAsync(predicate).Timeout(Timeout);
+        }
+    }
+}
