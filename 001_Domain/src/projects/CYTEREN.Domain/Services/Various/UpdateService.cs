@@ -17,6 +17,7 @@ using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Various.Interfaces;
 using Splat;
 using UpdateHandler = CYTEREN.Domain.Models.Various.Update.UpdateHandler;
+using ILogger = NetSparkleUpdater.Interfaces.ILogger;
 
 namespace CYTEREN.Domain.Services.Various
 {
