@@ -7,12 +7,14 @@ using System.Linq;
 using System.Net.Mail;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace CYTEREN.Utils;
 
 public static class StringExtensions
 {
     private static readonly string[] ImageExtensions = [".bmp", ".gif", ".ico", ".jpeg", ".jpg", ".png", ".tif", ".tiff"];
+    private static readonly Regex ChatRoomNickName = new(@"^(.*) <([^<>\s]+@[^<>\s]+)>$");
 
     /// <summary>The items in double quotes, separated by ", ".</summary>
     public static string StringListToQuotedString(this List<string> values)
@@ -48,6 +50,31 @@ public static class StringExtensions
     {
         var at = jabberId?.IndexOf('@') ?? -1;
         return at < 0 ? string.Empty : jabberId.Substring(0, at);
+    }
+
+    /// <summary>The resource of a Jabber ID such as "room@host/resource"; empty if it has none.</summary>
+    public static string GetResourceFromJabberId(this string jabberId)
+    {
+        var slash = jabberId?.IndexOf('/') ?? -1;
+        return slash < 0 ? string.Empty : jabberId.Substring(slash + 1);
+    }
+
+    /// <summary>The name of a chat room nick name "Name &lt;user@host&gt;"; empty if it is not of that form.</summary>
+    public static string GetDisplayNameFromChatRoomNickName(this string nickName)
+    {
+        return ChatRoomNickName.Match(nickName ?? string.Empty) is { Success: true } match ? match.Groups[1].Value : string.Empty;
+    }
+
+    /// <summary>The Jabber ID of a chat room nick name "Name &lt;user@host&gt;"; empty if it is not of that form.</summary>
+    public static string GetRealJabberIdFromChatRoomNickName(this string nickName)
+    {
+        return ChatRoomNickName.Match(nickName ?? string.Empty) is { Success: true } match ? match.Groups[2].Value : string.Empty;
+    }
+
+    /// <summary>The XML of a stanza with the texts of its message bodies left out (for the log).</summary>
+    public static string StripChatMessageBody(this string xml)
+    {
+        return Regex.Replace(xml ?? string.Empty, "(<body[^>]*>).*?(</body>)", "$1...$2", RegexOptions.Singleline);
     }
 
     public static bool IsImageFilename(this string fileName)

@@ -1,5 +1,7 @@
 using System;
+using CYTEREN.Domain.Models.Events;
 using org.jivesoftware.smack;
+using org.jivesoftware.smack.packet;
 using org.jivesoftware.smack.xml;
 using org.jivesoftware.smack.xml.stax;
 using SolvaRia.Utils.Utils;
@@ -47,5 +49,20 @@ public static class SmackUtils
 		{
 			Logger.Error(exception, "Smack is not intialized, UCI / XMPP Login will not work.");
 		}
+	}
+
+	/// <summary>The presence type and mode that tell the state; unavailable leaves the mode as it is.</summary>
+	public static void ConvertPresence(this XmppPresenceState presenceState, ref Presence.Type type, ref Presence.Mode mode)
+	{
+		type = presenceState == XmppPresenceState.Unavailable ? Presence.Type.unavailable : Presence.Type.available;
+		mode = presenceState switch
+		{
+			XmppPresenceState.FreeForChat => Presence.Mode.chat,
+			XmppPresenceState.Available => Presence.Mode.available,
+			XmppPresenceState.Away => Presence.Mode.away,
+			XmppPresenceState.ExtendedAway => Presence.Mode.xa,
+			XmppPresenceState.DoNotDisturb => Presence.Mode.dnd,
+			_ => mode
+		};
 	}
 }

@@ -17,6 +17,7 @@ using System.Globalization;
 using ikvm.extensions;
 using java.lang;
 using java.util;
+using java.util.function;
 using javax.net.ssl;
 using NLog;
 using DynamicData;
@@ -34,9 +35,7 @@ using org.jivesoftware.smackx.disco.packet;
 using org.jivesoftware.smackx.forward.packet;
 using org.jivesoftware.smackx.muc;
 using org.jivesoftware.smackx.muc.packet;
-using org.jivesoftware.smackx.pep;
 using org.jivesoftware.smackx.xdata.form;
-using org.jivesoftware.smackx.xroster;
 using org.jxmpp.jid;
 using org.jxmpp.jid.impl;
 using org.jxmpp.jid.parts;
@@ -470,7 +469,7 @@ namespace CYTEREN.Domain.Services.Chat
 
         #region IncomingChatMessageListener
 
-        public void newIncomingMessage(EntityBareJid from, Message message, Chat chat)
+        public void newIncomingMessage(EntityBareJid from, Message message, org.jivesoftware.smack.chat2.Chat chat)
         {
             Enqueue(() => Task.Run(async () =>
             {
@@ -488,7 +487,7 @@ namespace CYTEREN.Domain.Services.Chat
 
         #region OutgoingChatMessageListener
 
-        public void newOutgoingMessage(EntityBareJid ebj, MessageBuilder mb, Chat c)
+        public void newOutgoingMessage(EntityBareJid ebj, MessageBuilder mb, org.jivesoftware.smack.chat2.Chat c)
         {
         }
 
@@ -1148,7 +1147,7 @@ namespace CYTEREN.Domain.Services.Chat
                         {
                             case Message message:
                             {
-                                var extension = message.getExtension(CarbonExtension.NAMESPACE);
+                                var extension = message.getExtension(CarbonExtension.Namespace);
                                 return extension != null;
                             }
                         }
@@ -1327,7 +1326,7 @@ namespace CYTEREN.Domain.Services.Chat
 
         internal static readonly StanzaIdSource StanzaIdSource = new StandardStanzaIdSource();
 
-        internal void LogPacket(bool outbound, Stanza packet, string location)
+        internal void LogPacket(bool outbound, Stanza packet, string location = "")
         {
             var direction = outbound ? "OUT =>" : "IN <=";
             try

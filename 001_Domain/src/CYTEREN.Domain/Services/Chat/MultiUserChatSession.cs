@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using com.cyteren.wcf.core.external;
-using com.cyteren.wcf;
 using NLog;
 using CYTEREN.Domain.Models.Chat;
-using CYTEREN.Domain.Models.WCF;
 using CYTEREN.Utils;
 using CYTEREN.Localization;
 using Encoding = System.Text.Encoding;

@@ -8,6 +8,7 @@ using CYTEREN.Domain.Models.Chat;
 using CYTEREN.Localization;
 using CYTEREN.Utils;
 using System.Collections.Concurrent;
+using System.IO;
 using IOFile = System.IO.File;
 using Task = System.Threading.Tasks.Task;
 

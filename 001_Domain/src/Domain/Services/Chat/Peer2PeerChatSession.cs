@@ -41,7 +41,7 @@ public class Peer2PeerChatSession : BaseChatSession,IDisposable
 
     #region Public Methods
 
-    public override async Task<int> SendChatMessageAsync(string messageText, string threadId)
+    public override async Task<int> SendChatMessageAsync(string messageText, string threadId = null)
     {
         int errorCode = 0;
 
@@ -135,7 +135,7 @@ public class Peer2PeerChatSession : BaseChatSession,IDisposable
         }
     }
 
-    internal void ProcessMessage(org.jivesoftware.smack.chat2.Chat? chat, Message? message, bool wasCarbonCopy)
+    internal void ProcessMessage(org.jivesoftware.smack.chat2.Chat? chat, Message? message, bool wasCarbonCopy = false)
     {
         if (message != null)
         {

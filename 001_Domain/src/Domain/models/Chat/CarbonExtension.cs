@@ -1,3 +1,4 @@
+using System.IO;
 using org.jivesoftware.smack.packet;
 using org.jivesoftware.smackx.forward.packet;
 using org.jivesoftware.smackx.forward.provider;

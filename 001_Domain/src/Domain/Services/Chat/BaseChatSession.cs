@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using DynamicData;
+using SolvaRia.Utils.Utils;
+using CYTEREN.Domain.Models.Chat;
+using org.jxmpp.jid;
+
+namespace CYTEREN.Domain.Services.Chat;
+
+/// <summary>
+/// A conversation with one peer or in one chat room: its messages, each once.
+/// Messages of a conversation with a peer go to the chat history too.
+/// </summary>
+public abstract class BaseChatSession : AsyncQueue<Func<Task>>
+{
+    private readonly BareJid _ownBareJid;
+    private readonly ChatSession _chatSession;
+    private readonly bool _isMultiUserChat;
+    private readonly ISourceList<ChatMessage> _chatMessages = new SourceList<ChatMessage>();
+
+    protected BaseChatSession(ChatService chatService, BareJid ownBareJid, BareJid peerBareJid, string peerName, ChatSession chatSession,
+        bool isMultiUserChat)
+    {
+        ChatService = chatService;
+        _ownBareJid = ownBareJid;
+        PeerBareJid = peerBareJid;
+        PeerName = peerName;
+        _chatSession = chatSession;
+        _isMultiUserChat = isMultiUserChat;
+        BeginQueueing();
+    }
+
+    internal ChatService ChatService { get; }
+
+    public BareJid PeerBareJid { get; }
+
+    public string PeerJabberId => PeerBareJid.toString();
+
+    public string PeerName { get; internal set; }
+
+    public string Subject { get; protected set; }
+
+    /// <summary>The address the last message came from.</summary>
+    public Jid LastReceivedJabberId { get; private set; }
+
+    public IObservable<IChangeSet<ChatMessage>> Connect()
+    {
+        return _chatMessages.Connect();
+    }
+
+    public abstract Task<int> SendChatMessageAsync(string messageText, string threadId = null);
+
+    public void ShowChatSession()
+    {
+        _chatSession?.SetIsHidden(false);
+    }
+
+    public void SetAllMessagesSeen()
+    {
+        foreach (var chatMessage in _chatMessages.Items)
+        {
+            chatMessage.SetSeen(true);
+        }
+    }
+
+    internal void AddSentChatMessage(string stanzaId, string messageText, DateTime timestamp)
+    {
+        AddChatMessage(new ChatMessage(_ownBareJid, PeerBareJid, stanzaId, messageText, true, timestamp, true, ChatService.DisplayName), false);
+    }
+
+    /// <summary>Adds a received message; one that is there already is added again only if forced.</summary>
+    internal void AddReceivedChatMessage(BareJid from, string stanzaId, string messageText, DateTime timestamp, string displayName, bool force)
+    {
+        LastReceivedJabberId = from;
+        AddChatMessage(new ChatMessage(_ownBareJid, from, stanzaId, messageText, false, timestamp, false, displayName), force);
+    }
+
+    private void AddChatMessage(ChatMessage chatMessage, bool force)
+    {
+        lock (_chatMessages)
+        {
+            if (!force && _chatMessages.Items.Any(m => m.MessageHash == chatMessage.MessageHash))
+            {
+                return;
+            }
+
+            _chatMessages.Add(chatMessage);
+        }
+
+        if (!_isMultiUserChat)
+        {
+            ChatService.ChatHistoryController.AddMessage(chatMessage);
+        }
+    }
+
+    protected override async Task HandleQueuedObjectAsync(Func<Task> queuedObject)
+    {
+        await queuedObject();
+    }
+}
