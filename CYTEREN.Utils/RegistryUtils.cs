@@ -7,9 +7,14 @@ public static class RegistryUtils
 {
     private const string WinAppKey = @"Software\CYTEREN\WinApp";
 
-    /// <summary>Publishes the integration API's endpoint for the Outlook add-in (HKCU\Software\CYTEREN\WinApp), or withdraws it.</summary>
+    /// <summary>Publishes the integration API's endpoint for the Outlook add-in (HKCU\Software\CYTEREN\WinApp), or withdraws it (no registry elsewhere).</summary>
     public static void WriteWcfTcpBinding(string endpointAddress, bool isActive)
     {
+        if (!OperatingSystem.IsWindows())
+        {
+            return;
+        }
+
         using var key = Registry.CurrentUser.CreateSubKey(WinAppKey);
         key.SetValue("WcfTcpBinding", endpointAddress ?? string.Empty);
         key.SetValue("WcfTcpBindingActive", isActive ? 1 : 0, RegistryValueKind.DWord);

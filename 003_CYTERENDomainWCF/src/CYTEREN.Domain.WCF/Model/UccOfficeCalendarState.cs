@@ -15,5 +15,7 @@ public enum UccOfficeCalendarState
     UccOfficeCalendarStateOutOfOffice = 2,
 
     [EnumMember]
-    UccOfficeCalendarStateUnknown = 0
+    UccOfficeCalendarStateUnknown = 0,
+
+    None = UccOfficeCalendarStateUnknown
 }

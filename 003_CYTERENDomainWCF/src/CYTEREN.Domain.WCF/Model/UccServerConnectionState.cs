@@ -15,5 +15,8 @@ public enum UccServerConnectionState
     ConnectionStateUciConnectionFailed = 2,
 
     [EnumMember]
-    ConnectionStateLoggedIn = 3
+    ConnectionStateLoggedIn = 3,
+
+    Connected = ConnectionStateLoggedIn,
+    Disconnected = ConnectionStateLoggedOut
 }

@@ -29,20 +29,3 @@ public class UccCallListEntry
     [DataMember]
     public UccCdrCallResult CallResult { get; set; }
 }
-
-[DataContract]
-public enum UccCdrCallDirection
-{
-    [EnumMember] UccCdrCallDirectionOutgoing,
-    [EnumMember] UccCdrCallDirectionIncoming
-}
-
-[DataContract]
-public enum UccCdrCallResult
-{
-    [EnumMember] UccCdrCallResultRegularCall,
-    [EnumMember] UccCdrCallResultNoAnswer,
-    [EnumMember] UccCdrCallResultAbandoned,
-    [EnumMember] UccCdrCallResultBusyInternal,
-    [EnumMember] UccCdrCallResultBusyExternal
-}

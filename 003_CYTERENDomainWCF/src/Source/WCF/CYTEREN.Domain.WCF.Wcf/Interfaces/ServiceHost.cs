@@ -32,14 +32,14 @@ namespace CYTEREN.Domain.WCF.Wcf
         {
             try
             {
-                var builder = WebApplication.CreateBuilder();
-                builder.Services.AddServiceModelServices();
-                builder.Services.AddSingleton(typeof(ConnectionApi), _ => ConnectionApi);
                 var excludedPorts = await SolvaRia.Utils.Utils.TcpLink.GetExcludedPortsAsync("tcp");
                 int tcpStartPort = 50002;
                 int retryCount = 0;
                 while (retryCount < 10 || tcpStartPort < 65000)
                 {
+                    var builder = WebApplication.CreateBuilder();
+                    builder.Services.AddServiceModelServices();
+                    builder.Services.AddSingleton(typeof(ConnectionApi), _ => ConnectionApi);
                     var tcpBindingPort = await SolvaRia.Utils.Utils.TcpLink.FindFreeTcpPortAsync(tcpStartPort, 65000, excludedPorts);
                     builder.WebHost.UseNetTcp(IPAddress.Loopback, tcpBindingPort);
                     var endpointBaseAddress = $"net.tcp://127.0.0.1:{tcpBindingPort}/cyteren/winapp";
@@ -94,6 +94,7 @@ namespace CYTEREN.Domain.WCF.Wcf
         {
             RegistryUtils.WriteWcfTcpBinding(string.Empty, false);
             _uccEventQueue.UnInitialize();
+            _webApplication?.Lifetime.StopApplication();
             _webApplication = null;
         }
     }
