@@ -82,21 +82,21 @@ namespace CYTEREN.Domain.UnitTests
             vcardUpdate.from(JidCreate.fullFrom("42@pbx.com/CYTEREN UCC something"));
             Assert.IsTrue(RosterPresence.TryConvertPresence(vcardUpdate.build(), out x));
             Assert.IsNotNull(x);
-            Assert.AreEqual(XmppPresenceState.Chatty, x.State);
+            Assert.AreEqual(XmppPresenceState.FreeForChat, x.State);
             Assert.IsTrue(x.IsCyterenClient);
 
             vcardUpdate.setMode(Presence.Mode.dnd);
             vcardUpdate.from(JidCreate.fullFrom("42@pbx.com/CyterenWindows something"));
             Assert.IsTrue(RosterPresence.TryConvertPresence(vcardUpdate.build(), out x));
             Assert.IsNotNull(x);
-            Assert.AreEqual(XmppPresenceState.Dnd, x.State);
+            Assert.AreEqual(XmppPresenceState.DoNotDisturb, x.State);
             Assert.IsTrue(x.IsCyterenClient);
 
             vcardUpdate.setMode(Presence.Mode.xa);
             vcardUpdate.from(JidCreate.fullFrom("42@pbx.com/Cyteren UCC Client Mac something"));
             Assert.IsTrue(RosterPresence.TryConvertPresence(vcardUpdate.build(), out x));
             Assert.IsNotNull(x);
-            Assert.AreEqual(XmppPresenceState.Xa, x.State);
+            Assert.AreEqual(XmppPresenceState.ExtendedAway, x.State);
             Assert.IsTrue(x.IsCyterenClient);
 
             vcardUpdate.from(JidCreate.fullFrom("42@pbx.com/Cyteren iOS Client something"));
