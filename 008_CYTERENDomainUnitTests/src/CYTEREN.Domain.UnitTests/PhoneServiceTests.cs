@@ -62,7 +62,7 @@ public class PhoneServiceTests
             SipCallId = uciCallId,
             PjAccountId = 0,
             PjCallId = 1,
-            PjCallInviteInviteState = SipCall.SipCallInviteState.Early,
+            PjCallInviteInviteState = SipCall.SipCallInviteState.PjsipInvStateEarly,
             SipStatusCode = 180
         };
 
@@ -83,13 +83,13 @@ public class PhoneServiceTests
         sut.OnUciCallState(ucicall, "");
         
         Assert.AreEqual(1, callGroups.Count);
-        Assert.AreEqual(UciCallState.Incoming, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateIncoming, callGroups[0].UciCallState);
 
         var changeSetFront = callGroups[0].ConnectParticipants().Bind(out var callParticipants).Subscribe();
         
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Incoming, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateIncoming, callParticipants[0].UciCallState);
         Assert.AreEqual("10", callParticipants[0].OwnNumber);
         Assert.AreEqual("Dilbert", callParticipants[0].OwnName);
         Assert.AreEqual("32168", callParticipants[0].PeerNumber);
@@ -110,31 +110,31 @@ public class PhoneServiceTests
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Ringing, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Ringing, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callParticipants[0].UciCallState);
         Assert.IsTrue(callParticipants[0].IsAnswerCallPossible);
         Assert.IsFalse(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
 
         scse.SipStatusCode = 200;
-        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.Connecting;
+        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.PjsipInvStateConnecting;
         sut.OnSipCallState(scse);
         
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Ringing, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Ringing, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callParticipants[0].UciCallState);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsFalse(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
 
-        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.Confirmed;
+        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.PjsipInvStateConfirmed;
         sut.OnSipCallState(scse);
         
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Ringing, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Ringing, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callParticipants[0].UciCallState);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsFalse(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
         
@@ -144,25 +144,25 @@ public class PhoneServiceTests
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Connected, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Connected, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callParticipants[0].UciCallState);
         
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Connected, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Connected, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callParticipants[0].UciCallState);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsFalse(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
 
-        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.Disconnected;
+        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.PjsipInvStateDisconnected;
         sut.OnSipCallState(scse);
         
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Connected, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Connected, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callParticipants[0].UciCallState);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
 
@@ -216,7 +216,7 @@ public class PhoneServiceTests
             SipCallId = uciCallId,
             PjAccountId = 0,
             PjCallId = 1,
-            PjCallInviteInviteState = SipCall.SipCallInviteState.Early,
+            PjCallInviteInviteState = SipCall.SipCallInviteState.PjsipInvStateEarly,
             SipStatusCode = 180
         };
         
@@ -231,13 +231,13 @@ public class PhoneServiceTests
         sut.OnUciCallState(ucicall, "");
         
         Assert.AreEqual(1, callGroups.Count);
-        Assert.AreEqual(UciCallState.Incoming, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateIncoming, callGroups[0].UciCallState);
 
         var changeSetFront = callGroups[0].ConnectParticipants().Bind(out var callParticipants).Subscribe();
         
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Incoming, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateIncoming, callParticipants[0].UciCallState);
         Assert.AreEqual("10", callParticipants[0].OwnNumber);
         Assert.AreEqual("Dilbert", callParticipants[0].OwnName);
         Assert.AreEqual("32168", callParticipants[0].PeerNumber);
@@ -249,7 +249,7 @@ public class PhoneServiceTests
         sut.OnSipCallState(scse);
         
         Assert.AreEqual(1, callGroups.Count);
-        Assert.AreEqual(UciCallState.Incoming, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateIncoming, callGroups[0].UciCallState);
         Assert.AreEqual(1, callParticipants.Count);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible); 
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
@@ -257,7 +257,7 @@ public class PhoneServiceTests
         sut.OnSipIncomingCall(sic);
         
         Assert.AreEqual(1, callGroups.Count);
-        Assert.AreEqual(UciCallState.Incoming, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateIncoming, callGroups[0].UciCallState);
         Assert.AreEqual(1, callParticipants.Count);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
@@ -272,31 +272,31 @@ public class PhoneServiceTests
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Ringing, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Ringing, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callParticipants[0].UciCallState);
         Assert.IsTrue(callParticipants[0].IsAnswerCallPossible);
         Assert.IsFalse(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
 
         scse.SipStatusCode = 200;
-        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.Connecting;
+        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.PjsipInvStateConnecting;
         sut.OnSipCallState(scse);
         
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Ringing, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Ringing, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callParticipants[0].UciCallState);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsFalse(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
 
-        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.Confirmed;
+        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.PjsipInvStateConfirmed;
         sut.OnSipCallState(scse);
         
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Ringing, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Ringing, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRinging, callParticipants[0].UciCallState);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsFalse(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
         
@@ -306,25 +306,25 @@ public class PhoneServiceTests
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Connected, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Connected, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callParticipants[0].UciCallState);
         
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Connected, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Connected, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callParticipants[0].UciCallState);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsFalse(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
 
-        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.Disconnected;
+        scse.PjCallInviteInviteState = SipCall.SipCallInviteState.PjsipInvStateDisconnected;
         sut.OnSipCallState(scse);
         
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Connected, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Connected, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateConnected, callParticipants[0].UciCallState);
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].LocalSipCallId));
 
@@ -404,13 +404,13 @@ public class PhoneServiceTests
         sut.OnUciCallState(ucicall, "");
         
         Assert.AreEqual(1, callGroups.Count);
-        Assert.AreEqual(UciCallState.Outgoing, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateOutgoing, callGroups[0].UciCallState);
 
         var changeSetFront = callGroups[0].ConnectParticipants().Bind(out var callParticipants).Subscribe();
         
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Outgoing, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateOutgoing, callParticipants[0].UciCallState);
         Assert.AreEqual("10", callParticipants[0].OwnNumber);
         Assert.AreEqual("Dilbert", callParticipants[0].OwnName);
         Assert.AreEqual("4711", callParticipants[0].PeerNumber);
@@ -425,8 +425,8 @@ public class PhoneServiceTests
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Outgoing | UciCallState.Ringing, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Outgoing | UciCallState.Ringing, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRingback, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateRingback, callParticipants[0].UciCallState);
         
         var ccbsCall = new CcbsCall();
         ccbsCall.setId(ucicall.getId());
@@ -440,8 +440,9 @@ public class PhoneServiceTests
         Assert.AreEqual(1, callGroups.Count);
         Assert.AreEqual(1, callParticipants.Count);
         
-        Assert.AreEqual(UciCallState.Finished | UciCallState.CallbackOnBusySubscriberAvailable, callGroups[0].UciCallState);
-        Assert.AreEqual(UciCallState.Finished | UciCallState.CallbackOnBusySubscriberAvailable, callParticipants[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateHangup, callGroups[0].UciCallState);
+        Assert.AreEqual(UciCallState.CallStateHangup, callParticipants[0].UciCallState);
+        Assert.IsTrue(callParticipants[0].IsCallbackOnBusyPossible);
         
         ccbsCall.setCcbsCallState(CcbsCallState.INACTIVE);
         

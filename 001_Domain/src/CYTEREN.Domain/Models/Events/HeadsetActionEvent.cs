@@ -1,5 +1,5 @@
 using SolvaRia.Headsets;
-using static SolvaRia.Headsets.Headsets;
+using SolvaRia.Headsets.Headsets;
 
 namespace CYTEREN.Domain.Models.Events
 {

@@ -16,7 +16,6 @@ using CYTEREN.Domain.Services.TAPI.Interfaces;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Utils;
-using CYTEREN.Domain.Utils.Events;
 using DynamicData;
 using Splat;
 
@@ -109,7 +108,7 @@ namespace CYTEREN.Domain.Services.TAPI
 
         protected override void OnAttendedTransferCall(string clientCallId, string phoneNumber)
         {
-            _phoneService.PlaceConsultationCall(clientCallId, phoneNumber, PhoneNumberSource.IsFromTapi);
+            _phoneService.PlaceConsultationCall(phoneNumber, clientCallId, PhoneNumberSource.IsFromTapi);
         }
 
         protected override void OnPlayDtmf(string clientCallId, string digits)

@@ -22,7 +22,7 @@ public class UciCallService : UciService<UciCallEvents, UciCallRequests>, IUciCa
 {
     #region Member Fields
 
-    private readonly Dictionary<string, ImageSource> _avatarCache = new();
+    private Dictionary<string, ImageSource> _avatarCache;
     private readonly HashSet<string> _localCachedAvatarPaths = new();
 
     #endregion Member Fields
@@ -322,7 +322,7 @@ public class UciCallService : UciService<UciCallEvents, UciCallRequests>, IUciCa
             {
                 if (!string.IsNullOrEmpty(avatarHash))
                 {
-                    if (!_avatarCache.TryGetValue(avatarHash, out imageSource))
+                    if (!(_avatarCache ??= new()).TryGetValue(avatarHash, out imageSource))
                     {
                         imageSource = await DownloadAsImageSourceOfHashAsync(avatarHash);
                         if (imageSource != null)

@@ -154,7 +154,7 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
             _logger.Info("PressQuickDialKey: " + functionKeyId);
             await _uciFunctionKeyService.PressKeyAsync(
                 functionKeyId: functionKeyId,
-                phoneId: phoneId);
+                param: phoneId);
         });
     }
 
@@ -500,7 +500,7 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
                 return;
 
             _logger.Info($"PlaceConsultationCallWithPhone UCI Call ID: {callParticipant.UciCallId} to {phoneNumber}, source {phoneNumberSource}");
-            await _uciCallService.PlaceConsultationCallWithPhoneAsync(dialString: dialString, string.Empty, callParticipant.UciCallId);
+            await _uciCallService.PlaceConsultationCallWithPhoneAsync(phoneNumber: dialString, string.Empty, callParticipant.UciCallId);
         });
     }
 
@@ -1267,13 +1267,13 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
 
             switch (headsetActionEvent.HeadsetAction)
             {
-                case HeadsetAction.Answer:
+                case HeadsetAction.AnswerCall:
                     _sipService?.AnswerCall(headsetActionEvent.PjCallId);
                     break;
-                case HeadsetAction.DeclineIncomingCall:
+                case HeadsetAction.RejectCall:
                     _sipService?.HangupCall(headsetActionEvent.PjCallId, 486);
                     break;
-                case HeadsetAction.Hangup:
+                case HeadsetAction.EndCall:
                     _sipService?.HangupCall(headsetActionEvent.PjCallId, 0);
                     break;
                 case HeadsetAction.Redial:
@@ -1284,11 +1284,11 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
                     TrackingUtils.TrackEvent(TrackedEvent.Call, "Source", "Headset Redial");
                     PlaceCallWithPhone(_redialPhoneNumber, string.Empty, _redialPhoneNumberSource);
                     break;
-                case HeadsetAction.CallNumber:
+                case HeadsetAction.DialNumber:
                     TrackingUtils.TrackEvent(TrackedEvent.Call, "Source", "Headset");
                     PlaceCallWithPhone(headsetActionEvent.Digits, string.Empty, PhoneNumberSource.IsFromUnknownSource);
                     break;
-                case HeadsetAction.Dtmf:
+                case HeadsetAction.DialDtmf:
                     _sipService.DialDtmf(headsetActionEvent.PjCallId, headsetActionEvent.Digits);
                     break;
             }
@@ -1301,7 +1301,7 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
 
     private void OnUciConnectionStateEvent(UciConnectionStateEvent uciConnectionStateEvent)
     {
-        if (uciConnectionStateEvent.ConnectionState != ServiceConnectionState.Connected)
+        if (uciConnectionStateEvent.ConnectionState != UciConnectionState.ConnectionStateLoggedIn)
         {
             CleanUp();
         }
@@ -1314,7 +1314,7 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
         if (_sipCallDictionary.TryGetValue(sipCallStateEvent.SipCallId, out var sipCall))
         {
             _logger.Debug("Update cached SIP call");
-            sipCall.Update(callStateEvent: sipCallStateEvent);
+            sipCall.Update(sipCallStateEvent: sipCallStateEvent);
         }
         else
         {
@@ -1333,7 +1333,7 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
         if (_sipCallDictionary.TryGetValue(sipIncomingCallEvent.SipCallId, out var sipCall))
         {
             _logger.Debug("Update cached SIP call");
-            sipCall.Update(incomingCallEvent: sipIncomingCallEvent);
+            sipCall.Update(sipIncomingCallEvent: sipIncomingCallEvent);
         }
 
         CommonSipCallEventHandling(sipCall);

@@ -72,7 +72,7 @@ namespace CYTEREN.Domain.Services.Headsets
             InitializeHeadsetSdks();
         }
 
-        private void InitializeHeadsetSdks()
+        public void InitializeHeadsetSdks()
         {
             if (_headsets is not null)
             {

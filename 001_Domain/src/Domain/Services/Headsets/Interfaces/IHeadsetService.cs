@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Headsets.Interfaces;
+
+public interface IHeadsetService
+{
+	void InitializeHeadsetSdks();
+}

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+
+using DynamicData;
+
+using NUnit.Framework;
+
+using PbxStandIn;
+
+using CYTEREN.Domain.Models;
+using CYTEREN.Domain.Models.Calls;
+using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Models.Uci.Redirect;
+using CYTEREN.Domain.Services.Events;
+using CYTEREN.Domain.Services.Phone;
+using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Rest;
+using CYTEREN.Domain.Services.Uci;
+using CYTEREN.Utils;
+
+namespace CYTEREN.Domain.IntegrationTests
+{
+    /// <summary>
+    /// Calls and redirects between users of the PBX stand-in, through the phone and redirect services as the program joins them.
+    /// </summary>
+    [TestFixture]
+    public class PhoneCallTests
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+
+        private PbxServer _pbx;
+
+        private static string PbxHost => TestContext.Parameters.Get("PbxHost", IPAddress.Loopback.ToString());
+
+        [SetUp]
+        public void SetUp()
+        {
+            _pbx = PbxServer.Start(PbxHost, 0, PbxData.Load(Path.Combine(TestContext.CurrentContext.TestDirectory, "users.json")), 0);
+        }
+
+        [TearDown]
+        public void TearDown()
+        {
+            _pbx.Dispose();
+        }
+
+        [Test]
+        public async Task CallChangesTheCallGroupsOfCallerAndCalled()
+        {
+            var alice = await LoginAsync("alice");
+            var bob = await LoginAsync("bob");
+
+            alice.Phone.PlaceCallWithPhone("202", string.Empty, PhoneNumberSource.IsUserInput);
+
+            var aliceGroup = await WaitForCallGroupAsync(alice.Phone, UciCallState.CallStateRingback);
+            var bobGroup = await WaitForCallGroupAsync(bob.Phone, UciCallState.CallStateRinging);
+            Assert.AreEqual("202", aliceGroup.PrimaryCallParticipant.PeerNumber);
+            Assert.AreEqual("201", bobGroup.PrimaryCallParticipant.PeerNumber);
+
+            _pbx.State.AnswerCall(bobGroup.PrimaryCallParticipant.UciCallId);
+            Assert.AreSame(aliceGroup, await WaitForCallGroupAsync(alice.Phone, UciCallState.CallStateConnected));
+            Assert.AreSame(bobGroup, await WaitForCallGroupAsync(bob.Phone, UciCallState.CallStateConnected));
+
+            alice.Phone.HangupCall(aliceGroup.PrimaryCallParticipant.CallParticipantId);
+            await alice.Phone.OngoingCallsCountChanged.FirstAsync(count => count == 0).Timeout(Timeout);
+            await bob.Phone.OngoingCallsCountChanged.FirstAsync(count => count == 0).Timeout(Timeout);
+        }
+
+        [Test]
+        public async Task RedirectIsSetAndCallsGoToItsDestination()
+        {
+            var alice = await LoginAsync("alice");
+            var bob = await LoginAsync("bob");
+            var charlie = await LoginAsync("charlie");
+
+            var always = await bob.Redirects.Connect().ToCollection()
+                .Select(settings => settings.FirstOrDefault(setting => setting.UciRedirectType == UciRedirectSettingType.Always))
+                .FirstAsync(setting => setting != null).Timeout(Timeout);
+            await bob.Redirects.SetRedirectSettingAsync(always, "203", UciRedirectSettingDestinationType.Number, "203", null, 0, true);
+
+            await always.IsEnabledChanged.FirstAsync(isEnabled => isEnabled).Timeout(Timeout);
+            Assert.AreEqual("203", always.Destination);
+
+            alice.Phone.PlaceCallWithPhone("202", string.Empty, PhoneNumberSource.IsUserInput);
+
+            var charlieGroup = await WaitForCallGroupAsync(charlie.Phone, UciCallState.CallStateRinging);
+            Assert.AreEqual("201", charlieGroup.PrimaryCallParticipant.PeerNumber);
+            Assert.AreEqual("202", charlieGroup.PrimaryCallParticipant.ForwarderNumber);
+        }
+
+        /// <summary>The first call group of the phone service that reaches the state.</summary>
+        private static async Task<CallGroup> WaitForCallGroupAsync(IPhoneService phoneService, UciCallState uciCallState)
+        {
+            return await phoneService.Connect().ToCollection()
+                .Select(callGroups => callGroups.Select(callGroup => callGroup.UciCallStateChanged
+                    .Where(state => state == uciCallState).Select(_ => callGroup)).Merge())
+                .Switch()
+                .FirstAsync().Timeout(Timeout);
+        }
+
+        /// <summary>Logs the user in with the services the phone service needs, each on the user's own event service.</summary>
+        private async Task<(PhoneService Phone, UciRedirectService Redirects)> LoginAsync(string loginId)
+        {
+            var eventService = new EventService(new List<EventType> { EventType.UciConnectionStateEvent, EventType.RestConnectionStateEvent });
+            var restUsersService = new RestUsersService(new RestLoginService(eventService), eventService);
+            var uciConnectionService = new UciConnectionService(eventService);
+            var uciCallService = new UciCallService(uciConnectionService, eventService);
+            var uciRedirectService = new UciRedirectService(uciConnectionService, eventService);
+            var phoneService = new PhoneService(eventService, uciConnectionService, uciCallService,
+                new UciConferenceService(uciConnectionService, eventService),
+                new UciCallCompletionBusySubscriberService(uciConnectionService, eventService),
+                null,
+                new UciUserStateService(uciConnectionService, eventService), null,
+                new PhoneNumberConverterService(false, eventService, restUsersService), restUsersService);
+
+            uciConnectionService.Login(new ConnectionSettings
+            {
+                NetworkHost = PbxHost,
+                UciPort = _pbx.Port,
+                LoginId = loginId,
+                Password = PasswordEncryption.StringToSecureString(loginId)
+            });
+            await uciCallService.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+            await uciRedirectService.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+
+            return (phoneService, uciRedirectService);
+        }
+    }
+}
