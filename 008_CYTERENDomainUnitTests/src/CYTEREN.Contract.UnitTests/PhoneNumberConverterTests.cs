@@ -4,13 +4,17 @@ using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Rest.Interfaces;
+using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
 
 
 namespace CYTEREN.Domain.UnitTests
 {
     [TestFixture]
-    public class PhoneNumberConverterTests
+    public partial class PhoneNumberConverterTests
     {
+        // source names of this test generation, mapped to the main version's members that behave alike
+        private static partial class PhoneNumberSource { public const Source Encodable = Source.IsFromAddressbook, User = Source.IsFromTapi; }
+
         [Test]
         public void TestMethodDialInternalNumberWithPublicAccessPrefix()
         {

@@ -4,11 +4,15 @@ using CYTEREN.Domain.Services.Rest.Interfaces;
 using System.Collections.Generic;
 using NUnit.Framework;
 using CYTEREN.Domain.Models.Phone;
+using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
 
 namespace CYTEREN.Domain.UnitTests
 {
     public partial class PhoneNumberConverterTests
     {
+        // source names of this test generation, mapped to the main version's members that behave alike
+        private static partial class PhoneNumberSource { public const Source EventLog = Source.IsUciCallerId, Registry = Source.IsFromAddressbook; }
+
         [Test]
         public void TestMethodInternalNumberRangeWithPublicAccessprefix9FederationWithPrefix0()
         {

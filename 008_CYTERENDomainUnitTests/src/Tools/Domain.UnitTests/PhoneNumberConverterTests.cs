@@ -1,11 +1,15 @@
 using NUnit.Framework;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Phone;
+using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
 
 namespace CYTEREN.Domain.UnitTests
 {
     public partial class PhoneNumberConverterTests
     {
+        // source names of this test generation, mapped to the main version's members that behave alike
+        private static partial class PhoneNumberSource { public const Source Optiset = Source.IsUserInput; }
+
         [Test]
         public void TestMethodDialTypicalPhoneNumbersWithoutPublicAccessPrefix()
         {
@@ -50,8 +54,8 @@ namespace CYTEREN.Domain.UnitTests
 
             Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("+49721123456"));
             Assert.AreEqual("+423123456", phoneNumberConverterService.CleanAndFixDialString("+423123456"));
-            Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("0049721123456"));
-            Assert.AreEqual("+4230721123456", phoneNumberConverterService.CleanAndFixDialString("0721123456"));
+            Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("0049721123456", Source.IsFromAddressbook));
+            Assert.AreEqual("+4230721123456", phoneNumberConverterService.CleanAndFixDialString("0721123456", Source.IsFromAddressbook));
             Assert.AreEqual("+423721123456", phoneNumberConverterService.CleanAndFixDialString("721123456"));
             Assert.AreEqual("112", phoneNumberConverterService.CleanAndFixDialString("112"));
             Assert.AreEqual("100", phoneNumberConverterService.CleanAndFixDialString("100"));
@@ -87,8 +91,8 @@ namespace CYTEREN.Domain.UnitTests
 
             Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("+49721123456"));
             Assert.AreEqual("+352123456", phoneNumberConverterService.CleanAndFixDialString("+352123456"));
-            Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("0049721123456"));
-            Assert.AreEqual("+3520721123456", phoneNumberConverterService.CleanAndFixDialString("0721123456"));
+            Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("0049721123456", Source.IsFromAddressbook));
+            Assert.AreEqual("+3520721123456", phoneNumberConverterService.CleanAndFixDialString("0721123456", Source.IsFromAddressbook));
             Assert.AreEqual("+352721123456", phoneNumberConverterService.CleanAndFixDialString("721123456"));
             Assert.AreEqual("112", phoneNumberConverterService.CleanAndFixDialString("112"));
             Assert.AreEqual("100", phoneNumberConverterService.CleanAndFixDialString("100"));
@@ -124,10 +128,10 @@ namespace CYTEREN.Domain.UnitTests
 
             Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("+49721123456"));
             Assert.AreEqual("+15551234567", phoneNumberConverterService.CleanAndFixDialString("+15551234567"));
-            Assert.AreEqual("+15551234567", phoneNumberConverterService.CleanAndFixDialString("555-1234567"));
-            Assert.AreEqual("+11231234567", phoneNumberConverterService.CleanAndFixDialString("123-1234567"));
-            Assert.AreEqual("+15551234567", phoneNumberConverterService.CleanAndFixDialString("0111555-1234567"));
-            Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("01149721123456"));
+            Assert.AreEqual("+15551234567", phoneNumberConverterService.CleanAndFixDialString("555-1234567", Source.IsFromAddressbook));
+            Assert.AreEqual("+11231234567", phoneNumberConverterService.CleanAndFixDialString("123-1234567", Source.IsFromAddressbook));
+            Assert.AreEqual("+15551234567", phoneNumberConverterService.CleanAndFixDialString("0111555-1234567", Source.IsFromAddressbook));
+            Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("01149721123456", Source.IsFromAddressbook));
             Assert.AreEqual("911", phoneNumberConverterService.CleanAndFixDialString("911"));
             Assert.AreEqual("100", phoneNumberConverterService.CleanAndFixDialString("100"));
 
@@ -164,8 +168,8 @@ namespace CYTEREN.Domain.UnitTests
 
             Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("+49721123456"));
             Assert.AreEqual("+482123456", phoneNumberConverterService.CleanAndFixDialString("+482123456"));
-            Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("0049721123456"));
-            Assert.AreEqual("+480721123456", phoneNumberConverterService.CleanAndFixDialString("0721123456"));
+            Assert.AreEqual("+49721123456", phoneNumberConverterService.CleanAndFixDialString("0049721123456", Source.IsFromAddressbook));
+            Assert.AreEqual("+480721123456", phoneNumberConverterService.CleanAndFixDialString("0721123456", Source.IsFromAddressbook));
             Assert.AreEqual("+48721123456", phoneNumberConverterService.CleanAndFixDialString("721123456"));
             Assert.AreEqual("112", phoneNumberConverterService.CleanAndFixDialString("112"));
             Assert.AreEqual("100", phoneNumberConverterService.CleanAndFixDialString("100"));

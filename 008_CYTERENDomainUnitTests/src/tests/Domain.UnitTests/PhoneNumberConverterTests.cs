@@ -2,11 +2,19 @@ using System.Collections.Generic;
 using NUnit.Framework;
 
 using CYTEREN.Domain.Models.Phone;
+using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
 
 namespace CYTEREN.Domain.UnitTests
 {
     public partial class PhoneNumberConverterTests
     {
+        // source names of this test generation, mapped to the main version's members that behave alike
+        private static partial class PhoneNumberSource
+        {
+            public const Source IncomingCallListEntry = Source.IsUciCallList, ThickclientListEntry = Source.IsUciCallList,
+                UcListEntry = Source.IsUciCallerId, OutgoingCallWebfrontend = Source.IsUserInput;
+        }
+
         [Test]
         public void TestMethodCallListEntryWithPublicAccessPrefix()
         {

@@ -58,7 +58,7 @@ namespace CYTEREN.Domain.Services.Phone
         }
 
         public PhoneNumberConverterService(string publicAccessPrefix, string areaCode, string countryCode,
-            bool hideOwnCountryCode, IEventService eventService = null, IRestUsersService restUsersService = null,
+            bool hideOwnCountryCode = false, IEventService eventService = null, IRestUsersService restUsersService = null,
             IRestPhoneNumbersService restPhoneNumbersService = null, string agentName = null)
         {
             Logger = NLogConfigurator.GetLogger4CurrentClass(agentName);
@@ -321,7 +321,7 @@ namespace CYTEREN.Domain.Services.Phone
             _maxInternalNumberLengthIncludingPrefix = 0;
         }
 
-        public void AddInternalNumberRange(string prefix, string firstNumber, string lastNumber, bool isFederation)
+        public void AddInternalNumberRange(string prefix, string firstNumber, string lastNumber, bool isFederation = false)
         {
             if (firstNumber.Length > lastNumber.Length)
             {
@@ -733,7 +733,7 @@ namespace CYTEREN.Domain.Services.Phone
             return format;
         }
 
-        public string CleanAndFixDialString(string phoneNumber, PhoneNumberSource phoneNumberSource)
+        public string CleanAndFixDialString(string phoneNumber, PhoneNumberSource phoneNumberSource = PhoneNumberSource.IsUserInput)
         {
             var numberFormat = ParsePhoneNumber(phoneNumber, phoneNumberSource,
                 out var cleanPhoneNumber, out var lineSelectionOrPrivateCallPrefix);

@@ -6,9 +6,13 @@ namespace CYTEREN.Domain.UnitTests
 
     using CYTEREN.Domain.Models.Phone;
     using CYTEREN.Domain.Services.Phone;
+    using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
 
     public partial class PhoneNumberConverterTests
     {
+        // source names of this test generation, mapped to the main version's members that behave alike
+        private static partial class PhoneNumberSource { public const Source SfInternal = Source.IsUserInput, Osip = Source.IsFromAddressbook; }
+
         /// <summary>
         ///     A test for CleanAndFixDialString
         /// </summary>

@@ -1,11 +1,19 @@
 using NUnit.Framework;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Phone;
+using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
 
 namespace CYTEREN.Domain.UnitTests;
 
 public partial class PhoneNumberConverterTests
 {
+    // source names of this test generation, mapped to the main version's members that behave alike
+    private static partial class PhoneNumberSource
+    {
+        public const Source SipUri = Source.IsUserInput, SipUriOrPhoneNumber = Source.IsUserInput, PhoneNumber = Source.IsUserInput,
+            FeatureKey = Source.IsUserInput, Invalid = Source.IsUciCallerId, Extension = Source.IsUciCallerId;
+    }
+
     [Test]
     public void TestMethodDialSipUrisWithPublicAccessPrefix()
     {

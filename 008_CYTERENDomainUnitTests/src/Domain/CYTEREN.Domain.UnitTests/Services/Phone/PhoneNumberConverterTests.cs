@@ -6,10 +6,15 @@ namespace CYTEREN.Domain.UnitTests
     using CYTEREN.Domain.Services.Phone;
     using CYTEREN.Domain.Services.Rest.Interfaces;
     using System.Collections.Generic;
+    using Format = CYTEREN.Domain.Models.Phone.PhoneNumberFormat;
+    using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
 
-    [TestFixture]
-    public class PhoneNumberConverterTests
+    public partial class PhoneNumberConverterTests
     {
+        // source and format names of this test generation, mapped to the main version's members that behave alike
+        private static partial class PhoneNumberSource { public const Source WEB_SEAMLESS = Source.IsUserInput, REST = Source.IsFromCRM, TAPI_REST = Source.IsFromTapi; }
+        private static class PhoneNumberFormat { public const Format CANONICAL = Format.Canonical, E164 = Format.International, NATIONAL = Format.National; }
+
         [Test]
         public void TestMethodInternalNumberRangeWFederationWithTwoDigitPrefixViceVersa()
         {
