@@ -58,13 +58,16 @@ namespace CYTEREN.Domain.IntegrationTests
             var alice = await LoginAsync("alice");
             var bob = await LoginAsync("bob");
 
+            var archiveSynchronizedOnArrival = false;
+            var receiving = WaitForMessageAsync(bob.ConnectPeer2PeerChatSessions(), "Hello Bob", () => archiveSynchronizedOnArrival = bob.IsArchiveSynchronized);
+
             var chatSession = await alice.OpenPeer2PeerChatSessionAsync(JabberId("bob"));
             Assert.AreEqual(0, await chatSession.SendChatMessageAsync("Hello Bob"));
 
-            var received = await WaitForMessageAsync(bob.ConnectPeer2PeerChatSessions(), "Hello Bob");
+            var received = await receiving;
             Assert.IsFalse(received.Outbound);
             Assert.AreEqual(JabberId("alice"), received.PeerJabberId);
-            Assert.IsFalse(bob.IsArchiveSynchronized, "the message came from the archive, not as it was sent");
+            Assert.IsFalse(archiveSynchronizedOnArrival, "the message came from the archive, not as it was sent");
         }
 
         [Test]
@@ -107,13 +110,15 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         /// <summary>The message with the text, as soon as one of the chat sessions holds it.</summary>
-        private static async Task<ChatMessage> WaitForMessageAsync<TChatSession>(IObservable<IChangeSet<TChatSession>> chatSessions, string messageText)
+        private static async Task<ChatMessage> WaitForMessageAsync<TChatSession>(IObservable<IChangeSet<TChatSession>> chatSessions, string messageText,
+            Action onArrival = null)
             where TChatSession : BaseChatSession
         {
             return await chatSessions
                 .MergeMany(chatSession => chatSession.Connect().ToCollection())
                 .SelectMany(chatMessages => chatMessages.Where(chatMessage => chatMessage.MessageText == messageText))
                 .FirstAsync()
+                .Do(_ => onArrival?.Invoke())
                 .Timeout(Timeout);
         }
     }
