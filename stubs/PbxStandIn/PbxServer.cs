@@ -12,6 +12,7 @@ namespace PbxStandIn
     {
         private readonly TcpListener _listener;
         private readonly RestEndpoint _rest;
+        private readonly SipRegistrar _sip;
 
         private PbxServer(string host, int port, PbxData data, int webPort)
         {
@@ -19,6 +20,8 @@ namespace PbxStandIn
             _listener.Start();
             State = new PbxState(data, host, webPort != 0 ? webPort : RestEndpoint.FreePort(host));
             _rest = new RestEndpoint(State, host, State.WebPort);
+            _sip = new SipRegistrar(host, State);
+            State.SipPort = _sip.Port;
             new Thread(Accept) { IsBackground = true, Name = "PBX stand-in" }.Start();
         }
 
@@ -38,6 +41,7 @@ namespace PbxStandIn
         {
             _listener.Stop();
             _rest.Dispose();
+            _sip.Dispose();
             State.CloseSessions();
         }
 

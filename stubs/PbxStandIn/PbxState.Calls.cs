@@ -1,9 +1,10 @@
 // Stand-in for the PBX: the calls. Each user sees a call as a leg of its own (a Call bean with its own id); the two
-// legs of a call point at each other. Every change raises the call state to the leg's owner; ending a leg writes the
-// owner's call list.
+// legs of a call point at each other. Every change raises the call state to the leg's owner (and keeps the dialog with
+// the owner's soft phone, PbxState.Phones.cs); ending a leg writes the owner's call list.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using de.cyteren.integration.uci.java.v30.messages.events;
 using de.cyteren.integration.uci.java.v30.types;
 using de.cyteren.integration.uci.java.v30.values;
@@ -18,10 +19,24 @@ namespace PbxStandIn
         public DateTime Started { get; } = DateTime.UtcNow;
         public DateTime? Connected { get; set; }
         public bool Recorded { get; set; }
+
+        /// <summary>The dialog with the owner's soft phone, null when there is none.</summary>
+        public string SipCallId { get; set; }
+
+        public int Dialogs { get; set; }
+
+        /// <summary>A placed call that rings at its target once the own soft phone answered.</summary>
+        public bool RingOnAnswer { get; set; }
+
+        /// <summary>A callback on busy: the own phone rings instead of answering at once.</summary>
+        public bool Recall { get; set; }
     }
 
     public partial class PbxState
     {
+        /// <summary>How long a blind transfer rings unanswered before it comes back to the one who transferred it.</summary>
+        internal static readonly TimeSpan BlindTransferReturnTime = TimeSpan.FromSeconds(20);
+
         public List<Leg> Legs { get; } = new();
 
         /// <summary>Conference rooms and their participants.</summary>
@@ -54,14 +69,21 @@ namespace PbxStandIn
 
         internal Leg Leg(string callId) => Legs.FirstOrDefault(l => l.Call.getId() == callId) ?? throw NotFound("call", callId);
 
-        internal Leg PlaceCall(PbxUser caller, string number, string consultationOf = null)
+        internal Leg PlaceCall(PbxUser caller, string number, string consultationOf = null, bool recall = false)
         {
             var target = UserByNumber(number);
             var leg = NewLeg(caller, true, caller, number, target);
+            leg.Recall = recall;
             leg.Call.setConsultationCall(consultationOf != null);
             leg.Call.setReferenceOfConsultation(consultationOf);
             SetState(leg, CallState.OUTGOING);
-            Ring(leg, target);
+            // with the soft phone the PBX calls the own phone first and lets the target ring once it answered
+            leg.RingOnAnswer = leg.SipCallId != null && !recall;
+            if (!leg.RingOnAnswer)
+            {
+                Ring(leg, target);
+            }
+
             return leg;
         }
 
@@ -78,8 +100,14 @@ namespace PbxStandIn
                 target = UserByNumber(redirect.getDestination());
             }
 
-            if (target is null || target == callerLeg.Owner || target.DoNotDisturb || (!target.CallWaiting && LegsOf(target).Any()))
+            var busy = target != null && !target.CallWaiting && LegsOf(target).Any();
+            if (target is null || target == callerLeg.Owner || target.DoNotDisturb || busy)
             {
+                if (busy)
+                {
+                    RaiseCcbs(callerLeg.Call.getId(), callerLeg.Owner, CcbsCallState.AVAILABLE, target);
+                }
+
                 Hangup(callerLeg);
                 return;
             }
@@ -113,8 +141,8 @@ namespace PbxStandIn
         {
             a.Peer = b;
             b.Peer = a;
-            SetState(a, CallState.CONNECTED);
-            SetState(b, CallState.CONNECTED);
+            SetState(a, ConnectedState(a));
+            SetState(b, ConnectedState(b));
             RaiseUserState(a.Owner);
             RaiseUserState(b.Owner);
         }
@@ -172,7 +200,10 @@ namespace PbxStandIn
             {
                 foreach (var ccbs in Ccbs.Where(c => c.Value.Busy == leg.Owner).ToList())
                 {
-                    RaiseCcbs(ccbs.Key, ccbs.Value.Caller, CcbsCallState.AVAILABLE, leg.Owner);
+                    // the busy user is free: the waiting callback ends and the PBX calls back, ringing the caller's phone
+                    Ccbs.Remove(ccbs.Key);
+                    SetState(Ended[ccbs.Key], CallState.HANGUP);
+                    PlaceCall(ccbs.Value.Caller, leg.Owner.Data.Number, recall: true);
                 }
             }
         }
@@ -197,11 +228,62 @@ namespace PbxStandIn
 
             leg.Call.setDuration(leg.Connected.HasValue ? (long)(DateTime.UtcNow - leg.Connected.Value).TotalMilliseconds : 0);
             Raise<UciCallEvents>(leg.Owner, nameof(UciCallEvents.receiveCallState), leg.Call);
+            SyncPhone(leg);
         }
+
+        /// <summary>CONSULT for a leg of a consultation whose other call is still there, else CONNECTED.</summary>
+        internal CallState ConnectedState(Leg leg) =>
+            LegsOf(leg.Owner).Any(l => l.Call.isConsultationCall() && l.Call.getReferenceOfConsultation() == leg.Call.getId()
+                || leg.Call.isConsultationCall() && leg.Call.getReferenceOfConsultation() == l.Call.getId())
+                ? CallState.CONSULT : CallState.CONNECTED;
+
+        /// <summary>After a transfer: each of the two legs now has the other's owner as its other side.</summary>
+        internal static void Bridge(Leg a, Leg b)
+        {
+            foreach (var (leg, other) in new[] { (a, b.Owner), (b, a.Owner) })
+            {
+                if (leg.Call.isCaller().booleanValue())
+                {
+                    leg.Call.setCalledNumber(other.Data.Number);
+                    leg.Call.setCalledName(other.Data.Name);
+                }
+                else
+                {
+                    leg.Call.setCallerNumber(other.Data.Number);
+                    leg.Call.setCallerName(other.Data.Name);
+                }
+
+                leg.Call.setJabberId(other.JabberId);
+            }
+        }
+
+        /// <summary>A blind transfer that still rings comes back to the one who transferred it.</summary>
+        internal void ReturnBlindTransfer(Leg caller, PbxUser transferrer)
+        {
+            var ringing = caller.Peer;
+            if (!Legs.Contains(caller) || ringing?.Call.getState() != CallState.RINGING)
+            {
+                return;
+            }
+
+            caller.Peer = ringing.Peer = null;
+            End(ringing);
+            caller.Call.setCalledNumber(transferrer.Data.Number);
+            Ring(caller, transferrer);
+        }
+
+        /// <summary>Runs the action later, under the lock.</summary>
+        internal void After(TimeSpan delay, Action action) => Task.Delay(delay).ContinueWith(_ =>
+        {
+            lock (this)
+            {
+                action();
+            }
+        });
 
         internal static long Millis(DateTime utc) => new DateTimeOffset(utc, TimeSpan.Zero).ToUnixTimeMilliseconds();
 
-        private Leg NewLeg(PbxUser owner, bool isCaller, PbxUser caller, string calledNumber, PbxUser called)
+        internal Leg NewLeg(PbxUser owner, bool isCaller, PbxUser caller, string calledNumber, PbxUser called)
         {
             var call = new Call();
             call.setId(NextId("call"));

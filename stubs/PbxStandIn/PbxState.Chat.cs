@@ -59,6 +59,18 @@ namespace PbxStandIn
             Archived(recipient, sender.User.JabberId).Add(new ArchivedMessage(now, false, body, id));
         }
 
+        /// <summary>A message one user sent to another before (a PBX with a history, for tests): archived for both.</summary>
+        public void ArchiveMessage(string fromLoginId, string toLoginId, string body)
+        {
+            lock (this)
+            {
+                var (from, to) = (FindUser(fromLoginId), FindUser(toLoginId));
+                var id = Guid.NewGuid().ToString("N");
+                Archived(from, to.JabberId).Add(new ArchivedMessage(DateTime.UtcNow, true, body, id));
+                Archived(to, from.JabberId).Add(new ArchivedMessage(DateTime.UtcNow, false, body, id));
+            }
+        }
+
         internal void RouteIq(PbxSession sender, XElement iq, string to)
         {
             if (_sessions.FirstOrDefault(s => s.User is not null && s.FullJid == to) is { } addressed)

@@ -55,6 +55,12 @@ namespace PbxStandIn
 
         public string SoftPhoneId { get; set; }
 
+        /// <summary>The SIP user of the soft phone, as registerSipPhone hands it out.</summary>
+        public string SipUserId => $"{Data.LoginId}.WinClient";
+
+        /// <summary>The soft phone registered at the registrar, null when none is.</summary>
+        public SoftPhone SoftPhone { get; set; }
+
         public string PrimaryPhoneId { get; set; }
 
         public string DisplayNumberId { get; set; }

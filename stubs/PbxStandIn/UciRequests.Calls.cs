@@ -35,7 +35,7 @@ namespace PbxStandIn
 
         public void hold(string callId) => _state.SetState(OwnLeg(callId), CallState.PARKED);
 
-        public void resume(string callId, string phoneId) => _state.SetState(OwnLeg(callId), CallState.CONNECTED);
+        public void resume(string callId, string phoneId) => _state.SetState(OwnLeg(callId), _state.ConnectedState(OwnLeg(callId)));
 
         public void parkAndOrbit(string callId, string number, string phoneId) => hold(callId);
 
@@ -59,6 +59,7 @@ namespace PbxStandIn
                 return;
             }
 
+            PbxState.Bridge(activePeer, heldPeer);
             if (heldPeer.Call.getState() == CallState.RINGING)
             {
                 (activePeer.Peer, heldPeer.Peer) = (heldPeer, activePeer);
@@ -90,7 +91,8 @@ namespace PbxStandIn
         {
             var leg = OwnLeg(callId);
             var owner = _state.Users.FirstOrDefault(u => u.Mailbox.getId() == mailboxId) ?? throw PbxState.NotFound("mailbox", mailboxId);
-            var caller = leg.Peer?.Owner ?? User;
+            var callerLeg = leg.Peer;
+            var caller = callerLeg?.Owner ?? User;
             var entry = new VoicemailListEntry();
             entry.setId(_state.NextId("vm"));
             entry.setCdrId(entry.getId());
@@ -104,17 +106,32 @@ namespace PbxStandIn
             entry.setCallPartnerAccountId(caller.AccountId.ToString());
             entry.setStartTime(PbxState.Millis(System.DateTime.UtcNow));
             entry.setDuration(1);
-            _state.Hangup(leg);
+            if (callerLeg == null)
+            {
+                _state.Hangup(leg);
+            }
+            else
+            {
+                // the caller talks to the mailbox; its owner sees that call and can take it over
+                leg.Peer = callerLeg.Peer = null;
+                _state.End(leg);
+                var box = _state.NewLeg(owner, false, caller, owner.Data.Number, owner);
+                (box.Peer, callerLeg.Peer) = (callerLeg, box);
+                _state.SetState(callerLeg, CallState.CONNECTED);
+                _state.SetState(box, CallState.VOICEMAIL_LINKED);
+            }
+
             owner.Voicemails.Add(entry);
             _state.Raise<UciVoicemailListEvents>(owner, nameof(UciVoicemailListEvents.newVoicemailListEntry), entry);
             RaiseMessageWaiting(owner);
         }
 
-        /// <summary>A ringing call rings at another number instead.</summary>
+        /// <summary>A ringing call rings at another number instead; a connected one (a blind transfer) comes back when nobody answers.</summary>
         public void forward(string callId, string number)
         {
             var leg = OwnLeg(callId);
             var caller = leg.Peer ?? throw PbxState.NotFound("caller of", callId);
+            var transferrer = leg.Call.getState() == CallState.CONNECTED ? User : null;
             leg.Peer = caller.Peer = null;
             _state.End(leg);
             caller.Call.setForwardType(ForwardType.CALL_FORWARD_UNCONDITIONAL);
@@ -122,9 +139,21 @@ namespace PbxStandIn
             caller.Call.setForwarderCallerIdName(User.Data.Name);
             caller.Call.setCalledNumber(number);
             _state.Ring(caller, _state.UserByNumber(number));
+            if (transferrer != null)
+            {
+                _state.After(PbxState.BlindTransferReturnTime, () => _state.ReturnBlindTransfer(caller, transferrer));
+            }
         }
 
-        public void grabVoicemailBoxCallerWithPhone(string callId, string phoneId) => OwnLeg(callId);
+        /// <summary>The mailbox's owner takes over the caller talking to the mailbox, on the own phone.</summary>
+        public void grabVoicemailBoxCallerWithPhone(string callId, string phoneId)
+        {
+            var box = OwnLeg(callId);
+            var caller = box.Peer ?? throw PbxState.NotFound("caller of", callId);
+            box.Peer = caller.Peer = null;
+            _state.End(box);
+            _state.Connect(caller, _state.NewLeg(User, false, caller.Owner, User.Data.Number, User));
+        }
 
         public List getCallIds() => Bean.List(_state.LegsOf(User).Select(l => l.Call.getId()));
 
@@ -162,38 +191,55 @@ namespace PbxStandIn
             e.setCalledBackModified(PbxState.Millis(System.DateTime.UtcNow));
         });
 
-        /// <summary>Asks for a callback once the called user is free again.</summary>
+        /// <summary>Asks for a callback once the called user is free again (the call waits in state CCBS); asked again, gives it up.</summary>
         public void ccbs(string callId)
         {
             var leg = _state.Ended.TryGetValue(callId, out var ended) && ended.Owner == User ? ended : OwnLeg(callId);
+            if (_state.Ccbs.Remove(callId))
+            {
+                _state.SetState(leg, CallState.HANGUP);
+                return;
+            }
+
             var busy = _state.UserByNumber(leg.Call.getCalledNumber()) ?? throw PbxState.NotFound("user", leg.Call.getCalledNumber());
             _state.Ccbs[callId] = (User, busy);
+            _state.SetState(leg, CallState.CCBS);
             _state.RaiseCcbs(callId, User, CcbsCallState.INACTIVE, busy);
         }
 
+        /// <summary>The offer of a callback on busy is declined.</summary>
         public void removeAvailableCcbs(string callId)
         {
-            if (_state.Ccbs.Remove(callId, out var ccbs))
-            {
-                _state.RaiseCcbs(callId, ccbs.Caller, CcbsCallState.INACTIVE, ccbs.Busy);
-            }
+            var leg = _state.Ended.TryGetValue(callId, out var ended) && ended.Owner == User ? ended : OwnLeg(callId);
+            _state.Ccbs.Remove(callId);
+            _state.RaiseCcbs(callId, User, CcbsCallState.INACTIVE, _state.UserByNumber(leg.Call.getCalledNumber()) ?? User);
         }
 
         public List getAllConferences() => Bean.List(Rooms.Where(r => r.Value.Any(p => p.Leg.Owner == User)).Select(r => r.Key));
 
         public List getAllConferenceCallsInRoom(string roomId) => Bean.List(Room(roomId).Select(p => p.Call));
 
-        /// <summary>Puts the user's calls and their other sides into a new conference room.</summary>
+        /// <summary>Puts the other sides of the user's calls (the given ones and those on hold) into a new conference room: the
+        /// first call becomes the user's call to the room, the user's other calls end.</summary>
         public void conference(List callIds, string phoneId)
         {
+            var legs = Enumerable.Range(0, callIds.size()).Select(i => OwnLeg((string)callIds.get(i)))
+                .Concat(_state.LegsOf(User).Where(l => l.Call.getState() == CallState.PARKED)).Distinct().ToList();
             var roomId = _state.NextId("room");
             Rooms[roomId] = new List<(ConferenceCall, Leg)>();
-            foreach (var leg in Enumerable.Range(0, callIds.size()).Select(i => OwnLeg((string)callIds.get(i))))
+            Join(roomId, legs[0], true);
+            foreach (var leg in legs)
             {
-                Join(roomId, leg, true);
-                if (leg.Peer != null)
+                var peer = leg.Peer;
+                if (leg != legs[0])
                 {
-                    Join(roomId, leg.Peer, false);
+                    leg.Peer = null;
+                    _state.End(leg);
+                }
+
+                if (peer != null)
+                {
+                    Join(roomId, peer, false);
                 }
             }
         }
@@ -204,15 +250,15 @@ namespace PbxStandIn
             Join(roomId, leg, false);
         }
 
-        public void joinToConference(string roomId, string phoneId)
-        {
-            var leg = _state.PlaceCall(User, Room(roomId).First().Leg.Owner.Data.Number);
-            Join(roomId, leg, false);
-        }
+        /// <summary>The user's calls to the room that left it come back.</summary>
+        public void joinToConference(string roomId, string phoneId) =>
+            Room(roomId).Where(p => p.Leg.Owner == User).ToList().ForEach(p => SetParticipantState(roomId, p, CallState.CONFERENCE_ACTIVE));
 
         public void transferToConference(string roomId, string callId) => Join(roomId, OwnLeg(callId).Peer ?? OwnLeg(callId), false);
 
-        public void leaveConference(string roomId) => Room(roomId).Where(p => p.Leg.Owner == User).ToList().ForEach(p => Leave(roomId, p));
+        /// <summary>The user's calls leave the room for now: the conference goes on without them.</summary>
+        public void leaveConference(string roomId) =>
+            Room(roomId).Where(p => p.Leg.Owner == User).ToList().ForEach(p => SetParticipantState(roomId, p, CallState.CONFERENCE_INACTIVE));
 
         public void quitConference(string roomId) => Room(roomId).ToList().ForEach(p => Leave(roomId, p));
 
@@ -291,6 +337,13 @@ namespace PbxStandIn
             {
                 Rooms.Remove(roomId);
             }
+        }
+
+        private void SetParticipantState(string roomId, (ConferenceCall Call, Leg Leg) participant, CallState state)
+        {
+            participant.Call.setState(state);
+            _state.SetState(participant.Leg, state);
+            RaiseRoom(roomId, participant.Call);
         }
 
         private void UpdateParticipant(string callId, System.Action<ConferenceCall> update)

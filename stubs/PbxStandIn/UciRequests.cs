@@ -128,10 +128,10 @@ namespace PbxStandIn
         public SoftPhoneConfiguration registerSipPhone(SoftPhoneSetting setting)
         {
             var configuration = new SoftPhoneConfiguration();
-            configuration.setSipUserId($"{User.Data.LoginId}.WinClient");
+            configuration.setSipUserId(User.SipUserId);
             configuration.setSipPassword(User.Data.Password);
             configuration.setRealm(_state.Host);
-            configuration.setSipPort(5060);
+            configuration.setSipPort(_state.SipPort);
             User.SoftPhoneId = $"SIP/{configuration.getSipUserId()}";
             var registration = new SoftPhoneRegistrationInfo();
             registration.setPhoneId(User.SoftPhoneId);

@@ -1,10 +1,12 @@
 // Stand-in for SipUserAgentBase of the pjsua2 SIP binding (vendor pjsip wrapper, global namespace).
-// No SIP network and no media: an account registers and unregisters as the caller asks, calls are
-// answered and hung up as the caller asks, and each change is reported through the same virtual
-// callbacks the native binding calls. No audio device is attached. Calls only come in when
-// something raises them (RaiseIncomingCall).
+// An account registers at the registrar of the PBX over a SipLink (a line protocol instead of SIP, no media);
+// the PBX's INVITEs come in as calls, an INVITE whose Alert-Info asks for it is answered at once (auto-answer,
+// as the PBX asks when it calls the own phone for an outgoing call), and answer and hang-up go back to the PBX.
+// Each change is reported through the same virtual callbacks the native binding calls. No audio device is attached.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
 
 public class SipUserAgentBase : IDisposable
 {
@@ -14,6 +16,7 @@ public class SipUserAgentBase : IDisposable
     private const int MaxCalls = 32;
 
     // pjsip INVITE session states reported in SipCallInfo.CallInviteState
+    private const int InviteStateIncoming = 2;
     private const int InviteStateEarly = 3;
     private const int InviteStateConfirmed = 5;
     private const int InviteStateDisconnected = 6;
@@ -26,9 +29,14 @@ public class SipUserAgentBase : IDisposable
     private static int _nextAccountId;
     private static int _nextCallId;
 
+    private const string AutoAnswer = "autoanswer";
+
     private readonly Dictionary<int, SipCallInfo> _calls = new();
     private int _accountId = -1;
     private bool _isRegistered;
+    private SipLink _link;
+    private string _user;
+    private string _password;
 
     public static int InitializePjSip(string userAgent, int logLevel, bool logSipMessages, bool isHeadless, SipLoggerBase logger)
     {
@@ -83,6 +91,18 @@ public class SipUserAgentBase : IDisposable
         }
 
         Log(4, $"Account {_accountId}: {user}@{host}:{port}, realm {realm}");
+        _link?.Dispose();
+        try
+        {
+            _link = new SipLink(host, port, OnLinkRequest);
+        }
+        catch (SocketException exception)
+        {
+            _link = null;
+            Log(2, $"Registrar {host}:{port} not reachable: {exception.Message}");
+        }
+
+        (_user, _password) = (user, password);
         return SetAccountRegistration(true);
     }
 
@@ -93,22 +113,58 @@ public class SipUserAgentBase : IDisposable
             return Failure;
         }
 
-        _isRegistered = register;
+        var (code, text) = _link?.Request(register ? new[] { "REGISTER", _user, _password } : new[] { "UNREGISTER" }) ?? (503, "Service Unavailable");
+        _isRegistered = register && code == 200;
         OnSipRegState(new SipRegistrationState
         {
             AccountId = _accountId,
-            IsRegistered = register,
-            SipStatusCode = 200,
-            SipStatusText = "OK",
+            IsRegistered = _isRegistered,
+            SipStatusCode = code,
+            SipStatusText = text,
         });
         return Success;
     }
 
+    /// <summary>A request of the PBX over the link: INVITE or BYE.</summary>
+    private void OnLinkRequest(string[] fields)
+    {
+        switch (fields[0])
+        {
+            case "INVITE" when fields.Length >= 5:
+                var callId = IncomingCall(fields[1], fields[4], fields[2], fields[3]);
+                if (callId < 0)
+                {
+                    _link?.Send("BYE", fields[1], "486");
+                }
+                else if (fields[3].Contains(AutoAnswer))
+                {
+                    AnswerCall(callId);
+                }
+
+                break;
+            case "BYE":
+                SipCallInfo call;
+                lock (StackLock)
+                {
+                    call = _calls.Values.FirstOrDefault(c => c.SipCallId == fields[1]);
+                    if (call == null || !_calls.Remove(call.CallId))
+                    {
+                        return;
+                    }
+
+                    _callCount--;
+                }
+
+                ReportCallState(call, InviteStateDisconnected, 200, "BYE");
+                break;
+        }
+    }
+
     /// <summary>
-    /// An incoming INVITE for this account, as the network would deliver it: reported through
-    /// OnSipIncomingCall and then OnSipCallState (early, 180 Ringing). Returns the call id, or -1.
+    /// An incoming INVITE for this account: reported through OnSipCallState (incoming), OnSipIncomingCall and
+    /// OnSipCallState (early, 180 Ringing). Returns the call id, or -1.
     /// </summary>
-    public int RaiseIncomingCall(string sipCallId, string assertedIdentity = null, string uciCallId = null, string alertInfoHeader = null)
+    private int IncomingCall(string sipCallId, string assertedIdentity, string uciCallId, string alertInfoHeader)
     {
         SipCallInfo call;
         lock (StackLock)
@@ -123,6 +179,7 @@ public class SipUserAgentBase : IDisposable
             _callCount++;
         }
 
+        ReportCallState(call, InviteStateIncoming, 0, string.Empty);
         OnSipIncomingCall(new SipIncomingCallInfo
         {
             AccountId = call.AccountId,
@@ -144,6 +201,7 @@ public class SipUserAgentBase : IDisposable
             return Failure;
         }
 
+        _link?.Send("ANSWER", call.SipCallId);
         ReportCallState(call, InviteStateConfirmed, 200, "OK");
         return Success;
     }
@@ -158,10 +216,15 @@ public class SipUserAgentBase : IDisposable
 
         lock (StackLock)
         {
-            _calls.Remove(callId);
+            if (!_calls.Remove(callId))
+            {
+                return Failure;
+            }
+
             _callCount--;
         }
 
+        _link?.Send("BYE", call.SipCallId, reason.ToString());
         ReportCallState(call, InviteStateDisconnected, reason, string.Empty);
         return Success;
     }
@@ -214,6 +277,8 @@ public class SipUserAgentBase : IDisposable
 
             _callCount -= _calls.Count;
             _calls.Clear();
+            _link?.Dispose();
+            _link = null;
             _accountCount--;
             _accountId = -1;
             _isRegistered = false;

@@ -13,7 +13,7 @@ namespace CYTEREN.Domain.IntegrationTests
     /// Test cases for the search.
     /// None of these tests are parallelized.
     /// </summary>
-    [TestFixture("192.168.47.104", new[] { "11", "12", "13" }, "<password>")]
+    [TestFixture("PbxHost", new[] { "11", "12", "13" }, "<password>")]
     [NonParallelizable]
     public class SearchControllerTests : IntegrationTestsBase
     {

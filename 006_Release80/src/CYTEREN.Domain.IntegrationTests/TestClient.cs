@@ -16,13 +16,13 @@ using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Chat;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Models.Uci;
 using CYTEREN.Domain.Models.Uci.AddressBook;
 using CYTEREN.Domain.Models.Uci.FunctionKeys;
 using CYTEREN.Domain.Models.Uci.Group;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Uci.Redirect;
 using CYTEREN.Domain.Models.Uci.UserState;
-using CYTEREN.Domain.Services.Audio;
 using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
@@ -59,34 +59,33 @@ namespace CYTEREN.Domain.IntegrationTests
         public bool SipRegistered { get; private set; }
 
         public bool IsConnected =>
-            _uciConnectionService.ConnectionState == UciConnectionState.Connected;
+            _uciConnectionService.ConnectionState == UciConnectionState.ConnectionStateLoggedIn;
 
         public RestConnectionState RestConnectionState { get; private set; }
 
         public bool IsFaulted => _uciConnectionService.ConnectionState switch
         {
-            UciConnectionState.Timeout => true,
-            UciConnectionState.Error => true,
+            UciConnectionState.ConnectionStateFailedAuthentication => true,
+            UciConnectionState.ConnectionStateFailed => true,
             _ => false
         };
 
         public List<EventTypeFilter> EventTypeFilters { get; } = new()
         {
-            EventTypeFilter.Call,
-            EventTypeFilter.User,
-            EventTypeFilter.Monitorlist
+            EventTypeFilter.CallEvents,
+            EventTypeFilter.OwnStateAndSettingsEvents,
+            EventTypeFilter.ListEvents
         };
 
         public List<EventType> EventTypes { get; } = new()
         {
-            EventType.UciConnectionStateChanged,
-            EventType.UciCallListChanged,
-            EventType.UciVoicemailListChanged,
-            EventType.UciMonitorListChanged,
-            EventType.UciFaxListChanged,
-            EventType.UciFunctionKeysChanged,
-            EventType.RestConnectionStateChanged,
-            EventType.SipRegistrationStateChanged
+            EventType.UciConnectionStateEvent,
+            EventType.UciCallListChangedEvent,
+            EventType.UciVoicemailListChangedEvent,
+            EventType.UciMonitorListChangedEvent,
+            EventType.UciFaxListChangedEvent,
+            EventType.RestConnectionStateEvent,
+            EventType.SipRegistrationStateEvent
         };
 
         #endregion
@@ -95,8 +94,8 @@ namespace CYTEREN.Domain.IntegrationTests
 
         private readonly EventService _eventService = new(new List<EventType>
         {
-            EventType.UciConnectionStateChanged,
-            EventType.RestConnectionStateChanged
+            EventType.UciConnectionStateEvent,
+            EventType.RestConnectionStateEvent
         });
 
         private readonly NLog.Logger _logger;
@@ -161,7 +160,6 @@ namespace CYTEREN.Domain.IntegrationTests
         private readonly UciPhoneService _uciPhoneService;
         private readonly UciGroupService _uciGroupService;
         private readonly PhoneService _phoneService;
-        private readonly RingerService _ringerService;
         private readonly HeadsetService _headsetService;
         private readonly BusyLightService _busyLightService;
         private readonly SearchService _searchService;
@@ -198,7 +196,8 @@ namespace CYTEREN.Domain.IntegrationTests
             _uciCallService = new UciCallService(_uciConnectionService, _eventService, agentName);
             _uciConferenceService = new UciConferenceService(_uciConnectionService, _eventService, agentName);
             _uciGroupService = new UciGroupService(_uciConnectionService, _eventService, agentName);
-            _uciFunctionKeyService = new UciFunctionKeyService(_uciConnectionService, _eventService, agentName);
+            // the function keys come with avatars, WPF images: the service runs where WPF does
+            _uciFunctionKeyService = OperatingSystem.IsWindows() ? new UciFunctionKeyService(_uciConnectionService, _eventService, agentName) : null;
             _uciCallCompletionBusySubscriberService =
                 new UciCallCompletionBusySubscriberService(_uciConnectionService, _eventService, agentName);
             _uciFaxService = new UciFaxService(_uciConnectionService, _eventService, agentName);
@@ -209,7 +208,6 @@ namespace CYTEREN.Domain.IntegrationTests
             _uciFmcPhoneService = new UciFmcPhoneService(_uciConnectionService, _eventService, agentName);
             _uciPhoneService = new UciPhoneService(_uciConnectionService, _eventService, agentName);
             _sipService = new SipService(_eventService, isHeadlessClient, agentName);
-            _ringerService = new RingerService(_eventService, isHeadlessClient);
             _headsetService = new HeadsetService(_eventService, _uciUserStateService, isHeadlessClient);
             _busyLightService = new BusyLightService(_eventService, _uciUserStateService, isHeadlessClient);
             _phoneService = new PhoneService(_eventService, _uciConnectionService, _uciCallService,
@@ -251,7 +249,7 @@ namespace CYTEREN.Domain.IntegrationTests
             _uciConnectionService.Login(_connectionSettings);
 
             _logger.Trace("Wait for UCi connection");
-            await _uciConnectionService.WaitForUciConnectionState(UciConnectionState.Connected,
+            await _uciConnectionService.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedIn,
                 TimeSpan.FromSeconds(timeOutSeconds));
             var durationSecondsLeft = (timeoutLogin - DateTime.Now).TotalSeconds;
             if (durationSecondsLeft < 0)
@@ -264,7 +262,7 @@ namespace CYTEREN.Domain.IntegrationTests
 
             for (var i = 0; i < durationSecondsLeft * 10; i++)
             {
-                if (RestConnectionState == RestConnectionState.LoggedIn)
+                if (RestConnectionState == RestConnectionState.RestConnectionStateLoggedIn)
                 {
                     _logger.Info("REST logged in");
                     break;
@@ -273,7 +271,7 @@ namespace CYTEREN.Domain.IntegrationTests
                 Thread.Sleep(BlfSearchIntervalMinSec);
             }
 
-            if (RestConnectionState != RestConnectionState.LoggedIn)
+            if (RestConnectionState != RestConnectionState.RestConnectionStateLoggedIn)
             {
                 _logger.Error("REST not registered within timeout");
                 return false;
@@ -631,7 +629,7 @@ namespace CYTEREN.Domain.IntegrationTests
 
         public void PlaceCall(string phoneNumber)
         {
-            _phoneService.PlaceCallWithPhone(phoneNumber, string.Empty, PhoneNumberSource.DirectDial, string.Empty);
+            _phoneService.PlaceCallWithPhone(phoneNumber, string.Empty, PhoneNumberSource.IsUserInput, string.Empty);
         }
 
         public void PlayDtmf(CallParticipant callParticipant, string dtmfString)
@@ -693,7 +691,7 @@ namespace CYTEREN.Domain.IntegrationTests
         {
             Thread.Sleep(2000);
             _phoneService.PlaceConsultationCall(phoneNumber, callParticipant.CallParticipantId,
-                PhoneNumberSource.DirectDial);
+                PhoneNumberSource.IsUserInput);
         }
 
         public void TransferConsultationCall(CallParticipant callParticipant)
@@ -719,7 +717,7 @@ namespace CYTEREN.Domain.IntegrationTests
             Thread.Sleep(2000);
 
             _phoneService.Forward(callParticipant.CallParticipantId, phoneNumber,
-                PhoneNumberSource.DirectDial);
+                PhoneNumberSource.IsUserInput);
         }
 
         public void TransferCallToVoicemail(CallParticipant callParticipant, string mailboxId)
@@ -848,13 +846,13 @@ namespace CYTEREN.Domain.IntegrationTests
             var timeStamp2 = DateTime.Now + new TimeSpan(1, 0, 0);
             var timeStamp1 = new DateTime(2000, 1, 1);
             const UciCallDirection direction =
-                UciCallDirection.Direction_All;
+                UciCallDirection.CdrDirectionBoth;
             const UciCallResult result =
-                UciCallResult.Call_All;
+                UciCallResult.CdrResultBoth;
             var searchSubString = string.Empty;
             const UciCallListEntryProperties fNameToRetrieve =
-                UciCallListEntryProperties.Cle_CallDate;
-            const UciOrderDirection descending = UciOrderDirection.Descending;
+                UciCallListEntryProperties.CdrStartTime;
+            const UciOrderDirection descending = UciOrderDirection.OrderDescending;
             const int fBegin = 0;
             var entries = await _uciCallListService.GetCallListAsync(timeStamp2, timeStamp1,
                 direction, result, searchSubString, fNameToRetrieve, descending, fBegin,
@@ -930,7 +928,7 @@ namespace CYTEREN.Domain.IntegrationTests
                     fileTransferDetails =
                         incomingFileTransferList.SingleOrDefault(ftDetails =>
                             !ftDetails.Outgoing && ftDetails.FileTransferStatus ==
-                            FileTransferStatus.IncomingFileTransferRequestDetected);
+                            FileTransferStatus.SlotsRequested);
                 } while (fileTransferDetails == null);
 
                 _chatService.ReceiveFile(session, fileTransferDetails, path);
@@ -947,7 +945,7 @@ namespace CYTEREN.Domain.IntegrationTests
 
                     Thread.Sleep(200);
                 } while (!fileTransferDetails.Failed &&
-                         fileTransferDetails.FileTransferStatus != FileTransferStatus.Completed);
+                         fileTransferDetails.FileTransferStatus != FileTransferStatus.Complete);
             });
 
             return fileTransferDetails;
@@ -984,7 +982,7 @@ namespace CYTEREN.Domain.IntegrationTests
                     fileTransferDetails =
                         incomingFileTransferList.SingleOrDefault(ftDetails =>
                             !ftDetails.Outgoing && ftDetails.FileTransferStatus ==
-                            FileTransferStatus.IncomingFileTransferRequestDetected);
+                            FileTransferStatus.SlotsRequested);
                 } while (fileTransferDetails == null);
 
                 _chatService.RejectFile(session, fileTransferDetails);
@@ -1001,7 +999,7 @@ namespace CYTEREN.Domain.IntegrationTests
 
                     Thread.Sleep(200);
                 } while (!fileTransferDetails.Failed &&
-                         fileTransferDetails.FileTransferStatus != FileTransferStatus.Rejected);
+                         fileTransferDetails.FileTransferStatus != FileTransferStatus.Refused);
             });
 
             return fileTransferDetails;
@@ -1142,7 +1140,7 @@ namespace CYTEREN.Domain.IntegrationTests
             _logger.Info(string.Empty);
             _eventService.Unregister(this);
             _uciConnectionService.Logout(true);
-            await _uciConnectionService.WaitForUciConnectionState(UciConnectionState.Disconnected, TimeSpan.FromSeconds(10));
+            await _uciConnectionService.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedOut, TimeSpan.FromSeconds(10));
             Thread.Sleep(2000);
         }
 
@@ -1168,25 +1166,25 @@ namespace CYTEREN.Domain.IntegrationTests
             _logger.Trace($"{eventBase.EventFilter} -> {eventBase.EventType}");
             switch (eventBase.EventType)
             {
-                case EventType.UciConnectionStateChanged:
+                case EventType.UciConnectionStateEvent:
                     HandleUciConnectionStateEvent(eventBase as UciConnectionStateEvent);
                     break;
-                case EventType.UciCallListChanged:
+                case EventType.UciCallListChangedEvent:
                     HandleUciCallListChangedEvent(eventBase as UciCallListChangedEvent);
                     break;
-                case EventType.UciVoicemailListChanged:
+                case EventType.UciVoicemailListChangedEvent:
                     HandleUciVoicemailListChangedEvent(eventBase as UciVoicemailListChangedEvent);
                     break;
-                case EventType.UciFaxListChanged:
+                case EventType.UciFaxListChangedEvent:
                     HandleUciFaxListChangedEvent(eventBase as UciFaxListChangedEvent);
                     break;
-                case EventType.UciMonitorListChanged:
+                case EventType.UciMonitorListChangedEvent:
                     HandleUciMonitorListChangedEvent(eventBase as UciMonitorListChangedEvent);
                     break;
-                case EventType.RestConnectionStateChanged:
+                case EventType.RestConnectionStateEvent:
                     HandleRestConnectionStateEvent(eventBase as RestConnectionStateEvent);
                     break;
-                case EventType.SipRegistrationStateChanged:
+                case EventType.SipRegistrationStateEvent:
                     HandleSipRegistrationStateEvent(eventBase as SipRegistrationStateEvent);
                     break;
             }
@@ -1205,13 +1203,13 @@ namespace CYTEREN.Domain.IntegrationTests
         {
             switch (uciConnectionStateEvent.ConnectionState)
             {
-                case UciConnectionState.Connected:
+                case UciConnectionState.ConnectionStateLoggedIn:
                     HandleLoggedIn();
                     break;
-                case UciConnectionState.Disconnected:
-                case UciConnectionState.Connecting:
-                case UciConnectionState.Timeout:
-                case UciConnectionState.Error:
+                case UciConnectionState.ConnectionStateLoggedOut:
+                case UciConnectionState.ConnectionStateConnecting:
+                case UciConnectionState.ConnectionStateFailedAuthentication:
+                case UciConnectionState.ConnectionStateFailed:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -1244,7 +1242,7 @@ namespace CYTEREN.Domain.IntegrationTests
 
         private void ConnectFunctionKeyObserver()
         {
-            _uciFunctionKeyService.Connect().Bind(
+            _uciFunctionKeyService?.Connect().Bind(
                 out _uciFunctionKeyObservableCollection).Subscribe();
         }
 
@@ -1303,13 +1301,13 @@ namespace CYTEREN.Domain.IntegrationTests
                             $"CallParticipant {participant.CallParticipantId} UCI call state: {uciCallState}");
                         switch (uciCallState)
                         {
-                            case UciCallState.Ringing:
+                            case UciCallState.CallStateRinging:
                                 Task.Run(() =>
                                 {
                                     if (!AutoAnswerCalls) return;
                                     Thread.Sleep(_random.Next(AnswerCallIntervalMinSec,
                                         AnswerCallIntervalMaxSec + 1) * 1000);
-                                    if (participant.UciCallState != UciCallState.Ringing)
+                                    if (participant.UciCallState != UciCallState.CallStateRinging)
                                     {
                                         return;
                                     }
@@ -1318,7 +1316,7 @@ namespace CYTEREN.Domain.IntegrationTests
                                     AnswerCall(participant, false);
                                 });
                                 break;
-                            case UciCallState.Connected:
+                            case UciCallState.CallStateConnected:
                                 Task.Run(() =>
                                 {
                                     var cCalls = Interlocked.Increment(ref CountConnectedCalls);
@@ -1392,7 +1390,7 @@ namespace CYTEREN.Domain.IntegrationTests
 
         public void Search(string searchString)
         {
-            _searchService.Search(searchString);
+            _searchService.Search(searchString, searchString);
         }
 
         public IObservable<string> SearchFinished => _searchService.SearchFinished;
@@ -1484,7 +1482,7 @@ namespace CYTEREN.Domain.IntegrationTests
                 foreach (var accountId in accountIds)
                 {
                     searchResultUserStates.Add(
-                        await _uciUserStateService.GetUciUserStateAsync(accountId));
+                        await _uciUserStateService.GetUciUserStateAsync(accountId, true));
                 }
 
                 _logger.Info($"UserState Search - Subscribed user states: {searchResultUserStates.Count}");
@@ -1495,7 +1493,7 @@ namespace CYTEREN.Domain.IntegrationTests
                 foreach (var userAccountId in randomUserAccountIds)
                 {
                     tasks.Add(_uciFunctionKeyService.SearchFunctionKeysAsync(userAccountId,
-                        UciFunctionKeySearchType.BLF));
+                        UciFunctionKeySearchType.SearchByAccountId, false));
                 }
 
                 var count = 0;
@@ -1507,7 +1505,7 @@ namespace CYTEREN.Domain.IntegrationTests
                     }
 
                     tasks.Add(_uciFunctionKeyService.SearchFunctionKeysAsync(groupAccountId,
-                        UciFunctionKeySearchType.BLF));
+                        UciFunctionKeySearchType.SearchByAccountId, false));
                 }
 
                 _logger.Trace($"BLF-Search - wait for tasks");
@@ -1525,7 +1523,7 @@ namespace CYTEREN.Domain.IntegrationTests
                 foreach (var userAccountId in randomUserAccountIds)
                 {
                     var keys = await _uciFunctionKeyService.SearchFunctionKeysAsync(
-                        userAccountId, UciFunctionKeySearchType.BLF);
+                        userAccountId, UciFunctionKeySearchType.SearchByAccountId, false);
                     searchResultsUsers.AddRange(keys);
                 }
 
@@ -1537,7 +1535,7 @@ namespace CYTEREN.Domain.IntegrationTests
                     }
 
                     var keys = await _uciFunctionKeyService.SearchFunctionKeysAsync(
-                        groupAccountId, UciFunctionKeySearchType.BLF);
+                        groupAccountId, UciFunctionKeySearchType.SearchByAccountId, false);
                     searchResultsGroups.AddRange(keys);
                 }
 
@@ -1625,7 +1623,7 @@ namespace CYTEREN.Domain.IntegrationTests
                 _ = int.TryParse(accountId, out var accountIdInt);
                 var functionKey = new FunctionKey
                 {
-                    FunctionKeyType = FunctionKey.FunctionKeyTypeEnum.ExtensionAndBlf, BlfAccountId = accountIdInt,
+                    FunctionKeyType = FunctionKey.FunctionKeyTypeEnum.BUSYLAMPFIELD, BlfAccountId = accountIdInt,
                     Position = pos++, Name = accountId
                 };
                 functionKeys.Add(functionKey);

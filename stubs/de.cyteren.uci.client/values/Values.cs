@@ -8,7 +8,8 @@ namespace de.cyteren.integration.uci.java.v30.values
     {
         public static readonly CallState OUTGOING = new(), RINGBACK = new(), INCOMING = new(), RINGING = new(),
             CONNECTED = new(), PARKED = new(), CONSULT = new(), CONFERENCE_ACTIVE = new(), CONFERENCE_INACTIVE = new(),
-            HANGUP = new();
+            HANGUP = new(), CONFERENCE_CONSULT = new(), CALLING = new(), TALKING = new(), CCBS = new(), LOGIN_LOGOUT = new(),
+            VOICEMAIL_MAIN = new(), VOICEMAIL_LINKED = new();
         private CallState() { }
     }
 

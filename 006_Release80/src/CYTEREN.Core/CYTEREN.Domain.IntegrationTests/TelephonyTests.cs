@@ -4,7 +4,7 @@ using CYTEREN.Domain.Models.Calls;
 
 namespace CYTEREN.Domain.IntegrationTests;
 
-[TestFixture( "192.168.47.104", new[] { "11", "12", "13" }, "<password>" )]
+[TestFixture( "PbxHost", new[] { "11", "12", "13" }, "<password>" )]
 [NonParallelizable]
 public class TelephonyTests : IntegrationTestsBase
 {
@@ -65,15 +65,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -106,27 +106,27 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.Hold( calledParticipant );
 
-        await bob.WaitForCallState( calledParticipant, UciCallState.Held, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateParked, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.Resume( calledParticipant );
 
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -192,27 +192,27 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         alice.Hold( callerParticipant );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Held, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateParked, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         alice.Resume( callerParticipant );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -246,15 +246,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -264,8 +264,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.PlaceConsultationCall( charliesInternalNumber, calledParticipant );
 
-        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.Alerting, 20 );
-        var transferSourceParticipant = await bob.WaitForCall( UciCallState.Reserved, UciCallState.Proceeding, 20 );
+        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.CallStateRinging, 20 );
+        var transferSourceParticipant = await bob.WaitForCall( UciCallState.CallStateConsult, UciCallState.CallStateRingback, 20 );
 
         AssertArePeers( transferSourceParticipant, transferDestinationParticipant );
 
@@ -275,8 +275,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         charlie.AnswerCall( transferDestinationParticipant, true );
 
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Reserved, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConsult, 20 );
 
         AssertArePeers( transferSourceParticipant, transferDestinationParticipant );
 
@@ -296,8 +296,8 @@ public class TelephonyTests : IntegrationTestsBase
         Assert.AreEqual( 0, bob.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, charlie.CallGroupObservableCollection.Count );
 
-        Assert.AreEqual( UciCallState.Connected, callerParticipant.UciCallState );
-        Assert.AreEqual( UciCallState.Connected, transferDestinationParticipant.UciCallState );
+        Assert.AreEqual( UciCallState.CallStateConnected, callerParticipant.UciCallState );
+        Assert.AreEqual( UciCallState.CallStateConnected, transferDestinationParticipant.UciCallState );
 
         AssertArePeers( callerParticipant, transferDestinationParticipant  );
 
@@ -331,15 +331,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -349,8 +349,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.PlaceConsultationCall( charliesInternalNumber, calledParticipant );
 
-        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.Alerting, 20 );
-        var transferSourceParticipant = await bob.WaitForCall( UciCallState.Reserved, UciCallState.Proceeding, 20 );
+        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.CallStateRinging, 20 );
+        var transferSourceParticipant = await bob.WaitForCall( UciCallState.CallStateConsult, UciCallState.CallStateRingback, 20 );
 
         Assert.AreEqual( 1, alice.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, bob.CallGroupObservableCollection.Count );
@@ -360,8 +360,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         charlie.AnswerCall( transferDestinationParticipant, true );
 
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Reserved, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConsult, 20 );
 
         Assert.AreEqual( 1, alice.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, bob.CallGroupObservableCollection.Count );
@@ -370,11 +370,11 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.Resume( calledParticipant );
 
-        await bob.WaitForCallState( calledParticipant, UciCallState.Reserved, 20 );
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Held, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConsult, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateParked, 20 );
         
-        Assert.AreEqual( UciCallState.Connected, callerParticipant.UciCallState );
-        Assert.AreEqual( UciCallState.Connected, transferDestinationParticipant.UciCallState );
+        Assert.AreEqual( UciCallState.CallStateConnected, callerParticipant.UciCallState );
+        Assert.AreEqual( UciCallState.CallStateConnected, transferDestinationParticipant.UciCallState );
 
         Assert.AreEqual( 1, alice.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, bob.CallGroupObservableCollection.Count );
@@ -395,8 +395,8 @@ public class TelephonyTests : IntegrationTestsBase
         Assert.AreEqual( 0, bob.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, charlie.CallGroupObservableCollection.Count );
 
-        Assert.AreEqual( UciCallState.Connected, callerParticipant.UciCallState );
-        Assert.AreEqual( UciCallState.Connected, transferDestinationParticipant.UciCallState );
+        Assert.AreEqual( UciCallState.CallStateConnected, callerParticipant.UciCallState );
+        Assert.AreEqual( UciCallState.CallStateConnected, transferDestinationParticipant.UciCallState );
 
         AssertArePeers( callerParticipant, transferDestinationParticipant  );
 
@@ -430,15 +430,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -448,8 +448,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.PlaceConsultationCall( charliesInternalNumber, calledParticipant );
 
-        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.Alerting, 20 );
-        var transferSourceParticipant = await bob.WaitForCall( UciCallState.Reserved, UciCallState.Proceeding, 20 );
+        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.CallStateRinging, 20 );
+        var transferSourceParticipant = await bob.WaitForCall( UciCallState.CallStateConsult, UciCallState.CallStateRingback, 20 );
 
         AssertArePeers( transferSourceParticipant, transferDestinationParticipant );
 
@@ -459,8 +459,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         charlie.AnswerCall( transferDestinationParticipant, true );
 
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Reserved, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConsult, 20 );
 
         AssertArePeers( transferSourceParticipant, transferDestinationParticipant );
 
@@ -472,9 +472,9 @@ public class TelephonyTests : IntegrationTestsBase
         bob.TransferToConferenceConsultationCall( transferSourceParticipant );
 
         await bob.WaitForCallRemoved( calledParticipant, 20 );
-        await alice.WaitForCallState( callerParticipant, UciCallState.Conference, 20 );
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Conference, 20 );
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Conference, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConferenceActive, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConferenceActive, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConferenceActive, 20 );
 
         Assert.AreEqual( 1, alice.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, bob.CallGroupObservableCollection.Count );
@@ -511,15 +511,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -529,8 +529,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.PlaceCall( charliesInternalNumber );
 
-        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.Alerting, 20 );
-        var transferSourceParticipant = await bob.WaitForCall( UciCallState.Proceeding, 20 );
+        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.CallStateRinging, 20 );
+        var transferSourceParticipant = await bob.WaitForCall( UciCallState.CallStateRingback, 20 );
 
         AssertArePeers( transferSourceParticipant, transferDestinationParticipant );
 
@@ -540,8 +540,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         charlie.AnswerCall( transferDestinationParticipant, true );
 
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Connected, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( transferSourceParticipant, transferDestinationParticipant );
 
@@ -555,8 +555,8 @@ public class TelephonyTests : IntegrationTestsBase
         await bob.WaitForCallRemoved( transferSourceParticipant, 20 );
 
         await bob.WaitForCallGroupCount( 0, 20 );
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConnected, 20 );
 
         Assert.AreEqual( 1, alice.CallGroupObservableCollection.Count );
         Assert.AreEqual( 0, bob.CallGroupObservableCollection.Count );
@@ -592,15 +592,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -610,8 +610,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.PlaceCall( charliesInternalNumber );
 
-        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.Alerting, 20 );
-        var transferSourceParticipant = await bob.WaitForCall( UciCallState.Proceeding, 20 );
+        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.CallStateRinging, 20 );
+        var transferSourceParticipant = await bob.WaitForCall( UciCallState.CallStateRingback, 20 );
 
         AssertArePeers( transferSourceParticipant, transferDestinationParticipant );
 
@@ -621,8 +621,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         charlie.AnswerCall( transferDestinationParticipant, true );
 
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Connected, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( transferSourceParticipant, transferDestinationParticipant );
 
@@ -632,10 +632,10 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.Conference( new List<CallParticipant> { transferSourceParticipant, calledParticipant } );
 
-        await alice.WaitForCallState( callerParticipant,  UciCallState.Conference, 20 );
+        await alice.WaitForCallState( callerParticipant,  UciCallState.CallStateConferenceActive, 20 );
         await bob.WaitForCallRemoved( calledParticipant, 20 );
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Conference, 20 );
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Conference, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConferenceActive, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConferenceActive, 20 );
 
         Assert.AreEqual( 1, alice.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, bob.CallGroupObservableCollection.Count );
@@ -652,8 +652,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.LeaveConferenceCall( transferSourceParticipant );
 
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Parked, 20 );
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Conference, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConferenceInactive, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConferenceActive, 20 );
 
         Assert.AreEqual( 0, alice.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, bob.CallGroupObservableCollection.Count );
@@ -661,8 +661,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.JoinConferenceCall( transferSourceParticipant );
 
-        await bob.WaitForCallState( transferSourceParticipant, UciCallState.Conference, 20 );
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Conference, 20 );
+        await bob.WaitForCallState( transferSourceParticipant, UciCallState.CallStateConferenceActive, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConferenceActive, 20 );
 
         Assert.AreEqual( 0, alice.CallGroupObservableCollection.Count );
         Assert.AreEqual( 1, bob.CallGroupObservableCollection.Count );
@@ -698,8 +698,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -712,14 +712,14 @@ public class TelephonyTests : IntegrationTestsBase
         await bob.WaitForCallRemoved( calledParticipant, 20 );
         await bob.WaitForCallGroupCount( 0, 20 );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Proceeding, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateRingback, 20 );
 
-        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.Alerting, 20 );
+        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         charlie.AnswerCall( transferDestinationParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConnected, 20 );
 
         alice.HangupCall( callerParticipant, true );
 
@@ -749,15 +749,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -770,14 +770,14 @@ public class TelephonyTests : IntegrationTestsBase
         await bob.WaitForCallRemoved( calledParticipant, 20 );
         await bob.WaitForCallGroupCount( 0, 20 );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Proceeding, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateRingback, 20 );
 
-        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.Alerting, 20 );
+        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         charlie.AnswerCall( transferDestinationParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await charlie.WaitForCallState( transferDestinationParticipant, UciCallState.CallStateConnected, 20 );
 
         alice.HangupCall( callerParticipant, true );
 
@@ -808,15 +808,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -829,9 +829,9 @@ public class TelephonyTests : IntegrationTestsBase
         await bob.WaitForCallRemoved( calledParticipant, 20 );
         await bob.WaitForCallGroupCount( 0, 20 );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Proceeding, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateRingback, 20 );
 
-        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.Alerting, 20 );
+        var transferDestinationParticipant = await charlie.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         // The No Answer timeout should be like 20 seconds
         Thread.Sleep( 30 * 1000 );
@@ -839,15 +839,15 @@ public class TelephonyTests : IntegrationTestsBase
         await charlie.WaitForCallRemoved( transferDestinationParticipant, 20 );
         await charlie.WaitForCallGroupCount( 0, 20 );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Proceeding, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateRingback, 20 );
 
         // CyteRen has returned the call
-        var returnedBlindTransferParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var returnedBlindTransferParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         bob.AnswerCall( returnedBlindTransferParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( returnedBlindTransferParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( returnedBlindTransferParticipant, UciCallState.CallStateConnected, 20 );
 
         // hang up
         alice.HangupCall( callerParticipant, true );
@@ -878,8 +878,8 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsInternalNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
@@ -889,15 +889,15 @@ public class TelephonyTests : IntegrationTestsBase
 
         bob.TransferCallToVoicemail( calledParticipant, bobsMailboxId );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        var mailboxParticipant = await bob.WaitForCall(  UciCallState.Speaking, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        var mailboxParticipant = await bob.WaitForCall(  UciCallState.CallStateVoicemailLinked, 20 );
 
         await bob.WaitForCallRemoved( calledParticipant, 20 );
         await bob.WaitForCallGroupCount( 1, 20 );
 
         bob.GrabVoicemailBoxCaller( mailboxParticipant );
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        var returnedMailboxParticipant = await bob.WaitForCall( UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        var returnedMailboxParticipant = await bob.WaitForCall( UciCallState.CallStateConnected, 20 );
         
         await bob.WaitForCallRemoved( mailboxParticipant, 20 );
         await bob.WaitForCallGroupCount( 1, 20 );
@@ -934,21 +934,21 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         charlie.PlaceCall( bobsNumber );
 
-        var secondaryCallerParticipant = await charlie.WaitForCall( UciCallState.Busy, 20 );
+        var secondaryCallerParticipant = await charlie.WaitForCall( UciCallState.CallStateHangup, 20 );
         
         Assert.IsTrue( secondaryCallerParticipant.IsCallbackOnBusyPossible );
 
@@ -957,7 +957,7 @@ public class TelephonyTests : IntegrationTestsBase
         
         charlie.RequestCallbackOnBusy( secondaryCallerParticipant );
         
-        await charlie.WaitForCallState( secondaryCallerParticipant, UciCallState.Fallback, 20 );
+        await charlie.WaitForCallState( secondaryCallerParticipant, UciCallState.CallStateCCBS, 20 );
 
         // Give the phone a few seconds to confirm
         Thread.Sleep( 10 * 1000 );
@@ -970,11 +970,11 @@ public class TelephonyTests : IntegrationTestsBase
         // Wait for the callback to trigger - this is probably not reliable when called without a debugger.
         await bob.WaitForCallRemoved( calledParticipant, 20 );
 
-        var retryCallerParticipant = await charlie.WaitForCall( UciCallState.Proceeding, 20 );
+        var retryCallerParticipant = await charlie.WaitForCall( UciCallState.CallStateRingback, 20 );
         Thread.Sleep( 5 * 1000 );
         charlie.AnswerCall( retryCallerParticipant, true );
 
-        var retryCalledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var retryCalledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
         Thread.Sleep( 5 * 1000 );
         bob.AnswerCall( retryCalledParticipant, true );
 
@@ -1011,21 +1011,21 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         charlie.PlaceCall( bobsNumber );
 
-        var secondaryCallerParticipant = await charlie.WaitForCall( UciCallState.Busy, 20 );
+        var secondaryCallerParticipant = await charlie.WaitForCall( UciCallState.CallStateHangup, 20 );
 
         Assert.IsTrue( secondaryCallerParticipant.IsCallbackOnBusyPossible );
 
@@ -1034,7 +1034,7 @@ public class TelephonyTests : IntegrationTestsBase
 
         charlie.RequestCallbackOnBusy( secondaryCallerParticipant );
 
-        await charlie.WaitForCallState( secondaryCallerParticipant, UciCallState.Fallback, 20 );
+        await charlie.WaitForCallState( secondaryCallerParticipant, UciCallState.CallStateCCBS, 20 );
 
         charlie.RemoveCallbackOnBusy( secondaryCallerParticipant );
         await charlie.WaitForCallRemoved( secondaryCallerParticipant, 20 );
@@ -1074,21 +1074,21 @@ public class TelephonyTests : IntegrationTestsBase
 
         alice.PlaceCall( bobsNumber );
 
-        var callerParticipant = await alice.WaitForCall( UciCallState.Proceeding, 20 );
-        var calledParticipant = await bob.WaitForCall( UciCallState.Alerting, 20 );
+        var callerParticipant = await alice.WaitForCall( UciCallState.CallStateRingback, 20 );
+        var calledParticipant = await bob.WaitForCall( UciCallState.CallStateRinging, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         bob.AnswerCall( calledParticipant, true );
 
-        await alice.WaitForCallState( callerParticipant, UciCallState.Connected, 20 );
-        await bob.WaitForCallState( calledParticipant, UciCallState.Connected, 20 );
+        await alice.WaitForCallState( callerParticipant, UciCallState.CallStateConnected, 20 );
+        await bob.WaitForCallState( calledParticipant, UciCallState.CallStateConnected, 20 );
 
         AssertArePeers( callerParticipant, calledParticipant );
 
         charlie.PlaceCall( bobsNumber );
 
-        var secondaryCallerParticipant = await charlie.WaitForCall( UciCallState.Busy, 20 );
+        var secondaryCallerParticipant = await charlie.WaitForCall( UciCallState.CallStateHangup, 20 );
 
         Assert.IsTrue( secondaryCallerParticipant.IsCallbackOnBusyPossible );
 

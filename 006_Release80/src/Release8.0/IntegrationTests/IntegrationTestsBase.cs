@@ -9,6 +9,7 @@ using NUnit.Framework;
 using NLog;
 using CYTEREN.Utils;
 using SolvaRia.Utils.Utils;
+using PbxStandIn;
 
 namespace CYTEREN.Domain.IntegrationTests;
 
@@ -22,6 +23,7 @@ public class IntegrationTestsBase
     protected string NetworkHost;
     protected SecureString Password;
     private bool _stopTests;
+    protected PbxServer Pbx;
 
     #endregion
 
@@ -37,7 +39,8 @@ public class IntegrationTestsBase
         Assert.NotNull(loginIds);
         Assert.IsFalse(string.IsNullOrEmpty(networkHost));
         Assert.IsFalse(string.IsNullOrEmpty(password));
-        NetworkHost = networkHost;
+        // the fixture names the run setting that holds the host (test.runsettings: this machine)
+        NetworkHost = TestContext.Parameters.Get(networkHost, IPAddress.Loopback.ToString());
         Password = PasswordEncryption.StringToSecureString(password);
         CreateTestClients(loginIds);
         Logger.Info("networkHost: " + networkHost);
@@ -59,6 +62,15 @@ public class IntegrationTestsBase
     public virtual void OneTimeSetUp()
     {
         Logger.Info("");
+        // the PBX stand-in, with the fixture's users
+        Pbx = PbxServer.Start(NetworkHost, 0, new PbxData
+        {
+            Users = TestClients.Select(testClient => new PbxUserData
+            {
+                LoginId = testClient.LoginId, Password = PasswordEncryption.StringFromSecureString(Password), Name = $"Tester {testClient.LoginId}",
+                Number = testClient.LoginId, JabberId = $"{testClient.LoginId}@{NetworkHost}", Email = $"{testClient.LoginId}@example.org"
+            }).ToList()
+        }, 0);
         // add custom certificate validation
         ServicePointManager.ServerCertificateValidationCallback += ServerCertificateValidationCallback;
 
@@ -77,6 +89,7 @@ public class IntegrationTestsBase
 
         // release uninitialize static sip domain, should be last call into domain dll
         SipService.UnInitializeSipStack();
+        Pbx.Dispose();
         Logger.Info("------------------------");
         Logger.Info("Done");
         Logger.Info("------------------------");
@@ -141,7 +154,7 @@ public class IntegrationTestsBase
                 new ConnectionSettings
                 {
                     NetworkHost = NetworkHost,
-                    UciPort = 5222,
+                    UciPort = Pbx.Port,
                     LoginId = testClient.LoginId,
                     Password = Password,
                     UseSoftPhone = true
@@ -165,7 +178,7 @@ public class IntegrationTestsBase
                 _stopTests = true;
             }
 
-            if (testClient.RestConnectionState != Models.Events.RestConnectionState.Connected)
+            if (testClient.RestConnectionState != Models.Events.RestConnectionState.RestConnectionStateLoggedIn)
             {
                 Logger.Error("TestClient failed login. LoginId: " + testClient.LoginId + " REST not registered -> stop tests");
                 _stopTests = true;

@@ -5,9 +5,8 @@ using SolvaRia.Utils.Utils;
 
 namespace CYTEREN.Domain.IntegrationTests;
 
-[TestFixture("192.168.20.121", "200", 80, "password-placeholder", 5, 8, 5, 80, false, true, true, false)]
+[TestFixture("PbxHost", "200", 4, "password-placeholder", 0, 8, 5, 80, false, true, true, false)]
 [NonParallelizable]
-[Explicit]
 public class LoadTests : IntegrationTestsBase
 {
     private readonly int _callTestDurationMinutes;

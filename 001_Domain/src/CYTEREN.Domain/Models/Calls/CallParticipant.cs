@@ -440,7 +440,8 @@ public class CallParticipant
         SetIsTransferConsultationCallPossible(UciCallState == UciCallState.CallStateConsult
                                               || UciCallState == UciCallState.CallStateConnected && !string.IsNullOrEmpty(ConsultationCallReference));
 
-        SetIsTransferToConferenceConsultationCallPossible(UciCallState == UciCallState.CallStateConferenceConsult
+        SetIsTransferToConferenceConsultationCallPossible(UciCallState == UciCallState.CallStateConsult
+                                                          || UciCallState == UciCallState.CallStateConferenceConsult
                                                           || UciCallState == UciCallState.CallStateConferenceInactive
                                                           || UciCallState == UciCallState.CallStateConnected && !string.IsNullOrEmpty(ConsultationCallReference));
 

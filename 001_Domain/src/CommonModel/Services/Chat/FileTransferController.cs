@@ -365,7 +365,7 @@ public class FileTransferController : FileTransferListener, IDisposable
                 {
                     var uri = new Uri(fileTransferDetails.LocalFileFullPath);
                     var link = uri.AbsoluteUri;
-                    text = string.Format(fileTransferDetails.LocalFileFullPath.IsImageFilename() ? LocalizationResource.ChatMessageReceivedImage : LocalizationResource.ChatMessageReceivedFile, link);
+                    text = string.Format(fileTransferDetails.LocalFileFullPath.IsImageFilename() ? LocalizationResource.ChatMessageReceivedImage : LocalizationResource.ChatMessageReceivedFile, fileTransferRequest.getFileName(), link);
                     fileTransferDetails.Progress = 100;
                 }
                 else

@@ -56,6 +56,8 @@ public abstract class BaseChatSession : AsyncQueue<Func<Task>>
         _chatSession?.SetIsHidden(false);
     }
 
+    public bool HasNewMessages => _chatMessages.Items.Any(chatMessage => !chatMessage.Seen);
+
     public void SetAllMessagesSeen()
     {
         foreach (var chatMessage in _chatMessages.Items)

@@ -14,7 +14,7 @@ namespace CYTEREN.Domain.IntegrationTests;
 /// <summary>
 /// unit Test class for the chat use cases
 /// </summary>
-[TestFixture("192.168.47.104", new[] { "11","12","13"}, "<password>")]
+[TestFixture("PbxHost", new[] { "11","12","13"}, "<password>")]
 [NonParallelizable]
 public class ChatTests : IntegrationTestsBase
 {
@@ -26,6 +26,8 @@ public class ChatTests : IntegrationTestsBase
     public override void OneTimeSetUp()
     {
         base.OneTimeSetUp();
+        // the users talked before: the archive of the fresh PBX stand-in lists a conversation to synchronize
+        Pbx.State.ArchiveMessage(TestClients[1].LoginId, TestClients[0].LoginId, "Hello");
     }
 
     [OneTimeTearDown]
@@ -311,18 +313,18 @@ public class ChatTests : IntegrationTestsBase
         {
             if (sendFileTransferDetails.Failed || receiveFileTransferDetails.Failed) break;
 
-            done = sendFileTransferDetails.FileTransferStatus == FileTransferStatus.Success &&
-                   receiveFileTransferDetails.FileTransferStatus == FileTransferStatus.Success;
+            done = sendFileTransferDetails.FileTransferStatus == FileTransferStatus.Complete &&
+                   receiveFileTransferDetails.FileTransferStatus == FileTransferStatus.Complete;
 
             System.Threading.Thread.Sleep(500);
         } while (!done);
 
 
-        Assert.AreEqual(FileTransferStatus.Success, sendFileTransferDetails.FileTransferStatus);
+        Assert.AreEqual(FileTransferStatus.Complete, sendFileTransferDetails.FileTransferStatus);
         Assert.AreEqual(100, sendFileTransferDetails.Progress);
         Assert.IsTrue(sendFileTransferDetails.Outgoing);
 
-        Assert.AreEqual(FileTransferStatus.Success, receiveFileTransferDetails.FileTransferStatus);
+        Assert.AreEqual(FileTransferStatus.Complete, receiveFileTransferDetails.FileTransferStatus);
         Assert.AreEqual(100, receiveFileTransferDetails.Progress);
         Assert.IsFalse(receiveFileTransferDetails.Outgoing);
 
@@ -388,23 +390,24 @@ public class ChatTests : IntegrationTestsBase
         {
             System.Threading.Thread.Sleep(500);
 
-            if (sendFileTransferDetails.Failed && sendFileTransferDetails.FileTransferStatus != FileTransferStatus.Rejected || receiveFileTransferDetails.Failed && receiveFileTransferDetails.FileTransferStatus != FileTransferStatus.Rejected) break;
+            if (sendFileTransferDetails.Failed && sendFileTransferDetails.FileTransferStatus != FileTransferStatus.Refused || receiveFileTransferDetails.Failed && receiveFileTransferDetails.FileTransferStatus != FileTransferStatus.Refused) break;
 
-            done = sendFileTransferDetails.FileTransferStatus == FileTransferStatus.Rejected &&
-                   receiveFileTransferDetails.FileTransferStatus == FileTransferStatus.Rejected;
+            done = sendFileTransferDetails.FileTransferStatus == FileTransferStatus.Refused &&
+                   receiveFileTransferDetails.FileTransferStatus == FileTransferStatus.Refused;
             count++;
         } while (!done && count < 20);
 
         Assert.IsTrue(count < 20);
 
-        Assert.AreEqual(FileTransferStatus.Rejected, sendFileTransferDetails.FileTransferStatus);
-        Assert.AreEqual(FileTransferStatus.Rejected, receiveFileTransferDetails.FileTransferStatus);
+        Assert.AreEqual(FileTransferStatus.Refused, sendFileTransferDetails.FileTransferStatus);
+        Assert.AreEqual(FileTransferStatus.Refused, receiveFileTransferDetails.FileTransferStatus);
 
         // delete created files
         System.IO.File.Delete(localFileFullPath);
         Assert.IsFalse(System.IO.File.Exists(localFileFullPath));
 
-        Assert.NotNull(chatMessages.First(msg => msg.Outbound && msg.MessageText.Contains(System.IO.Path.GetFileName(localFileFullPath))));
+        // the sender's chat tells of the refusal
+        Assert.IsTrue((await alice.WaitForChatMessage(bob.JabberId, CYTEREN.Localization.LocalizationResource.ChatMessageFileTransferRefused, 20)).Outbound);
 
         Logger.Info("Done");
     }
