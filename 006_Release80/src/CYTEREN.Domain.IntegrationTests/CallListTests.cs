@@ -6,7 +6,11 @@ using System.Net;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 
+using CoreWCF;
+
 using DynamicData;
+
+using Moq;
 
 using NUnit.Framework;
 
@@ -17,14 +21,21 @@ using PbxStandIn;
 using Splat;
 
 using CYTEREN.Domain.Models;
+using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
 using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
+using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Various.Proxies;
+using CYTEREN.Domain.Wcf;
+using CYTEREN.Domain.WCF.Model;
+using CYTEREN.Domain.WCF.Model.Events;
+using CYTEREN.Domain.WCF.Services;
+using CYTEREN.Domain.WCF.Wcf.Interfaces;
 using CYTEREN.Utils;
 
 namespace CYTEREN.Domain.IntegrationTests
@@ -98,6 +109,30 @@ namespace CYTEREN.Domain.IntegrationTests
             var entry = (await WaitForEntriesAsync(callListService, list => list.Count == 1)).Single();
 
             Assert.AreEqual(UciCallResult.CdrMissed, entry.CallResult);
+        }
+
+        [Test]
+        public async Task OutlookAddInCallListRequestIsAnsweredFromTheCallList()
+        {
+            CallBob(answer: true);
+            Locator.CurrentMutable.RegisterConstant(Mock.Of<IPhoneService>(phone => phone.Connect() == Observable.Never<IChangeSet<CallGroup>>()));
+            var answer = new TaskCompletionSource<UccEventBase>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var addIn = new Mock<IEventCallback>();
+            addIn.Setup(callback => callback.OnUccEvent(It.Is<UccEventBase>(uccEvent => uccEvent is UccRedialListChangedEvent)))
+                .Callback<UccEventBase>(uccEvent => answer.TrySetResult(uccEvent));
+            var connectionApi = new WcfConnectionApi(false);
+            var wcfService = new WcfService();
+            wcfService.StartWcfService(connectionApi);
+
+            OperationContext.Current = new OperationContext(addIn.Object);
+            ((IConnectionApi)connectionApi).RegisterCallback((int)UccEventTypeFilter.UccListEvents);
+            await ((ICallListApi)connectionApi).RequestCallProtocolAsync(5, true, false, "request-1", false);
+            var redialList = (UccRedialListChangedEvent)await answer.Task.WaitAsync(Timeout);
+            wcfService.StopWcfService();
+
+            var entry = redialList.CallListEntries.Single();
+            Assert.AreEqual("202", entry.PhoneNumber);
+            Assert.AreEqual(UccCdrCallResult.CdrAnswered, entry.CallResult);
         }
 
         private void CallBob(bool answer)

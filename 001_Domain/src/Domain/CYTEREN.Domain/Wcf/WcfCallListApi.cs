@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NLog;
+using Splat;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Services.Events.Interfaces;
@@ -86,7 +87,7 @@ namespace CYTEREN.Domain.Wcf
 						Timestamp = x.Timestamp,
 						Duration = x.Duration,
 						Inbound = x.Inbound,
-						CallResult = x.CallResult
+						CallResult = (UccCdrCallResult)x.CallResult
 					});
 				}
 				
@@ -142,7 +143,7 @@ namespace CYTEREN.Domain.Wcf
 					Timestamp = newEntry.Timestamp,
 					Duration = newEntry.Duration,
 					Inbound = newEntry.Inbound,
-					CallResult = newEntry.CallResult
+					CallResult = (UccCdrCallResult)newEntry.CallResult
 				}, false));
 			}
 			else if (updatedEntry != null)
@@ -158,7 +159,7 @@ namespace CYTEREN.Domain.Wcf
 					Timestamp = updatedEntry.Timestamp,
 					Duration = updatedEntry.Duration,
 					Inbound = updatedEntry.Inbound,
-					CallResult = updatedEntry.CallResult
+					CallResult = (UccCdrCallResult)updatedEntry.CallResult
 				}, true));
 			}
 		}

@@ -5,6 +5,7 @@ using System.Reactive.Subjects;
 using System.Threading;
 using System.Threading.Tasks;
 using NLog;
+using Splat;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.WCF.Model;
 using CYTEREN.Domain.WCF.Model.Events;

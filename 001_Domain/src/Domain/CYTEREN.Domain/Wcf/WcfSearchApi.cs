@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using DynamicData;
 using DynamicData.Binding;
 using NLog;
+using Splat;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Models.Uci;
 using CYTEREN.Domain.Models.Uci.AddressBook;

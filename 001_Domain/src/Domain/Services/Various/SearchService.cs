@@ -16,6 +16,7 @@ using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Domain.Models.Uci.AddressBook;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.WCF.Model;
 using CYTEREN.Domain.WCF.Services.Interfaces;
 using NLog;
 using Splat;
@@ -257,8 +258,8 @@ namespace CYTEREN.Domain.Services.Various
                         IsOutlookContact = true,
                     };
                     resolvedContact.EMailAddresses.AddRange(wcfContact.EMailAddresses);
-                    resolvedContact.PhoneNumbers.AddRange(wcfContact.PhoneNumbers.Select(wcfPhoneNumber => new UciPhoneNumber(wcfPhoneNumber.Number, wcfPhoneNumber.NumberType)));
-                    resolvedContact.FaxNumbers.AddRange(wcfContact.FaxNumbers.Select(wcfPhoneNumber => new UciPhoneNumber(wcfPhoneNumber.Number, wcfPhoneNumber.NumberType)));
+                    resolvedContact.PhoneNumbers.AddRange(wcfContact.PhoneNumbers.Select(wcfPhoneNumber => new UciPhoneNumber(wcfPhoneNumber.Number, ToUciPhoneNumberType(wcfPhoneNumber.NumberType))));
+                    resolvedContact.FaxNumbers.AddRange(wcfContact.FaxNumbers.Select(wcfPhoneNumber => new UciPhoneNumber(wcfPhoneNumber.Number, ToUciPhoneNumberType(wcfPhoneNumber.NumberType))));
 
                     resolvedContacts.Add(resolvedContact);
                     token.ThrowIfCancellationRequested();
@@ -309,6 +310,10 @@ namespace CYTEREN.Domain.Services.Various
 
             return await SearchAddressBookEntriesAsync(tagIds, searchTerm, page, token);
         }
+
+        // the Outlook add-in's number types by name; its FaxHome/FaxOther are faxes here
+        private static UciPhoneNumberType ToUciPhoneNumberType(UccPhoneNumberType numberType) =>
+            Enum.TryParse(numberType.ToString(), out UciPhoneNumberType result) ? result : UciPhoneNumberType.PhoneNumberFax;
 
         private async Task ClearSearchResults()
         {

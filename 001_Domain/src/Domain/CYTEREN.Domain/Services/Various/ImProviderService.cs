@@ -58,8 +58,7 @@ public class ImProviderService : UcOfficeIntegration, IImProviderService, IDispo
     public override async Task CreateMultiUserChatSessionAsync(string subject, List<string> jabberIds)
     {
         MultiUserChatSession temporaryMultiUserChat = 
-            await _chatService.CreateTemporaryMultiUserChatAsync(false, false, 
-                subject, null, string.Empty);
+            await _chatService.CreateTemporaryMultiUserChatAsync(subject);
 
         if (temporaryMultiUserChat == null)
         {

@@ -54,7 +54,7 @@ public sealed class WcfTelephonyApi : CYTEREN.Domain.WCF.Wcf.TelephonyApi, IEven
 	public override string PlaceCallEx(string phoneNumber, WCF.Model.UccPhoneNumberSource phoneNumberSource)
 	{
 		string result = Guid.NewGuid().ToString();
-		_phoneService?.PlaceCallWithPhone(phoneNumber, string.Empty, phoneNumberSource, result);
+		_phoneService?.PlaceCallWithPhone(phoneNumber, string.Empty, Enum.Parse<PhoneNumberSource>(phoneNumberSource.ToString()), result);
 		return result;
 	}
 
@@ -114,7 +114,7 @@ public sealed class WcfTelephonyApi : CYTEREN.Domain.WCF.Wcf.TelephonyApi, IEven
 			ConnectedTimestamp = callGroup.PrimaryCallParticipant.ConnectedTimestamp,
 			IsInternalCall = callGroup.PrimaryCallParticipant.IsInternalCall,
 			UciCallId = callGroup.PrimaryCallParticipant.CallParticipantId,
-			CallState = callGroup.PrimaryCallParticipant.UciCallState
+			CallState = Enum.Parse<UccCallState>(callGroup.PrimaryCallParticipant.UciCallState.ToString())
 		};
 	}
 
