@@ -37,6 +37,9 @@ namespace PbxStandIn
         /// <summary>How long a blind transfer rings unanswered before it comes back to the one who transferred it.</summary>
         internal static readonly TimeSpan BlindTransferReturnTime = TimeSpan.FromSeconds(20);
 
+        /// <summary>How long the PBX takes to let the target of a placed call ring: its answer to the request comes first.</summary>
+        internal static readonly TimeSpan CallSetUpTime = TimeSpan.FromMilliseconds(500);
+
         public List<Leg> Legs { get; } = new();
 
         /// <summary>Conference rooms and their participants.</summary>
@@ -69,7 +72,7 @@ namespace PbxStandIn
 
         internal Leg Leg(string callId) => Legs.FirstOrDefault(l => l.Call.getId() == callId) ?? throw NotFound("call", callId);
 
-        internal Leg PlaceCall(PbxUser caller, string number, string consultationOf = null, bool recall = false)
+        internal Leg PlaceCall(PbxUser caller, string number, string consultationOf = null, bool recall = false, bool ringLater = false)
         {
             var target = UserByNumber(number);
             var leg = NewLeg(caller, true, caller, number, target);
@@ -79,7 +82,11 @@ namespace PbxStandIn
             SetState(leg, CallState.OUTGOING);
             // with the soft phone the PBX calls the own phone first and lets the target ring once it answered
             leg.RingOnAnswer = leg.SipCallId != null && !recall;
-            if (!leg.RingOnAnswer)
+            if (ringLater && !leg.RingOnAnswer)
+            {
+                RingLater(leg);
+            }
+            else if (!leg.RingOnAnswer)
             {
                 Ring(leg, target);
             }
@@ -128,6 +135,15 @@ namespace PbxStandIn
             RaiseUserState(target);
             RaiseUserState(callerLeg.Owner);
         }
+
+        /// <summary>The target of a placed call rings after the set-up time, if the call is still being placed.</summary>
+        internal void RingLater(Leg callerLeg) => After(CallSetUpTime, () =>
+        {
+            if (Legs.Contains(callerLeg) && callerLeg.Peer == null && callerLeg.Call.getState() == CallState.OUTGOING)
+            {
+                Ring(callerLeg, UserByNumber(callerLeg.Call.getCalledNumber()));
+            }
+        });
 
         /// <summary>A call to a service of the PBX (the voicemail box), with no other user on it.</summary>
         internal Leg PlaceCallToService(PbxUser caller, string number)

@@ -49,7 +49,7 @@ namespace PbxStandIn
             else if (leg is { RingOnAnswer: true })
             {
                 leg.RingOnAnswer = false;
-                Ring(leg, UserByNumber(leg.Call.getCalledNumber()));
+                RingLater(leg);
             }
         }
 

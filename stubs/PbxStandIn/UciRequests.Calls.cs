@@ -13,7 +13,7 @@ namespace PbxStandIn
     {
         private Dictionary<string, List<(ConferenceCall Call, Leg Leg)>> Rooms => _state.Rooms;
 
-        public string placeCallWithPhone(string number, string phoneId, string displayNumberId) => _state.PlaceCall(User, number).Call.getId();
+        public string placeCallWithPhone(string number, string phoneId, string displayNumberId) => _state.PlaceCall(User, number, ringLater: true).Call.getId();
 
         public string placeConsultationCallWithPhone(string number, string phoneId, string displayNumberId, string callId)
         {

@@ -140,7 +140,9 @@ namespace CYTEREN.Domain.IntegrationTests
             var callId = _uciCallRequests.placeCallWithPhone("202", string.Empty, string.Empty);
             if (answer)
             {
-                _pbx.State.AnswerCall(_pbx.State.Legs.Single(leg => leg.Call.getId() == callId).Peer.Call.getId());
+                var callerLeg = _pbx.State.Legs.Single(leg => leg.Call.getId() == callId);
+                SpinWait.SpinUntil(() => callerLeg.Peer != null, Timeout); // bob rings once the PBX set the call up
+                _pbx.State.AnswerCall(callerLeg.Peer.Call.getId());
             }
 
             _uciCallRequests.hangupCall(callId);

@@ -1,11 +1,11 @@
 using System;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 
 using NLog;
 
 using NUnit.Framework;
 
-using UCI.IM.Core.Descriptions;
 
 namespace CYTEREN.Domain.IntegrationTests
 {
@@ -116,21 +116,22 @@ namespace CYTEREN.Domain.IntegrationTests
                 // Alice will find Alice, Bob, and Charlie
                 alice.Search(firstNameSearch);
 
-                alice.SearchFinished.Subscribe(x =>
+                // wait for this search to finish (SearchFinished names the search)
+                alice.SearchFinished.FirstAsync(x => x == firstNameSearch).Timeout(TimeSpan.FromSeconds(20)).Do(x =>
                 {
                     Assert.IsTrue(alice.ObservableSearchResultUsers.Count > 0);
                     Assert.IsTrue(alice.ObservableSearchResultAddressBook.Count > 0);
                     Assert.AreEqual(0, alice.ObservableSearchResultOutlook.Count);
-                }).Dispose();
+                }).Wait();
 
                 // The cleanup will remove the search string and with it removing all search results
                 alice.Search(string.Empty);
-                alice.SearchFinished.Subscribe(x =>
+                alice.SearchFinished.FirstAsync(x => x == string.Empty).Timeout(TimeSpan.FromSeconds(20)).Do(x =>
                 {
                     Assert.AreEqual(0, alice.ObservableSearchResultUsers.Count);
                     Assert.AreEqual(0, alice.ObservableSearchResultAddressBook.Count);
                     Assert.AreEqual(0, alice.ObservableSearchResultOutlook.Count);
-                }).Dispose();
+                }).Wait();
             });
             Logger.Info("Done");
         }

@@ -43,7 +43,7 @@ public class IntegrationTestsBase
         NetworkHost = TestContext.Parameters.Get(networkHost, IPAddress.Loopback.ToString());
         Password = PasswordEncryption.StringToSecureString(password);
         CreateTestClients(loginIds);
-        Logger.Info("networkHost: " + networkHost);
+        Logger.Info("networkHost: " + NetworkHost);
         Logger.Info("password: ********");
     }
 
@@ -62,13 +62,18 @@ public class IntegrationTestsBase
     public virtual void OneTimeSetUp()
     {
         Logger.Info("");
-        // the PBX stand-in, with the fixture's users
+        // the PBX stand-in, with the fixture's users, also in its address book
         Pbx = PbxServer.Start(NetworkHost, 0, new PbxData
         {
             Users = TestClients.Select(testClient => new PbxUserData
             {
-                LoginId = testClient.LoginId, Password = PasswordEncryption.StringFromSecureString(Password), Name = $"Tester {testClient.LoginId}",
+                LoginId = testClient.LoginId, Password = PasswordEncryption.StringFromSecureString(Password), Name = $"Tester, {testClient.LoginId}",
                 Number = testClient.LoginId, JabberId = $"{testClient.LoginId}@{NetworkHost}", Email = $"{testClient.LoginId}@example.org"
+            }).ToList(),
+            Contacts = TestClients.Select(testClient => new PbxContactData
+            {
+                Id = testClient.LoginId, Tags = { "folder/all" },
+                Values = { ["firstname"] = testClient.LoginId, ["familyname"] = "Tester", ["phone"] = testClient.LoginId }
             }).ToList()
         }, 0);
         // add custom certificate validation
