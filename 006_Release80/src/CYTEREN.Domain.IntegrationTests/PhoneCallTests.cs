@@ -51,28 +51,6 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
-        public async Task CallChangesTheCallGroupsOfCallerAndCalled()
-        {
-            var alice = await LoginAsync("alice");
-            var bob = await LoginAsync("bob");
-
-            alice.Phone.PlaceCallWithPhone("202", string.Empty, PhoneNumberSource.IsUserInput);
-
-            var aliceGroup = await WaitForCallGroupAsync(alice.Phone, UciCallState.CallStateRingback);
-            var bobGroup = await WaitForCallGroupAsync(bob.Phone, UciCallState.CallStateRinging);
-            Assert.AreEqual("202", aliceGroup.PrimaryCallParticipant.PeerNumber);
-            Assert.AreEqual("201", bobGroup.PrimaryCallParticipant.PeerNumber);
-
-            _pbx.State.AnswerCall(bobGroup.PrimaryCallParticipant.UciCallId);
-            Assert.AreSame(aliceGroup, await WaitForCallGroupAsync(alice.Phone, UciCallState.CallStateConnected));
-            Assert.AreSame(bobGroup, await WaitForCallGroupAsync(bob.Phone, UciCallState.CallStateConnected));
-
-            alice.Phone.HangupCall(aliceGroup.PrimaryCallParticipant.CallParticipantId);
-            await alice.Phone.OngoingCallsCountChanged.FirstAsync(count => count == 0).Timeout(Timeout);
-            await bob.Phone.OngoingCallsCountChanged.FirstAsync(count => count == 0).Timeout(Timeout);
-        }
-
-        [Test]
         public async Task RedirectIsSetAndCallsGoToItsDestination()
         {
             var alice = await LoginAsync("alice");

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
+
+using Moq;
 
 using NUnit.Framework;
 
@@ -11,13 +14,16 @@ using PbxStandIn;
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Services.Events;
+using CYTEREN.Domain.Services.Events.Interfaces;
+using CYTEREN.Domain.Services.Rest;
 using CYTEREN.Domain.Services.Uci;
 using CYTEREN.Utils;
 
 namespace CYTEREN.Domain.IntegrationTests
 {
     /// <summary>
-    /// Login to the PBX stand-in through the UCI connection service, as the program logs in.
+    /// Refused logins to the PBX stand-in, through the UCI connection service and the REST login, as the program logs in
+    /// (the successful login is the LoginTest of the integration test fixtures).
     /// </summary>
     [TestFixture]
     public class UciConnectionTests
@@ -41,21 +47,29 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
-        public async Task LoginReachesLoggedInState()
-        {
-            var uciConnectionService = Login("alice", "alice");
-
-            Assert.IsTrue(await uciConnectionService.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedIn, LoginTimeout));
-            Assert.IsNotNull(uciConnectionService.UciProxy);
-        }
-
-        [Test]
         public async Task WrongPasswordIsRefused()
         {
             var uciConnectionService = Login("alice", "wrong");
 
             Assert.IsTrue(await uciConnectionService.WaitForUciConnectionState(UciConnectionState.ConnectionStateFailedAuthentication, LoginTimeout));
             Assert.IsNull(uciConnectionService.UciProxy);
+        }
+
+        [Test]
+        public async Task WrongRestPasswordFailsAndInterruptsUciLogin()
+        {
+            var enqueued = new List<EventBase>();
+            var eventService = new Mock<IEventService>();
+            eventService.Setup(e => e.Enqueue(It.IsAny<EventBase>())).Callback<EventBase>(enqueued.Add);
+            var restLoginService = new RestLoginService(eventService.Object);
+
+            await restLoginService.OnEventReceived(new RestHttpConfigurationEvent($"http://{PbxHost}:{_pbx.State.WebPort}/rest/", "alice",
+                PasswordEncryption.StringToSecureString("wrong")));
+
+            var failed = enqueued.OfType<RestConnectionStateEvent>().Last();
+            Assert.AreEqual(RestConnectionState.RestConnectionStateFailed, failed.ConnectionState);
+            Assert.AreEqual(400, failed.ErrorCode);
+            Assert.AreEqual(10007, enqueued.OfType<InterruptUciConnectionEvent>().Single().InterruptCode);
         }
 
         private UciConnectionService Login(string loginId, string password)
