@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 
@@ -15,8 +13,6 @@ using Moq;
 using NUnit.Framework;
 
 using de.cyteren.integration.uci.java.v30.messages.requests;
-
-using PbxStandIn;
 
 using Splat;
 
@@ -41,24 +37,18 @@ using CYTEREN.Utils;
 namespace CYTEREN.Domain.IntegrationTests
 {
     /// <summary>
-    /// Calls placed and ended over UCI show up in the program's call list. The calls go through the UCI call requests
-    /// directly: UciCallService holds a WPF type (ImageSource) and cannot be created where the tests run.
+    /// Calls placed and ended over UCI show up in the program's call list. The calls go through the UCI call requests directly.
     /// </summary>
     [TestFixture]
-    public class CallListTests
+    public class CallListTests : PbxStandInTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
-        private PbxServer _pbx;
         private UciCallRequests _uciCallRequests;
-
-        private static string PbxHost => TestContext.Parameters.Get("PbxHost", IPAddress.Loopback.ToString());
 
         [SetUp]
         public async Task SetUp()
         {
-            _pbx = PbxServer.Start(PbxHost, 0, PbxData.Load(Path.Combine(TestContext.CurrentContext.TestDirectory, "users.json")), 0);
-
             var eventService = new EventService(new List<EventType> { EventType.UciConnectionStateEvent });
             var uciConnectionService = new UciConnectionService(eventService);
             Locator.CurrentMutable.RegisterConstant<IEventService>(eventService);
@@ -66,7 +56,7 @@ namespace CYTEREN.Domain.IntegrationTests
             uciConnectionService.Login(new ConnectionSettings
             {
                 NetworkHost = PbxHost,
-                UciPort = _pbx.Port,
+                UciPort = Pbx.Port,
                 LoginId = "alice",
                 Password = PasswordEncryption.StringToSecureString("alice")
             });
@@ -76,12 +66,6 @@ namespace CYTEREN.Domain.IntegrationTests
             var uciCallListService = new UciCallListService(uciConnectionService, eventService);
             Locator.CurrentMutable.RegisterConstant<IUciCallListService>(uciCallListService);
             await uciCallListService.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
-        }
-
-        [TearDown]
-        public void TearDown()
-        {
-            _pbx.Dispose();
         }
 
         [Test]
@@ -140,9 +124,9 @@ namespace CYTEREN.Domain.IntegrationTests
             var callId = _uciCallRequests.placeCallWithPhone("202", string.Empty, string.Empty);
             if (answer)
             {
-                var callerLeg = _pbx.State.Legs.Single(leg => leg.Call.getId() == callId);
+                var callerLeg = Pbx.State.Legs.Single(leg => leg.Call.getId() == callId);
                 SpinWait.SpinUntil(() => callerLeg.Peer != null, Timeout); // bob rings once the PBX set the call up
-                _pbx.State.AnswerCall(callerLeg.Peer.Call.getId());
+                Pbx.State.AnswerCall(callerLeg.Peer.Call.getId());
             }
 
             _uciCallRequests.hangupCall(callId);

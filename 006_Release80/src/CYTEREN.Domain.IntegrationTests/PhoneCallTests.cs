@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 
 using DynamicData;
 
 using NUnit.Framework;
-
-using PbxStandIn;
 
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Calls;
@@ -30,25 +26,9 @@ namespace CYTEREN.Domain.IntegrationTests
     /// Calls and redirects between users of the PBX stand-in, through the phone and redirect services as the program joins them.
     /// </summary>
     [TestFixture]
-    public class PhoneCallTests
+    public class PhoneCallTests : PbxStandInTests
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
-
-        private PbxServer _pbx;
-
-        private static string PbxHost => TestContext.Parameters.Get("PbxHost", IPAddress.Loopback.ToString());
-
-        [SetUp]
-        public void SetUp()
-        {
-            _pbx = PbxServer.Start(PbxHost, 0, PbxData.Load(Path.Combine(TestContext.CurrentContext.TestDirectory, "users.json")), 0);
-        }
-
-        [TearDown]
-        public void TearDown()
-        {
-            _pbx.Dispose();
-        }
 
         [Test]
         public async Task RedirectIsSetAndCallsGoToItsDestination()
@@ -100,7 +80,7 @@ namespace CYTEREN.Domain.IntegrationTests
             uciConnectionService.Login(new ConnectionSettings
             {
                 NetworkHost = PbxHost,
-                UciPort = _pbx.Port,
+                UciPort = Pbx.Port,
                 LoginId = loginId,
                 Password = PasswordEncryption.StringToSecureString(loginId)
             });

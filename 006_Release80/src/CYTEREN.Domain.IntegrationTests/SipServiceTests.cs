@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.IO;
-using System.Net;
 using System.Threading.Tasks;
 
 using NUnit.Framework;
-
-using PbxStandIn;
 
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Events;
@@ -23,21 +19,17 @@ namespace CYTEREN.Domain.IntegrationTests
     /// The soft phone: a login with the soft phone registers the SIP account that the PBX hands out, a logout unregisters it.
     /// </summary>
     [TestFixture]
-    public class SipServiceTests : IEventReceiver
+    public class SipServiceTests : PbxStandInTests, IEventReceiver
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
 
         private readonly BlockingCollection<SipRegistrationStateEvent> _registrationEvents = new();
-        private PbxServer _pbx;
-
-        private static string PbxHost => TestContext.Parameters.Get("PbxHost", IPAddress.Loopback.ToString());
 
         public List<EventType> EventTypes { get; } = new() { EventType.SipRegistrationStateEvent };
 
         [SetUp]
         public void SetUp()
         {
-            _pbx = PbxServer.Start(PbxHost, 0, PbxData.Load(Path.Combine(TestContext.CurrentContext.TestDirectory, "users.json")), 0);
             SipService.InitializeSipStack();
         }
 
@@ -45,7 +37,6 @@ namespace CYTEREN.Domain.IntegrationTests
         public void TearDown()
         {
             SipService.UnInitializeSipStack();
-            _pbx.Dispose();
         }
 
         [Test]
@@ -60,7 +51,7 @@ namespace CYTEREN.Domain.IntegrationTests
             uciConnectionService.Login(new ConnectionSettings
             {
                 NetworkHost = PbxHost,
-                UciPort = _pbx.Port,
+                UciPort = Pbx.Port,
                 LoginId = "alice",
                 Password = PasswordEncryption.StringToSecureString("alice"),
                 UseSoftPhone = true

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading.Tasks;
 
 using Moq;
 
 using NUnit.Framework;
-
-using PbxStandIn;
 
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Events;
@@ -26,25 +22,9 @@ namespace CYTEREN.Domain.IntegrationTests
     /// (the successful login is the LoginTest of the integration test fixtures).
     /// </summary>
     [TestFixture]
-    public class UciConnectionTests
+    public class UciConnectionTests : PbxStandInTests
     {
         private static readonly TimeSpan LoginTimeout = TimeSpan.FromSeconds(10);
-
-        private PbxServer _pbx;
-
-        private static string PbxHost => TestContext.Parameters.Get("PbxHost", IPAddress.Loopback.ToString());
-
-        [SetUp]
-        public void SetUp()
-        {
-            _pbx = PbxServer.Start(PbxHost, 0, PbxData.Load(Path.Combine(TestContext.CurrentContext.TestDirectory, "users.json")), 0);
-        }
-
-        [TearDown]
-        public void TearDown()
-        {
-            _pbx.Dispose();
-        }
 
         [Test]
         public async Task WrongPasswordIsRefused()
@@ -63,7 +43,7 @@ namespace CYTEREN.Domain.IntegrationTests
             eventService.Setup(e => e.Enqueue(It.IsAny<EventBase>())).Callback<EventBase>(enqueued.Add);
             var restLoginService = new RestLoginService(eventService.Object);
 
-            await restLoginService.OnEventReceived(new RestHttpConfigurationEvent($"http://{PbxHost}:{_pbx.State.WebPort}/rest/", "alice",
+            await restLoginService.OnEventReceived(new RestHttpConfigurationEvent($"http://{PbxHost}:{Pbx.State.WebPort}/rest/", "alice",
                 PasswordEncryption.StringToSecureString("wrong")));
 
             var failed = enqueued.OfType<RestConnectionStateEvent>().Last();
@@ -78,7 +58,7 @@ namespace CYTEREN.Domain.IntegrationTests
             uciConnectionService.Login(new ConnectionSettings
             {
                 NetworkHost = PbxHost,
-                UciPort = _pbx.Port,
+                UciPort = Pbx.Port,
                 LoginId = loginId,
                 Password = PasswordEncryption.StringToSecureString(password)
             });
