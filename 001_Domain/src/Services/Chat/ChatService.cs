@@ -44,6 +44,8 @@ using Splat;
 
 namespace CYTEREN.Domain.Services.Chat
 {
+    using Presence = org.jivesoftware.smack.packet.Presence;
+
     public class ChatService : AsyncQueue<Func<Task>>, ConnectionListener, IncomingChatMessageListener, OutgoingChatMessageListener,
         StanzaListener, StanzaFilter, Predicate, InvitationListener, IEventReceiver, IChatService, IDisposable
     {

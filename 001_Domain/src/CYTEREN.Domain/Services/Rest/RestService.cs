@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
+using global::System.Threading.Tasks;
 using IO.Swagger.Client;
 using NLog;
 using Splat;
@@ -95,7 +95,7 @@ namespace CYTEREN.Domain.Services.Rest
 			}
 		}
 
-		protected async System.Threading.Tasks.Task ExecuteApiRequestAsync(Task apiRequest)
+		protected async global::System.Threading.Tasks.Task ExecuteApiRequestAsync(Task apiRequest)
 		{
 			try
 			{

@@ -13,6 +13,8 @@ using CYTEREN.Utils;
 
 namespace CYTEREN.Domain.Services.Rest
 {
+    using User = IO.Swagger.Model.User;
+
     public class RestUsersService : RestService<IO.Swagger.Api.UsersApi>, IRestUsersService
     {
         private IRestPhoneNumbersService _restPhoneNumbersService;

@@ -18,6 +18,8 @@ using SolvaRia.Utils.Utils;
 
 namespace CYTEREN.Domain.Services.Uci;
 
+
+using Call = de.cyteren.integration.uci.java.v30.types.Call;
 public class UciCallService : UciService<UciCallEvents, UciCallRequests>, IUciCallService, UciCallEvents
 {
     #region Member Fields

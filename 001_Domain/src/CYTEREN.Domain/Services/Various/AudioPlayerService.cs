@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using global::System.IO;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -12,17 +12,17 @@ namespace CYTEREN.Domain.Services.Various
     {
         private readonly ISubject<TimeSpan> _totalTimeChanged = new ReplaySubject<TimeSpan>(1);
 
-        public System.IObservable<TimeSpan> TotalTimeChanged => _totalTimeChanged.AsObservable();
+        public global::System.IObservable<TimeSpan> TotalTimeChanged => _totalTimeChanged.AsObservable();
         private readonly ISubject<TimeSpan> _currentTimeChanged = new ReplaySubject<TimeSpan>(1);
 
-        public System.IObservable<TimeSpan> CurrentTimeChanged => _currentTimeChanged.AsObservable();
+        public global::System.IObservable<TimeSpan> CurrentTimeChanged => _currentTimeChanged.AsObservable();
         private readonly ISubject<TimeSpan> _remainingTimeChanged = new ReplaySubject<TimeSpan>(1);
 
-        public System.IObservable<TimeSpan> RemainingTimeChanged => _remainingTimeChanged.AsObservable();
+        public global::System.IObservable<TimeSpan> RemainingTimeChanged => _remainingTimeChanged.AsObservable();
 
         private readonly ISubject<bool> _isPlayingChanged = new ReplaySubject<bool>(1);
         
-        public System.IObservable<bool> IsPlayingChanged => _isPlayingChanged.AsObservable().DefaultIfEmpty(false);
+        public global::System.IObservable<bool> IsPlayingChanged => _isPlayingChanged.AsObservable().DefaultIfEmpty(false);
 
         private bool _isPlaybackStopped;
         private WaveOutEvent _waveOut;
@@ -63,7 +63,7 @@ namespace CYTEREN.Domain.Services.Various
         /// <param name="filePath">Der aktuell gewählte Dateiname inkl. Pfad.</param>
         public async Task PlayAsync(string filePath)
         {
-            await using FileStream fileStream = System.IO.File.OpenRead(path: filePath);
+            await using FileStream fileStream = global::System.IO.File.OpenRead(path: filePath);
 
             await PlayAsync(fileStream);
         }

@@ -10,7 +10,7 @@ using CYTEREN.Utils;
 using System.Collections.Concurrent;
 using System.IO;
 using IOFile = System.IO.File;
-using Task = System.Threading.Tasks.Task;
+using Task = global::System.Threading.Tasks.Task;
 
 namespace CYTEREN.Domain.Services.Chat;
 
@@ -124,7 +124,7 @@ public class FileTransferController : FileTransferListener, IDisposable
                 {
                     fileTransferDetails.FileTransferStatus = GetFileTransferStatus(outgoingFileTransfer);
                     fileTransferDetails.Progress = outgoingFileTransfer.getProgress() * 100;
-                    System.Threading.Thread.Sleep(250);
+                    global::System.Threading.Thread.Sleep(250);
                 }
 
                 _logger.Info($"File transfer done. Status: {outgoingFileTransfer.getStatus()}");
@@ -355,7 +355,7 @@ public class FileTransferController : FileTransferListener, IDisposable
                         pendingSince = TimeSpan.Zero;
                     }
 
-                    System.Threading.Thread.Sleep(250);
+                    global::System.Threading.Thread.Sleep(250);
                 }
 
                 fileTransferDetails.FileTransferStatus = GetFileTransferStatus(incomingFileTransfer);

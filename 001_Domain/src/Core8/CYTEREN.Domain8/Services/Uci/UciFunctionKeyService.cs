@@ -24,7 +24,7 @@ public class UciFunctionKeyService : UciService<UciFunctionKeyEvents, UciFunctio
     private readonly Dictionary<string, UciFunctionKey> _cachedFunctionKeyDictionary = new();
     private readonly MultiValueDictionary<string, UciFunctionKey> _searchedFunctionKeysBySearchId = new();
     private readonly MultiValueDictionary<string, UciFunctionKey> _searchedFunctionKeysByKeyId = new();
-    private readonly Dictionary<string, System.Windows.Media.ImageSource> _avatarCache = new();
+    private readonly Dictionary<string, global::System.Windows.Media.ImageSource> _avatarCache = new();
 
     #region IUciFunctionKeyService
 

@@ -4,6 +4,8 @@ using CYTEREN.Domain.Models;
 
 namespace CYTEREN.Domain.Services.Rest.Interfaces;
 
+using User = IO.Swagger.Model.User;
+
 public interface IRestUsersService
 {
     Task<bool> SaveUserAsync(User user, SecureString password, string avatarFilePath, bool deleteAvatar);

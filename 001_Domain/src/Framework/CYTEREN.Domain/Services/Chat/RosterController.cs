@@ -15,6 +15,8 @@ using CYTEREN.Domain.Models.Chat;
 
 namespace CYTEREN.Domain.Services.Chat;
 
+using Presence = org.jivesoftware.smack.packet.Presence;
+
 /// <summary>
 /// https://issues.igniterealtime.org/plugins/servlet/mobile#issue/SMACK-567 why some methods don't get called
 /// </summary>

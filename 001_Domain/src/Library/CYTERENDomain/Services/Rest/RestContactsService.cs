@@ -16,6 +16,8 @@ using Attribute = IO.Swagger.Model.Attribute;
 
 namespace CYTEREN.Domain.Services.Rest;
 
+using Contact = IO.Swagger.Model.Contact;
+
 public class RestContactsService : RestService<ContactsApi>, IRestContactsService
 {
     public RestContactsService(IRestLoginService restLoginService = null, IEventService eventService = null) : base(

@@ -17,11 +17,12 @@ using CYTEREN.Utils;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using CallState = de.cyteren.integration.uci.java.v30.values.CallState;
-using Call = de.cyteren.integration.uci.java.v30.types.Call;
 using CcbsCall = de.cyteren.integration.uci.java.v30.types.CcbsCall;
 using ConferenceCall = de.cyteren.integration.uci.java.v30.types.ConferenceCall;
 
 namespace CYTEREN.Domain.Services.Phone;
+
+using Call = de.cyteren.integration.uci.java.v30.types.Call;
 
 public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceiver
 {

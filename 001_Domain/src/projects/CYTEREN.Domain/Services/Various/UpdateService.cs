@@ -183,7 +183,7 @@ namespace CYTEREN.Domain.Services.Various
             }
         }
 
-        private async void InitializeSparkle(System.Version serverVersion)
+        private async void InitializeSparkle(global::System.Version serverVersion)
         {
             UnInitializeSparkle();
 

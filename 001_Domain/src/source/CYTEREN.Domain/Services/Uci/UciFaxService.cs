@@ -20,6 +20,8 @@ using CYTEREN.Utils;
 
 namespace CYTEREN.Domain.Services.Uci
 {
+    using Fax = de.cyteren.integration.uci.java.v30.types.Fax;
+
     public class UciFaxService : UciService<UciFaxEvents, UciFaxRequests>, IUciFaxService, UciFaxEvents
     {
         private readonly List<UciFax> _faxesToBeSent = new();

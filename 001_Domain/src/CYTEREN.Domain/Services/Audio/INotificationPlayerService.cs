@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Audio;
+
+public interface INotificationPlayerService
+{
+    Task PlayAsync(string soundFileOnNewChatMessage);
+}

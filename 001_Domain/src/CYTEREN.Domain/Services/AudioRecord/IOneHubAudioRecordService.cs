@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.AudioRecord;
+
+public interface IOneHubAudioRecordService
+{
+    Task<string> DownloadAudioRecordFileAsync(string value);
+}

@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.Call.CallBackOnBusy;
+
+public interface IOneHubCallBackOnBusyService
+{
+}

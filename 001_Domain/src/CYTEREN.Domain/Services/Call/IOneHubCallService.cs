@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Call;
+
+public interface IOneHubCallService
+{
+    Task SetCallDataAsync(string uciCallId, string value, string value2);
+}

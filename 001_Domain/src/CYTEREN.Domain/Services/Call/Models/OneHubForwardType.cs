@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.Call.Models;
+
+public enum OneHubForwardType
+{
+}

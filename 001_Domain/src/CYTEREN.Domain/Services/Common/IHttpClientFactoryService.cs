@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.Common;
+
+public interface IHttpClientFactoryService
+{
+}

@@ -1,0 +1,9 @@
+namespace CYTEREN.Domain.Services.Common;
+
+public enum OneHubOrderDirection
+{
+    ASC,
+    Ascending,
+    Desc,
+    Descending
+}

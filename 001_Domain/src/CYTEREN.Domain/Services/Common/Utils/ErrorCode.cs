@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Common.Utils;
+
+public enum ErrorCode
+{
+    NoError
+}

@@ -1,0 +1,8 @@
+namespace CYTEREN.Domain.Services.Conference.Models;
+
+public enum OneHubConferenceState
+{
+    Ended,
+    Running,
+    Waiting
+}

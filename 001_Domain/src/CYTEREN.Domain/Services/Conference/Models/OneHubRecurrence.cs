@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Conference.Models;
+
+public enum OneHubRecurrence
+{
+    OneTimeEvent
+}

@@ -1,0 +1,9 @@
+namespace CYTEREN.Domain.Services.Connection.Models;
+
+public enum OneHubServiceConnectionState
+{
+    DisconnectedOrReconnectFailed,
+    NotReconnecting,
+    RecvAuthenticated,
+    RecvUnauthenticated
+}

@@ -1,0 +1,7 @@
+namespace CYTEREN.Domain.Services.Contact.Models;
+
+public enum OneHubContactFolderGroupType
+{
+    Private,
+    Public
+}

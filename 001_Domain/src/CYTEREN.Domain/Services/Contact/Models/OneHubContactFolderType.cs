@@ -1,0 +1,11 @@
+namespace CYTEREN.Domain.Services.Contact.Models;
+
+public enum OneHubContactFolderType
+{
+    Dialup,
+    Global,
+    Linked,
+    Private,
+    Recent,
+    System
+}

@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Contact.Models;
+
+public class OneHubContactScheme
+{
+    public List<OneHubContactBlock> DetailBlocks { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.Favorite.Models;
+
+public interface IOneHubNewFavorite
+{
+}

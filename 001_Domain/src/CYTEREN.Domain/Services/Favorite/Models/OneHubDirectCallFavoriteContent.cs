@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Favorite.Models;
+
+public class OneHubDirectCallFavoriteContent
+{
+    public string PhoneNumber { get; set; }
+}

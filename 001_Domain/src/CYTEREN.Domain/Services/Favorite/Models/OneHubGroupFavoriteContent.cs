@@ -1,0 +1,8 @@
+using CYTEREN.Domain.Services.Group.Models;
+
+namespace CYTEREN.Domain.Services.Favorite.Models;
+
+public class OneHubGroupFavoriteContent
+{
+    public OneHubGroup Group { get; set; }
+}

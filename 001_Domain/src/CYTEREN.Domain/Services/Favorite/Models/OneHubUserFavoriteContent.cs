@@ -1,0 +1,8 @@
+using CYTEREN.Domain.Services.User.Models;
+
+namespace CYTEREN.Domain.Services.Favorite.Models;
+
+public class OneHubUserFavoriteContent
+{
+    public OneHubUser User { get; set; }
+}

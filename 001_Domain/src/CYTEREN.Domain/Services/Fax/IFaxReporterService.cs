@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.Fax;
+
+public interface IFaxReporterService
+{
+}

@@ -1,0 +1,11 @@
+namespace CYTEREN.Domain.Services.Fax.Models;
+
+public enum OneHubOutgoingFaxState
+{
+    Aborted,
+    FileNotFound,
+    NotTransmittedFilesizeExceeded,
+    NotTransmittedMaxRetriesExceeded,
+    Sending,
+    SentSuccessful
+}

@@ -1,0 +1,14 @@
+using CYTEREN.Domain.Services.Group.Models;
+using DynamicData;
+
+namespace CYTEREN.Domain.Services.Group;
+
+public interface IOneHubGroupService
+{
+    IObservable<IEnumerable<OneHubGroupMembership>> GroupMembershipsChanged { get; }
+    IObservable<IChangeSet<OneHubGroupMembership, string>> Connect();
+    Task<string> GetGroupNameAsync(string groupId);
+    Task LogOffAsync(string value);
+    Task LogOnAsync(string value);
+    Task<List<OneHubGroup>> SearchGroupsAsync(string searchTerm, OneHubGroupSearchType groupSearchType, OneHubGroupSearchType groupSearchType2);
+}

@@ -1,0 +1,7 @@
+namespace CYTEREN.Domain.Services.Group.Models;
+
+public enum OneHubGroupSearchType
+{
+    Code,
+    Name
+}

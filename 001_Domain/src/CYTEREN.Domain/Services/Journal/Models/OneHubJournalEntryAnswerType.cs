@@ -1,0 +1,8 @@
+namespace CYTEREN.Domain.Services.Journal.Models;
+
+public enum OneHubJournalEntryAnswerType
+{
+    Missed,
+    MissedCall,
+    Success
+}

@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.Neon;
+
+public interface IOneHubNeonService
+{
+}

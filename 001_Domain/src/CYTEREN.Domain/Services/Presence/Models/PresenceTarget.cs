@@ -1,0 +1,7 @@
+namespace CYTEREN.Domain.Services.Presence.Models;
+
+public enum PresenceTarget
+{
+    Group,
+    User
+}

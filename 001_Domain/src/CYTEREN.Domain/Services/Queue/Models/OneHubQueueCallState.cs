@@ -1,0 +1,9 @@
+namespace CYTEREN.Domain.Services.Queue.Models;
+
+public enum OneHubQueueCallState
+{
+    CONNECTED,
+    CallConnected,
+    CallRinging,
+    CallWaiting
+}

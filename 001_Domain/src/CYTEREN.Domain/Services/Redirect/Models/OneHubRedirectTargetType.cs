@@ -1,0 +1,10 @@
+namespace CYTEREN.Domain.Services.Redirect.Models;
+
+public enum OneHubRedirectTargetType
+{
+    Mailbox,
+    Number,
+    PhoneNumber,
+    Phonenumber,
+    Voicemail
+}

@@ -1,0 +1,12 @@
+namespace CYTEREN.Domain.Services.Redirect.Models;
+
+public enum OneHubRedirectType
+{
+    Cfna,
+    Dynamic,
+    NoAnswer,
+    P2PRedirectFrame,
+    RedirectAlways,
+    Root,
+    Unconditional
+}

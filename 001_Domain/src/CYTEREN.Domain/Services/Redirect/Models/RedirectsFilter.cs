@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Redirect.Models;
+
+public class RedirectsFilter
+{
+    public OneHubRedirectType? RedirectType { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.Search;
+
+public class SearchService
+{
+    public static bool IsValidSearchTerm { get; set; }
+}

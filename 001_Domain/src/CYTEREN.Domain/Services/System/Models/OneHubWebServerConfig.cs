@@ -1,0 +1,6 @@
+namespace CYTEREN.Domain.Services.System.Models;
+
+public class OneHubWebServerConfig
+{
+    public int Port { get; set; }
+}

@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.Transcription;
+
+public interface IOneHubTranscriptionService
+{
+}

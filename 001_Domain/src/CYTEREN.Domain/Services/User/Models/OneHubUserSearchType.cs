@@ -1,0 +1,7 @@
+namespace CYTEREN.Domain.Services.User.Models;
+
+public enum OneHubUserSearchType
+{
+    Name,
+    UserNumber
+}

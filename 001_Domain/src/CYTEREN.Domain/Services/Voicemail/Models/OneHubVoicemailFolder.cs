@@ -1,0 +1,10 @@
+namespace CYTEREN.Domain.Services.Voicemail.Models;
+
+public enum OneHubVoicemailFolder
+{
+    Active,
+    Archive,
+    Deleted,
+    Inbox,
+    Old
+}
