@@ -12,6 +12,7 @@ using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Models.Uci.Redirect;
 using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Phone;

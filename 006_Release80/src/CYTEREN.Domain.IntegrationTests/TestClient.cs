@@ -16,6 +16,7 @@ using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Chat;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Models.Uci;
 using CYTEREN.Domain.Models.Uci.AddressBook;
 using CYTEREN.Domain.Models.Uci.FunctionKeys;

@@ -3,8 +3,9 @@ using NUnit.Framework;
 using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Rest.Interfaces;
-using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
+using Source = CYTEREN.Domain.Services.Call.Phone.Models.PhoneNumberSource;
 
 
 namespace CYTEREN.Domain.UnitTests

@@ -1,6 +1,7 @@
 using NLog;
 using NUnit.Framework;
 using CYTEREN.Domain.Models.Calls;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 
 namespace CYTEREN.Domain.IntegrationTests;
 

@@ -205,7 +205,7 @@ public class IntegrationTestsBase
 
     #region Helpers
 
-    protected static void AssertArePeers(Models.Calls.CallParticipant caller, Models.Calls.CallParticipant called)
+    protected static void AssertArePeers(Services.Call.Phone.Models.CallParticipant caller, Services.Call.Phone.Models.CallParticipant called)
     {
         Assert.AreEqual(caller.OwnName, called.PeerName);
         Assert.AreEqual(caller.OwnNumber, called.PeerNumber);

@@ -3,6 +3,7 @@ using DynamicData;
 using Splat;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.UI.Models.WebViews;
 using CYTEREN.UI.Services.Interfaces;

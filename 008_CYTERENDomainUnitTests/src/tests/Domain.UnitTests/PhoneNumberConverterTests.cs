@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using NUnit.Framework;
 
 using CYTEREN.Domain.Models.Phone;
-using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
+using CYTEREN.Domain.Services.Call.Phone.Models;
+using Source = CYTEREN.Domain.Services.Call.Phone.Models.PhoneNumberSource;
 
 namespace CYTEREN.Domain.UnitTests
 {

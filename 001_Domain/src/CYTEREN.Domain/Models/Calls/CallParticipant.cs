@@ -2,6 +2,7 @@ using NLog;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Utils;
 using System;
+using CYTEREN.Domain.Models.Calls;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
@@ -9,7 +10,7 @@ using System.Reactive.Subjects;
 using System.Text;
 using CYTEREN.Domain.Api.Calls;
 
-namespace CYTEREN.Domain.Models.Calls;
+namespace CYTEREN.Domain.Services.Call.Phone.Models;
 
 public class CallParticipant
 {

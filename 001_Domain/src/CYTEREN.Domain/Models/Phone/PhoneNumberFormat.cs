@@ -1,4 +1,4 @@
-namespace CYTEREN.Domain.Models.Phone;
+namespace CYTEREN.Domain.Services.Call.Phone.Models;
 
 /// <summary>
 /// The form a phone number is converted to (e.g. the caller id handed to TAPI).

@@ -1,4 +1,4 @@
-namespace CYTEREN.Domain.Models.Phone;
+namespace CYTEREN.Domain.Services.Call.Phone.Models;
 
 /// <summary>
 /// Where a phone number comes from; the converter cleans it up accordingly.

@@ -5,6 +5,7 @@ using SolvaRia.TspClient.Model;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using System.Collections.Concurrent;

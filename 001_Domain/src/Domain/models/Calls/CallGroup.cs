@@ -6,8 +6,9 @@ using System.Reactive.Subjects;
 using System.Text;
 using DynamicData;
 using NLog;
+using CYTEREN.Domain.Models.Calls;
 
-namespace CYTEREN.Domain.Models.Calls
+namespace CYTEREN.Domain.Services.Call.Phone.Models
 {
     /// <summary>
     /// A CallGroup bundles all observable properties from the UCI and internal SIP perspective.

@@ -5,8 +5,9 @@ namespace CYTEREN.Domain.UnitTests
     using NUnit.Framework;
 
     using CYTEREN.Domain.Models.Phone;
+    using CYTEREN.Domain.Services.Call.Phone.Models;
     using CYTEREN.Domain.Services.Phone;
-    using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
+    using Source = CYTEREN.Domain.Services.Call.Phone.Models.PhoneNumberSource;
 
     public partial class PhoneNumberConverterTests
     {

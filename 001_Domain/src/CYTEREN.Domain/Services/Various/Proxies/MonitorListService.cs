@@ -2,6 +2,8 @@ using DynamicData;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Group.Models;
+using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Various.Proxies.Interfaces;
 using Splat;

@@ -5,6 +5,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Models.Uci.Account;
 using CYTEREN.Domain.Models.Uci.UserState;
 using CYTEREN.Domain.Models.Various;

@@ -1,6 +1,7 @@
 using DynamicData;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 
 namespace CYTEREN.Domain.Services.Phone.Interfaces;
 

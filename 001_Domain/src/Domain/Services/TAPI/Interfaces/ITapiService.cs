@@ -1,4 +1,5 @@
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 
 namespace CYTEREN.Domain.Services.TAPI.Interfaces;
 

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Microsoft.VisualBasic.FileIO;
 using NLog;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various;
 using CYTEREN.Domain.Services.Phone.Interfaces;

@@ -6,6 +6,7 @@ using DynamicData;
 using NLog;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Utils;
@@ -40,7 +41,7 @@ public sealed class WcfTelephonyApi : CYTEREN.Domain.WCF.Wcf.TelephonyApi, IEven
 		_phoneService = phoneService ?? Locator.Current.GetService<IPhoneService>();
 		_connectionApi = connectionApi;
 		_eventService?.Register(this);
-		_callGroupsSubscribe = _phoneService.Connect().AutoRefreshOnObservable((CYTEREN.Domain.Models.Calls.CallGroup callGroup) => callGroup.UciCallStateChanged).OnItemAdded(OnCallGroupAdded).OnItemRefreshed(OnCallGroupRefreshed)
+		_callGroupsSubscribe = _phoneService.Connect().AutoRefreshOnObservable((CYTEREN.Domain.Services.Call.Phone.Models.CallGroup callGroup) => callGroup.UciCallStateChanged).OnItemAdded(OnCallGroupAdded).OnItemRefreshed(OnCallGroupRefreshed)
 			.OnItemRemoved(OnCallGroupRemoved, true)
 			.Subscribe();
 	}
@@ -71,17 +72,17 @@ public sealed class WcfTelephonyApi : CYTEREN.Domain.WCF.Wcf.TelephonyApi, IEven
 	{
 	}
 
-	private void OnCallGroupAdded(CYTEREN.Domain.Models.Calls.CallGroup callGroup)
+	private void OnCallGroupAdded(CYTEREN.Domain.Services.Call.Phone.Models.CallGroup callGroup)
 	{
 		_connectionApi.EventQueue.Enqueue(new UccNewCallEvent(CreateCall(callGroup)));
 	}
 
-	private void OnCallGroupRefreshed(CYTEREN.Domain.Models.Calls.CallGroup callGroup)
+	private void OnCallGroupRefreshed(CYTEREN.Domain.Services.Call.Phone.Models.CallGroup callGroup)
 	{
 		_connectionApi.EventQueue.Enqueue(new UccCallStateChangedEvent(CreateCall(callGroup)));
 	}
 
-	private void OnCallGroupRemoved(CYTEREN.Domain.Models.Calls.CallGroup callGroup)
+	private void OnCallGroupRemoved(CYTEREN.Domain.Services.Call.Phone.Models.CallGroup callGroup)
 	{
 		_connectionApi.EventQueue.Enqueue(new UccCallRemovedEvent(callGroup.PrimaryCallParticipant.CallParticipantId));
 	}
@@ -101,7 +102,7 @@ public sealed class WcfTelephonyApi : CYTEREN.Domain.WCF.Wcf.TelephonyApi, IEven
 		_connectionApi.EventQueue.Enqueue(new UccLineConfigChangedEvent(uciGlobalLineConfigurationEvent.PublicAccessPrefix, uciGlobalLineConfigurationEvent.CountryCode, uciGlobalLineConfigurationEvent.AreaCode, uciGlobalLineConfigurationEvent.InternalNumberLength, item));
 	}
 
-	private UccCall CreateCall(CYTEREN.Domain.Models.Calls.CallGroup callGroup)
+	private UccCall CreateCall(CYTEREN.Domain.Services.Call.Phone.Models.CallGroup callGroup)
 	{
 		return new UccCall
 		{

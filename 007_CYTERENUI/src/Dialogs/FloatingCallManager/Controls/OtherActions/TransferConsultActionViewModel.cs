@@ -1,5 +1,6 @@
 using ReactiveUI;
 using CYTEREN.Domain.Models.Calls;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using Splat;
 

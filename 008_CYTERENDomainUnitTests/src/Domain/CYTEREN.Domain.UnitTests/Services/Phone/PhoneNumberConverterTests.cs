@@ -2,12 +2,13 @@ namespace CYTEREN.Domain.UnitTests
 {
     using NUnit.Framework;
     using CYTEREN.Domain.Models.Phone;
+    using CYTEREN.Domain.Services.Call.Phone.Models;
     using CYTEREN.Domain.Services.Events.Interfaces;
     using CYTEREN.Domain.Services.Phone;
     using CYTEREN.Domain.Services.Rest.Interfaces;
     using System.Collections.Generic;
-    using Format = CYTEREN.Domain.Models.Phone.PhoneNumberFormat;
-    using Source = CYTEREN.Domain.Models.Phone.PhoneNumberSource;
+    using Format = CYTEREN.Domain.Services.Call.Phone.Models.PhoneNumberFormat;
+    using Source = CYTEREN.Domain.Services.Call.Phone.Models.PhoneNumberSource;
 
     public partial class PhoneNumberConverterTests
     {

@@ -6,6 +6,7 @@ using System.Reactive.Subjects;
 using NLog;
 
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Utils;

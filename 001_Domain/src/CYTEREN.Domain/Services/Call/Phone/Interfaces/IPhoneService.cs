@@ -1,5 +1,6 @@
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using DynamicData;
 
 namespace CYTEREN.Domain.Services.Call.Phone.Interfaces;

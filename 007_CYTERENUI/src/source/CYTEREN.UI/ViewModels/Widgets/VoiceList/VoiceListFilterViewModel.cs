@@ -11,6 +11,8 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Group.Models;
+using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.UI.Models.Workspace.Filter;
 using CYTEREN.UI.ViewModels.Widgets.Base;

@@ -1,4 +1,5 @@
 using CYTEREN.Domain.Models.Calls;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using System;
 
 namespace CYTEREN.UI.Models.Notifications

@@ -1,4 +1,4 @@
-namespace CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+namespace CYTEREN.Domain.Services.Group.Models;
 
 /// <summary>
 /// The group whose entries a list shows: all, or only the own calls (those of no group).

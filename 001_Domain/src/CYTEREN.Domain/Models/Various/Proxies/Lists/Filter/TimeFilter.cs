@@ -1,4 +1,4 @@
-namespace CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+namespace CYTEREN.Domain.Services.Common;
 
 /// <summary>
 /// The time span of a list; the value is the number of days back from today.

@@ -1,3 +1,5 @@
+using CYTEREN.Domain.Services.Group.Models;
+using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Models.Uci.Lists;
 
 namespace CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;

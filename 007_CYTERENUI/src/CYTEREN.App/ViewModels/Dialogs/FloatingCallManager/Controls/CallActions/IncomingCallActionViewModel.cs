@@ -1,6 +1,7 @@
 using ReactiveUI;
 using Splat;
 using CYTEREN.Domain.Models.Calls;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.UI.Models;

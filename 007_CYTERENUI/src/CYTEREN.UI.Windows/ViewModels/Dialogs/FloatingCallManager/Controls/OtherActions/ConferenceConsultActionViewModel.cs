@@ -1,4 +1,5 @@
 using CYTEREN.Domain.Models.Calls;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.OtherActions.Base;
 using Splat;

@@ -14,6 +14,7 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.WCF.Services.Interfaces;

@@ -2,6 +2,7 @@ using System.Reactive;
 using System.Reactive.Concurrency;
 using ReactiveUI;
 using CYTEREN.Domain.Models.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Models.Uci;
 using CYTEREN.Domain.Models.Uci.AddressBook;
 using CYTEREN.Domain.Models.Uci.FunctionKeys;
