@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using CYTEREN.UI.Controls.Core;
 
 namespace CYTEREN.UI.Controls;
 
