@@ -35,6 +35,7 @@ using CYTEREN.Domain.Services.SIP;
 using CYTEREN.Domain.Services.Uci;
 using CYTEREN.Domain.Services.Various;
 using CYTEREN.Domain.Services.Various.Interfaces;
+using CYTEREN.Domain.Services.Search;
 using CYTEREN.Domain.WCF.Services.Interfaces;
 
 namespace CYTEREN.Domain.IntegrationTests

@@ -3,9 +3,16 @@ using CYTEREN.Domain.Services.Presence.Models;
 
 namespace CYTEREN.Domain.Services.Common;
 
+/// <summary>A group with its presence, as entity fields show it.</summary>
 public class GroupDetails
 {
-    public OneHubGroup Group { get; set; }
-    public string Id { get; set; }
-    public OneHubGroupPresenceState PresenceState { get; set; }
+    public GroupDetails(OneHubGroup group, OneHubGroupPresenceState presenceState)
+    {
+        Group = group;
+        PresenceState = presenceState;
+    }
+
+    public OneHubGroup Group { get; }
+    public string Id => Group.Id;
+    public OneHubGroupPresenceState PresenceState { get; }
 }

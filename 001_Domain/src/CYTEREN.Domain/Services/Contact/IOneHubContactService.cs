@@ -11,8 +11,8 @@ public interface IOneHubContactService
     IObservable<IChangeSet<OneHubContactFolder, string>> ConnectContactFolders();
     Task<bool> CreateContactAsync(List<OneHubContactBlock> contactBlocks, string contactFolderId);
     Task<RpcException?> DeleteContactAsync(string contactId);
-    Task<OneHubContact> GetContactAsync(string id);
-    Task<List<OneHubContact>> GetContactsAsync(int number, int number2, string searchTerm, string value, OneHubContactDisplayType contactDisplayType, OneHubOrderDirection orderDirection);
+    Task<OneHubContact> GetContactAsync(string contactId);
+    Task<List<OneHubContact>> GetContactsAsync(int pageSize, int page, string searchTerm, string contactFolderId, OneHubContactDisplayType contactDisplayType, OneHubOrderDirection orderDirection);
     Task<List<OneHubContactFolder>> GetFoldersAsync();
     Task<OneHubContactScheme> GetSchemeAsync();
     Task<bool> UpdateContactAsync(OneHubContact contact);

@@ -8,7 +8,7 @@ public interface IOneHubGroupService
     IObservable<IEnumerable<OneHubGroupMembership>> GroupMembershipsChanged { get; }
     IObservable<IChangeSet<OneHubGroupMembership, string>> Connect();
     Task<string> GetGroupNameAsync(string groupId);
-    Task LogOffAsync(string value);
-    Task LogOnAsync(string value);
-    Task<List<OneHubGroup>> SearchGroupsAsync(string searchTerm, OneHubGroupSearchType groupSearchType, OneHubGroupSearchType groupSearchType2);
+    Task LogOffAsync(string groupId);
+    Task LogOnAsync(string groupId);
+    Task<List<OneHubGroup>> SearchGroupsAsync(string searchTerm, params OneHubGroupSearchType[] groupSearchTypes);
 }

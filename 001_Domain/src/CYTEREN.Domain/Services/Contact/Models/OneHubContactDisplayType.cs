@@ -13,5 +13,8 @@ public enum OneHubContactDisplayType
     TELEPHONE,
     TELEPHONE_MOBILE,
     TELEPHONE_PRIVATE,
-    TELEPHONE_WORK
+    TELEPHONE_WORK,
+
+    /// <summary>Any other attribute, shown as plain text (company, title, note, ...).</summary>
+    Text
 }

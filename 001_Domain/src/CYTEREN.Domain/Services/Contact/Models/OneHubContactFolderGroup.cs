@@ -1,8 +1,14 @@
 namespace CYTEREN.Domain.Services.Contact.Models;
 
+/// <summary>The public or the private folders, as the contact editor offers them.</summary>
 public class OneHubContactFolderGroup
 {
-    public static OneHubContactFolderGroup Private { get; set; }
-    public static OneHubContactFolderGroup Public { get; set; }
-    public OneHubContactFolderGroupType Type { get; set; }
+    private OneHubContactFolderGroup(OneHubContactFolderGroupType type)
+    {
+        Type = type;
+    }
+
+    public static OneHubContactFolderGroup Private { get; } = new(OneHubContactFolderGroupType.Private);
+    public static OneHubContactFolderGroup Public { get; } = new(OneHubContactFolderGroupType.Public);
+    public OneHubContactFolderGroupType Type { get; }
 }

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using CYTEREN.Domain.Models.Various.Proxies;
 
 namespace CYTEREN.Domain.Services.Contact.Models;
 

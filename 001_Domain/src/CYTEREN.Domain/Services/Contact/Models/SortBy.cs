@@ -1,9 +1,13 @@
-using CYTEREN.Domain.Models.Various.Proxies;
-
 namespace CYTEREN.Domain.Services.Contact.Models;
 
 public class SortBy
 {
-    public bool IsAscending { get; set; }
-    public SortByProperty Property { get; set; }
+    public SortBy(SortByProperty property, bool isAscending)
+    {
+        Property = property;
+        IsAscending = isAscending;
+    }
+
+    public bool IsAscending { get; }
+    public SortByProperty Property { get; }
 }

@@ -1,6 +1,6 @@
 using IO.Swagger.Client;
 using CYTEREN.Domain.Models.Uci.AddressBook;
-using CYTEREN.Domain.Models.Various.Proxies;
+using CYTEREN.Domain.Services.Contact.Models;
 
 namespace CYTEREN.Domain.Services.Rest.Interfaces;
 

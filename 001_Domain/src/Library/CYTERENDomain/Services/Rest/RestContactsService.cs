@@ -627,7 +627,7 @@ public class RestContactsService : RestService<ContactsApi>, IRestContactsServic
         });
     }
 
-    public async Task<string> GetAddressBookSortByPropertyAsync(Models.Various.Proxies.SortByProperty sortByProperty)
+    public async Task<string> GetAddressBookSortByPropertyAsync(global::CYTEREN.Domain.Services.Contact.Models.SortByProperty sortByProperty)
     {
         return await ExecuteApiRequestAsync(async () =>
         {
@@ -638,8 +638,8 @@ public class RestContactsService : RestService<ContactsApi>, IRestContactsServic
 
             var displayName = sortByProperty switch
                               {
-                                  Models.Various.Proxies.SortByProperty.FirstName => Attribute.DisplayKeyEnum.NAME,
-                                  Models.Various.Proxies.SortByProperty.Company => Attribute.DisplayKeyEnum.COMPANY,
+                                  global::CYTEREN.Domain.Services.Contact.Models.SortByProperty.FirstName => Attribute.DisplayKeyEnum.NAME,
+                                  global::CYTEREN.Domain.Services.Contact.Models.SortByProperty.Company => Attribute.DisplayKeyEnum.COMPANY,
                                   _ => Attribute.DisplayKeyEnum.SURNAME
                               };
 

@@ -1,4 +1,4 @@
-namespace CYTEREN.Domain.Models.Various.Proxies;
+namespace CYTEREN.Domain.Services.Contact.Models;
 
 public enum SortByProperty
 {

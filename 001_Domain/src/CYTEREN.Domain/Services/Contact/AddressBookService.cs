@@ -7,17 +7,15 @@ using NLog;
 using SolvaRia.Utils.Utils;
 using Splat;
 using CYTEREN.Domain.Models.Events;
-using CYTEREN.Domain.Models.Uci.AddressBook;
-using CYTEREN.Domain.Models.Various.Proxies;
+using CYTEREN.Domain.Services.Contact.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Rest.Interfaces;
-using CYTEREN.Domain.Services.Various.Proxies.Interfaces;
 
-namespace CYTEREN.Domain.Services.Various.Proxies
+namespace CYTEREN.Domain.Services.Contact
 {
-    /// <summary>Class AddressBookService.</summary>
+    /// <summary>The contacts of the address book, a page at a time, as the filter selects them.</summary>
     /// <seealso cref="AsyncQueue{T}" />
-    /// <seealso cref="CYTEREN.Domain.Services.Various.Proxies.Interfaces.IAddressBookService" />
+    /// <seealso cref="IAddressBookService" />
     /// <seealso cref="CYTEREN.Domain.Services.Events.Interfaces.IEventReceiver" />
     public class AddressBookService : AsyncQueue<Func<Task>>, IAddressBookService, IEventReceiver
     {
@@ -25,8 +23,7 @@ namespace CYTEREN.Domain.Services.Various.Proxies
         private readonly IRestContactsService _restContactsService;
         private readonly IEventService _eventService;
 
-        private readonly ISourceList<AddressBookTag> _addressBookTags;
-        private readonly ISourceList<AddressBookEntrySummary> _addressBookEntrySummaries;
+        private readonly ISourceCache<OneHubContact, string> _contacts;
 
         private readonly AddressBookFilter _defaultFilter;
         private readonly List<CancellationTokenSource> _tokenSources;
@@ -56,14 +53,11 @@ namespace CYTEREN.Domain.Services.Various.Proxies
             _restContactsService = restContactsService ?? Locator.Current.GetService<IRestContactsService>();
             _eventService = eventService ?? Locator.Current.GetService<IEventService>();
 
-            _addressBookTags = new SourceList<AddressBookTag>();
-            _addressBookEntrySummaries = new SourceList<AddressBookEntrySummary>();
+            _contacts = new SourceCache<OneHubContact, string>(contact => contact.Id);
 
-            _defaultFilter = new AddressBookFilter(AddressBookTag.All);
+            _defaultFilter = new AddressBookFilter(OneHubContactFolder.All, string.Empty, null);
             _tokenSources = new List<CancellationTokenSource>();
             _lock = new object();
-
-            _addressBookTags.Add(AddressBookTag.All);
 
             BeginQueueing();
             _eventService?.Register(this);
@@ -101,7 +95,6 @@ namespace CYTEREN.Domain.Services.Various.Proxies
                         }
 
                         _restConnected = true;
-                        await GetTags();
                         Load(null, true);
                     }
                     else
@@ -127,18 +120,11 @@ namespace CYTEREN.Domain.Services.Various.Proxies
             ClearCache();
         }
 
-        /// <summary>Connects to tags.</summary>
-        /// <returns>IObservable&lt;IChangeSet&lt;AddressBookTag&gt;&gt;.</returns>
-        public IObservable<IChangeSet<AddressBookTag>> ConnectTags()
+        /// <summary>Connects to the loaded contacts.</summary>
+        /// <returns>IObservable&lt;IChangeSet&lt;OneHubContact, string&gt;&gt;.</returns>
+        public IObservable<IChangeSet<OneHubContact, string>> ConnectContacts()
         {
-            return _addressBookTags.Connect();
-        }
-
-        /// <summary>Connects to search term entries.</summary>
-        /// <returns>IObservable&lt;IChangeSet&lt;AddressBookEntrySummary&gt;&gt;.</returns>
-        public IObservable<IChangeSet<AddressBookEntrySummary>> ConnectSummaries()
-        {
-            return _addressBookEntrySummaries.Connect();
+            return _contacts.Connect();
         }
 
         /// <summary>Loads the specified address book filter.</summary>
@@ -186,35 +172,35 @@ namespace CYTEREN.Domain.Services.Various.Proxies
                             _addressBookFilter = addressBookFilter;
                         }
 
-                        _addressBookEntrySummaries.Clear();
+                        _contacts.Clear();
                         _page = 0;
                     }
 
                     _addressBookFilter ??= _defaultFilter;
 
-                    var addressBookSortByProperty = await GetAddressBookSortByPropertyAsync(_addressBookFilter.SortByProperty);
+                    var addressBookSortByProperty = await GetAddressBookSortByPropertyAsync(_addressBookFilter.SortBy.Property);
                     if (token.IsCancellationRequested)
                     {
                         return;
                     }
 
-                    var addressBookEntrySummaries = await _restContactsService.SearchAddressBookEntrySummariesAsync(_addressBookFilter.AddressBookTag!.Id,
-                                                                                                                    _addressBookFilter.SearchTerm, _page,
-                                                                                                                    _addressBookFilter.PageSize,
-                                                                                                                    addressBookSortByProperty,
-                                                                                                                    _addressBookFilter.IsAscending);
+                    var contacts = await _restContactsService.GetContactsAsync(_addressBookFilter.ContactFolder.Id,
+                                                                               _addressBookFilter.SearchTerm, _page,
+                                                                               _addressBookFilter.PageSize,
+                                                                               addressBookSortByProperty,
+                                                                               _addressBookFilter.SortBy.IsAscending);
                     if (token.IsCancellationRequested)
                     {
                         return;
                     }
 
-                    if (addressBookEntrySummaries == null)
+                    if (contacts == null)
                     {
                         return;
                     }
 
                     _page++;
-                    _addressBookEntrySummaries.AddRange(addressBookEntrySummaries);
+                    _contacts.AddOrUpdate(contacts);
                 }
             );
         }
@@ -222,24 +208,6 @@ namespace CYTEREN.Domain.Services.Various.Proxies
         private async Task<string?> GetAddressBookSortByPropertyAsync(SortByProperty sortByProperty)
         {
             return await _restContactsService.GetAddressBookSortByPropertyAsync(sortByProperty);
-        }
-
-        private async Task GetTags()
-        {
-            var addressBookTags = await _restContactsService.GetAddressBookTagsAsync();
-
-            _addressBookTags.Edit
-            (
-                innerList =>
-                {
-                    if (innerList.Count > 1)
-                    {
-                        innerList.RemoveRange(1, innerList.Count - 1);
-                    }
-
-                    innerList.AddRange(addressBookTags);
-                }
-            );
         }
 
         private void ClearCache()
@@ -260,15 +228,14 @@ namespace CYTEREN.Domain.Services.Various.Proxies
 
             _page = 0;
             _addressBookFilter = null;
-            _addressBookEntrySummaries.Clear();
+            _contacts.Clear();
         }
 
         public override void Dispose()
         {
             _eventService?.Unregister(this);
             ClearCache();
-            _addressBookTags?.Dispose();
-            _addressBookEntrySummaries?.Dispose();
+            _contacts.Dispose();
             base.Dispose();
         }
     }
