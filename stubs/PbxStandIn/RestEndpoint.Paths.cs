@@ -84,7 +84,7 @@ namespace PbxStandIn
             Map("GET", "contacts", r => new
             {
                 contacts = Page(_state.ContactsOf(r.User).Where(c => r.Query.GetValues("tags")?.Intersect(c.Tags).Any() ?? true)
-                        .Where(c => string.IsNullOrEmpty(r["searchTerms"]) || c.Values.Values.Any(v => v.Contains(r["searchTerms"], StringComparison.OrdinalIgnoreCase))),
+                        .Where(c => string.IsNullOrEmpty(r["searchTerms"]) || c.Values.Values.Any(v => Matches(v, r["searchTerms"]))),
                     r, (c, sort) => c.Values.GetValueOrDefault(sort), "familyname").Select(c => new
                 {
                     id = c.Id, summaryValues = ContactBlocks["summary"].Select(c.Values.GetValueOrDefault),
@@ -107,6 +107,14 @@ namespace PbxStandIn
             Map("DELETE", "contacts/{contactId}", r => Done(() => _state.Contacts.Remove(_state.Contact(r.User, r["contactId"]))));
 
             Map("GET", "neon/authentication", r => new { id = _state.Host, token = _state.NewToken(r.User) });
+        }
+
+        /// <summary>A contact's value matches a search term that it contains; a number also matches when their digits do.</summary>
+        private static bool Matches(string value, string searchTerm)
+        {
+            static string Digits(string text) => new(text.Where(char.IsDigit).ToArray());
+            return value.Contains(searchTerm, StringComparison.OrdinalIgnoreCase)
+                   || (Digits(searchTerm).Length > 0 && Digits(searchTerm).Length == searchTerm.Length && Digits(value).Contains(searchTerm));
         }
 
         /// <summary>Does what a path changes; it answers without a body.</summary>

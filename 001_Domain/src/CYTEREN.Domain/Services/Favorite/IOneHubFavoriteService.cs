@@ -6,15 +6,15 @@ namespace CYTEREN.Domain.Services.Favorite;
 public interface IOneHubFavoriteService
 {
     IObservable<IChangeSet<OneHubFavoriteGroup, string>> Connect();
-    Task CreateCategoryFavoriteAsync(string categoryId, string name, int position, string categoryId2);
+    Task CreateCategoryFavoriteAsync(string categoryId, string name, int position, string groupId);
     Task CreateDirectCallFavoriteAsync(string categoryId, string name, int position, string phoneNumber);
     Task CreateFavoriteCategoryAsync(string name, int position, IEnumerable<IOneHubNewFavorite> favorites);
     Task CreateUserFavoriteAsync(string categoryId, string name, int position, string userId);
-    Task DeleteFavoriteAsync(string id);
+    Task DeleteFavoriteAsync(string favoriteId);
     Task DeleteFavoriteCategoryAsync(string categoryId);
     IEnumerable<OneHubFavoriteGroup> GetFavoriteCategories();
-    Task MoveFavoriteAsync(string id, int position);
+    Task MoveFavoriteAsync(string favoriteId, int position);
     Task MoveFavoriteCategoryAsync(string categoryId, int position);
-    Task RenameFavoriteAsync(string id, string name);
+    Task RenameFavoriteAsync(string favoriteId, string name);
     Task RenameFavoriteCategoryAsync(string categoryId, string name);
 }

@@ -7,5 +7,5 @@ public interface IVipService
 {
     IEnumerable<string> Vips { get; }
     IObservable<IChangeSet<UserDetails, string>> Connect();
-    void Replace(List<string> lists);
+    void Replace(List<string> userIds);
 }

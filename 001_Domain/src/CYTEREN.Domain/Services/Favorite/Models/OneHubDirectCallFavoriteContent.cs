@@ -1,6 +1,6 @@
 namespace CYTEREN.Domain.Services.Favorite.Models;
 
-public class OneHubDirectCallFavoriteContent
+public class OneHubDirectCallFavoriteContent : OneHubFavoriteContent
 {
     public string PhoneNumber { get; set; }
 }

@@ -14,7 +14,7 @@ public class OneHubFavoriteGroup
     public IObservable<string> NameChanged => _nameChanged.AsObservable();
     public IObservable<int> PositionChanged => _positionChanged.AsObservable();
 
-    public IEnumerable<OneHubFavorite> Favorites { get; set; }
+    public List<OneHubFavorite> Favorites { get; set; } = new();
     public string Id { get; set; }
     public string Name
     {

@@ -2,7 +2,7 @@ using CYTEREN.Domain.Services.Group.Models;
 
 namespace CYTEREN.Domain.Services.Favorite.Models;
 
-public class OneHubGroupFavoriteContent
+public class OneHubGroupFavoriteContent : OneHubFavoriteContent
 {
     public OneHubGroup Group { get; set; }
 }

@@ -2,7 +2,7 @@ using CYTEREN.Domain.Services.User.Models;
 
 namespace CYTEREN.Domain.Services.Favorite.Models;
 
-public class OneHubUserFavoriteContent
+public class OneHubUserFavoriteContent : OneHubFavoriteContent
 {
     public OneHubUser User { get; set; }
 }
