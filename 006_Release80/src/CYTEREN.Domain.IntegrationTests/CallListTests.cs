@@ -26,7 +26,7 @@ using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Various.Proxies;
@@ -102,7 +102,7 @@ namespace CYTEREN.Domain.IntegrationTests
         public async Task OutlookAddInCallListRequestIsAnsweredFromTheCallList()
         {
             CallBob(answer: true);
-            Locator.CurrentMutable.RegisterConstant(Mock.Of<IPhoneService>(phone => phone.Connect() == Observable.Never<IChangeSet<CallGroup>>()));
+            Locator.CurrentMutable.RegisterConstant(Mock.Of<IPhoneService>(phone => phone.Connect() == Observable.Never<IChangeSet<CallGroup, string>>()));
             var answer = new TaskCompletionSource<UccEventBase>(TaskCreationOptions.RunContinuationsAsynchronously);
             var addIn = new Mock<IEventCallback>();
             addIn.Setup(callback => callback.OnUccEvent(It.Is<UccEventBase>(uccEvent => uccEvent is UccRedialListChangedEvent)))

@@ -1,4 +1,4 @@
-using CYTEREN.Domain.Services.Phone;
+using CYTEREN.Domain.Services.Call.Phone;
 using NUnit.Framework;
 using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;

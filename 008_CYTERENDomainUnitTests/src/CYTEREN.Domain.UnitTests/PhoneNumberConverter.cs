@@ -1,5 +1,5 @@
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone;
+using CYTEREN.Domain.Services.Call.Phone;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using System.Collections.Generic;
 using NUnit.Framework;

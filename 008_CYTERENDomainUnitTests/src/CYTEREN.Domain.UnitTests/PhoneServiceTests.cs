@@ -7,8 +7,8 @@ using NUnit.Framework;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using CYTEREN.Domain.Services.SIP.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
@@ -94,7 +94,7 @@ public class PhoneServiceTests
         Assert.AreEqual("Dilbert", callParticipants[0].OwnName);
         Assert.AreEqual("32168", callParticipants[0].PeerNumber);
         Assert.AreEqual("Rosi", callParticipants[0].PeerName);
-        Assert.AreEqual(UciForwardType.None, callParticipants[0].ForwardType);
+        Assert.AreEqual(UciForwardType.None, callParticipants[0].UciForwardType);
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].ForwarderNumber));
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].ForwarderName));
         Assert.IsFalse(callParticipants[0].IsAnswerCallPossible);
@@ -242,7 +242,7 @@ public class PhoneServiceTests
         Assert.AreEqual("Dilbert", callParticipants[0].OwnName);
         Assert.AreEqual("32168", callParticipants[0].PeerNumber);
         Assert.AreEqual("Rosi", callParticipants[0].PeerName);
-        Assert.AreEqual(UciForwardType.None, callParticipants[0].ForwardType);
+        Assert.AreEqual(UciForwardType.None, callParticipants[0].UciForwardType);
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].ForwarderNumber));
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].ForwarderName));
         
@@ -415,7 +415,7 @@ public class PhoneServiceTests
         Assert.AreEqual("Dilbert", callParticipants[0].OwnName);
         Assert.AreEqual("4711", callParticipants[0].PeerNumber);
         Assert.AreEqual("Cologne Water", callParticipants[0].PeerName);
-        Assert.AreEqual(UciForwardType.None, callParticipants[0].ForwardType);
+        Assert.AreEqual(UciForwardType.None, callParticipants[0].UciForwardType);
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].ForwarderNumber));
         Assert.IsTrue(string.IsNullOrEmpty(callParticipants[0].ForwarderName));
         

@@ -1,7 +1,7 @@
 using NUnit.Framework;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
-using CYTEREN.Domain.Services.Phone;
+using CYTEREN.Domain.Services.Call.Phone;
 using Source = CYTEREN.Domain.Services.Call.Phone.Models.PhoneNumberSource;
 
 namespace CYTEREN.Domain.UnitTests

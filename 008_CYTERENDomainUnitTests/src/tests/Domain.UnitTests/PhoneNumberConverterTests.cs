@@ -19,7 +19,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodCallListEntryWithPublicAccessPrefix()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("0", "241", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("0", "241", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "100", "999");
 
             phoneNumberConverter.ConvertPhoneNumber("123", PhoneNumberSource.IncomingCallListEntry, out string displayedPhoneNumber, out string phoneNumber, out string tapiPhoneNumber);
@@ -61,7 +61,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodCallListEntryWithoutPublicAccessPrefix()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("", "241", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("", "241", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "100", "999");
 
             phoneNumberConverter.ConvertPhoneNumber("123", PhoneNumberSource.UcListEntry, out string displayedPhoneNumber, out string phoneNumber, out string tapiPhoneNumber);
@@ -103,7 +103,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodDialEmergencyNumberWithPublicAccessPrefix()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("0", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("0", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "100", "999");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
             phoneNumberConverter.SetServiceNumbers(serviceNumbers);
@@ -121,7 +121,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodDialEmergencyNumberWithPublicAccessPrefixLongInternalNumbers()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("0", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("0", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "1000", "9999");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
             phoneNumberConverter.SetServiceNumbers(serviceNumbers);
@@ -137,7 +137,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodDialEmergencyNumberWithPublicAccessPrefixShortInternalNumbers()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("0", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("0", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "10", "99");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
             phoneNumberConverter.SetServiceNumbers(serviceNumbers);
@@ -153,7 +153,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodDialEmergencyNumberWithPublicAccessPrefixFederation()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("0", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("0", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("1", "10", "99", false);
             phoneNumberConverter.AddInternalNumberRange("2", "10", "99", true);
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
@@ -172,7 +172,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodDialEmergencyNumberWithoutPublicAccessPrefix()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "100", "999");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
             phoneNumberConverter.SetServiceNumbers(serviceNumbers);
@@ -186,7 +186,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodDialEmergencyNumberWithoutPublicAccessPrefixLongInternalNumbers()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "1000", "9999");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
             phoneNumberConverter.SetServiceNumbers(serviceNumbers);
@@ -200,7 +200,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodDialEmergencyNumberWithoutPublicAccessPrefixShortInternalNumbers()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "10", "99");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
             phoneNumberConverter.SetServiceNumbers(serviceNumbers);
@@ -214,7 +214,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodDialEmergencyNumberWithoutPublicAccessPrefixFederation()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("1", "10", "99", false);
             phoneNumberConverter.AddInternalNumberRange("2", "10", "99", true);
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
@@ -229,7 +229,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodInternalNumberRangeWithPublicAccessPrefix()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("0", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("0", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "10", "199");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
             phoneNumberConverter.SetServiceNumbers(serviceNumbers);
@@ -248,7 +248,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodInternalNumberRangeWithPublicAccessPrefixTwoRanges()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("0", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("0", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "10", "199");
             phoneNumberConverter.AddInternalNumberRange("", "700", "899");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
@@ -274,7 +274,7 @@ namespace CYTEREN.Domain.UnitTests
         [Test]
         public void TestMethodInternalNumberRangeWithoutPublicAccessPrefix()
         {
-            Services.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Phone.PhoneNumberConverterService("", "721", "49", false);
+            Services.Call.Phone.PhoneNumberConverterService phoneNumberConverter = new Services.Call.Phone.PhoneNumberConverterService("", "721", "49", false);
             phoneNumberConverter.AddInternalNumberRange("", "10", "199");
             List<string> serviceNumbers = new List<string> { "116[0-9]*", "118[0-9]*", "11[0,2][0-9]*", "115", "112", "110" };
             phoneNumberConverter.SetServiceNumbers(serviceNumbers);

@@ -12,7 +12,7 @@ using CYTEREN.Domain.Api.Calls;
 
 namespace CYTEREN.Domain.Services.Call.Phone.Models;
 
-public class CallParticipant
+public partial class CallParticipant
 {
     private static readonly NLog.Logger Logger = NLogConfigurator.GetLogger4CurrentClass();
 
@@ -104,7 +104,7 @@ public class CallParticipant
     public IObservable<string> PeerJabberIdChanged => _peerJabberIdChanged.AsObservable();
     public IObservable<string> ForwarderNumberChanged => _forwarderNumberChanged.AsObservable();
     public IObservable<string> ForwarderNameChanged => _forwarderNameChanged.AsObservable();
-    public IObservable<UciForwardType> ForwardTypeChanged => _forwardTypeChanged.AsObservable();
+    public IObservable<UciForwardType> UciForwardTypeChanged => _forwardTypeChanged.AsObservable();
     public IObservable<bool> IsAnswerCallPossibleChanged => _isAnswerCallPossibleChanged.AsObservable();
     public IObservable<bool> IsGrabVoicemailBoxCallPossibleChanged => _isGrabVoicemailBoxCallPossibleChanged.AsObservable();
     public IObservable<bool> IsHoldCallPossibleChanged => _isHoldCallPossibleChanged.AsObservable();
@@ -169,7 +169,7 @@ public class CallParticipant
 
     public string ForwarderNumber { get; set; }
     public string ForwarderName { get; set; }
-    public UciForwardType ForwardType { get; set; }
+    public UciForwardType UciForwardType { get; set; }
 
     public bool IsAnswerCallPossible { get; set; }
     public bool IsGrabVoicemailBoxCallPossible { get; set; }
@@ -657,9 +657,9 @@ public class CallParticipant
 
     private void SetForwardType(UciForwardType forwardType)
     {
-        if (forwardType == ForwardType) return;
+        if (forwardType == UciForwardType) return;
 
-        ForwardType = forwardType;
+        UciForwardType = forwardType;
         _forwardTypeChanged.OnNext(forwardType);
         ChangedSinceLastDump = true;
         SetTapiChanged(true);
@@ -967,9 +967,9 @@ public class CallParticipant
         builder.AppendLine($"Conference room:           {ConferenceRoomId}");
         builder.AppendLine($"Is own conference call:    {IsOwnConferenceCall}");
 
-        if (ForwardType != UciForwardType.Undefined)
+        if (UciForwardType != UciForwardType.Undefined)
         {
-            builder.AppendLine($"Forward type:              {ForwardType}, Forwarded by {ForwarderNumber} / {ForwarderName}");
+            builder.AppendLine($"Forward type:              {UciForwardType}, Forwarded by {ForwarderNumber} / {ForwarderName}");
             builder.AppendLine($"Forwarded by               {ForwarderNumber} / {ForwarderName}");
         }
 

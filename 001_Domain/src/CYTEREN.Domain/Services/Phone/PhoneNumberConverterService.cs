@@ -9,12 +9,12 @@ using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using CYTEREN.Utils;
 using Splat;
 
-namespace CYTEREN.Domain.Services.Phone
+namespace CYTEREN.Domain.Services.Call.Phone
 {
     public class PhoneNumberConverterService : IPhoneNumberConverterService, IEventReceiver
     {
@@ -488,6 +488,20 @@ namespace CYTEREN.Domain.Services.Phone
                 case PhoneNumberSource.IsFromAddressbook:
                 case PhoneNumberSource.IsFromCRM:
                 case PhoneNumberSource.IsFromUnknownSource:
+                case PhoneNumberSource.None:
+                case PhoneNumberSource.NONE:
+                case PhoneNumberSource.Unknown:
+                case PhoneNumberSource.AddressBook:
+                case PhoneNumberSource.AddressBookSearch:
+                case PhoneNumberSource.Contact:
+                case PhoneNumberSource.ContactList:
+                case PhoneNumberSource.OneHubPhoneBook:
+                case PhoneNumberSource.Journal:
+                case PhoneNumberSource.ReturnCall:
+                case PhoneNumberSource.Call:
+                case PhoneNumberSource.Peer:
+                case PhoneNumberSource.User:
+                case PhoneNumberSource.Internal:
                     return false;
                 case PhoneNumberSource.IsUciCallerId:
                 default:
@@ -504,8 +518,8 @@ namespace CYTEREN.Domain.Services.Phone
             cleanPhoneNumber = string.Empty;
             lineSelectionOrPrivateCallPrefix = string.Empty;
             var externalContainsPublicAccessPrefix = ExternalNumberContainsPublicAccessPrefix(phoneNumberSource);
-            var removeInvalidDigits =
-                phoneNumberSource != PhoneNumberSource.IsFromUnknownSource;
+            var removeInvalidDigits = phoneNumberSource is not (PhoneNumberSource.IsFromUnknownSource or PhoneNumberSource.None
+                or PhoneNumberSource.NONE or PhoneNumberSource.Unknown);
 
             if (!string.IsNullOrEmpty(phoneNumber))
             {
@@ -760,6 +774,9 @@ namespace CYTEREN.Domain.Services.Phone
                     return cleanPhoneNumber;
             }
         }
+
+        public bool IsValidPhoneNumber(string phoneNumber, PhoneNumberSource phoneNumberSource) =>
+            ParsePhoneNumber(phoneNumber, phoneNumberSource, out _, out _) is not (ParsedNumberFormat.IsEmpty or ParsedNumberFormat.IsInvalidNumber);
 
         // Liefert eingegebene Rufnummer in reiner Form ohne Sonderzeichen und evt. mit korrekt angepasster Haupt-und Ortsvorwahl
         /*

@@ -7,7 +7,7 @@ using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Reactive.Linq;
@@ -198,7 +198,7 @@ namespace CYTEREN.Domain.Services.TAPI
                 CallReason = callParticipant?.SipCall?.SipStatusCode ?? 0
             };
 
-            switch (callParticipant.ForwardType)
+            switch (callParticipant.UciForwardType)
             {
                 case UciForwardType.CallForwardInteractive:
                     clientCall.ForwardType = CallForwardType.CallForwardInteractive;

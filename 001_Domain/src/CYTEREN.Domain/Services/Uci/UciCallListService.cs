@@ -10,7 +10,7 @@ using de.cyteren.integration.uci.java.v30.values;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Utils;
 

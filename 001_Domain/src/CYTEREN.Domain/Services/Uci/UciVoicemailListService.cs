@@ -7,7 +7,7 @@ using System.Linq;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Utils;
 using System.Threading;

@@ -15,7 +15,7 @@ namespace CYTEREN.Domain.Services.Call.Phone.Models
     /// One CallGroup is created for each new call from/to a new number.
     /// Any UCI call objects that arrive on UCI level are assigned to an existing Call.
     /// </summary>
-    public class CallGroup
+    public partial class CallGroup
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="CallGroup"/> class from a UCI call object

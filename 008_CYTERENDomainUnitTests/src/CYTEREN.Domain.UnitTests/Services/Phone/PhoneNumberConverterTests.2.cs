@@ -6,7 +6,7 @@ namespace CYTEREN.Domain.UnitTests
 
     using CYTEREN.Domain.Models.Phone;
     using CYTEREN.Domain.Services.Call.Phone.Models;
-    using CYTEREN.Domain.Services.Phone;
+    using CYTEREN.Domain.Services.Call.Phone;
     using Source = CYTEREN.Domain.Services.Call.Phone.Models.PhoneNumberSource;
 
     public partial class PhoneNumberConverterTests

@@ -1,7 +1,7 @@
 using de.cyteren.integration.uci.java.v30.types;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Utils;
 using System;

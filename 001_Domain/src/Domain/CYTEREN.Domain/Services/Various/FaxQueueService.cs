@@ -10,7 +10,7 @@ using NLog;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Domain.Utils;

@@ -11,7 +11,7 @@ using CYTEREN.Domain.Models.Uci.UserState;
 using CYTEREN.Domain.Models.Various;
 using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Domain.Services.Chat.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Domain.Utils;

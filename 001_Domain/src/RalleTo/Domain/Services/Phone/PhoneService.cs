@@ -10,7 +10,7 @@ using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using CYTEREN.Domain.Services.SIP.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
@@ -19,13 +19,13 @@ using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using CallState = de.cyteren.integration.uci.java.v30.values.CallState;
 using CcbsCall = de.cyteren.integration.uci.java.v30.types.CcbsCall;
-using ConferenceCall = de.cyteren.integration.uci.java.v30.types.ConferenceCall;
 
-namespace CYTEREN.Domain.Services.Phone;
+namespace CYTEREN.Domain.Services.Call.Phone;
 
 using Call = de.cyteren.integration.uci.java.v30.types.Call;
+using ConferenceCall = de.cyteren.integration.uci.java.v30.types.ConferenceCall;
 
-public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceiver
+public partial class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceiver
 {
     private const string AutoAnswerKey = "*8";
 
@@ -33,16 +33,16 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
 
     private int _lastLogMessageHash;
 
-    private readonly IEventService? _eventService;
-    private readonly IUciConnectionService? _uciConnectionService;
-    private readonly IUciCallService? _uciCallService;
-    private readonly IUciFunctionKeyService? _uciFunctionKeyService;
-    private readonly IUciUserStateService? _uciUserStateService;
-    private readonly ISipService? _sipService;
-    private readonly IPhoneNumberConverterService? _phoneNumberConverterService;
-    private readonly IRestUsersService? _restUsersService;
-    private readonly IUciConferenceService? _uciConferenceService;
-    private readonly IUciCallCompletionBusySubscriberService? _uciCallCompletionBusySubscriberService;
+    private IEventService? _eventService;
+    private IUciConnectionService? _uciConnectionService;
+    private IUciCallService? _uciCallService;
+    private IUciFunctionKeyService? _uciFunctionKeyService;
+    private IUciUserStateService? _uciUserStateService;
+    private ISipService? _sipService;
+    private IPhoneNumberConverterService? _phoneNumberConverterService;
+    private IRestUsersService? _restUsersService;
+    private IUciConferenceService? _uciConferenceService;
+    private IUciCallCompletionBusySubscriberService? _uciCallCompletionBusySubscriberService;
 
     private PhoneAudioState _phoneAudioState;
     private readonly Dictionary<string, SipCall> _sipCallDictionary = new();
@@ -102,7 +102,7 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
         _phoneNumberConverterService = phoneNumberConverterService ?? Locator.Current.GetService<IPhoneNumberConverterService>();
         _restUsersService = restUsersService ?? Locator.Current.GetService<IRestUsersService>();
 
-        _eventService?.Register(this);
+        EnsureServices();
 
         BeginQueueing();
     }
@@ -129,7 +129,11 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
             _logger.Info($"Place call to {phoneNumber}, phone {phoneId}, source {phoneNumberSource} -> {phoneNumberCleaned}");
             var uciCallId = await _uciCallService.PlaceCallWithPhoneAsync(phoneNumberCleaned, phoneId);
             if (string.IsNullOrEmpty(uciCallId))
+            {
+                if (!string.IsNullOrEmpty(phoneId))
+                    _callOnChosenPhoneFailedChanged.OnNext(phoneId);
                 return;
+            }
 
             var call = new Call();
             call.setId(uciCallId);
@@ -480,30 +484,32 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
     {
         _logger.Trace($"Enqueue placeConsultationCallWithPhone CallParticipantId: {callParticipantId} to {phoneNumber}, source {phoneNumberSource}");
 
-        Enqueue(async () =>
+        Enqueue(() => DoPlaceConsultationCall(phoneNumber, callParticipantId, phoneNumberSource));
+    }
+
+    private async Task<bool> DoPlaceConsultationCall(string phoneNumber, string callParticipantId, PhoneNumberSource phoneNumberSource)
+    {
+        if (await IsOwnPhoneNumberAsync(phoneNumber))
+            return false;
+
+        _logger.Info($"PlaceConsultationCallWithPhone CallParticipantId: {callParticipantId} to {phoneNumber}, source {phoneNumberSource}");
+
+        var callParticipant = GetCallParticipantFromId(callParticipantId);
+        if (callParticipant == null)
+            return false;
+
+        if (!callParticipant.IsPlaceConsultationCallPossible)
         {
-            if (await IsOwnPhoneNumberAsync(phoneNumber))
-                return;
+            _logger.Info("Place consulation call not possible in current state");
+            return false;
+        }
 
-            _logger.Info($"PlaceConsultationCallWithPhone CallParticipantId: {callParticipantId} to {phoneNumber}, source {phoneNumberSource}");
+        var dialString = CleanAndFixDialString(phoneNumber, phoneNumberSource);
+        if (string.IsNullOrEmpty(dialString))
+            return false;
 
-            var callParticipant = GetCallParticipantFromId(callParticipantId);
-            if (callParticipant == null)
-                return;
-
-            if (!callParticipant.IsPlaceConsultationCallPossible)
-            {
-                _logger.Info("Place consulation call not possible in current state");
-                return;
-            }
-
-            var dialString = CleanAndFixDialString(phoneNumber, phoneNumberSource);
-            if (string.IsNullOrEmpty(dialString))
-                return;
-
-            _logger.Info($"PlaceConsultationCallWithPhone UCI Call ID: {callParticipant.UciCallId} to {phoneNumber}, source {phoneNumberSource}");
-            await _uciCallService.PlaceConsultationCallWithPhoneAsync(phoneNumber: dialString, string.Empty, callParticipant.UciCallId);
-        });
+        _logger.Info($"PlaceConsultationCallWithPhone UCI Call ID: {callParticipant.UciCallId} to {phoneNumber}, source {phoneNumberSource}");
+        return !string.IsNullOrEmpty(await _uciCallService.PlaceConsultationCallWithPhoneAsync(phoneNumber: dialString, string.Empty, callParticipant.UciCallId));
     }
 
     public void TransferConsultationCall(string callParticipantId)
@@ -1221,6 +1227,7 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
 
     protected override async Task HandleQueuedObjectAsync(Func<Task> queuedObject)
     {
+        EnsureServices();
         await queuedObject.Invoke();
     }
 
@@ -1306,6 +1313,10 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
         if (uciConnectionStateEvent.ConnectionState != UciConnectionState.ConnectionStateLoggedIn)
         {
             CleanUp();
+        }
+        else if (SelectSoftPhoneOnLogin && UseSoftPhone)
+        {
+            Enqueue(SelectSoftPhoneAsPrimaryPhoneAsync);
         }
     }
 
@@ -1637,10 +1648,11 @@ public class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEventReceive
         _logger.Info(logMessage);
     }
 
-    public IObservable<IChangeSet<CallGroup>> Connect()
+    public IObservable<IChangeSet<CallGroup, string>> Connect()
     {
         _logger.Trace("Connect observer to data source");
-        return _callGroupSourceList.Connect();
+        EnsureServices();
+        return _callGroupSourceList.Connect().AddKey(callGroup => callGroup.CallGroupId);
     }
 
     private void AddCallGroup(CallGroup callGroup)

@@ -8,7 +8,7 @@ using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Localization;
 
 namespace CYTEREN.Domain.Utils;

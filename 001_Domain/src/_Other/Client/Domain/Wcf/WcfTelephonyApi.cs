@@ -8,7 +8,7 @@ using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Domain.WCF.Model;
 using CYTEREN.Domain.WCF.Model.Events;

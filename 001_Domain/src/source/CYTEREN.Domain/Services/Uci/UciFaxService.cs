@@ -11,7 +11,7 @@ using de.cyteren.integration.uci.java.v30.types;
 using CYTEREN.Domain.Models.Uci;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Phone;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;

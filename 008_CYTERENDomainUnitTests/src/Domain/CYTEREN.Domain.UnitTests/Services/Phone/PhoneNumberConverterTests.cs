@@ -4,7 +4,7 @@ namespace CYTEREN.Domain.UnitTests
     using CYTEREN.Domain.Models.Phone;
     using CYTEREN.Domain.Services.Call.Phone.Models;
     using CYTEREN.Domain.Services.Events.Interfaces;
-    using CYTEREN.Domain.Services.Phone;
+    using CYTEREN.Domain.Services.Call.Phone;
     using CYTEREN.Domain.Services.Rest.Interfaces;
     using System.Collections.Generic;
     using Format = CYTEREN.Domain.Services.Call.Phone.Models.PhoneNumberFormat;

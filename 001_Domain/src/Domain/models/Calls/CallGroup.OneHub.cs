@@ -1,0 +1,43 @@
+using System.Collections.ObjectModel;
+using System.Reactive.Linq;
+using DynamicData;
+using DynamicData.Binding;
+using CYTEREN.Domain.Services.Call.Models;
+
+namespace CYTEREN.Domain.Services.Call.Phone.Models
+{
+    /// <summary>The call group as the newer layer names it: its UCI values in the newer layer's terms.</summary>
+    public partial class CallGroup
+    {
+        private ObservableCollectionExtended<CallParticipant> _callParticipants;
+
+        public OneHubCallDirection CallDirection => IsOutbound ? OneHubCallDirection.Outbound : OneHubCallDirection.Inbound;
+
+        public OneHubCallState CallState => UciCallState.ToOneHubCallState();
+
+        public IObservable<OneHubCallState> CallStateChanged => UciCallStateChanged.Select(state => state.ToOneHubCallState());
+
+        public bool IsOwnConferenceAdmin => IsConferenceAdmin;
+
+        /// <summary>The participants, kept up to date with the group.</summary>
+        public ObservableCollection<CallParticipant> CallParticipants
+        {
+            get
+            {
+                if (_callParticipants == null)
+                {
+                    _callParticipants = new ObservableCollectionExtended<CallParticipant>();
+                    _callParticipantSourceList.Connect().Bind(_callParticipants).Subscribe();
+                }
+
+                return _callParticipants;
+            }
+        }
+
+        public IObservable<bool> IsMutePossibleChanged => PrimaryCallParticipantChanged
+            .Select(callParticipant => callParticipant?.IsMutePossibleChanged ?? Observable.Return(false)).Switch();
+
+        public IObservable<bool> IsMutedChanged => PrimaryCallParticipantChanged
+            .Select(callParticipant => callParticipant?.IsMutedChanged ?? Observable.Return(false)).Switch();
+    }
+}
