@@ -26,6 +26,7 @@ namespace PbxStandIn
 
         private void MapPaths()
         {
+            MapTranscriptionPaths();
             Map("GET", "login", _ => new { loginType = "Internal", nonce = _state.NewNonce() });
             Map("POST", "login", r => new
             {

@@ -236,16 +236,4 @@ public partial class PhoneService
                 .ToList();
         }
     }
-
-    /// <summary>Keeps a value of the call data that the PBX accepted on the call's participant.</summary>
-    internal void SetCallData(string uciCallId, string key, string value)
-    {
-        lock (_lock)
-        {
-            var callParticipant = _callGroupSourceList.Items
-                .SelectMany(callGroup => callGroup.CallParticipantIds.Select(callGroup.GetCallParticipantFromId))
-                .FirstOrDefault(participant => participant?.UciCallId == uciCallId);
-            callParticipant?.SetCallData(key, value);
-        }
-    }
 }
