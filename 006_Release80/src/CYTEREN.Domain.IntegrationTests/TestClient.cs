@@ -161,6 +161,8 @@ namespace CYTEREN.Domain.IntegrationTests
         private readonly UciPhoneService _uciPhoneService;
         private readonly UciGroupService _uciGroupService;
         private readonly PhoneService _phoneService;
+        internal IPhoneService Phone => _phoneService;
+        internal RestCallsService RestCalls { get; }
         private readonly HeadsetService _headsetService;
         private readonly BusyLightService _busyLightService;
         private readonly SearchService _searchService;
@@ -184,6 +186,7 @@ namespace CYTEREN.Domain.IntegrationTests
             _restPhoneNumbersService = new RestPhoneNumbersService(_restLoginService, _eventService);
             _restUsersService = new RestUsersService(_restLoginService, _eventService, _restPhoneNumbersService);
             _restContactsService = new RestContactsService(_restLoginService, _eventService);
+            RestCalls = new RestCallsService(_restLoginService, _eventService);
             _restFunctionKeysService = new RestFunctionKeysService(_restLoginService, _eventService);
             _uciConnectionService = new UciConnectionService(_eventService, agentName);
 
