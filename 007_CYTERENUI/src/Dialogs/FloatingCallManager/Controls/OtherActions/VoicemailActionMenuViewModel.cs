@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Reactive;
 using ReactiveUI;
 using CYTEREN.Domain.Models.Uci.Lists;
-using CYTEREN.Domain.Services.Call.Phone.Interfaces;
+using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using Splat;
 
