@@ -1,4 +1,3 @@
-using System.Reactive;
 using CYTEREN.Domain.Services.Authentication.Models;
 using CYTEREN.Domain.Services.Connection;
 
@@ -10,10 +9,10 @@ public interface IAuthenticationService
     bool CanChangePassword { get; }
     DateTime ConnectionTimestamp { get; }
     string NetworkHost { get; }
-    IObservable<Unit> RefreshedExpiredToken { get; }
+    IObservable<ConnectionStateCode> RefreshedExpiredToken { get; }
     Task CancelOutstandingLoginAsync();
     Task ChangePasswordAsync();
     bool HasCachedOAuthToken();
-    Task<ConnectionStatus> LoginAsync(ConnectionSettings connectionSettings, bool enabled, bool enabled2);
-    Task LogoutAsync(bool enabled, bool enabled2);
+    Task<ConnectionStatus> LoginAsync(ConnectionSettings connectionSettings, bool silentLogin, bool isAutomaticLogin);
+    Task LogoutAsync(bool isManualLogout, bool clearCredentials);
 }

@@ -14,6 +14,7 @@ public enum ConnectionStateCode
     RefreshTokenExpired,
     ResourceExhausted,
     ServerUnavailable,
+    Success,
     SoftPhoneLicenseRequired,
     SoftPhoneRegisteredElseWhere,
     TerminalServerLicenseError,

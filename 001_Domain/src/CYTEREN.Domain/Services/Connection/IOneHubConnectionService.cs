@@ -4,7 +4,7 @@ namespace CYTEREN.Domain.Services.Connection;
 
 public interface IOneHubConnectionService
 {
-    IObservable<bool> LoginFormRequiredChanged { get; }
+    IObservable<ConnectionStateCode> LoginFormRequiredChanged { get; }
     IObservable<OneHubServicesConnectionStatus> ServicesConnectionStatusChanged { get; }
     bool ServicesConnected();
     void UpdateHasGrpcPermission(bool hasLoginPermission);

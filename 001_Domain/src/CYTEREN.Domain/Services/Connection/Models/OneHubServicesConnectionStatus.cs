@@ -1,13 +1,26 @@
-using CYTEREN.Domain.Services.Common.Utils;
-using CYTEREN.Domain.Services.Connection;
-
 namespace CYTEREN.Domain.Services.Connection.Models;
 
+/// <summary>
+/// The state of the connection of the services to the server, for the login it belongs to.
+/// </summary>
 public class OneHubServicesConnectionStatus
 {
-    public bool Connected { get; set; }
-    public string ConnectionId { get; set; }
-    public bool Disconnected { get; set; }
-    public ConnectionStateCode? ErrorCode { get; set; }
-    public OneHubServiceConnectionState ServicesConnectionState { get; set; }
+    public OneHubServicesConnectionStatus(string connectionId, OneHubServiceConnectionState servicesConnectionState,
+        ConnectionStateCode? errorCode = null)
+    {
+        ConnectionId = connectionId;
+        ServicesConnectionState = servicesConnectionState;
+        ErrorCode = errorCode;
+    }
+
+    public bool Connected => ServicesConnectionState is OneHubServiceConnectionState.RecvAuthenticated
+        or OneHubServiceConnectionState.NotReconnecting;
+
+    public string ConnectionId { get; }
+
+    public bool Disconnected => !Connected;
+
+    public ConnectionStateCode? ErrorCode { get; }
+
+    public OneHubServiceConnectionState ServicesConnectionState { get; }
 }

@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.System;
+
+public class OneHubSystemProbeService : IOneHubSystemProbeService
+{
+}

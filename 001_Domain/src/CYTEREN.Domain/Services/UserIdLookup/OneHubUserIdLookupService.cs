@@ -1,0 +1,5 @@
+namespace CYTEREN.Domain.Services.UserIdLookup;
+
+public class OneHubUserIdLookupService : IOneHubUserIdLookupService
+{
+}
