@@ -10,6 +10,9 @@ namespace CYTEREN.Domain.Models.Events
         ExtendedAway,
         Away,
         Available,
-        FreeForChat
+        FreeForChat,
+        Chat = FreeForChat,
+        Dnd = DoNotDisturb,
+        Online = Available
     }
 }

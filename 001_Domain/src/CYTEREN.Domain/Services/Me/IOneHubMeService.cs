@@ -14,17 +14,17 @@ public interface IOneHubMeService
     IObservable<IChangeSet<OneHubPhone, string>> ConnectPhones();
     IObservable<IChangeSet<OneHubSignalPhoneNumber, string>> ConnectSignalPhoneNumbers();
     Task DeleteAvatarAsync();
-    Task<bool> EnsurePermissionGrantedAsync(string value);
+    Task<bool> EnsurePermissionGrantedAsync(string permission);
     Task<bool> GetCallWaitingIndicationAsync();
     Task<OneHubPhoneNumbersConfig> GetPhoneNumbersConfigAsync();
     Task<List<OneHubPhone>> GetPhonesAsync();
     Task<bool> HasLoginPermissionAsync();
-    bool IsPermissionGranted(string value);
-    bool IsUserMe(string id);
+    bool IsPermissionGranted(string permission);
+    bool IsUserMe(string userId);
     Task SetCallWaitingIndicationAsync(bool enabled);
     Task SetChatPresenceMessageAsync(string chatPresenceMessage);
     Task SetDoNotDisturbAsync(bool enabled);
-    Task SetPrimaryPhoneAsync(string id);
-    Task SetSignalPhoneNumberAsync(string id);
-    Task UpdateAvatarAsync(byte[] image);
+    Task SetPrimaryPhoneAsync(string phoneId);
+    Task SetSignalPhoneNumberAsync(string phoneNumberId);
+    Task UpdateAvatarAsync(byte[] avatar);
 }

@@ -5,9 +5,9 @@ namespace CYTEREN.Domain.Services.Presence;
 
 public interface IOneHubPresenceService
 {
-    Task<List<OneHubRedirect>> GetAlwaysRedirects(string value, PresenceTarget presenceTarget);
-    Task<List<OneHubTelephonyDetail>> GetTelephonyDetails(string value, PresenceTarget presenceTarget);
-    Task<OneHubUserPresenceState> SubscribeUserPresenceStateAsync(string id);
-    Task UnsubscribeGroupPresenceStatesAsync(string[] value);
-    Task UnsubscribeUserPresenceStatesAsync(string[] value);
+    Task<List<OneHubRedirect>> GetAlwaysRedirects(string id, PresenceTarget presenceTarget);
+    Task<List<OneHubTelephonyDetail>> GetTelephonyDetails(string id, PresenceTarget presenceTarget);
+    Task<OneHubUserPresenceState> SubscribeUserPresenceStateAsync(string userId);
+    Task UnsubscribeGroupPresenceStatesAsync(string[] groupIds);
+    Task UnsubscribeUserPresenceStatesAsync(string[] userIds);
 }

@@ -340,6 +340,22 @@ public class UciCallService : UciService<UciCallEvents, UciCallRequests>, IUciCa
         return imageSource;
     }
 
+    public async Task<byte[]> GetImageOfHashAsync(string avatarHash)
+    {
+        return await Task.Run(() =>
+        {
+            try
+            {
+                return Requests?.getImageOfHash(avatarHash);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                return null;
+            }
+        });
+    }
+
     public async Task<Uri> GetUriOfHashAsync(string avatarHash)
     {
         if (string.IsNullOrEmpty(avatarHash))

@@ -4,8 +4,8 @@ namespace CYTEREN.Domain.Services.User;
 
 public interface IOneHubUserService
 {
-    Task<byte[]> GetAvatarAsync(string id);
-    Task<OneHubUser?> GetUserAsync(string id);
+    Task<byte[]> GetAvatarAsync(string userId);
+    Task<OneHubUser?> GetUserAsync(string userId);
     Task<List<OneHubUser>> GetUsersAsync();
-    Task<List<OneHubUser>> SearchUsersAsync(string searchTerm, OneHubUserSearchType userSearchType, OneHubUserSearchType userSearchType2);
+    Task<List<OneHubUser>> SearchUsersAsync(string searchTerm, params OneHubUserSearchType[] userSearchTypes);
 }

@@ -29,4 +29,5 @@ public interface IUciCallService
 
 	Task<ImageSource> GetImageSourceOfHashAsync(string avatarHash);
 	Task<Uri> GetUriOfHashAsync(string avatarHash);
+	Task<byte[]> GetImageOfHashAsync(string avatarHash);
 }

@@ -14,6 +14,10 @@ namespace CYTEREN.Domain.Models.Uci.Account
 
         public string Name { get; }
 
+        public string FirstName { get; }
+
+        public string LastName { get; }
+
         public string Email { get; }
 
         public string PhoneNumber { get; }
@@ -28,6 +32,9 @@ namespace CYTEREN.Domain.Models.Uci.Account
         {
             AccountId = userData.getAccountId();
             JabberId = userData.getJabberId();
+
+            FirstName = userData.getFirstName() ?? string.Empty;
+            LastName = userData.getLastName() ?? string.Empty;
 
             var nameParts = new List<string>();
             if (!string.IsNullOrEmpty(userData.getFirstName())) 
