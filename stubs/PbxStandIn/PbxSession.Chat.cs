@@ -93,6 +93,7 @@ namespace PbxStandIn
             }
 
             ChatPresence = type is null ? presence : null;
+            _state.RaiseUserState(User);
         }
 
         private void AnswerIq(XElement iq)

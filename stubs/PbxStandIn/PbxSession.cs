@@ -76,7 +76,7 @@ namespace PbxStandIn
         internal void Close() => _client.Dispose();
 
         internal void SendEvent(MethodInfo eventMethod, object[] args) =>
-            _stream.Write(new XElement("message", new XAttribute("to", $"{User.JabberId}/{Resource}"),
+            Send(new XElement("message", new XAttribute("to", $"{User.JabberId}/{Resource}"),
                 new XElement(XmppStream.Uci + "event", new XAttribute("interface", eventMethod.DeclaringType!.Name),
                     new XAttribute("method", eventMethod.Name), UciJson.WriteArgs(args, eventMethod.GetParameters()))));
 

@@ -120,6 +120,7 @@ namespace PbxStandIn
             }
 
             callerLeg.Call.setCalledName(target.Data.Name);
+            callerLeg.Call.setAvatarHash(AvatarHash(target));
             callerLeg.Call.setJabberId(target.JabberId);
             callerLeg.Call.setInternalCall(true);
             var leg = NewLeg(target, false, callerLeg.Owner, callerLeg.Call.getCalledNumber(), target);
@@ -270,6 +271,7 @@ namespace PbxStandIn
                 }
 
                 leg.Call.setJabberId(other.JabberId);
+                leg.Call.setAvatarHash(AvatarHash(other));
             }
         }
 
@@ -310,6 +312,7 @@ namespace PbxStandIn
             call.setCalledName(called?.Data.Name ?? string.Empty);
             call.setJabberId(isCaller ? called?.JabberId : caller.JabberId);
             call.setInternalCall(called != null);
+            call.setAvatarHash(AvatarHash(isCaller ? called : caller));
             var leg = new Leg { Call = call, Owner = owner };
             Legs.Add(leg);
             return leg;

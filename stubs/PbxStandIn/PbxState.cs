@@ -57,6 +57,7 @@ namespace PbxStandIn
             lock (this)
             {
                 _sessions.Add(session);
+                RaiseUserState(session.User);
             }
         }
 
@@ -64,7 +65,10 @@ namespace PbxStandIn
         {
             lock (this)
             {
-                _sessions.Remove(session);
+                if (_sessions.Remove(session))
+                {
+                    RaiseUserState(session.User);
+                }
             }
         }
 
@@ -105,7 +109,8 @@ namespace PbxStandIn
         {
             var state = new UserState();
             state.setAccountId(user.AccountId);
-            state.setChatPresence(Sessions(user).Any() ? ChatPresenceState.AVAILABLE : ChatPresenceState.UNAVAILABLE);
+            state.setChatPresence(ChatPresence(user));
+            state.setAvatarHash(AvatarHash(user));
             state.setChatPresenceMessage(user.PresenceMessage);
             state.setDoNotDisturbSetting(user.DoNotDisturb);
             state.setRedirectAlwaysActive(user.Redirects.Any(r => r.getType() == RedirectSettingType.ALWAYS && r.isEnabled()));

@@ -36,8 +36,8 @@ namespace PbxStandIn
             Map("GET", "users/me", r => UserJson(r.User));
             Map("GET", "users/{userId}", r => UserJson(r.Account("userId")));
             Map("PUT", "users/{userId}", r => Done(() => SaveUser(r.Account("userId"), r.Json, r["applyStandardPermissions"] == "true")));
-            Map("PUT", "users/{userId}/avatar", r => Done(() => r.Account("userId").Avatar = r.Body));
-            Map("DELETE", "users/{userId}/avatar", r => Done(() => r.Account("userId").Avatar = null));
+            Map("PUT", "users/{userId}/avatar", r => Done(() => _state.RaiseUserState(r.Account("userId"), r.Body)));
+            Map("DELETE", "users/{userId}/avatar", r => Done(() => _state.RaiseUserState(r.Account("userId"), null)));
             Map("GET", "users/{userId}/phonenumbers", r => new[] { new { phoneNumberId = int.Parse(r.Account("userId").Data.Number), serviceId = 1 } });
             Map("GET", "accounts", _ => Accounts());
             Map("GET", "users/{userId}/phonenumberconfig", r =>

@@ -161,7 +161,7 @@ namespace PbxStandIn
 
         public void getCurrentMessageWaitingState() => RaiseMessageWaiting(User);
 
-        public byte[] getImageOfHash(string hash) => null;
+        public byte[] getImageOfHash(string hash) => _state.AvatarOfHash(hash);
 
         public ListResult getCallList(long endTime, long startTime, CallDirection direction, CallResult result, string groupId,
             CallListEntryProperties orderBy, OrderDirection orderDirection, int startOffset, int count) =>

@@ -22,6 +22,7 @@ public class OneHubConnectionService : IOneHubConnectionService, IEventReceiver
     private IEventService? _eventService;
     private OneHubServicesConnectionStatus? _servicesConnectionStatus;
     private string _connectionId = string.Empty;
+    private bool _registered;
 
     public OneHubConnectionService(IEventService? eventService = null)
     {
@@ -55,10 +56,11 @@ public class OneHubConnectionService : IOneHubConnectionService, IEventReceiver
     /// </summary>
     internal void BeginConnection(string connectionId)
     {
-        if (_eventService is null)
+        if (!_registered)
         {
-            _eventService = ValidateUtils.EnsureService<IEventService>(null);
+            _eventService ??= ValidateUtils.EnsureService<IEventService>(null);
             _eventService.Register(this);
+            _registered = true;
         }
 
         _connectionId = connectionId;
