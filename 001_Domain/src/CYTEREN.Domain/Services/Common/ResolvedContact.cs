@@ -24,9 +24,7 @@ public class ResolvedContact
     public string Name { get; }
     public List<OneHubPhoneNumber> PhoneNumbers { get; }
 
-    private static OneHubPhoneNumber ToOneHubPhoneNumber(UciPhoneNumber phoneNumber) => new()
-    {
-        ResolvedNumber = phoneNumber.Number,
-        IsFax = phoneNumber.NumberType == UciPhoneNumberType.PhoneNumberFax
-    };
+    private static OneHubPhoneNumber ToOneHubPhoneNumber(UciPhoneNumber phoneNumber) =>
+        new(phoneNumber.Number, string.Empty, string.Empty, phoneNumber.Number,
+            phoneNumber.NumberType == UciPhoneNumberType.PhoneNumberFax, isInternal: false);
 }

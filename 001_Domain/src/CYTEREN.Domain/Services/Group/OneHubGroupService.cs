@@ -63,7 +63,7 @@ public class OneHubGroupService : IOneHubGroupService
 
     private static OneHubGroup ToGroup(UciGroupSetting setting)
     {
-        var phoneNumbers = setting.PhoneNumbers.Select(number => new OneHubPhoneNumber { ResolvedNumber = number }).ToList();
+        var phoneNumbers = setting.PhoneNumbers.Select(number => new OneHubPhoneNumber(number, string.Empty, string.Empty, number, isFax: false, isInternal: true)).ToList();
         return new OneHubGroup { Id = setting.GroupId, Name = setting.Name, PhoneNumbers = phoneNumbers, InternalPhoneNumber = phoneNumbers.FirstOrDefault() };
     }
 
