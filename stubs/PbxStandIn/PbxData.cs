@@ -46,6 +46,9 @@ namespace PbxStandIn
     {
         public int AccountId { get; set; }
         public string Name { get; set; }
+
+        /// <summary>The number callers dial to wait in the queue.</summary>
+        public string Number { get; set; }
         public List<string> Members { get; set; } = new();
     }
 

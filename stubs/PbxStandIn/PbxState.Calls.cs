@@ -97,6 +97,11 @@ namespace PbxStandIn
         /// <summary>Lets the target's phone ring for the calling leg, after its redirect; refused when it cannot take it.</summary>
         internal void Ring(Leg callerLeg, PbxUser target)
         {
+            if (target is null && EnterQueue(callerLeg))
+            {
+                return;
+            }
+
             var redirect = target?.Redirects.FirstOrDefault(r => r.getType() == RedirectSettingType.ALWAYS && r.isEnabled()
                 && r.getDestinationType() == RedirectSettingDestinationType.NUMBER && UserByNumber(r.getDestination()) != null);
             if (redirect != null)
@@ -180,6 +185,7 @@ namespace PbxStandIn
             Legs.Remove(leg);
             Ended[leg.Call.getId()] = leg;
             SetState(leg, CallState.HANGUP);
+            LeaveQueue(leg);
             var call = leg.Call;
             var isCaller = call.isCaller().booleanValue();
             var peerUser = isCaller ? UserByNumber(call.getCalledNumber()) : UserByNumber(call.getCallerNumber());

@@ -69,8 +69,8 @@ namespace PbxStandIn
             return setting;
         }));
 
-        /// <summary>Calls waiting in a queue: the stand-in routes no calls through queues, so there are none.</summary>
-        public List getQueueCalls() => new LinkedList();
+        /// <summary>The calls in the queues the user is an agent of.</summary>
+        public List getQueueCalls() => Bean.List(_state.QueueCalls.Where(c => c.Queue.Members.Contains(User.Data.LoginId)).Select(_state.QueueCallBean));
 
         public List getQueueAgents(int queueAccountId) => Bean.List(Queue(queueAccountId).Members.Select(_state.FindUser).Where(u => u != null).Select(u =>
         {
@@ -83,17 +83,9 @@ namespace PbxStandIn
             return agent;
         }));
 
-        public QueueStatistics getQueueStatistics(int queueAccountId)
-        {
-            var agents = Queue(queueAccountId).Members.Select(_state.FindUser).Where(u => u != null).ToList();
-            var statistics = new QueueStatistics();
-            statistics.setId(queueAccountId);
-            statistics.setAccountId(queueAccountId);
-            statistics.setFreeAgents(agents.Count(u => _state.Sessions(u).Any() && !_state.LegsOf(u).Any()));
-            return statistics;
-        }
+        public QueueStatistics getQueueStatistics(int queueAccountId) => _state.QueueStatistics(Queue(queueAccountId));
 
-        public void grabQueueCaller(int queueAccountId, string phoneId, string callId) => throw PbxState.NotFound("queue call", callId);
+        public void grabQueueCaller(int queueAccountId, string phoneId, string callId) => _state.GrabQueueCall(Queue(queueAccountId), User, phoneId, callId);
 
         public List getFmcPhones() => Bean.List(User.FmcPhones);
 

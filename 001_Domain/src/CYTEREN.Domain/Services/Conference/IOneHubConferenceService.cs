@@ -4,8 +4,8 @@ namespace CYTEREN.Domain.Services.Conference;
 
 public interface IOneHubConferenceService
 {
-    Task CreateConferenceAsync(string value, DateTime dateTime, OneHubRecurrence recurrence, List<OneHubConferenceParticipant> participants);
-    Task DeleteConferenceAsync(string id);
-    Task StartConferenceAsync(string id);
-    Task UpdateConferenceAsync(string value, string value2, DateTime dateTime, OneHubRecurrence recurrence, List<OneHubConferenceParticipant> participants);
+    Task CreateConferenceAsync(string conferenceName, DateTime startTime, OneHubRecurrence recurrence, List<OneHubConferenceParticipant> participants);
+    Task DeleteConferenceAsync(string conferenceId);
+    Task StartConferenceAsync(string conferenceId);
+    Task UpdateConferenceAsync(string conferenceId, string conferenceName, DateTime startTime, OneHubRecurrence recurrence, List<OneHubConferenceParticipant> participants);
 }

@@ -6,10 +6,10 @@ namespace CYTEREN.Domain.Services.FmcPhone;
 public interface IOneHubFmcPhoneService
 {
     IObservable<IChangeSet<OneHubFmcPhone, string>> Connect();
-    Task CreateFmcPhoneAsync(string value, int number, bool enabled, bool enabled2, List<OneHubFmcPhoneSchedule> lists);
-    Task DeleteFmcPhoneAsync(string id);
-    Task DisableFmcPhoneAsync(string value);
-    Task EnableFmcPhoneAsync(string value);
+    Task CreateFmcPhoneAsync(string number, int delay, bool confirmByKeypress, bool enabled, List<OneHubFmcPhoneSchedule> fmcPhoneSchedules);
+    Task DeleteFmcPhoneAsync(string fmcPhoneId);
+    Task DisableFmcPhoneAsync(string fmcPhoneId);
+    Task EnableFmcPhoneAsync(string fmcPhoneId);
     Task<List<OneHubFmcPhone>> GetFmcPhonesAsync();
-    Task UpdateFmcPhoneAsync(string id, string value, int number, bool enabled, List<OneHubFmcPhoneSchedule> lists);
+    Task UpdateFmcPhoneAsync(string fmcPhoneId, string number, int delay, bool confirmByKeypress, List<OneHubFmcPhoneSchedule> fmcPhoneSchedules);
 }

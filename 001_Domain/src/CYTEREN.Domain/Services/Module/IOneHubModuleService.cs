@@ -5,7 +5,7 @@ namespace CYTEREN.Domain.Services.Module;
 
 public interface IOneHubModuleService
 {
-    Task ActivateModuleAsync(string value);
+    Task ActivateModuleAsync(string moduleId);
     IObservable<IChangeSet<OneHubModule, string>> Connect();
-    Task DeactivateModuleAsync(string value);
+    Task DeactivateModuleAsync(string moduleId);
 }

@@ -9,5 +9,5 @@ public interface IOneHubQueueService
     IObservable<IChangeSet<OneHubQueueCall, string>> ConnectQueueCalls(string queueId);
     OneHubQueueStatistics GetQueueStatistics(string queueId);
     IReadOnlyList<OneHubQueue> GetQueues();
-    Task GrabQueueCallAsync(string value, string callId);
+    Task GrabQueueCallAsync(string queueId, string callId);
 }

@@ -8,5 +8,6 @@ public interface IOneHubRedirectService
     IObservable<IChangeSet<OneHubRedirect, string>> Connect();
     Task DisableRedirectAsync(string redirectId);
     Task EnableRedirectAsync(string redirectId);
-    Task UpdateRedirectAsync(string redirectId, string destinationPhoneNumber, TimeSpan phoneNumberTimeout);
+    Task UpdateRedirectAsync(string redirectId, string destinationPhoneNumber, TimeSpan timeout);
+    Task UpdateRedirectAsync(string redirectId, OneHubMailbox destinationMailbox, TimeSpan timeout);
 }

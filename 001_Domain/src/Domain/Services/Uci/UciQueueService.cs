@@ -343,10 +343,15 @@ namespace CYTEREN.Domain.Services.Uci
 						return;
 					}
 
-					var uciQueueStatistics = new UciQueueStatistics(queueStatistics);
 					lock (_lock)
 					{
-						_uciQueueStatistics.TryAdd(queueAccountId, uciQueueStatistics);
+						if (_uciQueueStatistics.TryGetValue(queueAccountId, out var uciQueueStatistics))
+						{
+							uciQueueStatistics.Update(queueStatistics);
+							return;
+						}
+
+						_uciQueueStatistics.TryAdd(queueAccountId, new UciQueueStatistics(queueStatistics));
 					}
 				}
 				catch (Exception ex)

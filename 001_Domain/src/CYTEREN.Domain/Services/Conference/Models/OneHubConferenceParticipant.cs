@@ -2,11 +2,23 @@ namespace CYTEREN.Domain.Services.Conference.Models;
 
 public class OneHubConferenceParticipant
 {
-    public bool CallOnStart { get; set; }
-    public string DisplayName { get; set; }
-    public string EmailAddress { get; set; }
-    public bool IsModerator { get; set; }
-    public string ParticipantId { get; set; }
-    public string PhoneNumber { get; set; }
-    public string UserId { get; set; }
+    public OneHubConferenceParticipant(string participantId, string userId, string displayName, string phoneNumber, bool isModerator,
+        bool callOnStart, string emailAddress)
+    {
+        ParticipantId = participantId;
+        UserId = userId;
+        DisplayName = displayName;
+        PhoneNumber = phoneNumber;
+        IsModerator = isModerator;
+        CallOnStart = callOnStart;
+        EmailAddress = emailAddress;
+    }
+
+    public bool CallOnStart { get; }
+    public string DisplayName { get; }
+    public string EmailAddress { get; }
+    public bool IsModerator { get; }
+    public string ParticipantId { get; }
+    public string PhoneNumber { get; }
+    public string UserId { get; }
 }

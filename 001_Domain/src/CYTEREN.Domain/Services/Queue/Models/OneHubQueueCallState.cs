@@ -2,8 +2,13 @@ namespace CYTEREN.Domain.Services.Queue.Models;
 
 public enum OneHubQueueCallState
 {
-    CONNECTED,
-    CallConnected,
+    /// <summary>Waiting in the queue, no agent's phone has it.</summary>
+    CallWaiting,
+
+    /// <summary>Still waiting, offered to agents.</summary>
     CallRinging,
-    CallWaiting
+
+    /// <summary>An agent has it.</summary>
+    CallConnected,
+    CONNECTED = CallConnected
 }

@@ -2,8 +2,15 @@ using CYTEREN.Domain.Services.Common;
 
 namespace CYTEREN.Domain.Services.Queue.Models;
 
+/// <summary>A queue agent with the details of its user.</summary>
 public class OneHubUserAgent
 {
-    public UserDetails Presence { get; set; }
-    public OneHubQueueAgent QueueAgent { get; set; }
+    public OneHubUserAgent(OneHubQueueAgent queueAgent, UserDetails presence)
+    {
+        QueueAgent = queueAgent;
+        Presence = presence;
+    }
+
+    public UserDetails Presence { get; }
+    public OneHubQueueAgent QueueAgent { get; }
 }

@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+
+using DynamicData;
+
+using NUnit.Framework;
+
+using de.cyteren.integration.uci.java.v30.values;
+
+using CYTEREN.Domain.Models;
+using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Services.Conference;
+using CYTEREN.Domain.Services.Conference.Models;
+using CYTEREN.Domain.Services.Events;
+using CYTEREN.Domain.Services.FmcPhone;
+using CYTEREN.Domain.Services.FmcPhone.Models;
+using CYTEREN.Domain.Services.Queue;
+using CYTEREN.Domain.Services.Queue.Models;
+using CYTEREN.Domain.Services.Redirect;
+using CYTEREN.Domain.Services.Redirect.Models;
+using CYTEREN.Domain.Services.Rest;
+using CYTEREN.Domain.Services.Uci;
+using CYTEREN.Utils;
+
+namespace CYTEREN.Domain.IntegrationTests
+{
+    /// <summary>
+    /// Queues, redirects, FMC phones and managed conferences between users of the PBX stand-in, through the newer services
+    /// as the program joins them to the older UCI and REST services.
+    /// </summary>
+    [TestFixture]
+    public class OneHubQueueTests : PbxStandInTests
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+
+        [Test]
+        public async Task AgentGrabsWaitingQueueCall()
+        {
+            var bob = await LoginAsync("bob");
+            var alice = await LoginAsync("alice");
+            var queueService = new OneHubQueueService(bob.Queue, bob.Phone);
+            var agent = await queueService.ConnectQueueAgents("900").ToCollection()
+                .Select(agents => agents.FirstOrDefault(a => a.Name == "Bob Example")).FirstAsync(a => a != null).Timeout(Timeout);
+            var queue = queueService.GetQueues().Single();
+            Assert.AreEqual("Hotline", queue.Name);
+
+            await alice.Calls.PlaceCallWithPhoneAsync("290", "SIP/201");
+
+            var waiting = await queueService.ConnectQueueCalls(queue.Id).ToCollection()
+                .Select(calls => calls.FirstOrDefault(c => c.QueueCallState == OneHubQueueCallState.CallWaiting))
+                .FirstAsync(call => call != null).Timeout(Timeout);
+            Assert.AreEqual("201", waiting.Number);
+            Assert.AreEqual(1, waiting.Position);
+            await queueService.GetQueueStatistics(queue.Id).CallersInQueueChanged.FirstAsync(callers => callers == 1).Timeout(Timeout);
+
+            await queueService.GrabQueueCallAsync(queue.Id, waiting.CallId);
+
+            await waiting.QueueCallStateChanged.FirstAsync(state => state == OneHubQueueCallState.CallConnected).Timeout(Timeout);
+            Assert.AreSame(waiting, await agent.UciQueueCallChanged.FirstAsync(call => call != null).Timeout(Timeout));
+            Assert.IsTrue(Pbx.State.Legs.Any(leg => leg.Owner.Data.LoginId == "bob" && leg.Call.getState() == CallState.CONNECTED));
+        }
+
+        [Test]
+        public async Task RedirectSwitchedOnReachesThePbx()
+        {
+            var bob = await LoginAsync("bob");
+            var redirectService = new OneHubRedirectService(bob.Redirects);
+            var always = await redirectService.Connect().ToCollection()
+                .Select(redirects => redirects.FirstOrDefault(r => r.RedirectType == OneHubRedirectType.RedirectAlways))
+                .FirstAsync(redirect => redirect != null).Timeout(Timeout);
+
+            await redirectService.UpdateRedirectAsync(always.RedirectId, "203", TimeSpan.FromSeconds(15));
+            await redirectService.EnableRedirectAsync(always.RedirectId);
+
+            await always.EnabledChanged.FirstAsync(enabled => enabled).Timeout(Timeout);
+            Assert.AreEqual("203", always.RedirectTarget.PhoneNumber);
+            var setting = Pbx.State.FindUser("bob").Redirects.Single(r => r.getType() == RedirectSettingType.ALWAYS);
+            Assert.IsTrue(setting.isEnabled());
+            Assert.AreEqual("203", setting.getDestination());
+        }
+
+        [Test]
+        public async Task FmcPhoneCreatedAndActivated()
+        {
+            var bob = await LoginAsync("bob");
+            var fmcPhoneService = new OneHubFmcPhoneService(bob.FmcPhones);
+            var schedule = new OneHubFmcPhoneSchedule
+            {
+                Weekdays = new List<OneHubDayOfWeek> { OneHubDayOfWeek.Monday }, From = TimeSpan.FromHours(8), To = TimeSpan.FromHours(17)
+            };
+
+            await fmcPhoneService.CreateFmcPhoneAsync("01705550199", 5, false, false, new List<OneHubFmcPhoneSchedule> { schedule });
+            var fmcPhone = (await fmcPhoneService.GetFmcPhonesAsync()).Single();
+            await fmcPhoneService.EnableFmcPhoneAsync(fmcPhone.Id);
+
+            var pbxPhone = Pbx.State.FindUser("bob").FmcPhones.Single();
+            Assert.IsTrue(pbxPhone.isActive());
+            Assert.AreEqual("01705550199", pbxPhone.getNumber());
+            var stored = (await fmcPhoneService.GetFmcPhonesAsync()).Single().FmcPhoneSchedules.Single();
+            CollectionAssert.AreEqual(schedule.Weekdays, stored.Weekdays);
+            Assert.AreEqual(schedule.To, stored.To);
+        }
+
+        [Test]
+        public async Task ManagedConferenceCreatedAndListed()
+        {
+            var bob = await LoginAsync("bob");
+            var participants = new List<OneHubConferenceParticipant>
+            {
+                new("2", "2", "Bob Example", "202", true, false, "bob@example.org"),
+                new("3", "3", "Charlie Example", "203", false, true, "charlie@example.org")
+            };
+            var startTime = DateTime.Now.AddHours(1);
+
+            await new OneHubConferenceService(bob.Conferences, bob.Users)
+                .CreateConferenceAsync("Planning", startTime, OneHubRecurrence.OneTimeEvent, participants);
+            var conferencesService = new ConferencesService(bob.Conferences, bob.Users);
+            await conferencesService.LoadAsync();
+
+            var conference = (await conferencesService.Connect().ToCollection().FirstAsync().Timeout(Timeout)).Single();
+            Assert.AreEqual("Planning", conference.Name);
+            Assert.IsTrue(conference.IsModerator);
+            Assert.AreEqual(OneHubConferenceState.Waiting, conference.ConferenceState);
+            Assert.AreEqual("Charlie Example", conference.ConferenceParticipants.Single(p => !p.IsModerator).DisplayName);
+        }
+
+        /// <summary>A user logged in with the older UCI and REST services the newer ones are built on, on the user's own event service.</summary>
+        private async Task<UserServices> LoginAsync(string loginId)
+        {
+            var eventService = new EventService(new List<EventType> { EventType.UciConnectionStateEvent, EventType.RestConnectionStateEvent });
+            var restLoginService = new RestLoginService(eventService);
+            var uciConnectionService = new UciConnectionService(eventService);
+            var user = new UserServices(
+                new UciCallService(uciConnectionService, eventService),
+                new UciPhoneService(uciConnectionService, eventService),
+                new UciQueueService(uciConnectionService, eventService),
+                new UciRedirectService(uciConnectionService, eventService),
+                new UciFmcPhoneService(uciConnectionService, eventService),
+                new RestUsersService(restLoginService, eventService),
+                new RestConferencesService(restLoginService, eventService));
+
+            uciConnectionService.Login(new ConnectionSettings
+            {
+                NetworkHost = PbxHost,
+                UciPort = Pbx.Port,
+                LoginId = loginId,
+                Password = PasswordEncryption.StringToSecureString(loginId)
+            });
+            await user.Queue.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+            await user.Redirects.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+            await user.Phone.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+            var restLoggedIn = DateTime.Now + Timeout;
+            while (await user.Users.GetOwnUserAsync() == null)
+            {
+                Assert.Less(DateTime.Now, restLoggedIn, "REST not logged in");
+                await Task.Delay(100);
+            }
+
+            return user;
+        }
+
+        private sealed record UserServices(UciCallService Calls, UciPhoneService Phone, UciQueueService Queue, UciRedirectService Redirects,
+            UciFmcPhoneService FmcPhones, RestUsersService Users, RestConferencesService Conferences);
+    }
+}
