@@ -12,6 +12,8 @@ using de.cyteren.integration.uci.java.v30.values;
 
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Services.Chat;
+using CYTEREN.Domain.Services.Common.Utils;
 using CYTEREN.Domain.Services.Conference;
 using CYTEREN.Domain.Services.Conference.Models;
 using CYTEREN.Domain.Services.Events;
@@ -28,7 +30,7 @@ using CYTEREN.Utils;
 namespace CYTEREN.Domain.IntegrationTests
 {
     /// <summary>
-    /// Queues, redirects, FMC phones and managed conferences between users of the PBX stand-in, through the newer services
+    /// Queues, redirects, FMC phones, managed conferences and chat between users of the PBX stand-in, through the newer services
     /// as the program joins them to the older UCI and REST services.
     /// </summary>
     [TestFixture]
@@ -127,20 +129,49 @@ namespace CYTEREN.Domain.IntegrationTests
             Assert.AreEqual("Charlie Example", conference.ConferenceParticipants.Single(p => !p.IsModerator).DisplayName);
         }
 
+        [Test]
+        public async Task ChatMessageBetweenTwoUsers()
+        {
+            var alice = await LoginAsync("alice");
+            var bob = await LoginAsync("bob");
+            await alice.Chat.IsLoggedInChanged.FirstAsync(isLoggedIn => isLoggedIn).Timeout(Timeout);
+            await bob.Chat.IsLoggedInChanged.FirstAsync(isLoggedIn => isLoggedIn).Timeout(Timeout);
+            IChatService aliceChat = alice.Chat, bobChat = bob.Chat;
+
+            var bobJabberId = await new OneHubChatService(alice.Accounts).GetChatIdAsync("2");
+            var aliceSession = await aliceChat.OpenPeer2PeerChatSessionAsync(bobJabberId, true);
+            Assert.AreEqual(ErrorCode.NoError, await aliceSession.SendChatMessageAsync("Hello Bob"));
+
+            var message = await bobChat.ConnectPeer2PeerChatSessions().ToCollection()
+                .Select(sessions => sessions.FirstOrDefault(session => session.PeerJabberId == aliceChat.OwnXmppUserId))
+                .Where(session => session != null)
+                .Select(session => session.Connect().ToCollection().Select(messages => messages.FirstOrDefault()))
+                .Switch()
+                .FirstAsync(chatMessage => chatMessage != null).Timeout(Timeout);
+            Assert.AreEqual("Hello Bob", message.MessageText);
+            Assert.IsFalse(message.Seen);
+
+            await bobChat.SetSessionMessageSeenAsync(aliceChat.OwnXmppUserId, message.MessageHash);
+            Assert.IsTrue(message.Seen);
+        }
+
         /// <summary>A user logged in with the older UCI and REST services the newer ones are built on, on the user's own event service.</summary>
         private async Task<UserServices> LoginAsync(string loginId)
         {
             var eventService = new EventService(new List<EventType> { EventType.UciConnectionStateEvent, EventType.RestConnectionStateEvent });
             var restLoginService = new RestLoginService(eventService);
             var uciConnectionService = new UciConnectionService(eventService);
+            var restUsersService = new RestUsersService(restLoginService, eventService);
             var user = new UserServices(
                 new UciCallService(uciConnectionService, eventService),
                 new UciPhoneService(uciConnectionService, eventService),
                 new UciQueueService(uciConnectionService, eventService),
                 new UciRedirectService(uciConnectionService, eventService),
                 new UciFmcPhoneService(uciConnectionService, eventService),
-                new RestUsersService(restLoginService, eventService),
-                new RestConferencesService(restLoginService, eventService));
+                restUsersService,
+                new RestConferencesService(restLoginService, eventService),
+                new UciAccountService(uciConnectionService, eventService),
+                new ChatService(eventService, restUsersService, new UciGroupService(uciConnectionService, eventService)));
 
             uciConnectionService.Login(new ConnectionSettings
             {
@@ -163,6 +194,6 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         private sealed record UserServices(UciCallService Calls, UciPhoneService Phone, UciQueueService Queue, UciRedirectService Redirects,
-            UciFmcPhoneService FmcPhones, RestUsersService Users, RestConferencesService Conferences);
+            UciFmcPhoneService FmcPhones, RestUsersService Users, RestConferencesService Conferences, UciAccountService Accounts, ChatService Chat);
     }
 }

@@ -14,6 +14,7 @@ using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;

@@ -2,9 +2,9 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Group;
-using CYTEREN.Domain.Services.Chat.Interfaces;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
@@ -348,9 +348,27 @@ namespace CYTEREN.Domain.Services.Chat
 
         private readonly ISourceList<Peer2PeerChatSession> _peer2PeerChatSessionSourceList = new SourceList<Peer2PeerChatSession>();
 
-        public IObservable<IChangeSet<Peer2PeerChatSession>> ConnectPeer2PeerChatSessions()
+        public IObservable<IChangeSet<Peer2PeerChatSession, string>> ConnectPeer2PeerChatSessions()
         {
-            return _peer2PeerChatSessionSourceList.Connect();
+            return _peer2PeerChatSessionSourceList.Connect().AddKey(chatSession => chatSession.PeerJabberId);
+        }
+
+        public string OwnXmppUserId => OwnJabberId;
+
+        /// <summary>Incoming image files are received into the received files folder without asking.</summary>
+        internal bool AutoAcceptImageFiles { get; private set; }
+
+        internal string ReceivedFilesFolder { get; private set; } = string.Empty;
+
+        public void SetAutoAcceptImageFiles(bool autoAcceptImageFiles) => AutoAcceptImageFiles = autoAcceptImageFiles;
+
+        public void SetReceivedFilesFolder(string receivedFilesFolder) => ReceivedFilesFolder = receivedFilesFolder ?? string.Empty;
+
+        /// <summary>Marks the message of the conversation with the peer as seen.</summary>
+        public async Task SetSessionMessageSeenAsync(string jabberId, string messageHash)
+        {
+            var chatSession = FindPeer2PeerChatSession(JidCreate.bareFromOrNull(jabberId));
+            await Task.Run(() => chatSession?.SetMessageSeen(messageHash));
         }
 
         private async Task LoadKnownPeer2PeerChatSessionsAsync()
@@ -524,6 +542,11 @@ namespace CYTEREN.Domain.Services.Chat
         public FileTransferDetails ReceiveFile(Peer2PeerChatSession chatSession, FileTransferDetails fileTransferDetails, string destinationFolder)
         {
             return _fileTransferController.ReceiveFile(chatSession, fileTransferDetails, destinationFolder);
+        }
+
+        public FileTransferDetails ReceiveFile(Peer2PeerChatSession chatSession, FileTransferDetails fileTransferDetails)
+        {
+            return ReceiveFile(chatSession, fileTransferDetails, ReceivedFilesFolder);
         }
 
         public void RejectFile(Peer2PeerChatSession chatSession, FileTransferDetails fileTransferDetails)
@@ -998,37 +1021,45 @@ namespace CYTEREN.Domain.Services.Chat
 
         public async Task SetOwnPresenceAsync(XmppPresenceState presenceState)
         {
-            await Task.Run(() =>
+            await SetOwnPresenceAsync(presenceState, null);
+        }
+
+        /// <summary>Sends the own presence, with its status message when one is given; false when it could not be sent.</summary>
+        public async Task<bool> SetOwnPresenceAsync(XmppPresenceState presenceState, string presenceMessage)
+        {
+            return await Task.Run(() =>
             {
                 if (OpenFireConnection == null)
                 {
-                    return;
+                    return false;
                 }
 
                 if (!IsLoggedIn)
                 {
-                    return;
+                    return false;
                 }
 
                 _logger.Debug($"Set own presence state: {presenceState}");
                 
                 // see BuildPresencePacket for priority values used
                 
-                var presence = BuildPresencePacket(presenceState, PresencePriority);
+                var presence = BuildPresencePacket(presenceState, PresencePriority, presenceMessage);
                 LogPacket(true, presence, "SetOwnPresence");
                 try
                 {
                     OpenFireConnection.sendStanza(presence);
+                    return true;
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
             });
         }
 
         private const int PresencePriority = 5;
         
-        private static Presence BuildPresencePacket(XmppPresenceState presenceState, int priority)
+        private static Presence BuildPresencePacket(XmppPresenceState presenceState, int priority, string presenceMessage = null)
         {
             Presence.Type type = Presence.Type.unavailable;
             Presence.Mode mode = Presence.Mode.away;
@@ -1047,6 +1078,7 @@ namespace CYTEREN.Domain.Services.Chat
                 .ofType(type)
                 .setMode(mode)
                 .setPriority(priority)
+                .setStatus(presenceMessage)
                 .build();
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using NLog;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.Utils;
 using CYTEREN.Localization;
 using Encoding = System.Text.Encoding;

@@ -5,6 +5,7 @@ using org.jivesoftware.smack.packet;
 using org.jivesoftware.smackx.filetransfer;
 using org.jxmpp.jid;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.Localization;
 using CYTEREN.Utils;
 using System.Collections.Concurrent;
@@ -200,7 +201,12 @@ public class FileTransferController : FileTransferListener, IDisposable
                     return;
                 }
 
-                chatSession.AddIncomingFileTransfer(new FileTransferDetails(fileName, false, fileTransferRequest.getStreamID()));
+                var fileTransferDetails = new FileTransferDetails(fileName, false, fileTransferRequest.getStreamID());
+                chatSession.AddIncomingFileTransfer(fileTransferDetails);
+                if (_chatService.AutoAcceptImageFiles && fileName.IsImageFilename())
+                {
+                    ReceiveFile(chatSession, fileTransferDetails, _chatService.ReceivedFilesFolder);
+                }
             }
             catch (Exception e)
             {

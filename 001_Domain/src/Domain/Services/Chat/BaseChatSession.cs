@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using DynamicData;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
+using CYTEREN.Domain.Services.Common.Utils;
 using org.jxmpp.jid;
 
 namespace CYTEREN.Domain.Services.Chat;
@@ -51,9 +53,46 @@ public abstract class BaseChatSession : AsyncQueue<Func<Task>>
 
     public abstract Task<int> SendChatMessageAsync(string messageText, string threadId = null);
 
+    public async Task<ErrorCode> SendChatMessageAsync(string messageText) => (ErrorCode)await SendChatMessageAsync(messageText, null);
+
     public void ShowChatSession()
     {
         _chatSession?.SetIsHidden(false);
+    }
+
+    public void HideChatSession()
+    {
+        _chatSession?.SetIsHidden(true);
+    }
+
+    /// <summary>Adds up to count older messages of the conversation from the chat history; false when there were none.</summary>
+    public async Task<bool> LoadMoreMessagesFromHistoryAsync(int count)
+    {
+        if (_isMultiUserChat)
+        {
+            return false;
+        }
+
+        var olderMessages = await Task.Run(() => ChatService.ChatHistoryController.GetMessages(PeerJabberId, null, _chatMessages.Count, count));
+        var added = false;
+        lock (_chatMessages)
+        {
+            foreach (var chatMessage in olderMessages.Where(m => _chatMessages.Items.All(held => held.MessageHash != m.MessageHash)))
+            {
+                _chatMessages.Add(chatMessage);
+                added = true;
+            }
+        }
+
+        return added;
+    }
+
+    internal void SetMessageSeen(string messageHash)
+    {
+        foreach (var chatMessage in _chatMessages.Items.Where(chatMessage => chatMessage.MessageHash == messageHash))
+        {
+            chatMessage.SetSeen(true);
+        }
     }
 
     public bool HasNewMessages => _chatMessages.Items.Any(chatMessage => !chatMessage.Seen);

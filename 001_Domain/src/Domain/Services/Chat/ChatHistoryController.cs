@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 
 namespace CYTEREN.Domain.Services.Chat;
 

@@ -4,6 +4,7 @@ using DynamicData;
 using NLog;
 using CYTEREN.Utils;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using org.jivesoftware.smack.packet;
 using org.jxmpp.jid;
 

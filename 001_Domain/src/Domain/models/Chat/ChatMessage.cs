@@ -5,7 +5,7 @@ using org.jxmpp.jid;
 using org.jxmpp.jid.impl;
 using CYTEREN.Utils;
 
-namespace CYTEREN.Domain.Models.Chat;
+namespace CYTEREN.Domain.Services.Chat.Models;
 
 public class ChatMessage : IComparable
 {

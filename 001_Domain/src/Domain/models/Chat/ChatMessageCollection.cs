@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace CYTEREN.Domain.Models.Chat;
+namespace CYTEREN.Domain.Services.Chat.Models;
 
 public class ChatMessageCollection
 {

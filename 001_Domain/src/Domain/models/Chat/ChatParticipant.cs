@@ -1,6 +1,6 @@
 using org.jxmpp.jid;
 
-namespace CYTEREN.Domain.Models.Chat;
+namespace CYTEREN.Domain.Services.Chat.Models;
 
 public class ChatParticipant
 {

@@ -2,9 +2,9 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using CYTEREN.Domain.Models.Events;
 
-namespace CYTEREN.Domain.Models.Chat;
+namespace CYTEREN.Domain.Services.Chat.Models;
 
-[System.Serializable]
+[global::System.Serializable]
 public class ChatStatusPreset
 {
     public XmppPresenceState XmppPresenceState { get; set; }

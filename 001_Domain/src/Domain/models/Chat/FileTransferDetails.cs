@@ -3,7 +3,7 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using org.jxmpp.jid;
 
-namespace CYTEREN.Domain.Models.Chat
+namespace CYTEREN.Domain.Services.Chat.Models
 {
     public class FileTransferDetails
     {

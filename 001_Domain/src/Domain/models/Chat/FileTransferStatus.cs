@@ -1,4 +1,4 @@
-namespace CYTEREN.Domain.Models.Chat;
+namespace CYTEREN.Domain.Services.Chat.Models;
 
 /// <summary>
 /// The state of a file transfer. The first nine follow Smack's FileTransfer.Status in its order (converted by ordinal),

@@ -2,6 +2,7 @@ using DynamicData;
 using NLog;
 using NUnit.Framework;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.Domain.Services.Chat;
 using System;
 using System.Collections.Generic;

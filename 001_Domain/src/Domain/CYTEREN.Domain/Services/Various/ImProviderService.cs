@@ -10,7 +10,6 @@ using CYTEREN.Domain.Models.Uci.Account;
 using CYTEREN.Domain.Models.Uci.UserState;
 using CYTEREN.Domain.Models.Various;
 using CYTEREN.Domain.Services.Chat;
-using CYTEREN.Domain.Services.Chat.Interfaces;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Various.Interfaces;

@@ -1,17 +1,22 @@
 using DynamicData;
-using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.Domain.Models.Events;
 
-namespace CYTEREN.Domain.Services.Chat.Interfaces;
+namespace CYTEREN.Domain.Services.Chat;
 
 public interface IChatService
 {
-    IObservable<IChangeSet<Peer2PeerChatSession>> ConnectPeer2PeerChatSessions();
+    string OwnXmppUserId { get; }
+
+    IObservable<IChangeSet<Peer2PeerChatSession, string>> ConnectPeer2PeerChatSessions();
     Task<Peer2PeerChatSession> OpenPeer2PeerChatSessionAsync(string jabberId, bool showChatSession = false, bool isInitializing = false);
     Task<MultiUserChatSession> CreateTemporaryMultiUserChatAsync(string subject);
     List<ChatParticipant> GetAllAvailableChatParticipants();
+    Task SetSessionMessageSeenAsync(string jabberId, string messageHash);
     FileTransferDetails SendFile(Peer2PeerChatSession chatSession, string localFileFullPath);
-    FileTransferDetails ReceiveFile(Peer2PeerChatSession chatSession, FileTransferDetails fileTransferDetails, string destinationFolder);
+    FileTransferDetails ReceiveFile(Peer2PeerChatSession chatSession, FileTransferDetails fileTransferDetails);
     void RejectFile(Peer2PeerChatSession chatSession, FileTransferDetails fileTransferDetails);
-    Task SetOwnPresenceAsync(XmppPresenceState presenceState);
+    void SetAutoAcceptImageFiles(bool autoAcceptImageFiles);
+    void SetReceivedFilesFolder(string receivedFilesFolder);
+    Task<bool> SetOwnPresenceAsync(XmppPresenceState presenceState, string presenceMessage);
 }

@@ -12,6 +12,7 @@ using org.jivesoftware.smack.roster;
 using org.jxmpp.jid;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 
 namespace CYTEREN.Domain.Services.Chat;
 

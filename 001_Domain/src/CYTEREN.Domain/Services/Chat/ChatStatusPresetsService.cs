@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.Domain.Models.Events;
-using CYTEREN.Domain.Services.Various.Interfaces;
 using DynamicData;
 using DynamicData.Kernel;
 using CYTEREN.Utils;
 
-namespace CYTEREN.Domain.Services.Various
+namespace CYTEREN.Domain.Services.Chat
 {
     public class ChatStatusPresetsService : IChatStatusPresetsService
     {
@@ -20,9 +19,9 @@ namespace CYTEREN.Domain.Services.Various
         /// <summary>
         /// Note: Reactive ist hier der Weg der ChatStatus-Anzeige.
         /// </summary>
-        public IObservable<IChangeSet<ChatStatusPreset>> Connect()
+        public IObservable<IChangeSet<ChatStatusPreset, string>> Connect()
         {
-            return _chatStatusPresets.Connect();
+            return _chatStatusPresets.Connect().AddKey(chatStatusPreset => $"{chatStatusPreset.XmppPresenceState}/{chatStatusPreset.Message}");
         }
         
         public ChatStatusPresetsService()
@@ -40,11 +39,13 @@ namespace CYTEREN.Domain.Services.Various
                 XmppPresenceState = xmppPresenceState,
                 Message = message
             });
+            SaveChatStatusPresets();
         }
 
         public void RemoveChatStatusPreset(ChatStatusPreset chatStatusPreset)
         {
             _chatStatusPresets.Remove(chatStatusPreset);
+            SaveChatStatusPresets();
         }
 
         public void SaveChatStatusPresets()

@@ -1,14 +1,13 @@
 using DynamicData;
-using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.Domain.Models.Events;
 
-namespace CYTEREN.Domain.Services.Various.Interfaces;
+namespace CYTEREN.Domain.Services.Chat;
 
 public interface IChatStatusPresetsService
 {
-    IObservable<IChangeSet<ChatStatusPreset>> Connect();
+    IObservable<IChangeSet<ChatStatusPreset, string>> Connect();
 
     void AddChatStatusPreset(XmppPresenceState xmppPresenceState, string message);
     void RemoveChatStatusPreset(ChatStatusPreset chatStatusPreset);
-    void SaveChatStatusPresets();
 }
