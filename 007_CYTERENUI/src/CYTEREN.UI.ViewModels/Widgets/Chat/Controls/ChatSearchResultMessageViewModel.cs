@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using CYTEREN.Domain.Models.Chat;
+using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.UI.Models.Chat;
 using CYTEREN.UI.Various;
 
