@@ -24,6 +24,8 @@ using CYTEREN.Domain.Models.Uci.Group;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Uci.Redirect;
 using CYTEREN.Domain.Models.Uci.UserState;
+using CYTEREN.Domain.Services.Audio;
+using CYTEREN.Domain.Services.BusyLight;
 using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
@@ -161,6 +163,7 @@ namespace CYTEREN.Domain.IntegrationTests
         private readonly UciPhoneService _uciPhoneService;
         private readonly UciGroupService _uciGroupService;
         private readonly PhoneService _phoneService;
+        private readonly RingerService _ringerService;
         private readonly HeadsetService _headsetService;
         private readonly BusyLightService _busyLightService;
         private readonly SearchService _searchService;
@@ -209,6 +212,7 @@ namespace CYTEREN.Domain.IntegrationTests
             _uciFmcPhoneService = new UciFmcPhoneService(_uciConnectionService, _eventService, agentName);
             _uciPhoneService = new UciPhoneService(_uciConnectionService, _eventService, agentName);
             _sipService = new SipService(_eventService, isHeadlessClient, agentName);
+            _ringerService = new RingerService(_eventService, isHeadlessClient);
             _headsetService = new HeadsetService(_eventService, _uciUserStateService, isHeadlessClient);
             _busyLightService = new BusyLightService(_eventService, _uciUserStateService, isHeadlessClient);
             _phoneService = new PhoneService(_eventService, _uciConnectionService, _uciCallService,

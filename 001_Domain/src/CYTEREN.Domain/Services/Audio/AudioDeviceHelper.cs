@@ -1,5 +1,8 @@
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Runtime.InteropServices;
 using NAudio.CoreAudioApi;
+using NAudio.Wave;
 
 namespace CYTEREN.Domain.Services.Audio;
 
@@ -15,5 +18,35 @@ public static class AudioDeviceHelper
         var device = devices.FirstOrDefault(d => !string.IsNullOrEmpty(deviceName) && nameOf(d) == deviceName);
         device ??= devices.FirstOrDefault(d => rolesOf(d).Contains(Role.Communications));
         return device is not null || predictableOnly ? device : devices.FirstOrDefault();
+    }
+
+    /// <summary>
+    /// A player for the sound file on the output device of that name (the system's default device when no device
+    /// of that name is plugged in). Needs the Windows sound system: throws where there is none (e.g. on Linux).
+    /// </summary>
+    internal static WaveOutEvent OpenPlayer(string filePath, string? deviceName, out WaveStream sound)
+    {
+        sound = Path.GetExtension(filePath).Equals(".mp3", StringComparison.OrdinalIgnoreCase)
+            ? new Mp3FileReaderBase(filePath, waveFormat => new AcmMp3FrameDecompressor(waveFormat))
+            : new WaveFileReader(filePath);
+        var player = new WaveOutEvent { DeviceNumber = WaveOutDeviceNumber(deviceName) };
+        player.Init(sound);
+        return player;
+    }
+
+    /// <summary>The wave output device of that name (the system cuts the names to 31 characters); -1 = the default.</summary>
+    private static int WaveOutDeviceNumber(string? deviceName)
+    {
+        for (var deviceNumber = 0; !string.IsNullOrEmpty(deviceName) && deviceNumber < WaveInterop.waveOutGetNumDevs(); deviceNumber++)
+        {
+            WaveInterop.waveOutGetDevCaps((IntPtr)deviceNumber, out var capabilities, Marshal.SizeOf<WaveOutCapabilities>());
+            var productName = capabilities.ProductName;
+            if (!string.IsNullOrEmpty(productName) && deviceName.StartsWith(productName, StringComparison.Ordinal))
+            {
+                return deviceNumber;
+            }
+        }
+
+        return -1;
     }
 }

@@ -1,4 +1,4 @@
-using CYTEREN.Domain.Models.Audio;
+using CYTEREN.Domain.Services.Audio.Models;
 using DynamicData;
 
 namespace CYTEREN.Domain.Services.Audio;

@@ -8,13 +8,12 @@ using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Phone;
 using CYTEREN.Domain.Models.Various;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.SIP.Interfaces;
 using Splat;
 using SolvaRia.Utils.Utils;
 
 namespace CYTEREN.Domain.Services.SIP;
 
-public class SipService : ISipService, IDisposable, IEventReceiver
+public partial class SipService : ISipService, IDisposable, IEventReceiver
 {
     #region static
     private static readonly Logger Logger = LogManager.GetLogger("SipServiceStatic");

@@ -13,21 +13,22 @@ using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using uci = de.cyteren.integration.uci.java.v30;
-using CYTEREN.Domain.Services.TAPI.Interfaces;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Utils;
 using DynamicData;
 using Splat;
 
-namespace CYTEREN.Domain.Services.TAPI
+namespace CYTEREN.Domain.Services.Tapi
 {
     public class TapiService : TspClientApi, ITapiService, IEventReceiver
     {
         private readonly Logger _logger = NLogConfigurator.GetLogger4CurrentClass();
-        private readonly IPhoneService? _phoneService;
-        private readonly IPhoneNumberConverterService? _phoneNumberConverterService;
+        private IEventService? _eventService;
+        private IPhoneService? _phoneService;
+        private IPhoneNumberConverterService? _phoneNumberConverterService;
         private readonly ConcurrentDictionary<string, IDisposable> _disposableSubscriptions = new ConcurrentDictionary<string, IDisposable>();
+        private bool _isStarted;
         private bool _isLoggedIn;
         private bool _isSipLoggedIn;
         private PhoneNumberFormat _tapiCallierIdFormat;
@@ -39,22 +40,49 @@ namespace CYTEREN.Domain.Services.TAPI
             IEventService? eventService = null,
             IPhoneService? phoneService = null,
             IPhoneNumberConverterService? phoneNumberConverterService = null)
-            : base("6C098B3E-AEA0-470F-81C5-9FBC53AD0FB0", "CYTEREN")
+            : this("6C098B3E-AEA0-470F-81C5-9FBC53AD0FB0", "CYTEREN", eventService, phoneService, phoneNumberConverterService)
         {
-            var localEventService = eventService ?? Locator.Current.GetService<IEventService>();
-            _phoneService = phoneService ?? Locator.Current.GetService<IPhoneService>();
-            _phoneNumberConverterService = phoneNumberConverterService ?? Locator.Current.GetService<IPhoneNumberConverterService>();
+        }
 
-            if (localEventService != null)
+        /// <summary>
+        /// The TAPI provider of the given id and name; it joins the phone service (and with it starts) as soon as
+        /// the older services are there: at once when they are, else when the settings are first applied after the login.
+        /// </summary>
+        public TapiService(string providerGuid, string applicationName,
+            IEventService? eventService = null,
+            IPhoneService? phoneService = null,
+            IPhoneNumberConverterService? phoneNumberConverterService = null)
+            : base(providerGuid, applicationName)
+        {
+            _eventService = eventService;
+            _phoneService = phoneService;
+            _phoneNumberConverterService = phoneNumberConverterService;
+            TryStart();
+        }
+
+        private void TryStart()
+        {
+            if (_isStarted)
             {
-                localEventService.Register(this);
+                return;
             }
 
+            _phoneService ??= Locator.Current.GetService<IPhoneService>();
+            _phoneNumberConverterService ??= Locator.Current.GetService<IPhoneNumberConverterService>();
+            _eventService ??= Locator.Current.GetService<IEventService>();
+            if (_eventService == null || _phoneService == null)
+            {
+                return;
+            }
+
+            _isStarted = true;
+            _eventService.Register(this);
             ConnectCallObserver();
         }
 
         public async Task SetLogLevelAsync(int logLevel)
         {
+            TryStart();
             await Task.Run(() =>
             {
                 base.SetLogLevel(logLevel);
@@ -67,6 +95,7 @@ namespace CYTEREN.Domain.Services.TAPI
         /// <param name="callerIdFormat">Phone number or username</param>
         public void SetTapiCallerIdFormat(PhoneNumberFormat callerIdFormat)
         {
+            TryStart();
             _tapiCallierIdFormat = callerIdFormat;
         }
 

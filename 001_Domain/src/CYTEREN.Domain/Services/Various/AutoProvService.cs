@@ -13,9 +13,8 @@ using System.Xml;
 using NLog;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Various;
-using CYTEREN.Domain.Services.Various.Interfaces;
 
-namespace CYTEREN.Domain.Services.Various
+namespace CYTEREN.Domain.Services.AutoProv
 {
     // Note: Not literally a singleton instance in the application because AutomaticDiscovery can be suspended.
     public class AutoProvService : IAutoProvService

@@ -8,12 +8,13 @@ using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.UserState;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
-using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Utils;
 using Splat;
 
-namespace CYTEREN.Domain.Services.Various
+namespace CYTEREN.Domain.Services.BusyLight
 {
+    using BusyLight = SolvaRia.BusyLight.BusyLight;
+
     public class BusyLightService : AsyncQueue<Func<Task>>, IEventReceiver, IBusyLightService
     {
         private static readonly Logger Logger = NLogConfigurator.GetLogger4CurrentClass();
@@ -34,6 +35,9 @@ namespace CYTEREN.Domain.Services.Various
         private bool _telephonyDnd;
 
         private readonly BusyLight _busyLight;
+        private IEventService _eventService;
+        private IUciUserStateService _uciUserStateService;
+        private bool _isServicesConnected;
 
         public BusyLightService(IEventService eventService = null, 
             IUciUserStateService uciUserStateService = null, 
@@ -54,14 +58,34 @@ namespace CYTEREN.Domain.Services.Various
 
             _busyLight = new BusyLight("CYTEREN");
 
-            eventService ??= Locator.Current.GetService<IEventService>();
-            uciUserStateService ??= Locator.Current.GetService<IUciUserStateService>();
-            eventService?.Register(this);
-
-            uciUserStateService.OwnUciUserStateChanged.Subscribe(
-                uciUserState => OnOwnUserStateChangedAsync(uciUserState).Await());
+            _eventService = eventService;
+            _uciUserStateService = uciUserStateService;
+            TryConnectServices();
 
             BeginQueueing();
+        }
+
+        /// <summary>
+        /// Joins the event and user state services once they are registered (they may come after this service).
+        /// </summary>
+        private void TryConnectServices()
+        {
+            if (_busyLight == null || _isServicesConnected)
+            {
+                return;
+            }
+
+            _eventService ??= Locator.Current.GetService<IEventService>();
+            _uciUserStateService ??= Locator.Current.GetService<IUciUserStateService>();
+            if (_eventService == null || _uciUserStateService == null)
+            {
+                return;
+            }
+
+            _isServicesConnected = true;
+            _eventService.Register(this);
+            _uciUserStateService.OwnUciUserStateChanged.Subscribe(
+                uciUserState => OnOwnUserStateChangedAsync(uciUserState).Await());
         }
 
         public async Task OnEventReceived(EventBase eventBase)
@@ -188,6 +212,7 @@ namespace CYTEREN.Domain.Services.Various
             get => _busyLight?.UseBusyLight ?? false;
             set
             {
+                TryConnectServices();
                 if (_busyLight == null)
                     return;
                 _busyLight.UseBusyLight = value;

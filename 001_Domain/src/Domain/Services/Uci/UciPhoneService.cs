@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -26,6 +27,9 @@ public class UciPhoneService : UciService<UciPhoneEvents, UciPhoneRequests>, IUc
 
     public IObservable<string?> PrimaryPhoneChanged => _primaryPhoneChanged.AsObservable();
 
+    /// <summary>Another client of the user registered the soft phone that this client registered.</summary>
+    public IObservable<Unit> SoftPhoneRegisteredElsewhere => _softPhoneRegisteredElsewhere.AsObservable();
+
     #endregion Public Properties
 
     #region Private Fields
@@ -33,6 +37,8 @@ public class UciPhoneService : UciService<UciPhoneEvents, UciPhoneRequests>, IUc
     private readonly ISourceList<string> _phoneIds;
     private string? _primaryPhone;
     private readonly ISubject<string?> _primaryPhoneChanged;
+    private readonly ISubject<Unit> _softPhoneRegisteredElsewhere = new Subject<Unit>();
+    private int _pendingOwnSoftPhoneRegistrations;
 
     #endregion Private Fields
 
@@ -225,6 +231,18 @@ public class UciPhoneService : UciService<UciPhoneEvents, UciPhoneRequests>, IUc
     public void newSoftPhoneRegisteredEvent(SoftPhoneRegistrationInfo registeredSoftPhoneId)
     {
         Logger.Trace($"{registeredSoftPhoneId}");
+
+        // the PBX tells every client of the user, the registering one too: one event per own registration is ours
+        if (Interlocked.Decrement(ref _pendingOwnSoftPhoneRegistrations) >= 0)
+        {
+            return;
+        }
+
+        Interlocked.Increment(ref _pendingOwnSoftPhoneRegistrations);
+        if (OwnSoftPhoneId != null && registeredSoftPhoneId.getPhoneId() == OwnSoftPhoneId)
+        {
+            _softPhoneRegisteredElsewhere.OnNext(Unit.Default);
+        }
     }
 
     public void phonesChangedEvent(JavaList phoneIds)
@@ -306,6 +324,7 @@ public class UciPhoneService : UciService<UciPhoneEvents, UciPhoneRequests>, IUc
                 sipSettings.setNatType(SoftPhoneNatType.YES);
 
                 Logger.Info("");
+                Interlocked.Increment(ref _pendingOwnSoftPhoneRegistrations);
                 var config = Requests?.registerSipPhone(sipSettings);
 
                 var uciSoftPhoneConfig = new UciSoftPhoneConfiguration
@@ -324,6 +343,7 @@ public class UciPhoneService : UciService<UciPhoneEvents, UciPhoneRequests>, IUc
             }
             catch (Exception ex)
             {
+                Interlocked.Decrement(ref _pendingOwnSoftPhoneRegistrations);
                 Logger.Error(ex);
             }
         });

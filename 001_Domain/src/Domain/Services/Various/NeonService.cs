@@ -10,17 +10,16 @@ using NLog;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Various.Neon;
 using CYTEREN.Domain.Services.Rest.Interfaces;
-using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Utils;
 using Splat;
 
-namespace CYTEREN.Domain.Services.Various
+namespace CYTEREN.Domain.Services.Neon
 {
     public class NeonService : INeonService
     {
         private readonly Logger _logger = NLogConfigurator.GetLogger4CurrentClass();
 
-        private readonly IRestNeonService _restNeonService;
+        private IRestNeonService _restNeonService;
         private readonly string _customJoinMeetingHost;
 
         private readonly ISubject<NeonLauncherStatus> _neonLauncherStatusChanged = new ReplaySubject<NeonLauncherStatus>(1);
@@ -49,7 +48,7 @@ namespace CYTEREN.Domain.Services.Various
 
                 SetNeonLauncherStatus(NeonLauncherStatus.Inactive);
 
-                var auth = await _restNeonService.GetNeonAuthenticationAsync();
+                var auth = await GetAuthentication();
 
                 LaunchNeon(token ?? auth.Token, auth.Id, meetingId, displayName, joinPassword, skipLobby, muteMicrophone, muteCamera);
             }
@@ -61,7 +60,19 @@ namespace CYTEREN.Domain.Services.Various
 
         public async Task<NeonAuthentication> GetAuthentication()
         {
+            _restNeonService ??= Locator.Current.GetService<IRestNeonService>();
             return await _restNeonService.GetNeonAuthenticationAsync();
+        }
+
+        /// <summary>The token the NEON web view signs in with: the configured one, else the PBX's.</summary>
+        public string GetToken(string customNeonToken)
+        {
+            if (!string.IsNullOrEmpty(customNeonToken))
+            {
+                return customNeonToken;
+            }
+
+            return Task.Run(GetAuthentication).GetAwaiter().GetResult()?.Token ?? string.Empty;
         }
 
         private void SetNeonLauncherStatus(NeonLauncherStatus neonLauncherStatus)

@@ -9,7 +9,7 @@ public interface IWcfService
     
     IObservable<bool> IsOutlookConnectedChanged { get; }
 
-    void StartWcfService(ConnectionApi connectionApi);
+    void StartWcfService(ServiceHost serviceHost, ConnectionApi connectionApi);
 
     void StopWcfService();
     

@@ -31,8 +31,13 @@ public class WcfService : IWcfService
 
     public void StartWcfService(ConnectionApi connectionApi)
     {
+        StartWcfService(new ServiceHost(connectionApi), connectionApi);
+    }
+
+    public void StartWcfService(ServiceHost serviceHost, ConnectionApi connectionApi)
+    {
         _connectionApi = connectionApi;
-        _serviceHost = new ServiceHost(connectionApi);
+        _serviceHost = serviceHost;
         _serviceHost.RunAsync().Await();
 
         RegisterOfficeCalenderStateChanged();

@@ -4,5 +4,7 @@ public enum NeonLauncherStatus
 {
     Inactive,
     Launching,
-    Active
+    Active,
+    Started = Active,
+    StoppedOk = Inactive
 }

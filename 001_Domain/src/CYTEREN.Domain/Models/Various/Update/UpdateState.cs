@@ -13,6 +13,12 @@ namespace CYTEREN.Domain.Models.Various.Update
         DownloadProgress,
         DownloadFinished,
         Error,
-        Ready
+        Ready,
+        NotChecked = None,
+        IsSearchingForUpdate = Checking,
+        NoUpdateAvailable = Unavailable,
+        NewVersionAvailable = Available,
+        UpdateAvailable,
+        IsUpdateAvailable
     }
 }

@@ -13,7 +13,6 @@ using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Domain.Services.Chat.Interfaces;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
-using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Domain.Utils;
 using NLog;
 using SolvaRia.IMProvider;
@@ -23,7 +22,7 @@ using SolvaRia.Utils.Utils;
 using CYTEREN.Utils;
 using Splat;
 
-namespace CYTEREN.Domain.Services.Various;
+namespace CYTEREN.Domain.Services.ImProvider;
 
 public class ImProviderService : UcOfficeIntegration, IImProviderService, IDisposable
 {

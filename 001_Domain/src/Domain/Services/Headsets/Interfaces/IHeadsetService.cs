@@ -1,4 +1,4 @@
-namespace CYTEREN.Domain.Services.Headsets.Interfaces;
+namespace CYTEREN.Domain.Services.Headsets;
 
 public interface IHeadsetService
 {

@@ -1,6 +1,7 @@
 using CYTEREN.Domain.Models.Audio;
+using CYTEREN.Domain.Services.SIP.Models;
 
-namespace CYTEREN.Domain.Services.SIP.Interfaces;
+namespace CYTEREN.Domain.Services.SIP;
 
 public interface ISipService : IDisposable
 {
@@ -15,4 +16,14 @@ public interface ISipService : IDisposable
     Task<int> SetLogLevelAsync(int pjLogLevel);
     Task<int> SetRecordLocalAudioAsync(bool recordLocalAudio);
     Task<int> Play2NdCallNotification(int callId);
+
+    IObservable<SipAudioSettings> SipAudioSettingsChanged { get; }
+    string KiNoiseFilteringModel { get; set; }
+    bool UseKiNoiseFiltering { get; set; }
+    void SetAudioDevices(string microphoneDeviceName, string speakerDeviceName, bool preferDefaultCommunicationDevice);
+    void SetCaptureDevice(string microphoneDeviceName);
+    void SetPlaybackDevice(string speakerDeviceName);
+    void SetPreferDefaultCommunicationDevice(bool preferDefaultCommunicationDevice);
+    void SetLogLevel(int logLevel);
+    void SetRecordLocalAudio(bool recordLocalAudio);
 }

@@ -1,7 +1,7 @@
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 
-namespace CYTEREN.Domain.Services.TAPI.Interfaces;
+namespace CYTEREN.Domain.Services.Tapi;
 
 public interface ITapiService
 {

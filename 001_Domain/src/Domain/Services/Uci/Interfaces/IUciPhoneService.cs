@@ -1,4 +1,5 @@
 using System;
+using System.Reactive;
 using DynamicData;
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
@@ -10,6 +11,8 @@ public interface IUciPhoneService: IEventReceiver
     IObservable<bool> IsConnected { get; }
 
     IObservable<string> PrimaryPhoneChanged { get;  }
+
+    IObservable<Unit> SoftPhoneRegisteredElsewhere { get; }
 
     IObservable<IChangeSet<string>> ConnectPhoneIds();
 

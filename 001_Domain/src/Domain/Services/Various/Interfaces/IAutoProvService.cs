@@ -1,6 +1,6 @@
 using CYTEREN.Domain.Models.Various;
 
-namespace CYTEREN.Domain.Services.Various.Interfaces;
+namespace CYTEREN.Domain.Services.AutoProv;
 
 public interface IAutoProvService
 {

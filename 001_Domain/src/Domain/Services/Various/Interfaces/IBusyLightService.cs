@@ -1,4 +1,4 @@
-namespace CYTEREN.Domain.Services.Various.Interfaces;
+namespace CYTEREN.Domain.Services.BusyLight;
 
 public interface IBusyLightService
 {

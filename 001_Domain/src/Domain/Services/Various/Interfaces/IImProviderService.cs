@@ -1,6 +1,6 @@
 using SolvaRia.IMProvider.Interfaces;
 
-namespace CYTEREN.Domain.Services.Various.Interfaces;
+namespace CYTEREN.Domain.Services.ImProvider;
 
 public interface IImProviderService : IDisposable
 {

@@ -1,7 +1,7 @@
 using IO.Swagger.Model;
 using CYTEREN.Domain.Models.Various.Neon;
 
-namespace CYTEREN.Domain.Services.Various.Interfaces;
+namespace CYTEREN.Domain.Services.Neon;
 
 public interface INeonService
 {
@@ -11,4 +11,6 @@ public interface INeonService
 							bool skipLobby = false, bool muteMicrophone = false, bool muteCamera = false);
 
 	Task<NeonAuthentication?> GetAuthentication();
+
+	string GetToken(string customNeonToken);
 }

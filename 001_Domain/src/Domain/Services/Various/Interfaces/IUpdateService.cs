@@ -1,7 +1,7 @@
 using NetSparkleUpdater;
 using CYTEREN.Domain.Models.Various.Update;
 
-namespace CYTEREN.Domain.Services.Various.Interfaces;
+namespace CYTEREN.Domain.Services.Update;
 
 public interface IUpdateService
 {
@@ -17,4 +17,8 @@ public interface IUpdateService
 
     bool IsAutoUpdateCheckSkipVersionObsolete();
     void ResetUpdateState();
+
+    bool CanUpdate { get; }
+    bool IsUpdateInitialized();
+    bool TryInitializeUpdater(string appReleaseChannel, string updaterReleaseChannel);
 }

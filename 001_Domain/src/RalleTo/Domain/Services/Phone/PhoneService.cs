@@ -12,7 +12,7 @@ using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Rest.Interfaces;
-using CYTEREN.Domain.Services.SIP.Interfaces;
+using CYTEREN.Domain.Services.SIP;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Utils;
 using System.Reactive.Subjects;

@@ -14,12 +14,11 @@ using NLog;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Various.Update;
 using CYTEREN.Domain.Services.Uci.Interfaces;
-using CYTEREN.Domain.Services.Various.Interfaces;
 using Splat;
 using UpdateHandler = CYTEREN.Domain.Models.Various.Update.UpdateHandler;
 using ILogger = NetSparkleUpdater.Interfaces.ILogger;
 
-namespace CYTEREN.Domain.Services.Various
+namespace CYTEREN.Domain.Services.Update
 {
     /// <summary>Class UpdateService.</summary>
     /// <seealso cref="T:CYTEREN.Domain.Services.Various.Interfaces.IUpdateService" />
@@ -36,6 +35,9 @@ namespace CYTEREN.Domain.Services.Various
         private bool _isAutoUpdateCheckEnabled;
         private string? _autoUpdateCheckSkipVersion;
         private bool _isAutoUpdateCheckSkipVersionObsolete;
+        private readonly string? _appReleaseChannel;
+        private IUciConnectionService? _uciConnectionService;
+        private bool _isUpdateInitialized;
 
         /// <summary>Gets or sets the newest update.</summary>
         /// <value>The newest update.</value>
@@ -76,8 +78,20 @@ namespace CYTEREN.Domain.Services.Various
         /// <param name="autoUpdateCheckSkipVersion">Specifies the skip version for automatic updates.</param>
         /// <param name="uciConnectionService">The uci connection service.</param>
         public UpdateService(bool isAutoUpdateCheckEnabled, string? autoUpdateCheckSkipVersion, IUciConnectionService? uciConnectionService = null)
+            : this(isAutoUpdateCheckEnabled, autoUpdateCheckSkipVersion, string.Empty, uciConnectionService)
         {
-            uciConnectionService ??= Locator.Current.GetService<IUciConnectionService>();
+        }
+
+        /// <summary>Initializes a new instance of the <see cref="UpdateService" /> class for a release channel.</summary>
+        /// <param name="isAutoUpdateCheckEnabled">Specifies if the server allows automatic updates.</param>
+        /// <param name="autoUpdateCheckSkipVersion">Specifies the skip version for automatic updates.</param>
+        /// <param name="appReleaseChannel">The release channel of the installed client.</param>
+        /// <param name="uciConnectionService">The uci connection service; taken from the resolver when it is registered later.</param>
+        public UpdateService(bool isAutoUpdateCheckEnabled, string? autoUpdateCheckSkipVersion, string? appReleaseChannel,
+            IUciConnectionService? uciConnectionService = null)
+        {
+            _appReleaseChannel = appReleaseChannel;
+            _uciConnectionService = uciConnectionService ?? Locator.Current.GetService<IUciConnectionService>();
 
             _logger = NLogConfigurator.GetLogger4CurrentClass();
             _isAutoUpdateCheckEnabled = isAutoUpdateCheckEnabled;
@@ -87,7 +101,12 @@ namespace CYTEREN.Domain.Services.Various
 
             UpdateState = UpdateState.None;
 
-            uciConnectionService.IsUciConnectedChanged.Throttle(TimeSpan.FromSeconds(1)).Where(isUciConnected => isUciConnected)
+            SubscribeServerVersion(_uciConnectionService);
+        }
+
+        private void SubscribeServerVersion(IUciConnectionService? uciConnectionService)
+        {
+            uciConnectionService?.IsUciConnectedChanged.Throttle(TimeSpan.FromSeconds(1)).Where(isUciConnected => isUciConnected)
                                 .Select(_ => uciConnectionService.GetServerVersion()).Where(serverVersion => serverVersion != null)!.Subscribe(InitializeSparkle!);
         }
 
@@ -103,6 +122,11 @@ namespace CYTEREN.Domain.Services.Various
         /// <param name="ignoreSkippedVersions">If set to <c>true</c> [ignore skipped versions].</param>
         public async Task CheckUpdateAsync(bool ignoreSkippedVersions = true)
         {
+            if (!TryInitializeSparkle())
+            {
+                return;
+            }
+
             UpdateState = UpdateState.Checking;
             var updateInfoResult = await _sparkleUpdater.CheckForUpdatesQuietly(ignoreSkippedVersions);
 
@@ -181,6 +205,52 @@ namespace CYTEREN.Domain.Services.Various
             {
                 UpdateState = UpdateState.None;
             }
+        }
+
+        /// <summary>The updater is set up (once the server version is known), so the client can update itself.</summary>
+        public bool CanUpdate => TryInitializeSparkle();
+
+        /// <summary>An update was handed to the updater to be installed (the program is about to close for it).</summary>
+        public bool IsUpdateInitialized() => _isUpdateInitialized;
+
+        /// <summary>
+        /// Hands the newest update of the app's release channel to the updater, which downloads and installs it
+        /// (the updater runs on the updater's release channel); false when there is no update to install.
+        /// </summary>
+        public bool TryInitializeUpdater(string appReleaseChannel, string updaterReleaseChannel)
+        {
+            if (NewestUpdate == null || !TryInitializeSparkle())
+            {
+                return false;
+            }
+
+            _logger.Info($"Update {NewestUpdate.Version} of {appReleaseChannel ?? _appReleaseChannel}, updater {updaterReleaseChannel}");
+            _isUpdateInitialized = true;
+            DownloadUpdateAsync().ContinueWith(_ => InstallUpdate(), TaskScheduler.Default);
+            return true;
+        }
+
+        /// <summary>The updater, set up with the server version on the first need when the connection came up before.</summary>
+        private bool TryInitializeSparkle()
+        {
+            if (_sparkleUpdater != null)
+            {
+                return true;
+            }
+
+            if (_uciConnectionService == null)
+            {
+                _uciConnectionService = Locator.Current.GetService<IUciConnectionService>();
+                SubscribeServerVersion(_uciConnectionService);
+            }
+
+            var serverVersion = _uciConnectionService?.GetServerVersion();
+            if (serverVersion != null)
+            {
+                InitializeSparkle(serverVersion);
+            }
+
+            return _sparkleUpdater != null;
         }
 
         private async void InitializeSparkle(global::System.Version serverVersion)

@@ -22,8 +22,14 @@ namespace CYTEREN.Domain.WCF.Wcf
         internal ConnectionApi ConnectionApi { get; }
 
         public ServiceHost(ConnectionApi connectionApi)
+            : this(null, connectionApi)
         {
-            _uccEventQueue = new UccEventQueue();
+        }
+
+        /// <summary>The host of the integration API with the given event queue (a new one when none is set yet).</summary>
+        public ServiceHost(UccEventQueue eventQueue, ConnectionApi connectionApi)
+        {
+            _uccEventQueue = eventQueue ?? new UccEventQueue();
             connectionApi.EventQueue = _uccEventQueue;
             ConnectionApi = connectionApi;
         }

@@ -9,7 +9,6 @@ using Splat;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.UserState;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Headsets.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Utils;
 
@@ -23,7 +22,10 @@ namespace CYTEREN.Domain.Services.Headsets
 
         #endregion Log
 
-        private readonly IEventService? _eventService;
+        private IEventService? _eventService;
+        private IUciUserStateService? _uciUserStateService;
+        private bool _isHeadlessOrRemote;
+        private bool _isServicesConnected;
 
         public List<EventTypeFilter> EventTypeFilters { get; } =
         [
@@ -51,6 +53,7 @@ namespace CYTEREN.Domain.Services.Headsets
             bool isHeadlessClient = false
         )
         {
+            _isHeadlessOrRemote = true;
             if (isHeadlessClient)
             {
                 Logger.Info("Headless client -> do not initialize headset service");
@@ -63,17 +66,38 @@ namespace CYTEREN.Domain.Services.Headsets
                 return;
             }
 
-            _eventService = eventService ?? Locator.Current.GetService<IEventService>();
-            uciUserStateService ??= Locator.Current.GetService<IUciUserStateService>();
-
-            _eventService?.Register(this);
-            uciUserStateService.OwnUciUserStateChanged.Subscribe(OnOwnUserStateChanged);
-
-            InitializeHeadsetSdks();
+            _isHeadlessOrRemote = false;
+            _eventService = eventService;
+            _uciUserStateService = uciUserStateService;
+            TryConnectServices();
         }
 
+        /// <summary>
+        /// Joins the event and user state services once they are registered (they may come after this service).
+        /// </summary>
+        private void TryConnectServices()
+        {
+            if (_isHeadlessOrRemote || _isServicesConnected)
+            {
+                return;
+            }
+
+            _eventService ??= Locator.Current.GetService<IEventService>();
+            _uciUserStateService ??= Locator.Current.GetService<IUciUserStateService>();
+            if (_eventService is null || _uciUserStateService is null)
+            {
+                return;
+            }
+
+            _isServicesConnected = true;
+            _eventService.Register(this);
+            _uciUserStateService.OwnUciUserStateChanged.Subscribe(OnOwnUserStateChanged);
+        }
+
+        /// <summary>Starts the headset SDKs (the startup does, after the login, when the settings ask for them).</summary>
         public void InitializeHeadsetSdks()
         {
+            TryConnectServices();
             if (_headsets is not null)
             {
                 return;

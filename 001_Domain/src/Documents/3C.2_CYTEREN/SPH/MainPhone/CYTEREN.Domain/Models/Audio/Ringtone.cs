@@ -2,7 +2,7 @@ using System;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
-namespace CYTEREN.Domain.Models.Audio;
+namespace CYTEREN.Domain.Services.Audio.Models;
 
 public class Ringtone
 {
