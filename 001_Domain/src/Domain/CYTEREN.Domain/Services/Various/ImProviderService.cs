@@ -12,7 +12,6 @@ using CYTEREN.Domain.Models.Various;
 using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
-using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Domain.Utils;
 using NLog;
 using SolvaRia.IMProvider;
@@ -22,7 +21,7 @@ using SolvaRia.Utils.Utils;
 using CYTEREN.Utils;
 using Splat;
 
-namespace CYTEREN.Domain.Services.Various;
+namespace CYTEREN.Domain.Services.ImProvider;
 
 public class ImProviderService : UcOfficeIntegration, IImProviderService, IDisposable
 {
