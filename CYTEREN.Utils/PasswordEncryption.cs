@@ -56,6 +56,36 @@ public static class PasswordEncryption
         }
     }
 
+    /// <summary>The text encrypted for the current Windows user (DPAPI), as base 64, for storing in the settings.</summary>
+    public static string Protect(string value)
+    {
+        return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value ?? string.Empty), null, DataProtectionScope.CurrentUser));
+    }
+
+    public static string ProtectSecureString(SecureString value)
+    {
+        return Protect(StringFromSecureString(value));
+    }
+
+    /// <summary>The text of <see cref="Protect"/>; null if it is empty or cannot be decrypted (another user, damaged).</summary>
+    public static SecureString UnProtectToSecureString(string protectedValue)
+    {
+        if (string.IsNullOrEmpty(protectedValue))
+        {
+            return null;
+        }
+
+        try
+        {
+            var bytes = ProtectedData.Unprotect(Convert.FromBase64String(protectedValue), null, DataProtectionScope.CurrentUser);
+            return StringToSecureString(Encoding.UTF8.GetString(bytes));
+        }
+        catch (Exception exception) when (exception is CryptographicException or FormatException or PlatformNotSupportedException)
+        {
+            return null;
+        }
+    }
+
     private static string Sha256Hex(string text)
     {
         return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();

@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using NLog;
 using SolvaRia.Utils.Utils;
 
@@ -20,7 +21,7 @@ public static class ProcessUtils
     }
 
     /// <summary>Starts the program (its path may be quoted) with the arguments; null if it cannot be started.</summary>
-    public static Process TryOpenProcess(string fileName, string arguments)
+    public static Process TryOpenProcess(string fileName, string arguments = null)
     {
         try
         {
@@ -31,5 +32,34 @@ public static class ProcessUtils
             Logger.Error(exception, fileName);
             return null;
         }
+    }
+
+    public static DateTime GetProcessStartTime()
+    {
+        return Process.GetCurrentProcess().StartTime;
+    }
+
+    public static bool IsArm64()
+    {
+        return RuntimeInformation.OSArchitecture == Architecture.Arm64;
+    }
+
+    /// <summary>Opens a new mail in the mail program: to the addresses (separated by commas), with subject and text.</summary>
+    public static void OpenEmail(string to, string subject = null, string body = null)
+    {
+        var recipients = string.Join(",", (to ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(Uri.EscapeDataString));
+        TryOpenProcess($"mailto:{recipients}?subject={Uri.EscapeDataString(subject ?? string.Empty)}&body={Uri.EscapeDataString(body ?? string.Empty)}");
+    }
+
+    public static void OpenExplorer(string folderPath)
+    {
+        TryOpenProcess("explorer.exe", "\"" + folderPath + "\"");
+    }
+
+    /// <summary>Opens the address (with "https://" if it names no scheme) in the browser.</summary>
+    public static Process OpenUrl(string url)
+    {
+        var uri = CommonUtils.CreateValidUri(url);
+        return uri == null ? null : TryOpenProcess(uri.AbsoluteUri);
     }
 }

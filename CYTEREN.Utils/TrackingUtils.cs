@@ -8,6 +8,7 @@ public enum TrackedEvent
 {
     Call,
     ChatMessageSent,
+    CreateWorkspace,
     EvtHeadsetManufacturerName,
     EvtHeadsetProductName,
     FaxSent,
