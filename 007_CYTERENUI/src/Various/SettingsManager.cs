@@ -1,4 +1,5 @@
 using CYTEREN.Utils;
+using SolvaRia.Utils.Utils;
 using System.IO;
 using CYTEREN.UI.Models;
 using System.Xml.Linq;

@@ -145,7 +145,7 @@ namespace CYTEREN.UI.ViewModels
 
         private void OnLocationChanged(WindowInteropHelper interopHelper)
         {
-            MaxContentHeight = Utils.Helper.ScreenHelper.GetMaxContentHeight(interopHelper, FullView.TitleBarHeight);
+            MaxContentHeight = CYTEREN.Utils.Helper.ScreenHelper.GetMaxContentHeight(interopHelper, FullView.TitleBarHeight);
         }
         
         private void OnClosing(WindowCloseParams closeParams)

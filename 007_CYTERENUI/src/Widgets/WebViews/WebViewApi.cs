@@ -11,6 +11,7 @@ using CYTEREN.UI.Services.Toasts;
 using CYTEREN.UI.Services.Workspaces;
 using CYTEREN.UI.Services.Workspaces.Models;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using Splat;
 using SolvaRia.Utils.Utils;

@@ -124,7 +124,7 @@ namespace CYTEREN.UI.Services
         public void AddNotification(INotification notification)
         {
             _notificationSourceList.Add(notification);
-            NativeUtils.TryFlashWindow(WindowHelper.MainWindowHandle);
+            WindowUtils.TryFlashWindow(WindowHelper.MainWindowHandle);
             if (_notificationCounter <= MaxNotificationCounter)
             {
                 NotificationCounter++;

@@ -1,4 +1,5 @@
 using System;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 
 namespace CYTEREN.UI.Services.Notifications.Models;

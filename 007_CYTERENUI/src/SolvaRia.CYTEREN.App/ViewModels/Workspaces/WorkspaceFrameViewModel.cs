@@ -249,7 +249,7 @@ namespace CYTEREN.UI.ViewModels.Workspaces
                 return;
             }
 
-            Content!.FilterViewModel = viewModel;
+            ((IContentFilter)Content!).FilterViewModel = viewModel;
         }
 
         private void SetContentInfo(AttachableInfo attachableInfo)
@@ -270,7 +270,7 @@ namespace CYTEREN.UI.ViewModels.Workspaces
                 return;
             }
 
-            Content!.ContentInfo = contentInfo!;
+            ((IContentInfo)Content!).ContentInfo = contentInfo!;
         }
 
         private void SetContentSizes(AttachableInfo attachableInfo)

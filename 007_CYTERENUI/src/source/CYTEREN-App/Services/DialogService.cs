@@ -20,7 +20,7 @@ using System.Linq;
 using System.Windows.Forms;
 using OpenFileDialog = Microsoft.Win32.OpenFileDialog;
 using DialogResult = CYTEREN.UI.Models.Dialogs.DialogResult;
-using Screen = CYTEREN.Utils.Screen;
+using Screen = CYTEREN.Utils.Helper.ScreenHelper;
 using SolvaRia.Utils.Utils;
 using ReactiveUI;
 using Splat;
@@ -304,7 +304,7 @@ namespace CYTEREN.UI.Services
                 InitialDirectory = initialDirectory, Filter = filter
             };
 
-            var filename = await DispatcherHelper.InvokeAsync(() =>
+            var filename = await DispatcherUtils.InvokeAsync(() =>
             {
                 if (fileDialog.ShowDialog() == true)
                     return fileDialog.FileName;
@@ -341,7 +341,7 @@ namespace CYTEREN.UI.Services
                 InitialDirectory = initialDirectory, Filter = filter
             };
 
-            var filenames = await DispatcherHelper.InvokeAsync(() =>
+            var filenames = await DispatcherUtils.InvokeAsync(() =>
             {
                 if (fileDialog.ShowDialog() == true)
                     return fileDialog.FileNames;
@@ -374,7 +374,7 @@ namespace CYTEREN.UI.Services
         {
             var folderDialog = new FolderBrowserDialog { ShowNewFolderButton = true };
 
-            return await DispatcherHelper.InvokeAsync(() =>
+            return await DispatcherUtils.InvokeAsync(() =>
             {
                 if (folderDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                     return string.Empty;
@@ -591,7 +591,7 @@ namespace CYTEREN.UI.Services
         /// <returns>view of instance <see cref="IDialogView"/></returns>
         private static IDialogView? GetView<TViewModel>(TViewModel viewModel) where TViewModel : class, IDialogViewModel
         {
-            return DispatcherHelper.Invoke(() =>
+            return DispatcherUtils.Invoke(() =>
             {
                 var dialogView = ViewLocatorEx.Current.ResolveView(viewModel) ??
                                  ViewLocator.Current.ResolveView(viewModel);
@@ -613,7 +613,7 @@ namespace CYTEREN.UI.Services
         private static async Task<IDialogView?> GetViewAsync<TViewModel>(TViewModel viewModel)
             where TViewModel : class, IDialogViewModel
         {
-            return await DispatcherHelper.InvokeAsync(() =>
+            return await DispatcherUtils.InvokeAsync(() =>
             {
                 var dialogView = ViewLocatorEx.Current.ResolveView(viewModel) ??
                                  ViewLocator.Current.ResolveView(viewModel);
@@ -640,7 +640,7 @@ namespace CYTEREN.UI.Services
         private static void SetStartupLocation(IDialogView dialogView, IDialogOwner? dialogOwner, bool setOwnerFallback = true,
           bool startupOnMainWindowScreen = false, int startupDistance = 50)
         {
-            DispatcherHelper.Invoke(() =>
+            DispatcherUtils.Invoke(() =>
             {
                 var mainWindow = WindowHelper.MainWindow;
                 var ownerWindow = dialogOwner?.Window ?? (setOwnerFallback ? mainWindow : null);
@@ -683,7 +683,7 @@ namespace CYTEREN.UI.Services
         /// <param name="dialogView">view of instance <see cref="IDialogView"/></param>
         private static void Show(IDialogView dialogView)
         {
-            DispatcherHelper.Invoke(dialogView.Show);
+            DispatcherUtils.Invoke(dialogView.Show);
         }
 
         /// <summary>
@@ -693,7 +693,7 @@ namespace CYTEREN.UI.Services
         /// <returns><see cref="Task{TResult}"/></returns>
         private static async Task ShowAsync(IDialogView dialogView)
         {
-            await DispatcherHelper.InvokeAsync(dialogView.Show);
+            await DispatcherUtils.InvokeAsync(dialogView.Show);
         }
 
         /// <summary>
@@ -702,7 +702,7 @@ namespace CYTEREN.UI.Services
         /// <param name="dialogView">view of instance <see cref="IDialogView"/></param>
         private static void ShowDialog(IDialogView dialogView)
         {
-            DispatcherHelper.Invoke(dialogView.ShowDialog);
+            DispatcherUtils.Invoke(dialogView.ShowDialog);
         }
 
         /// <summary>
@@ -712,7 +712,7 @@ namespace CYTEREN.UI.Services
         /// <returns><see cref="Task{TResult}"/></returns>
         private static async Task ShowDialogAsync(IDialogView dialogView)
         {
-            await DispatcherHelper.InvokeAsync(dialogView.ShowDialog);
+            await DispatcherUtils.InvokeAsync(dialogView.ShowDialog);
         }
 
         /// <summary>

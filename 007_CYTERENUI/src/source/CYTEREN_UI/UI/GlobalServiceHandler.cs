@@ -91,7 +91,7 @@ namespace CYTEREN.UI
             _notifyUserSubscribe = chatService?.ConnectPeer2PeerChatSessions().OnItemAdded(x => { x.Connect().OnItemAdded(IsNotifyUserRequired).Subscribe(); }).Subscribe();
 
             // clear notification inbox and stop flashing as soon nothing is new left
-            _notificationService.NotificationCounterChanged.Skip(1).Where(x => x == 0).Subscribe(_ => NativeUtils.TryStopFlashWindow(WindowHelper.MainWindowHandle));
+            _notificationService.NotificationCounterChanged.Skip(1).Where(x => x == 0).Subscribe(_ => WindowUtils.TryStopFlashWindow(WindowHelper.MainWindowHandle));
         }
 
         #endregion Public Methods
@@ -197,7 +197,7 @@ namespace CYTEREN.UI
         {
             IDialogView dialogView = _dialogService.GetView<ChatConversationViewModel>(jabberId);
 
-            return dialogView != null && DispatcherHelper.Invoke(() => dialogView.IsActive);
+            return dialogView != null && DispatcherUtils.Invoke(() => dialogView.IsActive);
         }
 
         private bool IsChatContentVisible(string jabberId)

@@ -32,6 +32,7 @@ using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.QueueQuery;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Redirect;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Transcription;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Voicemail;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager;

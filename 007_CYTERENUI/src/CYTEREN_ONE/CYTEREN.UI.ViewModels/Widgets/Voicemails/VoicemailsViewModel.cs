@@ -14,6 +14,7 @@ using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Widgets.Voicemails.Controls;
 using CYTEREN.UI.Services.Workspaces.Models;
 using CYTEREN.UI.Various;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;

@@ -19,6 +19,7 @@ using CYTEREN.UI.Various;
 using CYTEREN.UI.Utils;
 using NLog;
 using SolvaRia.Utils.Utils;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 
 namespace CYTEREN.UI.ViewModels.FocusArea.Controls;

@@ -20,6 +20,7 @@ using CYTEREN.UI.ViewModels.Dialogs.Settings.Redirection;
 using CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony;
 using CYTEREN.UI.ViewModels.Dialogs.Settings.UserAccount;
 using CYTEREN.UI.Views.Dialogs.Settings;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,8 @@ using System;
 using System.Windows;
 using CYTEREN.UI.Views.Dialogs.Base;
 using CYTEREN.Utils;
-using static CYTEREN.Utils.DispatcherHelper;
+using CYTEREN.Utils.Helper;
+using static CYTEREN.Utils.DispatcherUtils;
 
 namespace CYTEREN.UI.Helper
 {
@@ -12,7 +13,7 @@ namespace CYTEREN.UI.Helper
 
         public static IntPtr MainWindowHandle => Invoke(() => (MainWindow as IDialogView)?.InteropHelper.Value.Handle) ?? IntPtr.Zero;
 
-        public static Screen MainWindowScreen => MainWindowHandle != IntPtr.Zero ? Screen.FromHandle(MainWindowHandle) : Screen.PrimaryScreen;
+        public static ScreenHelper MainWindowScreen => MainWindowHandle != IntPtr.Zero ? ScreenHelper.FromHandle(MainWindowHandle) : ScreenHelper.PrimaryScreen;
 
 
         // -------------------
@@ -28,7 +29,7 @@ namespace CYTEREN.UI.Helper
             if (window.WindowState == WindowState.Minimized)
                 SystemCommands.RestoreWindow(window);
 
-            NativeUtils.TryActivateWindow(window);
+            WindowUtils.TryActivateWindow(window);
         }
 
         public static void ReactivateMainWindow()

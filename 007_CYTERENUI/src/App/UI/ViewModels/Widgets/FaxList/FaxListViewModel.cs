@@ -21,6 +21,7 @@ using CYTEREN.UI.Models.Workspace.Filter;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Widgets.FaxList.Controls;
 using CYTEREN.UI.Various;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 
 namespace CYTEREN.UI.ViewModels.Widgets.FaxList;

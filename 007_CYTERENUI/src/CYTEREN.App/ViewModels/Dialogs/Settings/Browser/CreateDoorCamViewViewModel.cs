@@ -109,7 +109,7 @@ public class CreateDoorCamViewViewModel : ValidateDialogViewModel
     {
         return new WebViewDoorCamera
                {
-                   Id = Utils.CommonUtils.GetBase64EncodedGuid(),
+                   Id = CYTEREN.Utils.CommonUtils.GetBase64EncodedGuid(),
                    Title = Title,
                    Url = Url,
                    DisplayType = SelectedDisplayType,

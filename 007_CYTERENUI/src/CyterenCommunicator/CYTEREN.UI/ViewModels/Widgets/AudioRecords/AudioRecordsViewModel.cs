@@ -18,6 +18,7 @@ using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Controls;
 using CYTEREN.UI.ViewModels.Widgets.AudioRecords.Controls;
 using CYTEREN.UI.ViewModels.Widgets.Base;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using static SolvaRia.Utils.Utils;
 

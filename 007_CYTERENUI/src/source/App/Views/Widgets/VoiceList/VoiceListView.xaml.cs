@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ReactiveUI;
 using CYTEREN.UI.Helper.Extensions;
+using CYTEREN.Utils.Extensions;
 using CYTEREN.UI.ViewModels.Widgets.VoiceList;
 using CYTEREN.UI.ViewModels.Widgets.VoiceList.Controls;
 

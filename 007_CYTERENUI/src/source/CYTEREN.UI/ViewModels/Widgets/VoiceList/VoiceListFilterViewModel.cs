@@ -122,7 +122,7 @@ public class VoiceListFilterViewModel : ContentFilterViewModel
             return;
         }
 
-        DispatcherHelper.Invoke(() => SelectedGroupFilter = _cachedGroupFilter);
+        DispatcherUtils.Invoke(() => SelectedGroupFilter = _cachedGroupFilter);
         _cachedGroupFilter = null;
     }
 

@@ -25,6 +25,7 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using NLog;
 using SolvaRia.Utils.Utils;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Redirection.Controls {

@@ -1,0 +1,7 @@
+namespace CYTEREN.UI.Models.Dialogs;
+
+public enum DialogResult
+{
+    Close,
+    Primary
+}

@@ -1,0 +1,6 @@
+namespace CYTEREN.UI.Views.Dialogs.Base;
+
+public interface IWindow
+{
+    bool IsClosing { get; }
+}
