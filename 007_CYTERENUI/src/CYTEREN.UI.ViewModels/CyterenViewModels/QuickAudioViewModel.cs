@@ -23,7 +23,6 @@ using CYTEREN.Domain.Services.Interfaces;
 using CYTEREN.Domain.Services.SIP;
 using CYTEREN.Domain.Services.SIP.Models;
 using CYTEREN.Domain.Utils;
-using CYTEREN.Localization.Translators;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Audio;
 using CYTEREN.UI.Models.Dialogs.Settings;
@@ -32,10 +31,8 @@ using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Services.Dialogs.Models;
 using CYTEREN.UI.Various;
-using CYTEREN.UI.Various.Extensions;
 using CYTEREN.UI.ViewModels.Dialogs;
 using CYTEREN.UI.ViewModels.Dialogs.Settings;
-using CYTEREN.UI.ViewModels.Notifications;
 using CYTEREN.UI.Views.Dialogs.Settings;
 using CYTEREN.Utils.Extensions;
 

@@ -7,7 +7,7 @@ using CYTEREN.Domain.Models.Various.Neon;
 using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Localization;
 using CYTEREN.UI.Helper;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.Trays;
 using CYTEREN.UI.Various;
 
 using WinFormsApp = System.Windows.Application;

@@ -5,9 +5,10 @@ using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.UI.Models.WebViews;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.WebViews;
 using CYTEREN.UI.Utils;
 using CYTEREN.Utils;
+using CYTEREN.UI.Services.WebViews.Models;
 
 using NLogLibrary = NLog;
 

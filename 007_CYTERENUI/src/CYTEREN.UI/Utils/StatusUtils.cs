@@ -1,11 +1,11 @@
 using System.Windows.Media;
 
-using Cyteren.UI.Various;
+using CYTEREN.UI.Various;
 
-using Cyteren.Domain.Services.Presence.Models;
-using Cyteren.Domain.Models.Events;
+using CYTEREN.Domain.Services.Presence.Models;
+using CYTEREN.Domain.Models.Events;
 
-namespace Cyteren.UI.Utils;
+namespace CYTEREN.UI.Utils;
 
 public static class StatusUtils
 {

@@ -16,14 +16,14 @@ using Newtonsoft.Json.Serialization;
 
 using Splat;
 
-using Cyteren.UI.Models;
-using Cyteren.UI.Various;
-using Cyteren.UI.Services.WebViews.Models;
-using Cyteren.Utils;
-using Cyteren.Domain.Services.Common;
-using Cyteren.Domain.Services.Call.Models;
+using CYTEREN.UI.Models;
+using CYTEREN.UI.Various;
+using CYTEREN.UI.Services.WebViews.Models;
+using CYTEREN.Utils;
+using CYTEREN.Domain.Services.Common;
+using CYTEREN.Domain.Services.Call.Models;
 
-namespace Cyteren.UI.Utils;
+namespace CYTEREN.UI.Utils;
 
 public static class WebViewUtils
 {

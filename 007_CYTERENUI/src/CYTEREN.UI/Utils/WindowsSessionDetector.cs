@@ -5,7 +5,7 @@ using Microsoft.Win32;
 
 using NLog;
 
-namespace Cyteren.UI.Utils;
+namespace CYTEREN.UI.Utils;
 
 /// <summary>
 /// Cares about locking screens, suspending, etc.

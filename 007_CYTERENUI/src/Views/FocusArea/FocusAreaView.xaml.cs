@@ -1,7 +1,6 @@
 using System.Reactive.Disposables;
 using ReactiveUI;
 using CYTEREN.UI.Controls;
-using CYTEREN.UI.Properties;
 using CYTEREN.UI.ViewModels.FocusArea;
 using CYTEREN.UI.ViewModels.FocusArea.Controls;
 using CYTEREN.UI.ViewModels.FocusArea.Controls.Base;

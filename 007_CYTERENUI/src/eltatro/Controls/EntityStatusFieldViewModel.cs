@@ -13,8 +13,6 @@ using Splat;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Me.Models;
-using CYTEREN.UI.AppEvents;
-using CYTEREN.UI.Events;
 using CYTEREN.UI.Helper;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Various;

@@ -8,7 +8,8 @@ using CYTEREN.UI.Models.WebViews;
 using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.Models.Workspace.Filter;
 using CYTEREN.UI.Models.Workspace.Info;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.WebViews;
+using CYTEREN.UI.Services.Workspaces;
 using CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
@@ -16,6 +17,8 @@ using CYTEREN.UI.ViewModels.Workspace;
 using CYTEREN.Utils;
 using Splat;
 using SolvaRia.Utils.Utils;
+using CYTEREN.UI.Services.WebViews.Models;
+using CYTEREN.UI.Services.Workspaces.Models;
 
 namespace CYTEREN.UI.Services;
 

@@ -7,6 +7,7 @@ using ReactiveUI.Fody.Helpers;
 using UI.Services.Dialogs.Models;
 using UI.Various;
 using Utils;
+using CYTEREN.UI.Various;
 
 public class CreateSupportPackageViewModel : DialogViewModel
 {

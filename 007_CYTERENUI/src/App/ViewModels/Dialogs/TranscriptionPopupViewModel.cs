@@ -6,6 +6,7 @@ using ReactiveUI.Fody.Helpers;
 using UI.Services.Dialogs.Models;
 using UI.Utils;
 using Utils;
+using CYTEREN.UI.Utils;
 
 public class TranscriptionPopupViewModel : DialogViewModel
 {

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using ReactiveUI;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
+using CYTEREN.UI.Services.WebViews.Models;
 
 namespace CYTEREN.UI.Models.WebViews
 {

@@ -1,5 +1,6 @@
 using System;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
+using CYTEREN.UI.Services.WebViews.Models;
 
 namespace CYTEREN.UI.Models.WebViews
 {

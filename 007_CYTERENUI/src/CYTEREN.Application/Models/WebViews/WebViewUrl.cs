@@ -2,6 +2,7 @@ using System;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
+using CYTEREN.UI.Services.WebViews.Models;
 
 namespace CYTEREN.UI.Models.WebViews
 {

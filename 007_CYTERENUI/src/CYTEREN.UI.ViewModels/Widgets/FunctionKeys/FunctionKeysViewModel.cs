@@ -14,11 +14,12 @@ using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.UI.Models.Dialogs.Settings;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Models.Workspace;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Widgets.FunctionKeys.Controls;
 using CYTEREN.Localization;
+using CYTEREN.UI.Services.Workspaces.Models;
 
 namespace CYTEREN.UI.ViewModels.Widgets.FunctionKeys;
 

@@ -10,7 +10,7 @@ using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.UI.Controls;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.Hotkeys;
 using CYTEREN.Utils;
 
 

@@ -11,6 +11,7 @@ using CYTEREN.UI.ViewModels.Widgets.Base;
 using Splat;
 using CYTEREN.UI.Models;
 using CYTEREN.Utils;
+using CYTEREN.UI.Services.Workspaces.Models;
 
 namespace CYTEREN.UI.ViewModels.Workspace
 {

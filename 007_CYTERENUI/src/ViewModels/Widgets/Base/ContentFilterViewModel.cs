@@ -9,11 +9,7 @@ using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Extensions;
 using CYTEREN.Domain.Base.Filter.Entities;
 using CYTEREN.Domain.Base.Manager.Interfaces;
-using CYTEREN.UI.Extensions;
 using CYTEREN.UI.Models;
-using CYTEREN.UI.ViewModels.Dialogs.Notifications;
-using CYTEREN.UI.Views.FilterEditor.Entities;
-using CYTEREN.UI.Views.ResourceDictionaries.Icons;
 using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Base;

@@ -5,9 +5,6 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Extensions;
 using CYTEREN.Localization;
-using CYTEREN.UI.DataTemplates.ToolTips;
-using CYTEREN.UI.Extensions;
-using CYTEREN.UI.Models.Commands;
 using CYTEREN.UI.ViewModels.Widgets.Conferences;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Base;

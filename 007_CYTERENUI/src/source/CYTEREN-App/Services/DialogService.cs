@@ -1,6 +1,7 @@
 using System.IO;
 using NLog;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.Dialogs;
+using CYTEREN.UI.Services.Dialogs.Models;
 using System.Threading.Tasks;
 using System.Windows;
 using CYTEREN.UI.Controls;

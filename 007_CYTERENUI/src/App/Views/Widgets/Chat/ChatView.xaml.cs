@@ -3,7 +3,6 @@ using System.Reactive.Disposables;
 using System.Windows.Controls.Primitives;
 using ReactiveUI;
 using Splat;
-using CYTEREN.UI.Extensions;
 using CYTEREN.UI.ViewModels.Widgets.Chat;
 using INotifyPropertyChanged = System.ComponentModel.INotifyPropertyChanged;
 using PropertyChangedEventHandler = System.ComponentModel.PropertyChangedEventHandler;

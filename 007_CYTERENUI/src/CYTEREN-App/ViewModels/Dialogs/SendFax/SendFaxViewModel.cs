@@ -26,7 +26,7 @@ using CYTEREN.UI.Controls;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.ViewModels.Dialogs.Base;
 using CYTEREN.UI.ViewModels.Dialogs.SendFax.Controls;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.Dialogs;
 using Utils = SolvaRia.Utils.Utils;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.SendFax

@@ -5,7 +5,6 @@ using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Fax.Models;
 using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.UI.ViewModels.Widgets.FaxList;
-using CYTEREN.UI.Views.CustomControls;
 
 namespace CYTEREN.UI.Views.Widgets.FaxList
 {

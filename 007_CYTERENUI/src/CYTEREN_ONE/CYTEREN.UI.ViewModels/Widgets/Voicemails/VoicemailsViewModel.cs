@@ -24,7 +24,6 @@ using System.Reactive;
 using SolvaRia.Utils;
 using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.Models.Workspace.Info;
-using CYTEREN.UI.Models.Media;
 using System.IO;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Voicemails;

@@ -31,6 +31,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media;
+using CYTEREN.UI.Services.Workspaces.Models;
 
 namespace CYTEREN.UI.ViewModels.Widgets.VoiceList
 {

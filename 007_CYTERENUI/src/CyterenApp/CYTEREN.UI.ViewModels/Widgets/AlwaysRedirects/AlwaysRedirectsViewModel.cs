@@ -14,10 +14,11 @@ using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Localization;
 using CYTEREN.UI.Models.Dialogs.Settings;
 using CYTEREN.UI.Models.Workspace;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.Controls;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.Various;
+using CYTEREN.UI.Services.Workspaces.Models;
 
 namespace CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects;
 

@@ -1,5 +1,6 @@
 using CYTEREN.UI.Models.Workspace.Filter;
 using CYTEREN.UI.Models.Workspace.Info;
+using CYTEREN.UI.Services.Workspaces.Models;
 
 namespace CYTEREN.UI.Models.Workspace
 {

@@ -1,3 +1,5 @@
+using CYTEREN.UI.Services.Workspaces.Models;
+
 namespace CYTEREN.UI.Models.Workspace
 {
     [System.Serializable]

@@ -16,11 +16,8 @@ using CYTEREN.UI.Services.Notifications.Models;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.FocusArea.Controls.Base;
 using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs;
-using CYTEREN.UI.ViewModels.Widgets.Chat.Sessions.Libraries.Models;
 using CYTEREN.Localization;
 using CYTEREN.Utils.Extensions;
-using CYTEREN.UI.ViewModels.Widgets.Chat.Sessions.Widgets.Document.Models;
-using CYTEREN.UI.ViewModels.Widgets.Chat.Sessions.Widgets.Chat.Models;
 
 namespace CYTEREN.UI.ViewModels.FocusArea.Controls;
 

@@ -16,11 +16,13 @@ using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Localization;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Models.WebViews;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.WebViews;
+using CYTEREN.UI.Services.Workspaces;
 using CYTEREN.UI.ViewModels.Widgets.AddressBook.Dialogs;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
 using CYTEREN.Utils;
 using Splat;
+using CYTEREN.UI.Services.WebViews.Models;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.OtherActions
 {

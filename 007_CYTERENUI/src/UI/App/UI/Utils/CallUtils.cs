@@ -7,9 +7,9 @@ using CYTEREN.UI.Models.Calls;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.CallActions;
-using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.CallActions.Base;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.OtherActions;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.OtherActions.Base;
+using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions;
 
 namespace CYTEREN.UI.Utils;
 

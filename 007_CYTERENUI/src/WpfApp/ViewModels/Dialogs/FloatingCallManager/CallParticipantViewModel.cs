@@ -12,7 +12,6 @@ using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Services.Avatars;
 using CYTEREN.UI.Various;
-using CYTEREN.UI.ViewModels.Base;
 using CYTEREN.Utils;
 using System;
 using System.Reactive.Linq;

@@ -7,6 +7,7 @@ using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.Utils;
+using CYTEREN.UI.Services.Workspaces.Models;
 
 namespace CYTEREN.UI.ViewModels.Workspace;
 

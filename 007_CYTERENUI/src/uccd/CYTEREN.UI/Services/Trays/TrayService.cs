@@ -17,6 +17,8 @@ using SolvaRia.Utils.Utils;
 using CYTEREN.Localization;
 using Dialogs;
 using Windows;
+using CYTEREN.UI.Services.Dialogs;
+using CYTEREN.UI.Various;
 
 public sealed partial class TrayService : ITrayService, IDisposable {
     private const int BalloonTimeInMilliseconds = 5000;

@@ -15,11 +15,13 @@ using Dialogs.Models;
 using Models;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Utils;
-using CYTEREN.Utils.Models.Call;
 using Utils;
 using ViewModels.Dialogs;
 using ViewModels.Widgets.WebViews;
 using Windows;
+using CYTEREN.UI.Services.Dialogs;
+using CYTEREN.UI.Services.WebViews.Models;
+using CYTEREN.UI.Utils;
 
 public class WebViewService : IWebViewService {
     private const string SettingsFileName = "webviews.xml";

@@ -2,7 +2,6 @@ using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
-using CYTEREN.UI.Extensions;
 using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs;
 using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs.Controls;
 

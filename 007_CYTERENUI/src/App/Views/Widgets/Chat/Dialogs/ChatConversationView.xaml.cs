@@ -1,6 +1,5 @@
 using System.Reactive.Disposables;
 using ReactiveUI;
-using CYTEREN.UI.Extensions;
 using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs;
 
 namespace CYTEREN.UI.Views.Widgets.Chat.Dialogs

@@ -1,7 +1,6 @@
 using CYTEREN.Domain.Services.Conference;
 using CYTEREN.Domain.Services.Conference.Models;
 using CYTEREN.UI.Models;
-using CYTEREN.UI.Services.Contact.Models;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Widgets.Conferences.Dialogs;

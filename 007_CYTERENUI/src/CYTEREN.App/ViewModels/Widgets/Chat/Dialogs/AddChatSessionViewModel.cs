@@ -8,7 +8,6 @@ using CYTEREN.Localization;
 using CYTEREN.UI.Services.Dialogs.Models;
 using CYTEREN.UI.ViewModels.Dialogs.Base;
 using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs.Controls;
-using CYTEREN.UI.Views.Widgets.Chat.Presenter;
 using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using Splat;

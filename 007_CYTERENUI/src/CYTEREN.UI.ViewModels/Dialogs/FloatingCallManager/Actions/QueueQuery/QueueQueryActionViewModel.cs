@@ -5,8 +5,6 @@ using CYTEREN.Domain.Utils;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Services.Dialogs.Models;
-using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Eavesdrop;
-using CYTEREN.UI.ViewModels.FloatingCallManager;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.QueueQuery;
 

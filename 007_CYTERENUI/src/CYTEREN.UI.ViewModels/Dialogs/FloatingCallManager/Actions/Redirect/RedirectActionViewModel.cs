@@ -1,7 +1,6 @@
 using System.Reactive;
 using ReactiveUI;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Forward;
-using CYTEREN.UI.ViewModels.FloatingCallManager;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.Domain.Services.Call.Models;

@@ -4,7 +4,6 @@ using CYTEREN.Domain.Services.Call.Models;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.UI.Models.Proxies;
-using CYTEREN.UI.ViewModels.FloatingCallManager;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Redirect;
 

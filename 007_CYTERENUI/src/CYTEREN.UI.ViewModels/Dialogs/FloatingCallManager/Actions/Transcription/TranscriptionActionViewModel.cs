@@ -9,8 +9,6 @@ using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Services.Toasts;
 using CYTEREN.UI.ViewModels.Dialogs.Messages;
-using CYTEREN.UI.ViewModels.Extensions;
-using CYTEREN.UI.ViewModels.FloatingCallManager;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using CYTEREN.Domain.Services.Call.Models;

@@ -12,6 +12,8 @@ using Domain.Services.System;
 using Localization;
 using Services.Dialogs;
 using Splat;
+using CYTEREN.UI.Services.Dialogs;
+using CYTEREN.UI.Various;
 
 public class SettingsExtrasViewModel : SettingsCategoryViewModel
 {

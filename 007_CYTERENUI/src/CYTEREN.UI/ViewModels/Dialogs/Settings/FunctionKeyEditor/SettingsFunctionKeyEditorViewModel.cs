@@ -22,6 +22,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Various;
+using CYTEREN.UI.Various;
 
 public class SettingsFunctionKeyEditorViewModel : SettingsCategoryViewModel, IActivatableViewModel 
 {

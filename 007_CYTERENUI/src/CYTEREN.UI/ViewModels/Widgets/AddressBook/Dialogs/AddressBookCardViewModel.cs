@@ -15,7 +15,6 @@ using CYTEREN.Domain.Services.User;
 using CYTEREN.Localization;
 using CYTEREN.UI.Services.Avatars;
 using CYTEREN.UI.Services.Dialogs.Models;
-using CYTEREN.UI.ViewModels.Base;
 using CYTEREN.UI.ViewModels.Controls;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

@@ -3,7 +3,6 @@ using CYTEREN.UI.Controls;
 using CYTEREN.UI.Helper;
 using CYTEREN.UI.Models.Workspace.Filter;
 using CYTEREN.UI.Models.Workspace.Info;
-using CYTEREN.UI.Models.Workspace.Info.Base;
 using CYTEREN.UI.Services.Workspaces.Models;
 using CYTEREN.UI.Services.WebViews;
 using CYTEREN.UI.Various;
@@ -11,6 +10,7 @@ using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Workspaces;
 using CYTEREN.Utils;
 using System;
+using CYTEREN.UI.Models.Workspace;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 {

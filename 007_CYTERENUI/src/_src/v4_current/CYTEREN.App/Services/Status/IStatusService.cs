@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using CYTEREN.UI.Services.Chat;
 using CYTEREN.Domain.Models.Events;
 
 namespace CYTEREN.UI.Services.Status

@@ -1,4 +1,3 @@
-using CYTEREN.UI.Services.Interfaces;
 using System.Windows;
 
 namespace CYTEREN.UI.Views.Dialogs;

@@ -1,5 +1,4 @@
 using System.Windows;
-using CYTEREN.UI.Services.Interfaces;
 
 namespace CYTEREN.UI.Views.Dialogs;
 

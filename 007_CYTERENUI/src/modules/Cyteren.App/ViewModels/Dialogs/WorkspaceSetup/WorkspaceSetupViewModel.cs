@@ -16,7 +16,6 @@ using CYTEREN.Domain.Services.Queue;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Localization;
 using CYTEREN.UI.Controls;
-using CYTEREN.UI.Extensions;
 using CYTEREN.UI.Factories.Interfaces;
 using CYTEREN.UI.Helper;
 using CYTEREN.UI.Models.Workspace;
@@ -36,7 +35,6 @@ using CYTEREN.UI.ViewModels.Workspaces;
 using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using SolvaRia.Utils;
-using CYTEREN.UI.ViewModels.Settings;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup;
 

@@ -13,7 +13,6 @@ using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.ViewModels.Widgets.Groups.Controls;
 using CYTEREN.Utils.Extensions;
-using CYTEREN.Utils.Services.Dispose;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;

@@ -1,6 +1,7 @@
 using CYTEREN.Domain.Models.Chat;
 using CYTEREN.UI.Various;
 using System;
+using CYTEREN.UI.Services.Notifications.Models;
 
 namespace CYTEREN.UI.Models.Notifications
 {

@@ -1,5 +1,6 @@
 using CYTEREN.Domain.Models.Uci.Lists;
 using System;
+using CYTEREN.UI.Services.Notifications.Models;
 
 namespace CYTEREN.UI.Models.Notifications
 {

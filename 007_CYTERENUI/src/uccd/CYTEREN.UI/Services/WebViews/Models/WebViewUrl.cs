@@ -2,7 +2,6 @@ namespace CYTEREN.UI.Services.WebViews.Models;
 
 using System;
 using ReactiveUI.Fody.Helpers;
-using CYTEREN.Utils.Models.Call;
 using ViewModels.Widgets.WebViews;
 
 [Serializable]

@@ -4,10 +4,10 @@ using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
-using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.CallActions.Base;
 using System;
 using System.Reactive;
 using System.Reactive.Linq;
+using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.CallActions;
 

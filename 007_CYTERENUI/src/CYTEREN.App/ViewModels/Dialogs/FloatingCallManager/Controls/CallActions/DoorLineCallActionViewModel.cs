@@ -3,8 +3,8 @@ using Splat;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
-using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.CallActions.Base;
 using System.Reactive;
+using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.CallActions;
 

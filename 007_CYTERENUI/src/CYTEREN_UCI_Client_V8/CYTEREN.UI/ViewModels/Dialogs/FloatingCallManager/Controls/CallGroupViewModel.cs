@@ -21,8 +21,6 @@ using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Calls;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Resources;
-using CYTEREN.UI.Services.Aspect.Search.Display;
-using CYTEREN.UI.Services.Call.Actions.Interfaces.Pickup;
 using CYTEREN.UI.Utils;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.OtherActions;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.OtherActions.Base;

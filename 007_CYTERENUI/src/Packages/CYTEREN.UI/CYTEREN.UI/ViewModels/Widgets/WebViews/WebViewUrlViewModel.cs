@@ -19,7 +19,6 @@ using CYTEREN.UI.Services.Workspaces;
 using CYTEREN.UI.Services.Workspaces.Models;
 using CYTEREN.UI.Utils;
 using CYTEREN.UI.ViewModels.Widgets.Base;
-using CYTEREN.UI.ViewModels.Widgets.CallLists;
 using CYTEREN.Utils;
 
 using SolvaRia.Utils.Utils;

@@ -4,7 +4,6 @@ using CYTEREN.Domain.Services.Group;
 using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
-using CYTEREN.Utils.Services.Dispose;
 using ReactiveUI;
 using System.Reactive;
 using System.Reactive.Concurrency;

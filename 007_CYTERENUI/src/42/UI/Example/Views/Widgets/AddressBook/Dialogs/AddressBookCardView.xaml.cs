@@ -14,7 +14,6 @@ using CYTEREN.UI.Views.Widgets.AddressBook.Dialogs;
 using CYTEREN.Domain.Services.Contact.Models;
 using System.Windows.Controls.Primitives;
 using CYTEREN.Localization;
-using CYTEREN.UI.Extensions;
 using System.Reactive;
 using System.Net.Mail;
 using System.Reactive.Disposables;

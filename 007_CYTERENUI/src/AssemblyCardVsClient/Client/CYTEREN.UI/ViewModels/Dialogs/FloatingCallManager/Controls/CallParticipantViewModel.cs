@@ -16,9 +16,9 @@ using CYTEREN.Localization;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Utils;
-using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.CallActions.Base;
 using CYTEREN.UI.Various;
 using CYTEREN.Utils;
+using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls
 {

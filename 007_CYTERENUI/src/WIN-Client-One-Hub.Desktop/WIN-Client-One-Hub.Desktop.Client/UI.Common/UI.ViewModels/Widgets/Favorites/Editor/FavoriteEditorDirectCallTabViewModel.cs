@@ -10,7 +10,6 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Extensions;
 using Splat;
-using CYTEREN.Core.Client.Utils;
 using CYTEREN.Domain.Services.Contact;
 using CYTEREN.Domain.Services.Contact.Models;
 using CYTEREN.Domain.Services.Common;

@@ -2,7 +2,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using NLog;
 using ReactiveUI;
-using CYTEREN.UI.Framework;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.QueueQuery;
 
 namespace CYTEREN.UI.Views.Dialogs.FloatingCallManager.Actions.QueueQuery;
