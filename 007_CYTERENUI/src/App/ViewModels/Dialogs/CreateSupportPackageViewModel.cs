@@ -7,7 +7,7 @@ using ReactiveUI.Fody.Helpers;
 using UI.Services.Dialogs.Models;
 using UI.Various;
 using Utils;
-using CYTEREN.UI.Various;
+using CYTEREN.Utils;
 
 public class CreateSupportPackageViewModel : DialogViewModel
 {
