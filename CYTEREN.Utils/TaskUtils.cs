@@ -22,4 +22,18 @@ public static class TaskUtils
             Logger.Error(exception);
         }
     }
+
+    /// <summary>Lets the task run on without waiting for it; <paramref name="onResult"/> gets its result (on the caller's context unless <paramref name="continueOnCapturedContext"/> is false); an exception is logged.</summary>
+    public static async Task Await<T>(this Task<T> task, Action<T> onResult, bool continueOnCapturedContext = true)
+    {
+        try
+        {
+            var result = await task.ConfigureAwait(continueOnCapturedContext);
+            onResult?.Invoke(result);
+        }
+        catch (Exception exception)
+        {
+            Logger.Error(exception);
+        }
+    }
 }

@@ -7,6 +7,7 @@ using CYTEREN.Domain.Services.Presence.Models;
 using CYTEREN.Domain.Services.Redirect.Models;
 using CYTEREN.UI.Resources;
 using CYTEREN.UI.ViewModels.OwnPresence;
+using CYTEREN.UI.Helper.Extensions;
 using CYTEREN.Utils.Extensions;
 
 namespace CYTEREN.UI.Views;

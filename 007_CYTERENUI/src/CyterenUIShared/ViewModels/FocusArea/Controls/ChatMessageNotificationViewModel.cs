@@ -17,6 +17,7 @@ using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.FocusArea.Controls.Base;
 using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs;
 using CYTEREN.Localization;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 
 namespace CYTEREN.UI.ViewModels.FocusArea.Controls;

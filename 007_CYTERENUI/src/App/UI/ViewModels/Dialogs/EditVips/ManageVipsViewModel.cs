@@ -8,6 +8,7 @@ using CYTEREN.Domain.Services.Vip;
 using CYTEREN.Localization;
 using CYTEREN.UI.ViewModels.Dialogs.Base;
 using CYTEREN.UI.Services.Dialogs.Models;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using System;
 using System.Collections.Generic;
