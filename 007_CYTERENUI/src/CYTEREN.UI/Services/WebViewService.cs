@@ -8,7 +8,8 @@ using CYTEREN.UI.Models.WebViews;
 using CYTEREN.UI.Services.WebViews;
 using CYTEREN.UI.Utils;
 using CYTEREN.Utils;
-using CYTEREN.UI.Services.WebViews.Models;
+using WebViewDisplayType = CYTEREN.UI.Services.WebViews.Models.WebViewDisplayType;
+using WebViewType = CYTEREN.UI.Services.WebViews.Models.WebViewType;
 
 using NLogLibrary = NLog;
 

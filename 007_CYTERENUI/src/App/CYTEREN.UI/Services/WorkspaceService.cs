@@ -17,8 +17,8 @@ using CYTEREN.UI.ViewModels.Workspace;
 using CYTEREN.Utils;
 using Splat;
 using SolvaRia.Utils.Utils;
-using CYTEREN.UI.Services.WebViews.Models;
-using CYTEREN.UI.Services.Workspaces.Models;
+using WebViewDisplayType = CYTEREN.UI.Services.WebViews.Models.WebViewDisplayType;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.Services;
 

@@ -2,7 +2,8 @@ using System;
 using System.Xml.Serialization;
 using ReactiveUI;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
-using CYTEREN.UI.Services.WebViews.Models;
+using WebViewDisplayType = CYTEREN.UI.Services.WebViews.Models.WebViewDisplayType;
+using WebViewType = CYTEREN.UI.Services.WebViews.Models.WebViewType;
 
 namespace CYTEREN.UI.Models.WebViews
 {

@@ -1,6 +1,7 @@
 using System;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
-using CYTEREN.UI.Services.WebViews.Models;
+using WebViewDisplayType = CYTEREN.UI.Services.WebViews.Models.WebViewDisplayType;
+using WebViewType = CYTEREN.UI.Services.WebViews.Models.WebViewType;
 
 namespace CYTEREN.UI.Models.WebViews
 {

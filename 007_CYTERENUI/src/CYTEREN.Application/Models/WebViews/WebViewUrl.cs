@@ -2,7 +2,10 @@ using System;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
-using CYTEREN.UI.Services.WebViews.Models;
+using WebViewCallDirection = CYTEREN.UI.Services.WebViews.Models.WebViewCallDirection;
+using WebViewCallState = CYTEREN.UI.Services.WebViews.Models.WebViewCallState;
+using WebViewDisplayType = CYTEREN.UI.Services.WebViews.Models.WebViewDisplayType;
+using WebViewType = CYTEREN.UI.Services.WebViews.Models.WebViewType;
 
 namespace CYTEREN.UI.Models.WebViews
 {

@@ -19,7 +19,7 @@ using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Widgets.FunctionKeys.Controls;
 using CYTEREN.Localization;
-using CYTEREN.UI.Services.Workspaces.Models;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.ViewModels.Widgets.FunctionKeys;
 

@@ -10,7 +10,7 @@ using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.UI.Helper;
 using CYTEREN.UI.Models.Notifications;
 using CYTEREN.UI.Services.Notifications;
-using CYTEREN.UI.Services.Notifications.Models;
+using INotification = CYTEREN.UI.Services.Notifications.Models.INotification;
 using CYTEREN.Utils;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;

@@ -11,7 +11,7 @@ using CYTEREN.UI.ViewModels.Widgets.Base;
 using Splat;
 using CYTEREN.UI.Models;
 using CYTEREN.Utils;
-using CYTEREN.UI.Services.Workspaces.Models;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.ViewModels.Workspace
 {

@@ -26,7 +26,7 @@ using CYTEREN.Utils;
 using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
-using CYTEREN.UI.Services.Workspaces.Models;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 using IDialogService = CYTEREN.UI.Services.Interfaces.IDialogService;
 using NativeUtils = CYTEREN.Utils.NativeUtils;
 using NLogConfigurator = SolvaRia.Utils.Utils.NLogConfigurator;

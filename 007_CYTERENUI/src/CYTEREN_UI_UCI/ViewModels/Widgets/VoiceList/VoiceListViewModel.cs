@@ -31,7 +31,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Media;
-using CYTEREN.UI.Services.Workspaces.Models;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.ViewModels.Widgets.VoiceList
 {

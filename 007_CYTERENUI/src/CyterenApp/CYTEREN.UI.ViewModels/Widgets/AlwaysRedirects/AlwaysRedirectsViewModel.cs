@@ -18,7 +18,7 @@ using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.Controls;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.Various;
-using CYTEREN.UI.Services.Workspaces.Models;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects;
 

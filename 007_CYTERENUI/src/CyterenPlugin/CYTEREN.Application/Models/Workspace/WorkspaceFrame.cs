@@ -1,6 +1,6 @@
 using CYTEREN.UI.Models.Workspace.Filter;
 using CYTEREN.UI.Models.Workspace.Info;
-using CYTEREN.UI.Services.Workspaces.Models;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.Models.Workspace
 {

@@ -1,4 +1,4 @@
-using CYTEREN.UI.Services.Workspaces.Models;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.Models.Workspace
 {

@@ -22,7 +22,7 @@ using CYTEREN.UI.ViewModels.Widgets.AddressBook.Dialogs;
 using CYTEREN.UI.ViewModels.Widgets.WebViews;
 using CYTEREN.Utils;
 using Splat;
-using CYTEREN.UI.Services.WebViews.Models;
+using WebViewType = CYTEREN.UI.Services.WebViews.Models.WebViewType;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Controls.OtherActions
 {

@@ -7,7 +7,7 @@ using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.Utils;
-using CYTEREN.UI.Services.Workspaces.Models;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.ViewModels.Workspace;
 

@@ -20,7 +20,8 @@ using ViewModels.Dialogs;
 using ViewModels.Widgets.WebViews;
 using Windows;
 using CYTEREN.UI.Services.Dialogs;
-using CYTEREN.UI.Services.WebViews.Models;
+using WebViewDisplayType = CYTEREN.UI.Services.WebViews.Models.WebViewDisplayType;
+using WebViewType = CYTEREN.UI.Services.WebViews.Models.WebViewType;
 using CYTEREN.UI.Utils;
 
 public class WebViewService : IWebViewService {

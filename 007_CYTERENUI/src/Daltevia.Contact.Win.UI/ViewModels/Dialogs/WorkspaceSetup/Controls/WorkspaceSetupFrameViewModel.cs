@@ -10,7 +10,7 @@ using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Workspaces;
 using CYTEREN.Utils;
 using System;
-using CYTEREN.UI.Models.Workspace;
+using AttachableInfo = CYTEREN.UI.Models.Workspace.AttachableInfo;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 {

@@ -1,7 +1,7 @@
 using CYTEREN.Domain.Models.Chat;
 using CYTEREN.UI.Various;
 using System;
-using CYTEREN.UI.Services.Notifications.Models;
+using INotification = CYTEREN.UI.Services.Notifications.Models.INotification;
 
 namespace CYTEREN.UI.Models.Notifications
 {

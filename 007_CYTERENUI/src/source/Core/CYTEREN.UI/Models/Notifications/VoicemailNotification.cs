@@ -1,6 +1,6 @@
 using CYTEREN.Domain.Models.Uci.Lists;
 using System;
-using CYTEREN.UI.Services.Notifications.Models;
+using INotification = CYTEREN.UI.Services.Notifications.Models.INotification;
 
 namespace CYTEREN.UI.Models.Notifications
 {
