@@ -92,7 +92,7 @@ public class WorkspaceViewModel: DisposableReactiveObject
             case WorkspaceFrameContentType.Queue:
                 var queueWorkspaceFrameContentInfo = (QueueWorkspaceFrameContentInfo)workspaceFrame.ContentInfo;
                 return new WorkspaceFrameViewModel(workspaceFrame, queueWorkspaceFrameContentInfo.QueueName);
-            case WorkspaceFrameContentType.WebView:
+            case WorkspaceFrameContentType.WebViewUrl:
                 if (IsWebViewValid(workspaceFrame, out var webView) && webView != null)
                 {
                     return new WorkspaceFrameViewModel(workspaceFrame, webView.Title);

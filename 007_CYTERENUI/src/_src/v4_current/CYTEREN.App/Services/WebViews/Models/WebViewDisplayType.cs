@@ -6,6 +6,8 @@ namespace CYTEREN.UI.Services.WebViews.Models
         Popup,
         OpenBrowser,
         WebRequest,
-        CommandLine
+        CommandLine,
+        None,
+        Window
     }
 }

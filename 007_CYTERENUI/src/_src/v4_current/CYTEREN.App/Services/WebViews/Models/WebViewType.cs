@@ -4,6 +4,7 @@ namespace CYTEREN.UI.Services.WebViews.Models
     {
         Url,
         CallResponse,
-        DoorCamera
+        DoorCamera,
+        Default
     }
 }
