@@ -25,14 +25,7 @@ using CYTEREN.Domain.Utils;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Services.Dialogs.Models;
-using CYTEREN.UI.Services.Localization;
-using CYTEREN.UI.Services.Neon;
-using CYTEREN.UI.Services.Permissions;
-using CYTEREN.UI.Services.Presence;
-using CYTEREN.UI.Services.Resilience;
 using CYTEREN.UI.Services.Windows;
-using CYTEREN.UI.Services.Windows.Startup;
-using CYTEREN.UI.ViewModels.CallHistory.Models;
 using CYTEREN.UI.ViewModels.Dialogs.Base;
 using CYTEREN.UI.ViewModels.Dialogs.Messages;
 using CYTEREN.UI.ViewModels.Widgets.FaxQueue.Dialogs;
@@ -145,7 +138,7 @@ namespace CYTEREN.UI.ViewModels
 
         private void OnLocationChanged(WindowInteropHelper interopHelper)
         {
-            MaxContentHeight = Utils.Helper.ScreenHelper.GetMaxContentHeight(interopHelper, FullView.TitleBarHeight);
+            MaxContentHeight = CYTEREN.Utils.Helper.ScreenHelper.GetMaxContentHeight(interopHelper, FullView.TitleBarHeight);
         }
         
         private void OnClosing(WindowCloseParams closeParams)

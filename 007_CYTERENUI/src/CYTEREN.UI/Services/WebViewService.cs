@@ -6,9 +6,11 @@ using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.UI.Models.WebViews;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.WebViews;
 using CYTEREN.UI.Utils;
 using CYTEREN.Utils;
+using WebViewDisplayType = CYTEREN.UI.Services.WebViews.Models.WebViewDisplayType;
+using WebViewType = CYTEREN.UI.Services.WebViews.Models.WebViewType;
 
 using NLogLibrary = NLog;
 

@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Runtime.InteropServices;
 using NAudio.CoreAudioApi;
@@ -9,15 +8,24 @@ namespace CYTEREN.Domain.Services.Audio;
 public static class AudioDeviceHelper
 {
     /// <summary>
-    /// The device of the configured name; else the default communication device of the list;
-    /// else, unless only a predictable choice is wanted, the first device.
+    /// The device to use: the configured one (by name) if present, else the default communication device, else the default
+    /// console device, else the first. <paramref name="predictableOnly"/> takes the default communication device (as far as
+    /// there is one), whatever is configured. Null if there are no devices.
     /// </summary>
-    public static T? SelectDevice<T>(ReadOnlyObservableCollection<T> devices, string? deviceName, Func<T, string> nameOf,
-        Func<T, IEnumerable<Role>> rolesOf, bool predictableOnly)
+    public static T? SelectDevice<T>(this IEnumerable<T> devices, string? deviceName, Func<T, string> nameOf,
+        Func<T, IEnumerable<Role>> rolesOf, bool predictableOnly) where T : class
     {
-        var device = devices.FirstOrDefault(d => !string.IsNullOrEmpty(deviceName) && nameOf(d) == deviceName);
-        device ??= devices.FirstOrDefault(d => rolesOf(d).Contains(Role.Communications));
-        return device is not null || predictableOnly ? device : devices.FirstOrDefault();
+        var deviceList = devices.ToList();
+        var communicationDevice = deviceList.FirstOrDefault(device => rolesOf(device)?.Contains(Role.Communications) == true);
+        if (predictableOnly && communicationDevice is not null)
+        {
+            return communicationDevice;
+        }
+
+        return deviceList.FirstOrDefault(device => !string.IsNullOrEmpty(deviceName) && nameOf(device) == deviceName)
+               ?? communicationDevice
+               ?? deviceList.FirstOrDefault(device => rolesOf(device)?.Contains(Role.Console) == true)
+               ?? deviceList.FirstOrDefault();
     }
 
     /// <summary>

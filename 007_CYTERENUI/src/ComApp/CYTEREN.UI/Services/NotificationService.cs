@@ -9,7 +9,8 @@ using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.UI.Helper;
 using CYTEREN.UI.Models.Notifications;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.Notifications;
+using INotification = CYTEREN.UI.Services.Notifications.Models.INotification;
 using CYTEREN.Utils;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -124,7 +125,7 @@ namespace CYTEREN.UI.Services
         public void AddNotification(INotification notification)
         {
             _notificationSourceList.Add(notification);
-            NativeUtils.TryFlashWindow(WindowHelper.MainWindowHandle);
+            WindowUtils.TryFlashWindow(WindowHelper.MainWindowHandle);
             if (_notificationCounter <= MaxNotificationCounter)
             {
                 NotificationCounter++;

@@ -10,9 +10,13 @@ using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.UI.Factories.Interfaces;
 using CYTEREN.UI.Models.Dialogs;
 using CYTEREN.UI.Models.Notifications;
-using CYTEREN.UI.Models.Toasts;
 using CYTEREN.UI.Models.Workspace;
-using CYTEREN.UI.Services.Interfaces;
+using CYTEREN.UI.Services.Dialogs;
+using CYTEREN.UI.Services.Notifications;
+using CYTEREN.UI.Services.Status;
+using CYTEREN.UI.Services.Toasts;
+using CYTEREN.UI.Services.Toasts.Models;
+using CYTEREN.UI.Services.Workspaces;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Dialogs.SendFax;
 using CYTEREN.UI.ViewModels.Widgets.Chat;
@@ -22,6 +26,7 @@ using CYTEREN.Utils;
 using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 using IDialogService = CYTEREN.UI.Services.Interfaces.IDialogService;
 using NativeUtils = CYTEREN.Utils.NativeUtils;
 using NLogConfigurator = SolvaRia.Utils.Utils.NLogConfigurator;
@@ -91,7 +96,7 @@ namespace CYTEREN.UI
             _notifyUserSubscribe = chatService?.ConnectPeer2PeerChatSessions().OnItemAdded(x => { x.Connect().OnItemAdded(IsNotifyUserRequired).Subscribe(); }).Subscribe();
 
             // clear notification inbox and stop flashing as soon nothing is new left
-            _notificationService.NotificationCounterChanged.Skip(1).Where(x => x == 0).Subscribe(_ => NativeUtils.TryStopFlashWindow(WindowHelper.MainWindowHandle));
+            _notificationService.NotificationCounterChanged.Skip(1).Where(x => x == 0).Subscribe(_ => WindowUtils.TryStopFlashWindow(WindowHelper.MainWindowHandle));
         }
 
         #endregion Public Methods
@@ -197,7 +202,7 @@ namespace CYTEREN.UI
         {
             IDialogView dialogView = _dialogService.GetView<ChatConversationViewModel>(jabberId);
 
-            return dialogView != null && DispatcherHelper.Invoke(() => dialogView.IsActive);
+            return dialogView != null && DispatcherUtils.Invoke(() => dialogView.IsActive);
         }
 
         private bool IsChatContentVisible(string jabberId)

@@ -12,10 +12,7 @@ using CYTEREN.Domain.Services.Queue.Models;
 using CYTEREN.Domain.Queue.Get;
 using CYTEREN.UI.Factories.Interfaces;
 using CYTEREN.UI.Models;
-using CYTEREN.UI.Models.Call;
 using CYTEREN.UI.Models.Proxies;
-using CYTEREN.UI.Models.Proxies.ChangeAware.Queue;
-using CYTEREN.UI.Models.Queue;
 using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.Models.Workspace.Info;
 using CYTEREN.UI.Services.Workspaces;
@@ -23,7 +20,6 @@ using CYTEREN.UI.Services.Workspaces.Models;
 using CYTEREN.UI.Services.WebViews;
 using CYTEREN.UI.Services.WebViews.Models;
 using CYTEREN.UI.Various;
-using CYTEREN.UI.ViewModels.Call.Pages;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs;
 using CYTEREN.UI.ViewModels.Widgets.Queue;
@@ -96,7 +92,7 @@ public class WorkspaceViewModel: DisposableReactiveObject
             case WorkspaceFrameContentType.Queue:
                 var queueWorkspaceFrameContentInfo = (QueueWorkspaceFrameContentInfo)workspaceFrame.ContentInfo;
                 return new WorkspaceFrameViewModel(workspaceFrame, queueWorkspaceFrameContentInfo.QueueName);
-            case WorkspaceFrameContentType.WebView:
+            case WorkspaceFrameContentType.WebViewUrl:
                 if (IsWebViewValid(workspaceFrame, out var webView) && webView != null)
                 {
                     return new WorkspaceFrameViewModel(workspaceFrame, webView.Title);

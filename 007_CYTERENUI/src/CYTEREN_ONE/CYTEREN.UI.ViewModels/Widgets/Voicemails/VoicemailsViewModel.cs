@@ -14,6 +14,7 @@ using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Widgets.Voicemails.Controls;
 using CYTEREN.UI.Services.Workspaces.Models;
 using CYTEREN.UI.Various;
+using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
@@ -23,7 +24,6 @@ using System.Reactive;
 using SolvaRia.Utils;
 using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.Models.Workspace.Info;
-using CYTEREN.UI.Models.Media;
 using System.IO;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Voicemails;

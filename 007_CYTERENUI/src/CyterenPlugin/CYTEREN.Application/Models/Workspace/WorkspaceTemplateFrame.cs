@@ -1,3 +1,5 @@
+using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
+
 namespace CYTEREN.UI.Models.Workspace
 {
     [System.Serializable]

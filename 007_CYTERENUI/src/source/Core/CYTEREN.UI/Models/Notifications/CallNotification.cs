@@ -1,6 +1,7 @@
 using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using System;
+using INotification = CYTEREN.UI.Services.Notifications.Models.INotification;
 
 namespace CYTEREN.UI.Models.Notifications
 {

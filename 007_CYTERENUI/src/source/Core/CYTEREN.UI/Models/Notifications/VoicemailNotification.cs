@@ -1,5 +1,6 @@
 using CYTEREN.Domain.Models.Uci.Lists;
 using System;
+using INotification = CYTEREN.UI.Services.Notifications.Models.INotification;
 
 namespace CYTEREN.UI.Models.Notifications
 {
