@@ -21,7 +21,7 @@ using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
-using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Journal.Models;
 using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Events;

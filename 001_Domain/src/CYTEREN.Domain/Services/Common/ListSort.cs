@@ -1,12 +1,15 @@
 namespace CYTEREN.Domain.Services.Common;
 
+/// <summary>
+/// The order a list filter asks for; none and default keep the newest entries first.
+/// </summary>
 public enum ListSort
 {
-    Ascending,
-    Default,
-    Descending,
-    Elapsed,
-    Newer,
     None,
-    TimeAsc
+    Default,
+    Newer,
+    Elapsed,
+    TimeAsc,
+    Ascending,
+    Descending
 }

@@ -7,10 +7,10 @@ namespace CYTEREN.Domain.Services.Voicemail;
 public interface IOneHubVoicemailService
 {
     IObservable<OneHubVoicemailEntry> VoiceMailCreated { get; }
-    Task CallVoicemailViaPhoneAsync(string value);
+    Task CallVoicemailViaPhoneAsync(string voicemailId);
     IObservable<IChangeSet<OneHubMailbox, string>> ConnectMailboxes();
-    Task<string> DownloadVoiceMailFileAsync(string value);
+    Task<string> DownloadVoiceMailFileAsync(string voicemailId);
     List<OneHubMailbox> GetMailboxes();
-    Task<OneHubVoicemailFolder> GetVoiceMailFolderAsync(string audioFileId);
-    Task MoveVoiceMailAsync(string value, OneHubVoicemailFolder moveToFolder);
+    Task<OneHubVoicemailFolder?> GetVoiceMailFolderAsync(string voicemailId);
+    Task MoveVoiceMailAsync(string voicemailId, OneHubVoicemailFolder moveToFolder);
 }

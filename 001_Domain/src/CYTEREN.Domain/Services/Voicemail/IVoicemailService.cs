@@ -3,14 +3,13 @@ using DynamicData;
 
 namespace CYTEREN.Domain.Services.Voicemail;
 
-public interface IVoicemailService
+public interface IVoicemailService : IDisposable
 {
     IReadOnlyList<OneHubVoicemailEntry> Items { get; }
     IObservable<IChangeSet<OneHubVoicemailEntry, string>> Connect();
     void DeleteCachedEntry(string voicemailId);
     Task DeleteEntryAsync(string voicemailId);
-    void Dispose();
-    OneHubVoicemailFolder GetVoiceMailFolder(string audioFileId);
-    void Load(VoicemailsFilter? voicemailsFilter, bool enabled);
+    OneHubVoicemailFolder? GetVoiceMailFolder(string voicemailId);
+    void Load(VoicemailsFilter? voicemailsFilter, bool reload);
     Task MoveEntryAsync(string voicemailId, OneHubVoicemailFolder voicemailFolder);
 }

@@ -1,6 +1,5 @@
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
 using CYTEREN.Domain.Services.Common;
 
 namespace CYTEREN.Domain.Services.Fax.Models;

@@ -2,7 +2,7 @@ namespace CYTEREN.Domain.Services.Journal.Models;
 
 public enum OneHubJournalEntryAnswerType
 {
+    Success,
     Missed,
-    MissedCall,
-    Success
+    MissedCall = Missed
 }

@@ -2,6 +2,7 @@ using DynamicData;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Voicemail.Models;
 using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Uci.Interfaces;
@@ -78,7 +79,7 @@ public class MonitorListService : ListService<UciVoiceListEntry, MonitorListFilt
     protected override async Task<List<UciVoiceListEntry>> GetEntriesAsync()
     {
         return (await _uciMonitorListService.GetMonitorListAsync(
-                ListFilter.EndDate, ListFilter.StartDate, ListFilter.SortBy, ListFilter.OrderDirection, StartOffset, ListFilter.RequestCount))
+                ListFilter.EndDate, ListFilter.StartDate, ListFilter.SortBy, ListFilter.UciOrderDirection, StartOffset, ListFilter.RequestCount))
             .Select(uciMonitorEntry =>
             {
                 UpdateGroupName(uciMonitorEntry);

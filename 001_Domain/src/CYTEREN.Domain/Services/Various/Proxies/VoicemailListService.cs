@@ -2,6 +2,7 @@ using DynamicData;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Voicemail.Models;
 using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Uci.Interfaces;
@@ -121,7 +122,7 @@ public class VoicemailListService : ListService<UciVoiceListEntry, VoicemailList
             ListFilter.GroupId, 
             ListFilter.Folder, 
             ListFilter.SortBy, 
-            ListFilter.OrderDirection, 
+            ListFilter.UciOrderDirection, 
             StartOffset, 
             ListFilter.RequestCount)));
 
@@ -133,11 +134,11 @@ public class VoicemailListService : ListService<UciVoiceListEntry, VoicemailList
                 ListFilter.GroupId, 
                 UciVoiceFolder.VoicemailOld, 
                 ListFilter.SortBy, 
-                ListFilter.OrderDirection, 
+                ListFilter.UciOrderDirection, 
                 StartOffset, 
                 ListFilter.RequestCount)));
 
-            uciVoicemailListEntries = (ListFilter.OrderDirection == UciOrderDirection.OrderDescending 
+            uciVoicemailListEntries = (ListFilter.UciOrderDirection == UciOrderDirection.OrderAscending 
                     ? uciVoicemailListEntries.OrderBy(uciVoiceListEntry => uciVoiceListEntry.Timestamp) 
                     : uciVoicemailListEntries.OrderByDescending(uciVoiceListEntry => uciVoiceListEntry.Timestamp))
                 .ToList();

@@ -1,6 +1,5 @@
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
 using CYTEREN.Domain.Services.Common;
 
 namespace CYTEREN.Domain.Services.Voicemail.Models;
@@ -8,6 +7,7 @@ namespace CYTEREN.Domain.Services.Voicemail.Models;
 public class OneHubVoicemailEntry
 {
     private string _name;
+    private OneHubVoicemailFolder _voicemailFolder;
 
     private readonly ISubject<OneHubVoicemailFolder> _voiceMailFolderChanged = new ReplaySubject<OneHubVoicemailFolder>(1);
     private readonly ISubject<string> _nameChanged = new ReplaySubject<string>(1);
@@ -36,5 +36,18 @@ public class OneHubVoicemailEntry
     public OneHubRemoteParticipant RemoteParticipant { get; set; }
     public DateTime StartTimestamp { get; set; }
     public IObservable<OneHubVoicemailFolder> VoiceMailFolderChanged => _voiceMailFolderChanged.AsObservable();
-    public OneHubVoicemailFolder VoicemailFolder { get; set; }
+    public OneHubVoicemailFolder VoicemailFolder
+    {
+        get => _voicemailFolder;
+        set
+        {
+            if (Equals(_voicemailFolder, value))
+            {
+                return;
+            }
+
+            _voicemailFolder = value;
+            _voiceMailFolderChanged.OnNext(value);
+        }
+    }
 }

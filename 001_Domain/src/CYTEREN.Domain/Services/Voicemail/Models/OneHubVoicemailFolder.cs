@@ -1,10 +1,14 @@
 namespace CYTEREN.Domain.Services.Voicemail.Models;
 
+/// <summary>
+/// Where a voicemail lies: the inbox (new), old or active (heard), the archive (private), or deleted.
+/// </summary>
 public enum OneHubVoicemailFolder
 {
-    Active,
+    Inbox,
+    Old,
     Archive,
     Deleted,
-    Inbox,
-    Old
+    Active = Old,
+    Private = Archive
 }

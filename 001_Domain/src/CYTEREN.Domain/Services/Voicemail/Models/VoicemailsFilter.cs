@@ -1,13 +1,16 @@
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
 using CYTEREN.Domain.Services.Common;
+using CYTEREN.Domain.Services.Group.Models;
 
 namespace CYTEREN.Domain.Services.Voicemail.Models;
 
-public class VoicemailsFilter
+/// <summary>
+/// The filter of the voicemails widget; the mailbox is chosen as its group.
+/// </summary>
+public class VoicemailsFilter : VoicemailListFilter
 {
-    public string GroupId { get; set; }
-    public string GroupName { get; set; }
-    public OneHubOrderDirection OrderDirection { get; set; }
-    public TimeFilter TimeFilter { get; set; }
-    public VoicemailFolder VoicemailFolder { get; set; }
+    public VoicemailsFilter(VoicemailFolder voicemailFolder, TimeFilter timeFilter, GroupFilter groupFilter, ListSort listSort)
+        : base(voicemailFolder, timeFilter, groupFilter, listSort)
+    {
+    }
 }

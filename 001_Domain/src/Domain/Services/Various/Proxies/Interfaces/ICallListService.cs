@@ -1,6 +1,7 @@
 using DynamicData;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Journal.Models;
 
 namespace CYTEREN.Domain.Services.Various.Proxies.Interfaces;
 

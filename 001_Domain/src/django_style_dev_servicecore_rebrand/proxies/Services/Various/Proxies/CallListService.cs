@@ -6,6 +6,7 @@ using DynamicData;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Journal.Models;
 using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Uci.Interfaces;
@@ -63,7 +64,7 @@ namespace CYTEREN.Domain.Services.Various.Proxies
         {
             IEnumerable<UciCallListEntry> entriesResult = await _uciCallListService.GetCallListAsync(
                 ListFilter!.EndDate, ListFilter.StartDate, ListFilter.Direction, ListFilter.CallResult, ListFilter.GroupId,
-                ListFilter.SortBy, ListFilter.OrderDirection, StartOffset, ListFilter.RequestCount);
+                ListFilter.SortBy, ListFilter.UciOrderDirection, StartOffset, ListFilter.RequestCount);
             return entriesResult.Select(uciCallListEntry =>
             {
                 UpdateGroupName(uciCallListEntry);

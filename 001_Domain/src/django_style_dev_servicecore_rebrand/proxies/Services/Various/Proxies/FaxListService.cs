@@ -5,6 +5,7 @@ using DynamicData;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
+using CYTEREN.Domain.Services.Fax.Models;
 using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Uci.Interfaces;
@@ -46,14 +47,14 @@ namespace CYTEREN.Domain.Services.Various.Proxies
                 List<UciFaxListEntry> uciFaxListEntries1 = uciFaxListEntries;
                 list = await _uciFaxListService.GetFaxListAsync(
                     ListFilter.EndDate, ListFilter.StartDate, UciFaxFolder.FaxOld, ListFilter.GroupId,
-                    ListFilter.SortBy, ListFilter.OrderDirection, StartOffset, ListFilter.RequestCount);
+                    ListFilter.SortBy, ListFilter.UciOrderDirection, StartOffset, ListFilter.RequestCount);
                 uciFaxListEntries1.AddRange(list);
             }
 
             List<UciFaxListEntry> uciFaxListEntries2 = uciFaxListEntries;
             list = await _uciFaxListService.GetFaxListAsync(
                 ListFilter.EndDate, ListFilter.StartDate, ListFilter.Folder, ListFilter.GroupId, ListFilter.SortBy,
-                ListFilter.OrderDirection, StartOffset, ListFilter.RequestCount);
+                ListFilter.UciOrderDirection, StartOffset, ListFilter.RequestCount);
             uciFaxListEntries2.AddRange(list);
             return uciFaxListEntries.Select(uciFaxListEntry =>
             {

@@ -9,30 +9,58 @@ namespace CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
 /// </summary>
 public abstract class ListFilter
 {
-    private readonly int _days;
-
     protected ListFilter(TimeFilter timeFilter, GroupFilter groupFilter, bool isAscending)
+        : this(timeFilter, groupFilter, isAscending ? ListSort.Ascending : ListSort.Default)
     {
-        _days = (int)timeFilter;
+    }
+
+    protected ListFilter(TimeFilter timeFilter, GroupFilter groupFilter, ListSort listSort)
+    {
+        TimeFilter = timeFilter;
         GroupId = groupFilter.GroupId;
-        OrderDirection = isAscending ? UciOrderDirection.OrderAscending : UciOrderDirection.OrderDescending;
+        GroupName = groupFilter.GroupName;
+        UciOrderDirection = listSort is ListSort.Ascending or ListSort.TimeAsc or ListSort.Elapsed
+            ? UciOrderDirection.OrderAscending
+            : UciOrderDirection.OrderDescending;
+        OrderDirection = listSort switch
+        {
+            ListSort.TimeAsc => OneHubOrderDirection.ASC,
+            ListSort.Elapsed or ListSort.Newer => OneHubOrderDirection.Descending,
+            ListSort.Descending => OneHubOrderDirection.Desc,
+            _ => OneHubOrderDirection.Ascending
+        };
     }
 
     protected ListFilter(ListFilter listFilter)
     {
-        _days = listFilter._days;
+        TimeFilter = listFilter.TimeFilter;
         GroupId = listFilter.GroupId;
+        GroupName = listFilter.GroupName;
+        UciOrderDirection = listFilter.UciOrderDirection;
         OrderDirection = listFilter.OrderDirection;
     }
 
-    public DateTime StartDate => DateTime.Today.AddDays(-_days);
+    public TimeFilter TimeFilter { get; }
+
+    public DateTime StartDate => TimeFilter switch
+    {
+        TimeFilter.Today => DateTime.Today,
+        TimeFilter.LastSeven => DateTime.Today.AddDays(-7),
+        _ => DateTime.UnixEpoch
+    };
 
     /// <summary>A day ahead, so that entries that come in later still match.</summary>
     public DateTime EndDate => DateTime.Now.AddDays(1.0);
 
     public string GroupId { get; }
 
-    public UciOrderDirection OrderDirection { get; }
+    public string GroupName { get; }
+
+    /// <summary>The order as the list's filter view shows it.</summary>
+    public OneHubOrderDirection OrderDirection { get; }
+
+    /// <summary>The order as the PBX is asked for it.</summary>
+    public UciOrderDirection UciOrderDirection { get; }
 
     public int RequestCount => 50;
 }

@@ -1,6 +1,0 @@
-namespace CYTEREN.Domain.Models.Various.Proxies.Lists.Filter;
-
-public enum FaxFolder
-{
-    Incoming
-}
