@@ -52,18 +52,7 @@ namespace CYTEREN.Domain.IntegrationTests
         [SetUp]
         public async Task SetUp()
         {
-            var eventService = new EventService(new List<EventType> { EventType.UciConnectionStateEvent });
-            var uciConnectionService = new UciConnectionService(eventService);
-            Locator.CurrentMutable.RegisterConstant<IEventService>(eventService);
-            Locator.CurrentMutable.RegisterConstant<IUciConnectionService>(uciConnectionService);
-            uciConnectionService.Login(new ConnectionSettings
-            {
-                NetworkHost = PbxHost,
-                UciPort = Pbx.Port,
-                LoginId = "alice",
-                Password = PasswordEncryption.StringToSecureString("alice")
-            });
-            Assert.IsTrue(await uciConnectionService.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedIn, Timeout));
+            var (eventService, uciConnectionService) = await LogInAliceAsync(Timeout);
 
             _uciCallRequests = (UciCallRequests)uciConnectionService.UciProxy.getRequests(typeof(UciCallRequests));
             var uciCallListService = new UciCallListService(uciConnectionService, eventService);

@@ -1,9 +1,22 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Threading.Tasks;
 
 using NUnit.Framework;
 
 using PbxStandIn;
+
+using Splat;
+
+using CYTEREN.Domain.Models;
+using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Services.Events;
+using CYTEREN.Domain.Services.Events.Interfaces;
+using CYTEREN.Domain.Services.Uci;
+using CYTEREN.Domain.Services.Uci.Interfaces;
+using CYTEREN.Utils;
 
 namespace CYTEREN.Domain.IntegrationTests
 {
@@ -21,6 +34,24 @@ namespace CYTEREN.Domain.IntegrationTests
         public void StartPbx()
         {
             Pbx = PbxServer.Start(PbxHost, 0, PbxData.Load(Path.Combine(TestContext.CurrentContext.TestDirectory, "users.json")), 0);
+        }
+
+        /// <summary>Logs alice in over UCI; her event and connection services are registered in the resolver.</summary>
+        protected async Task<(EventService EventService, UciConnectionService UciConnectionService)> LogInAliceAsync(TimeSpan timeout)
+        {
+            var eventService = new EventService(new List<EventType> { EventType.UciConnectionStateEvent });
+            var uciConnectionService = new UciConnectionService(eventService);
+            Locator.CurrentMutable.RegisterConstant<IEventService>(eventService);
+            Locator.CurrentMutable.RegisterConstant<IUciConnectionService>(uciConnectionService);
+            uciConnectionService.Login(new ConnectionSettings
+            {
+                NetworkHost = PbxHost,
+                UciPort = Pbx.Port,
+                LoginId = "alice",
+                Password = PasswordEncryption.StringToSecureString("alice")
+            });
+            Assert.IsTrue(await uciConnectionService.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedIn, timeout));
+            return (eventService, uciConnectionService);
         }
 
         [TearDown]

@@ -3,11 +3,10 @@ using DynamicData;
 
 namespace CYTEREN.Domain.Services.AudioRecord;
 
-public interface IAudioRecordService
+public interface IAudioRecordService : IDisposable
 {
     IEnumerable<OneHubAudioRecord> Items { get; }
     IObservable<IChangeSet<OneHubAudioRecord, string>> Connect();
-    Task DeleteEntryAsync(string id);
-    void Dispose();
-    void Load(AudioRecordFilter audioRecordFilter = default, bool enabled = default);
+    Task DeleteEntryAsync(string audioRecordId);
+    void Load(AudioRecordFilter? audioRecordFilter = null, bool reload = false);
 }

@@ -2,5 +2,5 @@ namespace CYTEREN.Domain.Services.AudioRecord;
 
 public interface IOneHubAudioRecordService
 {
-    Task<string> DownloadAudioRecordFileAsync(string value);
+    Task<string> DownloadAudioRecordFileAsync(string audioRecordId);
 }

@@ -5,5 +5,5 @@ namespace CYTEREN.Domain.Services.Fax;
 public interface IOneHubFaxService
 {
     IObservable<OneHubFaxEntry> FaxEntryCreated { get; }
-    Task<string> DownloadFaxAsync(string id);
+    Task<string> DownloadFaxAsync(string faxId);
 }

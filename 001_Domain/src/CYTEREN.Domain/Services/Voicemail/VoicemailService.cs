@@ -3,6 +3,7 @@ using System.Reactive.Linq;
 using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Services.Voicemail.Models;
 using CYTEREN.Domain.Services.Various.Proxies;
+using CYTEREN.Domain.Services.Common;
 using DynamicData;
 
 namespace CYTEREN.Domain.Services.Voicemail;
@@ -20,21 +21,7 @@ public class VoicemailService : IVoicemailService
     {
         _voicemailListService = voicemailListService ?? new VoicemailListService();
         _voicemailListService.Connect()
-            .AddKey(uciVoiceListEntry => uciVoiceListEntry.Id)
-            .Subscribe(changes => _entries.Edit(updater =>
-            {
-                foreach (var change in changes)
-                {
-                    if (change.Reason == ChangeReason.Remove)
-                    {
-                        updater.RemoveKey(change.Key);
-                    }
-                    else if (!updater.Lookup(change.Key).HasValue)
-                    {
-                        updater.AddOrUpdate(CreateEntry(change.Current));
-                    }
-                }
-            }))
+            .MirrorInto(uciVoiceListEntry => uciVoiceListEntry.Id, _entries, CreateEntry)
             .DisposeWith(_subscriptions);
     }
 

@@ -1,11 +1,14 @@
 namespace CYTEREN.Domain.Services.Fax.Models;
 
+/// <summary>
+/// How far a queued fax got: sending (also while it waits its turn), sent, or given up and why.
+/// </summary>
 public enum OneHubOutgoingFaxState
 {
-    Aborted,
-    FileNotFound,
-    NotTransmittedFilesizeExceeded,
-    NotTransmittedMaxRetriesExceeded,
     Sending,
-    SentSuccessful
+    SentSuccessful,
+    FileNotFound,
+    Aborted,
+    NotTransmittedFilesizeExceeded,
+    NotTransmittedMaxRetriesExceeded
 }

@@ -7,7 +7,7 @@ using NLog;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Models.Uci.Lists;
-using CYTEREN.Domain.Models.Various;
+using CYTEREN.Domain.Services.Fax.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Localization;
 
@@ -111,6 +111,18 @@ public static class FaxQueueUtils
 		}
 		Logger.Trace("DetermineFaxNumberFromFile: Number retrieved from file: " + text);
 		return phoneNumberConverterService.CleanAndFixDialString(text, PhoneNumberSource.IsFromUnknownSource);
+	}
+
+	public static string GetQueuedFaxStateInfo(this OneHubOutgoingFaxState outgoingFaxState, int retryCount)
+	{
+		var faxState = outgoingFaxState switch
+		{
+			OneHubOutgoingFaxState.Sending => UciFaxState.FaxSending,
+			OneHubOutgoingFaxState.SentSuccessful => UciFaxState.FaxSent,
+			OneHubOutgoingFaxState.FileNotFound => UciFaxState.FaxNoFile,
+			_ => UciFaxState.FaxFailed
+		};
+		return GetQueuedFaxStateInfo(faxState, retryCount);
 	}
 
 	public static string GetQueuedFaxStateInfo(UciFaxState faxState, int retryCount)

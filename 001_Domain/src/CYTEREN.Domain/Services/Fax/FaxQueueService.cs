@@ -9,39 +9,57 @@ using DynamicData;
 using NLog;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Models.Uci.Lists;
-using CYTEREN.Domain.Models.Various;
+using CYTEREN.Domain.Services.Fax.Models;
 using CYTEREN.Domain.Services.Phone.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
-using CYTEREN.Domain.Services.Various.Interfaces;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Utils;
 using Splat;
 
-namespace CYTEREN.Domain.Services.Various;
+namespace CYTEREN.Domain.Services.Fax;
 
 public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
 {
     private readonly Logger _logger;
-    private readonly IUciConnectionService _uciConnectionService;
-    private readonly IPhoneNumberConverterService _phoneNumberConverterService;
+    private IUciConnectionService _uciConnectionService;
+    private IUciFaxService _uciFaxService;
+    private IPhoneNumberConverterService _phoneNumberConverterService;
     private readonly ISourceList<QueuedFax> _faxQueue;
     private readonly ISubject<QueuedFax> _nextQueuedFaxToSendChanged;
-    private readonly Object _writeFaxResultLock;
 
     private IDisposable _uciFaxState;
+    private IDisposable _uciFaxStateSubscription;
     private QueuedFax _nextFaxToSend;
+    private int _sendAttempt;
 
     public FaxQueueService(IUciConnectionService uciConnectionService = null, IUciFaxService uciFaxService = null, IPhoneNumberConverterService phoneNumberConverterService = null)
     {
         _logger = NLogConfigurator.GetLogger4CurrentClass();
-        _uciConnectionService = uciConnectionService ?? Locator.Current.GetService<IUciConnectionService>();
-        _phoneNumberConverterService = phoneNumberConverterService ?? Locator.Current.GetService<IPhoneNumberConverterService>();
+        _uciConnectionService = uciConnectionService;
+        _uciFaxService = uciFaxService;
+        _phoneNumberConverterService = phoneNumberConverterService;
         _faxQueue = new SourceList<QueuedFax>();
         _nextQueuedFaxToSendChanged = new ReplaySubject<QueuedFax>(1);
-        _writeFaxResultLock = new Object();
 
-        uciFaxService ??= Locator.Current.GetService<IUciFaxService>();
-        uciFaxService?.SendingFaxChanged.Subscribe(uciFax =>
+        BeginQueueing();
+
+        LoadFaxQueue();
+    }
+
+    /// <summary>
+    /// The older services, taken when first needed: the program's start creates this service before it registers them.
+    /// </summary>
+    private void EnsureUciServices()
+    {
+        _uciConnectionService ??= Locator.Current.GetService<IUciConnectionService>();
+        _phoneNumberConverterService ??= Locator.Current.GetService<IPhoneNumberConverterService>();
+        if (_uciFaxStateSubscription != null)
+        {
+            return;
+        }
+
+        _uciFaxService = _uciFaxService.EnsureService();
+        _uciFaxStateSubscription = _uciFaxService.SendingFaxChanged.Subscribe(uciFax =>
         {
             _uciFaxState?.Dispose();
             
@@ -50,23 +68,17 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
                 return;
             }
 
-            QueuedFax queuedFax = null;
-            try
+            _uciFaxState = uciFax.StateChanged.Subscribe(uciFaxState => Enqueue(() =>
             {
-                queuedFax = _faxQueue.Items.SingleOrDefault(x => x.UciFaxId.Equals(uciFax.Id));
-            }
-            catch (Exception exp)
-            {
-                _logger.Error(exp);
-            }
-            
-            _uciFaxState = uciFax.StateChanged.Subscribe(uciFaxState =>
-            {
+                // The PBX may report the fax before it answered the send request with the fax's id: then it is the one being sent.
+                QueuedFax queuedFax = _faxQueue.Items.FirstOrDefault(x => x.UciFaxId == uciFax.Id)
+                                      ?? (string.IsNullOrEmpty(_nextFaxToSend?.UciFaxId) ? _nextFaxToSend : null);
                 if (queuedFax == null)
                 {
                     return;
                 }
                 
+                queuedFax.UciFaxId = uciFax.Id;
                 queuedFax.UciFaxState = uciFax.State;
 
                 switch (uciFaxState)
@@ -86,12 +98,8 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
                     default:
                         break;
                 }
-            });
+            }));
         });
-        
-        BeginQueueing();
-
-        LoadFaxQueue();
     }
 
     #region AsyncQueue
@@ -104,9 +112,9 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
 
     #endregion
 
-    public IObservable<IChangeSet<QueuedFax>> Connect()
+    public IObservable<IChangeSet<QueuedFax, string>> Connect()
     {
-        return _faxQueue.Connect();
+        return _faxQueue.Connect().AddKey(queuedFax => queuedFax.Id);
     }
 
     public IObservable<QueuedFax> NextQueuedFaxToSendChanged =>
@@ -116,6 +124,7 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
     {
         Enqueue(() =>
         {
+            EnsureUciServices();
             if (!_uciConnectionService.IsPermissionGranted("fax"))
             {
                 return;
@@ -154,6 +163,7 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
     {
         Enqueue(() =>
         {
+            EnsureUciServices();
             if (!_uciConnectionService.IsPermissionGranted("fax"))
             {
                 return;
@@ -189,6 +199,7 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
     {
         Enqueue(() =>
         {
+            EnsureUciServices();
             if (!_uciConnectionService.IsPermissionGranted("fax"))
             {
                 return;
@@ -219,6 +230,66 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
         });
     }
 
+    public void Enqueue(QueuedFax queuedFax)
+    {
+        Enqueue(() =>
+        {
+            EnsureUciServices();
+            if (!_uciConnectionService.IsPermissionGranted("fax"))
+            {
+                return;
+            }
+
+            if (!File.Exists(queuedFax.FilePath))
+            {
+                queuedFax.OutgoingFaxState = OneHubOutgoingFaxState.FileNotFound;
+            }
+
+            _faxQueue.Add(queuedFax);
+
+            SaveFaxQueue();
+
+            TrySendNextQueuedFax();
+        });
+    }
+
+    public Task DeleteQueuedFaxAsync(string queuedFaxId)
+    {
+        return RunQueuedAsync(() => DeleteQueuedFax(queuedFaxId));
+    }
+
+    /// <summary>
+    /// Puts a queued fax first and sends it now, unless another fax is being sent.
+    /// </summary>
+    public Task SendQueuedFaxManuallyAsync(string queuedFaxId)
+    {
+        return RunQueuedAsync(() =>
+        {
+            int indexOfQueuedFax = _faxQueue.Items.ToList().FindIndex(queuedFax => queuedFax.Id == queuedFaxId);
+            if (indexOfQueuedFax < 0)
+            {
+                return;
+            }
+
+            _faxQueue.Move(indexOfQueuedFax, 0);
+
+            SaveFaxQueue();
+
+            TrySendNextQueuedFax();
+        });
+    }
+
+    private Task RunQueuedAsync(Action action)
+    {
+        var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        Enqueue(() =>
+        {
+            action();
+            done.SetResult();
+        });
+        return done.Task;
+    }
+
     public void DeleteQueuedFax(string queuedFaxId)
     {
         QueuedFax queuedFax = _faxQueue.Items.SingleOrDefault(queuedFax => queuedFax.Id.Equals(queuedFaxId));
@@ -244,6 +315,7 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
     {
         if (queuedFax.RetryCount >= 3)
         {
+            queuedFax.OutgoingFaxState = OneHubOutgoingFaxState.NotTransmittedMaxRetriesExceeded;
             HandleFinishQueuedFax(queuedFax, uciFax);
             return;
         }
@@ -271,9 +343,17 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
     
     private void HandleFinishQueuedFax(QueuedFax queuedFax, UciFax uciFax)
     {
+        queuedFax.OutgoingFaxState = queuedFax.UciFaxState switch
+        {
+            UciFaxState.FaxSent => OneHubOutgoingFaxState.SentSuccessful,
+            UciFaxState.FaxNoFile => OneHubOutgoingFaxState.FileNotFound,
+            _ when queuedFax.OutgoingFaxState == OneHubOutgoingFaxState.NotTransmittedMaxRetriesExceeded => queuedFax.OutgoingFaxState,
+            _ => OneHubOutgoingFaxState.Aborted
+        };
+
         TryDeleteTemporaryFile(queuedFax.FilePath, queuedFax.UciFaxState, queuedFax.DeleteTemporaryFile);
 
-        TryWriteFaxResult(queuedFax, uciFax);
+        Locator.Current.GetService<IFaxReporterService>()?.Report(queuedFax, uciFax);
         
         _faxQueue.Remove(queuedFax);
 
@@ -297,33 +377,47 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
         }
         else
         {
-            _nextFaxToSend = _faxQueue.Items.FirstOrDefault();
+            _nextFaxToSend = _faxQueue.Items.FirstOrDefault(queuedFax => queuedFax.OutgoingFaxState == OneHubOutgoingFaxState.Sending);
             _nextQueuedFaxToSendChanged.OnNext(_nextFaxToSend);
+            SendNextQueuedFax();
         }
     }
 
-    private void TryWriteFaxResult(QueuedFax queuedFax, UciFax uciFax)
+    private void SendNextQueuedFax()
     {
-        if (string.IsNullOrEmpty(queuedFax.ResultOutputPath))
+        QueuedFax queuedFax = _nextFaxToSend;
+        if (queuedFax == null)
         {
             return;
         }
 
-        try
+        EnsureUciServices();
+        int sendAttempt = ++_sendAttempt;
+        queuedFax.UciFaxId = null;
+        _uciFaxService.SendFaxAsync(queuedFax.FaxNumber, queuedFax.FilePath).ContinueWith(sendFax => Enqueue(() =>
         {
-            string resultLine = $"\"{queuedFax.OriginalFaxNumber}\";\"{queuedFax.FaxNumber}\";\"{queuedFax.FilePath}\";\"{uciFax.State}\";\"{queuedFax.RetryCount}\";\"{uciFax.SentPages}/{uciFax.TotalPages}\";\"{uciFax.Timestamp}\"{Environment.NewLine}";
-                    
-            lock (_writeFaxResultLock)
+            if (sendAttempt != _sendAttempt)
             {
-                using StreamWriter streamWriter = new StreamWriter(queuedFax.ResultOutputPath, true);
-                streamWriter.Write(resultLine);
-                streamWriter.Flush();
+                return;
             }
-        }
-        catch (Exception exp)
-        {
-            _logger.Error(exp, "Write CSV report to " + queuedFax.ResultOutputPath);
-        }
+
+            if (sendFax.IsCompletedSuccessfully && !string.IsNullOrEmpty(sendFax.Result))
+            {
+                if (_faxQueue.Items.Contains(queuedFax) && string.IsNullOrEmpty(queuedFax.UciFaxId))
+                {
+                    queuedFax.UciFaxId = sendFax.Result;
+                    SaveFaxQueue();
+                }
+
+                return;
+            }
+
+            _logger.Error(sendFax.Exception, "Send fax to " + queuedFax.FaxNumber);
+            queuedFax.OutgoingFaxState = OneHubOutgoingFaxState.Aborted;
+            _nextFaxToSend = null;
+            SaveFaxQueue();
+            TrySendNextQueuedFax();
+        }));
     }
 
     private void TryDeleteTemporaryFile(string filePath, UciFaxState uciFaxState, bool deleteTemporaryFile)

@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
+using System.Threading;
+using System.Threading.Tasks;
+
+using DynamicData;
+
+using NUnit.Framework;
+
+using de.cyteren.integration.uci.java.v30.messages.requests;
+
+using Splat;
+
+using CYTEREN.Domain.Models;
+using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Services.AudioRecord;
+using CYTEREN.Domain.Services.AudioRecord.Models;
+using CYTEREN.Domain.Services.Common;
+using CYTEREN.Domain.Services.Events;
+using CYTEREN.Domain.Services.Events.Interfaces;
+using CYTEREN.Domain.Services.Fax;
+using CYTEREN.Domain.Services.Fax.Models;
+using CYTEREN.Domain.Services.Group.Models;
+using CYTEREN.Domain.Services.Journal;
+using CYTEREN.Domain.Services.Journal.Models;
+using CYTEREN.Domain.Services.Uci;
+using CYTEREN.Domain.Services.Uci.Interfaces;
+using CYTEREN.Domain.Services.Voicemail;
+using CYTEREN.Domain.Services.Voicemail.Models;
+using CYTEREN.Utils;
+
+namespace CYTEREN.Domain.IntegrationTests
+{
+    /// <summary>
+    /// The list side of the newer layer against the PBX stand-in: call list, voicemails, faxes and audio records of alice.
+    /// </summary>
+    [TestFixture]
+    public class OneHubListsTests : PbxStandInTests
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+
+        private UciCallRequests _uciCallRequests;
+
+        [SetUp]
+        public async Task SetUp()
+        {
+            var (eventService, uciConnectionService) = await LogInAliceAsync(Timeout);
+            _uciCallRequests = (UciCallRequests)uciConnectionService.UciProxy.getRequests(typeof(UciCallRequests));
+
+            var uciCallListService = new UciCallListService(uciConnectionService, eventService);
+            var uciVoicemailListService = new UciVoicemailListService(uciConnectionService, eventService);
+            var uciFaxService = new UciFaxService(uciConnectionService, eventService);
+            var uciFaxListService = new UciFaxListService(uciConnectionService, eventService);
+            var uciMonitorListService = new UciMonitorListService(uciConnectionService, eventService);
+            Locator.CurrentMutable.RegisterConstant<IUciCallListService>(uciCallListService);
+            Locator.CurrentMutable.RegisterConstant<IUciVoicemailListService>(uciVoicemailListService);
+            Locator.CurrentMutable.RegisterConstant<IUciFaxService>(uciFaxService);
+            Locator.CurrentMutable.RegisterConstant<IUciFaxListService>(uciFaxListService);
+            Locator.CurrentMutable.RegisterConstant<IUciMonitorListService>(uciMonitorListService);
+            await Task.WhenAll(new[] { uciCallListService.IsConnected, uciVoicemailListService.IsConnected, uciFaxService.IsConnected,
+                uciFaxListService.IsConnected, uciMonitorListService.IsConnected }.Select(isConnected => isConnected.FirstAsync(connected => connected).Timeout(Timeout).ToTask()));
+        }
+
+        [Test]
+        public async Task EndedCallIsInTheCallListAndTakesAComment()
+        {
+            HangUp(CallBob(answer: true));
+
+            using var callListService = new CallListService();
+            callListService.Load(new CallListFilter(CallFolder.All, TimeFilter.Today, GroupFilter.All), clear: true);
+            var entry = (await WaitForAsync(callListService.Connect(), entries => entries.Count == 1)).Single();
+            await new OneHubJournalService().EditJournalEntryCommentAsync(entry.Id, "call back on Monday");
+            var comment = await entry.CommentChanged.FirstAsync(changed => changed != null).Timeout(Timeout);
+
+            Assert.AreEqual("202", entry.RemoteParticipant.Number);
+            Assert.AreEqual(OneHubJournalEntryAnswerType.Success, entry.AnswerType);
+            Assert.AreEqual("call back on Monday", comment.Text);
+            Assert.AreEqual("Alice Example", comment.Author);
+        }
+
+        [Test]
+        public async Task CallListSearchTermKeepsOnlyMatchingEntries()
+        {
+            HangUp(CallBob(answer: true));
+            HangUp(_uciCallRequests.placeCallWithPhone("203", string.Empty, string.Empty));
+
+            using var callListService = new CallListService();
+            callListService.Load(new CallListFilter(CallFolder.All, TimeFilter.Today, GroupFilter.All, ListSort.Default, "203"), clear: true);
+            var entry = (await WaitForAsync(callListService.Connect(), entries => entries.Count == 1)).Single();
+
+            Assert.AreEqual("203", entry.RemoteParticipant.Number);
+        }
+
+        [Test]
+        public async Task VoicemailLeftForAliceIsListedHeardAndDeleted()
+        {
+            var oneHubVoicemailService = new OneHubVoicemailService();
+            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
+            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
+
+            using var voicemailService = new VoicemailService();
+            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            var voicemail = (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
+            Assert.AreEqual(OneHubVoicemailFolder.Inbox, voicemail.VoicemailFolder);
+            Assert.IsTrue(File.Exists(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)));
+
+            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
+            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Old).Timeout(Timeout);
+            Assert.AreEqual(OneHubVoicemailFolder.Old, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
+
+            var deleted = WaitForAsync(voicemailService.Connect(), entries => entries.Count == 0);
+            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Deleted);
+            await deleted;
+        }
+
+        [Test]
+        public async Task QueuedFaxIsSentListedForItsTargetAndReported()
+        {
+            Locator.CurrentMutable.RegisterConstant<IFaxReporterService>(new FaxReporterService());
+            DeleteSavedFaxQueue();
+            var document = Path.Combine(Path.GetTempPath(), $"fax-{Guid.NewGuid()}.pdf");
+            var report = Path.ChangeExtension(document, ".csv");
+            File.WriteAllText(document, "%PDF-1.4 one page");
+
+            using var faxListService = new FaxListService();
+            faxListService.Load(new FaxListFilter(FaxFolder.Inbox, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            var faxQueueService = new FaxQueueService();
+            var queuedFax = new QueuedFax { FaxNumber = "201", FilePath = document, DeleteTemporaryFile = true, ResultOutputPath = report };
+            var queueEmptied = WaitForAsync(faxQueueService.Connect(), queued => queued.Count == 0);
+            faxQueueService.Enqueue(queuedFax);
+
+            var fax = (await WaitForAsync(faxListService.Connect(), entries => entries.Count == 1)).Single();
+            await queuedFax.StateChanged.FirstAsync(state => state == OneHubOutgoingFaxState.SentSuccessful).Timeout(Timeout);
+            await queueEmptied;
+
+            Assert.AreEqual(OneHubFaxFolder.Unread, fax.FaxFolder);
+            Assert.AreEqual("Alice Example", fax.Name);
+            Assert.AreEqual("%PDF-1.4 one page", File.ReadAllText(await new OneHubFaxService().DownloadFaxAsync(fax.Id)));
+            Assert.IsFalse(File.Exists(document), "a sent temporary document is deleted");
+            StringAssert.Contains("\"201\";\"" + document + "\";\"FaxSent\";\"0\";\"1/1\"", File.ReadAllText(report));
+        }
+
+        [Test]
+        public async Task FaxToAnUnknownNumberIsRetriedThenGivenUp()
+        {
+            var document = Path.Combine(Path.GetTempPath(), $"fax-{Guid.NewGuid()}.pdf");
+            File.WriteAllText(document, "%PDF-1.4 one page");
+            DeleteSavedFaxQueue();
+
+            var queuedFax = new QueuedFax { FaxNumber = "299", FilePath = document };
+            new FaxQueueService().Enqueue(queuedFax);
+
+            await queuedFax.StateChanged.FirstAsync(state => state == OneHubOutgoingFaxState.NotTransmittedMaxRetriesExceeded).Timeout(Timeout);
+            Assert.AreEqual(3, queuedFax.RetryCount);
+        }
+
+        [Test]
+        public async Task RecordedCallIsListedAsAudioRecord()
+        {
+            var callId = CallBob(answer: true);
+            _uciCallRequests.monitor(callId);
+            HangUp(callId);
+
+            using var audioRecordService = new AudioRecordService();
+            audioRecordService.Load(new AudioRecordFilter(TimeFilter.All, ListSort.Default), true);
+            var audioRecord = (await WaitForAsync(audioRecordService.Connect(), records => records.Count == 1)).Single();
+
+            Assert.AreEqual("202", audioRecord.PhoneNumber);
+            Assert.IsTrue(File.Exists(await new OneHubAudioRecordService().DownloadAudioRecordFileAsync(audioRecord.Id)));
+        }
+
+        private string CallBob(bool answer)
+        {
+            var callId = _uciCallRequests.placeCallWithPhone("202", string.Empty, string.Empty);
+            var callerLeg = Pbx.State.Legs.Single(leg => leg.Call.getId() == callId);
+            SpinWait.SpinUntil(() => callerLeg.Peer != null, Timeout);
+            if (answer)
+            {
+                Pbx.State.AnswerCall(callerLeg.Peer.Call.getId());
+            }
+
+            return callId;
+        }
+
+        private static void DeleteSavedFaxQueue()
+        {
+            var savedFaxQueue = CommonUtils.GetCombinedSettingsPath("faxqueue.xml");
+            if (File.Exists(savedFaxQueue))
+            {
+                File.Delete(savedFaxQueue);
+            }
+        }
+
+        private void HangUp(string callId) => _uciCallRequests.hangupCall(callId);
+
+        private static async Task<IReadOnlyCollection<T>> WaitForAsync<T>(IObservable<IChangeSet<T, string>> entries,
+            Func<IReadOnlyCollection<T>, bool> predicate) where T : notnull =>
+            await entries.ToCollection().FirstAsync(predicate).Timeout(Timeout);
+    }
+}
