@@ -166,8 +166,13 @@ namespace PbxStandIn
         public ListResult getCallList(long endTime, long startTime, CallDirection direction, CallResult result, string groupId,
             CallListEntryProperties orderBy, OrderDirection orderDirection, int startOffset, int count) =>
             Page(User.CallList.Where(e => (direction == null || direction == CallDirection.BOTH || e.getDirection() == direction)
-                                          && (result == null || result == CallResult.BOTH || e.getResult() == result)),
+                                          && (result == null || result == CallResult.BOTH || e.getResult() == result)
+                                          && InGroup(e.getGroupId(), groupId)),
                 e => e.getStartTime(), startTime, endTime, orderDirection, startOffset, count);
+
+        /// <summary>No group asked: every entry; NON_GROUP: the own calls (of no group); else the calls of that group.</summary>
+        private static bool InGroup(string entryGroupId, string groupId) =>
+            string.IsNullOrEmpty(groupId) || (groupId == "NON_GROUP" ? string.IsNullOrEmpty(entryGroupId) : entryGroupId == groupId);
 
         public void deleteCallListEntries(List ids)
         {

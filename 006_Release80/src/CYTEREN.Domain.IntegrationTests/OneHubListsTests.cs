@@ -96,6 +96,20 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
+        public async Task GroupFilterOfAGroupLeavesOutTheOwnCalls()
+        {
+            HangUp(CallBob(answer: true));
+
+            using var ownCalls = new CallListService();
+            ownCalls.Load(new CallListFilter(CallFolder.All, TimeFilter.Today, GroupFilter.Own), clear: true);
+            await WaitForAsync(ownCalls.Connect(), entries => entries.Count == 1);
+            var groupCalls = new CallListFilter(CallFolder.All, TimeFilter.Today, new GroupFilter("g1", "Sales"));
+
+            Assert.IsEmpty(await new UciCallListService().GetCallListAsync(groupCalls.EndDate, groupCalls.StartDate, groupCalls.Direction,
+                groupCalls.CallResult, groupCalls.GroupId, groupCalls.SortBy, groupCalls.UciOrderDirection, 0, groupCalls.RequestCount));
+        }
+
+        [Test]
         public async Task VoicemailLeftForAliceIsListedHeardAndDeleted()
         {
             var oneHubVoicemailService = new OneHubVoicemailService();
