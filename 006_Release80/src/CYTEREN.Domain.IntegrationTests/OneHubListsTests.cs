@@ -74,7 +74,9 @@ namespace CYTEREN.Domain.IntegrationTests
             callListService.Load(new CallListFilter(CallFolder.All, TimeFilter.Today, GroupFilter.All), clear: true);
             var entry = (await WaitForAsync(callListService.Connect(), entries => entries.Count == 1)).Single();
             await new OneHubJournalService().EditJournalEntryCommentAsync(entry.Id, "call back on Monday");
-            var comment = await entry.CommentChanged.FirstAsync(changed => changed != null).Timeout(Timeout);
+            var comment = await Observable.Interval(TimeSpan.FromMilliseconds(100))
+                .Select(_ => callListService.Items.SingleOrDefault()?.Comment)
+                .FirstAsync(changed => changed != null).Timeout(Timeout);
 
             Assert.AreEqual("202", entry.RemoteParticipant.Number);
             Assert.AreEqual(OneHubJournalEntryAnswerType.Success, entry.AnswerType);
