@@ -21,6 +21,7 @@ using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Favorite;
 using CYTEREN.Domain.Services.Favorite.Models;
 using CYTEREN.Domain.Services.Group;
+using CYTEREN.Domain.Services.Module;
 using CYTEREN.Domain.Services.Rest;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using CYTEREN.Domain.Services.Search;
@@ -32,7 +33,7 @@ using CYTEREN.Utils;
 namespace CYTEREN.Domain.IntegrationTests
 {
     /// <summary>
-    /// The newer contact, search, favourite, group and VIP services, logged in as alice against the PBX stand-in over the
+    /// The newer contact, search, favourite, group, module and VIP services, logged in as alice against the PBX stand-in over the
     /// older UCI and REST services.
     /// </summary>
     [TestFixture]
@@ -43,6 +44,7 @@ namespace CYTEREN.Domain.IntegrationTests
         private RestContactsService _restContactsService;
         private RestFunctionKeysService _restFunctionKeysService;
         private UciGroupService _uciGroupService;
+        private UciModuleService _uciModuleService;
 
         [SetUp]
         public async Task SetUp()
@@ -53,6 +55,7 @@ namespace CYTEREN.Domain.IntegrationTests
             _restContactsService = new RestContactsService(restLoginService, eventService);
             _restFunctionKeysService = new RestFunctionKeysService(restLoginService, eventService);
             _uciGroupService = new UciGroupService(uciConnectionService, eventService);
+            _uciModuleService = new UciModuleService(uciConnectionService, eventService);
             Locator.CurrentMutable.RegisterConstant<IEventService>(eventService);
             Locator.CurrentMutable.RegisterConstant<IUciAccountService>(new UciAccountService(uciConnectionService, eventService));
             Locator.CurrentMutable.RegisterConstant<IRestContactsService>(_restContactsService);
@@ -144,6 +147,18 @@ namespace CYTEREN.Domain.IntegrationTests
             await groupService.LogOnAsync("g1");
 
             Assert.IsTrue(await membership.IsLoggedOnChanged.FirstAsync(isLoggedOn => isLoggedOn).Timeout(Timeout));
+        }
+
+        [Test]
+        public async Task ActivatedModuleIsSeenActive()
+        {
+            var moduleService = new OneHubModuleService(_uciModuleService);
+            var module = (await moduleService.Connect().ToCollection().FirstAsync(modules => modules.Count > 0).Timeout(Timeout)).Single();
+            Assert.IsFalse(module.IsActive);
+
+            await moduleService.ActivateModuleAsync(module.Id);
+
+            Assert.IsTrue(await module.IsActiveChanged.FirstAsync(isActive => isActive).Timeout(Timeout));
         }
 
         [Test]

@@ -18,7 +18,6 @@ using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Presence;
 using CYTEREN.Domain.Services.Me;
 using CYTEREN.UI.Services.Avatars;
-using CYTEREN.UI.Factories.Interfaces;
 using System.Collections.ObjectModel;
 
 namespace CYTEREN.UI.ViewModels

@@ -47,10 +47,10 @@ public class FavoriteViewModel : EntityStatusFieldViewModel
     ContextMenuEntries = async () =>
     {
       var entries = new List<Models.ContextMenuEntry>(4);
-      entries.Add(new(Localization.LocalizationResource.CommonGrabCall, null, GrabCallCommand));
-      entries.Add(new(Localization.LocalizationResource.CommonPlaceCall, Various.ImageManager.GetImageUri("telephone.svg", Various.ImageCategory.Common), PlaceCallWithPhoneCommand, null, await CreatePlaceCallContextMenuEntriesAsync()));
-      entries.Add(new(Localization.LocalizationResource.CommonSendChatMessage, Various.ImageManager.GetImageUri("chat.svg", Various.ImageCategory.Chat), ShowRelatedChatCommand));
-      entries.Add(new(Localization.LocalizationResource.CommonSendEmail, Various.ImageManager.GetImageUri("mail.svg", Various.ImageCategory.Common), SendEmailCommand, null, CreateSendEmailContextMenuEntries()));
+      entries.Add(new(Localization.LocalizationResource.CommonGrabCall, null, EntityStatusViewModel.GrabCallCommand));
+      entries.Add(new(Localization.LocalizationResource.CommonPlaceCall, Various.ImageManager.GetImageUri("telephone.svg", Various.ImageCategory.Common), EntityStatusViewModel.PlaceCallWithPhoneCommand, null, await EntityStatusViewModel.CreatePlaceCallContextMenuEntriesAsync()));
+      entries.Add(new(Localization.LocalizationResource.CommonSendChatMessage, Various.ImageManager.GetImageUri("chat.svg", Various.ImageCategory.Chat), EntityStatusViewModel.ShowRelatedChatCommand));
+      entries.Add(new(Localization.LocalizationResource.CommonSendEmail, Various.ImageManager.GetImageUri("mail.svg", Various.ImageCategory.Common), EntityStatusViewModel.SendEmailCommand, null, EntityStatusViewModel.CreateSendEmailContextMenuEntries()));
 
       return entries;
     };
@@ -76,10 +76,10 @@ public class FavoriteViewModel : EntityStatusFieldViewModel
     ContextMenuEntries = async () =>
     {
       var entries = new List<Models.ContextMenuEntry>(4);
-      entries.Add(new(Localization.LocalizationResource.CommonGrabCall, null, GrabCallCommand));
-      entries.Add(new(Localization.LocalizationResource.CommonPlaceCall, Various.ImageManager.GetImageUri("telephone.svg", Various.ImageCategory.Common), PlaceCallWithPhoneCommand, null, await CreatePlaceCallContextMenuEntriesAsync()));
-      entries.Add(new(Localization.LocalizationResource.CommonSendChatMessage, Various.ImageManager.GetImageUri("chat.svg", Various.ImageCategory.Chat), ShowRelatedChatCommand));
-      entries.Add(new(Localization.LocalizationResource.CommonSendEmail, Various.ImageManager.GetImageUri("mail.svg", Various.ImageCategory.Common), SendEmailCommand, null, CreateSendEmailContextMenuEntries()));
+      entries.Add(new(Localization.LocalizationResource.CommonGrabCall, null, EntityStatusViewModel.GrabCallCommand));
+      entries.Add(new(Localization.LocalizationResource.CommonPlaceCall, Various.ImageManager.GetImageUri("telephone.svg", Various.ImageCategory.Common), EntityStatusViewModel.PlaceCallWithPhoneCommand, null, await EntityStatusViewModel.CreatePlaceCallContextMenuEntriesAsync()));
+      entries.Add(new(Localization.LocalizationResource.CommonSendChatMessage, Various.ImageManager.GetImageUri("chat.svg", Various.ImageCategory.Chat), EntityStatusViewModel.ShowRelatedChatCommand));
+      entries.Add(new(Localization.LocalizationResource.CommonSendEmail, Various.ImageManager.GetImageUri("mail.svg", Various.ImageCategory.Common), EntityStatusViewModel.SendEmailCommand, null, EntityStatusViewModel.CreateSendEmailContextMenuEntries()));
 
       return entries;
     };
@@ -105,7 +105,7 @@ public class FavoriteViewModel : EntityStatusFieldViewModel
     ContextMenuEntries = async () =>
     {
       var entries = new List<Models.ContextMenuEntry>(1);
-      entries.Add(new(Localization.LocalizationResource.CommonPlaceCall, Various.ImageManager.GetImageUri("telephone.svg", Various.ImageCategory.Common), PlaceCallWithPhoneCommand, null, await CreatePlaceCallContextMenuEntriesAsync()));
+      entries.Add(new(Localization.LocalizationResource.CommonPlaceCall, Various.ImageManager.GetImageUri("telephone.svg", Various.ImageCategory.Common), EntityStatusViewModel.PlaceCallWithPhoneCommand, null, await EntityStatusViewModel.CreatePlaceCallContextMenuEntriesAsync()));
 
       return entries;
     };

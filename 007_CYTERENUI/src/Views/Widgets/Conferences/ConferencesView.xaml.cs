@@ -20,7 +20,7 @@ public partial class ConferencesView
     {
         InitializeComponent();
 
-        WhenActivated(disposable =>
+        this.WhenActivated(disposable =>
         {
             // subscribe to list scroll event to detect when the end of the list is reached
             ListBoxEntries.GetVisualDescendent<ScrollViewer>()

@@ -13,7 +13,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using DynamicData;
-using MigraDoc.DocumentObjectModel;
+using PdfSharp.Drawing;
+using PdfSharp.Drawing.Layout;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using ReactiveUI;
@@ -33,6 +34,7 @@ using CYTEREN.UI.ViewModels.Dialogs.Base;
 using CYTEREN.UI.ViewModels.Widgets.FaxQueue.Dialogs.Controls;
 using CYTEREN.Utils.Extensions;
 using Splat;
+using DropTargetHighlightAdorner = GongSolutions.Wpf.DragDrop.DropTargetHighlightAdorner;
 
 namespace CYTEREN.UI.ViewModels.Widgets.FaxQueue.Dialogs;
 
@@ -278,31 +280,31 @@ public class SendFaxViewModel : DialogViewModel, ISuggestionProvider, IDropTarge
         var coverSheetSubject = CoverSheetSubject;
         var coverSheetText = CoverSheetText;
 
-        var document = new Document();
-        var section = document.AddSection();
+        var document = new PdfDocument();
+        var page = document.AddPage();
 
-        var paragraph = section.AddParagraph();
-        paragraph.AddFormattedText(coverSheetSubject, TextFormat.Bold);
-        paragraph.AddLineBreak();
-        paragraph.AddLineBreak();
-        paragraph.AddText(coverSheetText);
-
-        var pdfRenderer = new MigraDoc.Rendering.PdfDocumentRenderer
+        using (var graphics = XGraphics.FromPdfPage(page))
         {
-            Document = document,
-            PdfDocument = new PdfDocument()
-        };
+            var margin = XUnit.FromCentimeter(2.5).Point;
+            var subjectFont = new XFont("Arial", 12, XFontStyleEx.Bold);
+            var textFont = new XFont("Arial", 10, XFontStyleEx.Regular);
+            var textFormatter = new XTextFormatter(graphics);
+            var width = page.Width.Point - 2 * margin;
 
-        pdfRenderer.RenderDocument();
+            textFormatter.DrawString(coverSheetSubject ?? string.Empty, subjectFont, XBrushes.Black,
+                new XRect(margin, margin, width, 2 * subjectFont.Height));
+            textFormatter.DrawString(coverSheetText ?? string.Empty, textFont, XBrushes.Black,
+                new XRect(margin, margin + 3 * subjectFont.Height, width, page.Height.Point - 2 * margin));
+        }
 
-        AddPagesOfExistingFile(pdfRenderer);
+        AddPagesOfExistingFile(document);
 
-        pdfRenderer.PdfDocument.Save(targetFilePath);
+        document.Save(targetFilePath);
 
         return targetFilePath;
     }
 
-    private void AddPagesOfExistingFile(MigraDoc.Rendering.PdfDocumentRenderer pdfRenderer)
+    private void AddPagesOfExistingFile(PdfDocument document)
     {
         var sourceFilePath = FilePath;
 
@@ -315,7 +317,7 @@ public class SendFaxViewModel : DialogViewModel, ISuggestionProvider, IDropTarge
 
         foreach (var page in inputDocument.Pages)
         {
-            pdfRenderer.PdfDocument.AddPage(page);
+            document.AddPage(page);
         }
     }
 

@@ -34,7 +34,7 @@ public partial class AudioPlayerView
                 .DisposeWith(disposable);
             this.OneWayBind(ViewModel, viewModel => viewModel.IsLoadingAudioFile,
                             view => view.TextBlockIsLoading.Visibility,
-                            converter: new BooleanToVisibilityTypeConverter())
+                            vmToViewConverterOverride: new BooleanToVisibilityTypeConverter())
                 .DisposeWith(disposable);
 
             this.OneWayBind(ViewModel, viewModel => viewModel.CurrentTime, view => view.SliderPlayer.Value)
@@ -44,7 +44,7 @@ public partial class AudioPlayerView
 
             this.OneWayBind(ViewModel, viewModel => viewModel.RemainingTime,
                             view => view.TextBlockRemainingTime.Text,
-                            converter: new TimeSpanTypeConverter())
+                            vmToViewConverterOverride: new TimeSpanTypeConverter())
                 .DisposeWith(disposable);
 
             this.OneWayBind(ViewModel, viewModel => viewModel.IsPlaying,
@@ -53,7 +53,7 @@ public partial class AudioPlayerView
                 .DisposeWith(disposable);
             this.OneWayBind(ViewModel, viewModel => viewModel.IsPlaying,
                             view => view.ButtonPauseVoice.Visibility,
-                            converter: new BooleanToVisibilityTypeConverter())
+                            vmToViewConverterOverride: new BooleanToVisibilityTypeConverter())
                 .DisposeWith(disposable);
 
         });

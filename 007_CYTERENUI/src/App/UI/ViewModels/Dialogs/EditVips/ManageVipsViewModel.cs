@@ -17,6 +17,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.EditVips;
 
@@ -88,7 +89,7 @@ public class ManageVipsViewModel : ValidateDialogViewModel
 
             _vipAccounts.AddRange(availableVips);
             oneHubUsers.AddRange(users);
-        }, suppressErrorLog: false);
+        });
 
         //Data gets loaded into columns
         var userFilter = this.WhenValueChanged(x => x.SearchTerm)

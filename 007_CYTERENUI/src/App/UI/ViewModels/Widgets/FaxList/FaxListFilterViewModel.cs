@@ -69,7 +69,7 @@ public class FaxListFilterViewModel : ContentFilterViewModel
 		oneHubGroupService = oneHubGroupService ?? Locator.Current.GetService<IOneHubGroupService>();
 		_workspaceFrameContentFilter = workspaceFrameContentFilter;
 		SetFilterOptions(workspaceFrameContentFilter);
-		_groupFiltersSubscribe = oneHubGroupService!.Connect()
+		_groupFiltersSubscribe = oneHubGroupService!.Connect().RemoveKey()
 			.Transform(CreateGroupFilter)
 			.OnItemAdded(AssignCachedGroupFilter)
 			.OnItemRemoved(CacheGroupFilter)

@@ -139,7 +139,7 @@ public class ConferencesViewModel : WidgetViewModel, IContentInfo<ConferencesCon
     {
         Tracking.TrackMetrics("EditManagedConference", "add");
 
-        var addConferenceViewModel = new AddConferenceViewModel(name: string.Empty, conferenceName: LocalizationResource.ConferencesDefaultConferenceName, startTime: DateTime.Now.AddMinutes(5), recurrence: OneHubRecurrence.OneTimeEvent, selectedParticipants: [], actionType: AddConferenceType.New);
+        var addConferenceViewModel = new AddConferenceViewModel(string.Empty, LocalizationResource.ConferencesDefaultConferenceName, DateTime.Now.AddMinutes(5), OneHubRecurrence.OneTimeEvent, [], AddConferenceType.New);
 
         var ownParticipant = await CreateOwnParticipantViewModel();
         if (ownParticipant != null)

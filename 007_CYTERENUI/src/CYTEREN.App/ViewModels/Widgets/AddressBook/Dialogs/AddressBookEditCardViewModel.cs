@@ -65,7 +65,7 @@ public class AddressBookEditCardViewModel : DialogViewModel
 
     public override ReactiveCommand<Unit, Unit> SubmitAsyncCommand { get; }
 
-    public AddressBookEditCardViewModel(AddressBookCardViewModel addressBookCard, OneHubContact contact, List<OneHubContactFolder> contactFolders, bool isNewContact, IOneHubContactService? contactService = null, IDialogService? dialogService = null, IScheduler? scheduler = null)
+    public AddressBookEditCardViewModel(AddressBookCardViewModel addressBookCard, OneHubContact contact, List<OneHubContactFolder> contactFolders, bool isNewContact = false, IOneHubContactService? contactService = null, IDialogService? dialogService = null, IScheduler? scheduler = null)
     {
         _cleanUp = new CompositeDisposable();
 

@@ -20,7 +20,7 @@ using CYTEREN.UI.ViewModels.Widgets.AudioRecords.Controls;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
-using static SolvaRia.Utils.Utils;
+using SolvaRia.Utils.Utils;
 
 namespace CYTEREN.UI.ViewModels.Widgets.AudioRecords
 {

@@ -10,6 +10,7 @@ using CYTEREN.Domain.Services.Common;
 using CYTEREN.Localization;
 using CYTEREN.UI.Models.Workspace.Filter;
 using CYTEREN.UI.ViewModels.Widgets.Base;
+using CYTEREN.Utils;
 
 namespace CYTEREN.UI.ViewModels.Widgets.AudioRecords
 {

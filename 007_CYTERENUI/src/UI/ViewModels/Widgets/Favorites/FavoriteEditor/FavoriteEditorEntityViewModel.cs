@@ -1,3 +1,5 @@
+using System.Reactive;
+using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using CYTEREN.Domain.Services.Favorite;
 using CYTEREN.Domain.Services.Favorite.Models;
@@ -7,6 +9,7 @@ using CYTEREN.UI.Models;
 using CYTEREN.UI.Various;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Favorites.Editor;
 
@@ -66,7 +69,7 @@ public class FavoriteEditorEntityViewModel : DisposableReactiveObject
                 new(LocalizationResource.FavoriteEditorMoveToCategory, null, null, null, CreateFavoriteGroupContextMenuEntriesAsync())
             };
         }
-        CommandOpenContextMenu = ReactiveCommand.CreateFromTask<object>(x => x.ShowContextMenuAsync(contextMenuEntries));
+        CommandOpenContextMenu = ReactiveCommand.CreateFromTask<object>(x => ContextMenuHelper.ShowContextMenuAsync(x, contextMenuEntries));
     }
 
     internal FavoriteEditorEntityViewModel(FavoriteEditorCategoryViewModel categoryViewModel, FavoriteEditorEntityViewModel viewModel)

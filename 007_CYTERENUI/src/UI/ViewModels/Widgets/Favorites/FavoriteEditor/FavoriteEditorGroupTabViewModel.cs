@@ -1,3 +1,5 @@
+using System.Reactive;
+using ReactiveUI;
 using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI.Fody.Helpers;

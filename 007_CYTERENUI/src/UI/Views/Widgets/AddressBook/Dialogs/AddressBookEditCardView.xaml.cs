@@ -47,8 +47,7 @@ namespace CYTEREN.UI.Views.Widgets.AddressBook.Dialogs
                     .Subscribe(title =>
                     {
                         if (title == LocalizationResource.GENERAL)
-                            ViewModel
-                                .CurrentOneHubContact
+                            ScrollViewerContent
                                 .ScrollToTop();
                         else
                             TextBlockName

@@ -9,7 +9,6 @@ using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
 using CYTEREN.Domain.Services.Common;
-using CYTEREN.Domain.Services.Common.Models;
 using CYTEREN.Domain.Services.Favorite;
 using CYTEREN.Domain.Services.Favorite.Models;
 using CYTEREN.Localization;
@@ -60,7 +59,7 @@ public class FavoritesViewModel : WidgetViewModel
 
         _favoritesSubscribe = oneHubFavoriteService.Connect()
             .ObserveOn(scheduler ?? RxApp.TaskpoolScheduler)
-            .MergeManyChangeSets(favoriteGroup => favoriteGroup.Favorites.ToObservableChangeSet().Transform(favorite => new
+            .MergeManyChangeSets(favoriteGroup => favoriteGroup.Favorites.AsObservableChangeSet().Transform(favorite => new
             {
                 Favorite = favorite,
                 FavoriteGroup = favoriteGroup
@@ -95,7 +94,7 @@ public class FavoritesViewModel : WidgetViewModel
         ImageCategory                   = Various.ImageCategory.Common,
         WorkspaceFrameContentType       = WorkspaceFrameContentType.Favorites,
         AttachableGroup                 = AttachableGroup.Telephony,
-        AttachableType                  = Controls.AttachableType.Docking,
+        AttachableType                  = CYTEREN.UI.Controls.AttachableType.Docking,
         WorkspaceFrameContentFilterType = null,
         WorkspaceFrameContentInfoType   = null,
         DefaultHeight                   = 6,

@@ -17,6 +17,7 @@ using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
 using CYTEREN.Localization;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Groups;
 

@@ -8,6 +8,7 @@ using ILogger = NLog.ILogger;
 using CYTEREN.Domain.Services.Module.Models;
 using NLog;
 using SolvaRia.Utils.Utils;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Modules;
 

@@ -16,6 +16,7 @@ using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
 using CYTEREN.Localization;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Modules;
 

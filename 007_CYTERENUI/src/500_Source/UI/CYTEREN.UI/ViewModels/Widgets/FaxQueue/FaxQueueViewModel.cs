@@ -1,6 +1,7 @@
 using DynamicData;
 
 using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
 
 using SolvaRia.Utils.Utils;
 
@@ -78,7 +79,7 @@ public class FaxQueueViewModel : WidgetViewModel, IContent, IDisposable
 
     private void OpenSendFaxDialog()
     {
-        _dialogService.Show<Dialogs.SendFaxViewModel>(viewModelKey: "SendFaxViewModel");
+        _dialogService.Show<Dialogs.SendFaxViewModel>("SendFaxViewModel");
     }
 
     protected override void Dispose(bool disposing)

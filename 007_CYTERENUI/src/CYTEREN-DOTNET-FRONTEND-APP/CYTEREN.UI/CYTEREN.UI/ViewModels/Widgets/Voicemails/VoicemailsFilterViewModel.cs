@@ -19,6 +19,7 @@ using CYTEREN.Domain.Services.Group.Models;
 using CYTEREN.Utils;
 using CYTEREN.UI.Models.Workspace.Filter;
 using CYTEREN.UI.ViewModels.Widgets.Base;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Voicemails
 {
@@ -71,7 +72,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Voicemails
 			SetFilterOptions(workspaceFrameContentFilter);
 
 			var listGroupFilter = Observable.Merge(
-				oneHubVoicemailService.ConnectMailboxes()
+				oneHubVoicemailService.ConnectMailboxes().RemoveKey()
 					.Transform(CreateGroupFilter)
 					.OnItemAdded(AssignCachedGroupFilter)
 					.OnItemRemoved(CacheGroupFilter),
@@ -135,7 +136,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Voicemails
 		}
 
 		private GroupFilter CreateGroupFilter(OneHubMailbox mailbox)
-			=> new(mailbox.Id, mailbox.Name, isMultiple: true);
+			=> new(mailbox.Id, mailbox.Name);
 
 		private void AssignCachedGroupFilter(GroupFilter groupFilter)
 		{

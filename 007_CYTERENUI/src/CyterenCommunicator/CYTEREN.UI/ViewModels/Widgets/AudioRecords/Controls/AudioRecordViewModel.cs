@@ -17,7 +17,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.AudioRecords.Controls
 
 		#region Construction
 
-		public AudioRecordViewModel(OneHubAudioRecord audioRecord, IAudioRecordService audioRecordService) : base(string.Empty, string.Empty)
+		public AudioRecordViewModel(OneHubAudioRecord audioRecord, IAudioRecordService audioRecordService) : base(string.Empty, string.Empty, false)
 		{
 			_audioRecordService = audioRecordService;
 			AudioRecord = audioRecord;

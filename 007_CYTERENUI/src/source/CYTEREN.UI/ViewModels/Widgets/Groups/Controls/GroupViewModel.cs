@@ -13,6 +13,7 @@ using CYTEREN.Utils.Extensions;
 using ReactiveUI.Fody.Helpers;
 using NLog;
 using SolvaRia.Utils.Utils;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Groups.Controls;
 

@@ -9,6 +9,8 @@ using System.Windows.Input;
 
 namespace CYTEREN.UI.Views.Widgets.FaxQueue.Dialogs
 {
+    using Controls = CYTEREN.UI.Controls;
+
     /// <summary>
     /// Interaction logic for SendFaxView.xaml
     /// </summary>

@@ -15,6 +15,7 @@ using CYTEREN.UI.Services.Workspaces.Models;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Widgets.AddressBook.Dialogs;
 using CYTEREN.UI.ViewModels.Widgets.Base;
+using DynamicData;
 using System.Reactive;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -50,7 +51,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.AddressBook
             ImageCategory = ImageCategory.Common,
             WorkspaceFrameContentType = WorkspaceFrameContentType.AddressBook,
             AttachableGroup = AttachableGroup.Telephony,
-            AttachableType = Controls.AttachableType.Embedded,
+            AttachableType = CYTEREN.UI.Controls.AttachableType.Embedded,
             WorkspaceFrameContentFilterType = typeof(Models.Workspace.Filter.AddressBookWorkspaceFrameContentFilter),
             WorkspaceFrameContentInfoType = null,
             DefaultHeight = 6,
@@ -164,8 +165,8 @@ namespace CYTEREN.UI.ViewModels.Widgets.AddressBook
             {
                 var newContact = new OneHubContact((await _oneHubContactService.GetSchemeAsync()).DetailBlocks);
                 var addressBookEditCardViewModel =
-                    new AddressBookEditCardViewModel(contact: newContact,
-                        folders: FilterViewModel.ContactFolders?.ToList(), newContact: true);
+                    new AddressBookEditCardViewModel(null, newContact,
+                        FilterViewModel.ContactFolders?.ToList(), true);
                 bool? dialogResult = null;
                 _dialogService.ShowDialog(addressBookEditCardViewModel, nameof(AddressBookEditCardViewModel),
                     b => { dialogResult = b; });
@@ -203,8 +204,8 @@ namespace CYTEREN.UI.ViewModels.Widgets.AddressBook
         {
             try
             {
-                var addressBookEditCardViewModel = new AddressBookEditCardViewModel(contact: contact,
-                    folders: FilterViewModel.ContactFolders?.ToList());
+                var addressBookEditCardViewModel = new AddressBookEditCardViewModel(null, contact,
+                    FilterViewModel.ContactFolders?.ToList());
 
                 if (addressBookEditCardViewModel.Contact.IsEditable)
                 {

@@ -1,0 +1,48 @@
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reactive.Disposables;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace CYTEREN.UI.Helper.Extensions
+{
+    public static class ObservableTrackExtensions
+    {
+        /// <summary>Hands each value of <paramref name="source"/> to <paramref name="onNext"/> until <paramref name="cleanUp"/> is disposed.</summary>
+        public static void Track<T>(this IObservable<T> source, Action<T> onNext, CompositeDisposable cleanUp)
+        {
+            source.Subscribe(onNext).DisposeWith(cleanUp);
+        }
+
+        /// <summary>The first item of type <typeparamref name="T"/> in <paramref name="items"/>, or the default.</summary>
+        public static T FirstOrDefault<T>(this IList items)
+        {
+            return items.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>Passes a mouse wheel turn that the inner scroll viewer did not use on to the scroll viewer around it.</summary>
+        public static void TryScrollWithParent(this MouseWheelEventArgs e)
+        {
+            if (e.Handled || e.Source is not DependencyObject source)
+            {
+                return;
+            }
+
+            var parent = VisualTreeHelper.GetParent(source);
+
+            while (parent != null && parent is not ScrollViewer)
+            {
+                parent = VisualTreeHelper.GetParent(parent);
+            }
+
+            if (parent is ScrollViewer scrollViewer)
+            {
+                scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - e.Delta);
+                e.Handled = true;
+            }
+        }
+    }
+}
