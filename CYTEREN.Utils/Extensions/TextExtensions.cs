@@ -1,5 +1,6 @@
 // Part of CYTEREN.Utils, the product's own utility library (missing from the first commit, written from its callers).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -43,5 +44,11 @@ public static class TextExtensions
     public static string GetLastSegment(this Uri uri)
     {
         return uri?.Segments.LastOrDefault()?.TrimEnd('/') ?? string.Empty;
+    }
+
+    /// <summary>The pairs as text, one "key: value" a line (for the clipboard).</summary>
+    public static string ToReadableString(this IDictionary<string, string> values)
+    {
+        return values == null ? string.Empty : string.Join(Environment.NewLine, values.Select(pair => $"{pair.Key}: {pair.Value}"));
     }
 }

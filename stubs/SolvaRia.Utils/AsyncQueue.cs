@@ -14,12 +14,24 @@ namespace SolvaRia.Utils.Utils;
 /// </summary>
 public abstract class AsyncQueue<T> : IDisposable
 {
-    private readonly Channel<T> _queue = Channel.CreateUnbounded<T>(new UnboundedChannelOptions { SingleReader = true });
+    private readonly Channel<T> _queue;
     private readonly Logger _logger;
     private int _started;
 
     protected AsyncQueue()
+        : this(Channel.CreateUnbounded<T>(new UnboundedChannelOptions { SingleReader = true }))
     {
+    }
+
+    /// <summary>A queue of at most <paramref name="queueCapacity"/> items; an item enqueued while it is full is not handled.</summary>
+    protected AsyncQueue(int queueCapacity)
+        : this(Channel.CreateBounded<T>(new BoundedChannelOptions(queueCapacity) { SingleReader = true }))
+    {
+    }
+
+    private AsyncQueue(Channel<T> queue)
+    {
+        _queue = queue;
         _logger = LogManager.GetLogger(NLogConfigurator.GetLoggerName(GetType(), null, null));
     }
 
@@ -35,7 +47,7 @@ public abstract class AsyncQueue<T> : IDisposable
     {
         if (!_queue.Writer.TryWrite(queuedObject))
         {
-            _logger.Warn("Queue is disposed, item not handled");
+            _logger.Warn("Queue is full or disposed, item not handled");
         }
     }
 
@@ -58,6 +70,15 @@ public abstract class AsyncQueue<T> : IDisposable
 
     public virtual void Dispose()
     {
-        _queue.Writer.TryComplete();
+        Dispose(true);
+        GC.SuppressFinalize(this);
+    }
+
+    protected virtual void Dispose(bool disposing)
+    {
+        if (disposing)
+        {
+            _queue.Writer.TryComplete();
+        }
     }
 }

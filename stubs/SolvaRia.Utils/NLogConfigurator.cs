@@ -33,6 +33,26 @@ public static class NLogConfigurator
     }
 
     /// <summary>
+    /// Changes the levels of the configured rules at run time: <paramref name="logLevel"/> is that of the SIP stack
+    /// (from 5 on every message is logged, else Info and above), as in <see cref="Configure"/>.
+    /// </summary>
+    public static void SetLogLevel(int logLevel)
+    {
+        var configuration = LogManager.Configuration;
+        if (configuration == null)
+        {
+            return;
+        }
+
+        foreach (var rule in configuration.LoggingRules)
+        {
+            rule.SetLoggingLevels(logLevel >= 5 ? LogLevel.Trace : LogLevel.Info, LogLevel.Fatal);
+        }
+
+        LogManager.ReconfigExistingLoggers();
+    }
+
+    /// <summary>
     /// The logger of the calling class; <paramref name="agentName"/> (a user of several in one process) and
     /// <paramref name="type"/> (the type argument of a generic caller) make it the logger of that instance.
     /// </summary>

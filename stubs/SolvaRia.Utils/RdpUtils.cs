@@ -14,6 +14,12 @@ public static class RdpUtils
         return OperatingSystem.IsWindows() && GetSystemMetrics(SmRemoteSession) != 0;
     }
 
+    /// <summary>True at the machine's own console (no remote desktop session).</summary>
+    public static bool IsRunningLocally()
+    {
+        return !IsRunningOnTerminalServer();
+    }
+
     [DllImport("user32.dll")]
     private static extern int GetSystemMetrics(int index);
 }

@@ -85,6 +85,26 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
+        public async Task CalledBackEntryIsMarkedThenDeleted()
+        {
+            HangUp(CallBob(answer: true));
+
+            using var callListService = new CallListService();
+            callListService.Load(new CallListFilter(CallFolder.All, TimeFilter.Today, GroupFilter.All), clear: true);
+            var entry = (await WaitForAsync(callListService.Connect(), entries => entries.Count == 1)).Single();
+            await new OneHubJournalService().ToggleJournalEntryCalledBackAsync(entry.Id, true);
+            var calledBack = await callListService.Connect().ToCollection()
+                .Select(entries => entries.Single().CalledBackChanged).Switch()
+                .FirstAsync(changed => changed?.IsCalledBack == true).Timeout(Timeout);
+
+            Assert.AreEqual("Alice Example", calledBack.Author);
+
+            var emptied = WaitForAsync(callListService.Connect(), entries => entries.Count == 0);
+            await callListService.DeleteEntryAsync(entry.Id);
+            await emptied;
+        }
+
+        [Test]
         public async Task CallListSearchTermKeepsOnlyMatchingEntries()
         {
             HangUp(CallBob(answer: true));

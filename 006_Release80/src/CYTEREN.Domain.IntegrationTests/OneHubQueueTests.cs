@@ -142,17 +142,17 @@ namespace CYTEREN.Domain.IntegrationTests
             var aliceSession = await aliceChat.OpenPeer2PeerChatSessionAsync(bobJabberId, true);
             Assert.AreEqual(ErrorCode.NoError, await aliceSession.SendChatMessageAsync("Hello Bob"));
 
-            var message = await bobChat.ConnectPeer2PeerChatSessions().ToCollection()
+            var bobSession = await bobChat.ConnectPeer2PeerChatSessions().ToCollection()
                 .Select(sessions => sessions.FirstOrDefault(session => session.PeerJabberId == aliceChat.OwnXmppUserId))
-                .Where(session => session != null)
-                .Select(session => session.Connect().ToCollection().Select(messages => messages.FirstOrDefault()))
-                .Switch()
-                .FirstAsync(chatMessage => chatMessage != null).Timeout(Timeout);
+                .FirstAsync(session => session != null).Timeout(Timeout);
+            var message = await bobSession.LastChatMessageChanged.FirstAsync(chatMessage => chatMessage != null).Timeout(Timeout);
             Assert.AreEqual("Hello Bob", message.MessageText);
             Assert.IsFalse(message.Seen);
+            Assert.IsTrue(await bobSession.HasNewMessagesChanged.FirstAsync().Timeout(Timeout));
 
             await bobChat.SetSessionMessageSeenAsync(aliceChat.OwnXmppUserId, message.MessageHash);
             Assert.IsTrue(message.Seen);
+            Assert.IsFalse(await bobSession.HasNewMessagesChanged.FirstAsync().Timeout(Timeout));
         }
 
         /// <summary>A user logged in with the older UCI and REST services the newer ones are built on, on the user's own event service.</summary>

@@ -49,6 +49,13 @@ using CYTEREN.Domain.Services.Headsets;
 using CYTEREN.Domain.Services.Audio;
 using CYTEREN.Domain.Services.ImProvider;
 using CYTEREN.Domain.Services.SIP;
+using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Services.Events;
+using CYTEREN.Domain.Services.Events.Interfaces;
+using CYTEREN.Domain.Services.Rest;
+using CYTEREN.Domain.Services.Rest.Interfaces;
+using CYTEREN.Domain.Services.Uci;
+using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Services.Favorite;
 using CYTEREN.UI.Controls;
 using CYTEREN.UI.Factories;
@@ -247,8 +254,40 @@ public sealed class Bootstrapper
         ViewLocatorEx.Current = Locator.Current.GetService<IViewLocator>("customViewLocator");
     }
 
+    /// <summary>
+    /// The older UCI and REST services that reach the PBX; the newer services take them from the resolver.
+    /// </summary>
+    private void RegisterUciAndRestServices()
+    {
+        _mutableResolver.RegisterConstant<IEventService>(new EventService(new List<EventType> { EventType.UciConnectionStateEvent }));
+        _mutableResolver.RegisterConstant<IRestLoginService>(new RestLoginService());
+        _mutableResolver.RegisterConstant<IRestPhoneNumbersService>(new RestPhoneNumbersService());
+        _mutableResolver.RegisterConstant<IRestUsersService>(new RestUsersService());
+        _mutableResolver.RegisterConstant<IRestContactsService>(new RestContactsService());
+        _mutableResolver.RegisterConstant<IRestNeonService>(new RestNeonService());
+        _mutableResolver.RegisterConstant<IUciConnectionService>(new UciConnectionService());
+        _mutableResolver.RegisterConstant<IUciAccountService>(new UciAccountService());
+        _mutableResolver.RegisterConstant<IUciUserStateService>(new UciUserStateService());
+        _mutableResolver.RegisterConstant<IUciPhoneService>(new UciPhoneService());
+        _mutableResolver.RegisterConstant<IUciCallService>(new UciCallService());
+        _mutableResolver.RegisterConstant<IUciConferenceService>(new UciConferenceService());
+        _mutableResolver.RegisterConstant<IUciCallCompletionBusySubscriberService>(new UciCallCompletionBusySubscriberService());
+        _mutableResolver.RegisterConstant<IUciFunctionKeyService>(new UciFunctionKeyService());
+        _mutableResolver.RegisterConstant<IUciGroupService>(new UciGroupService());
+        _mutableResolver.RegisterConstant<IUciModuleService>(new UciModuleService());
+        _mutableResolver.RegisterConstant<IUciQueueService>(new UciQueueService());
+        _mutableResolver.RegisterConstant<IUciRedirectService>(new UciRedirectService());
+        _mutableResolver.RegisterConstant<IUciCallListService>(new UciCallListService());
+        _mutableResolver.RegisterConstant<IUciVoicemailListService>(new UciVoicemailListService());
+        _mutableResolver.RegisterConstant<IUciMonitorListService>(new UciMonitorListService());
+        _mutableResolver.RegisterConstant<IUciFaxListService>(new UciFaxListService());
+        _mutableResolver.RegisterConstant<IUciFaxService>(new UciFaxService());
+        _mutableResolver.RegisterConstant<IUciServicesService>(new UciServicesService());
+    }
+
     private void RegisterDomainServices()
     {
+        RegisterUciAndRestServices();
         _mutableResolver.RegisterConstant<ICertificateValidationService>(new CertificateValidationService(true));
         _mutableResolver.RegisterConstant<IHttpClientFactoryService>(new HttpClientFactoryService());
         _mutableResolver.RegisterConstant<IAuthenticationService>(new AuthenticationService());

@@ -20,7 +20,6 @@ using ReactiveUI;
 
 using SolvaRia.Utils.Utils;
 
-using CYTEREN.Domain.Models.Telephone.CallEventArgs;
 using CYTEREN.Domain.Services.Audio;
 using CYTEREN.Domain.Services.Authentication;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
@@ -180,17 +179,17 @@ public partial class NotificationController : IDisposable
                             {
                                 foreach (var change in changes)
                                 {
-                                    var callGroup = change.Item.Current;
+                                    var callGroup = change.Current;
 
                                     switch (change.Reason)
                                     {
-                                        case ListChangeReason.Add:
+                                        case ChangeReason.Add:
                                             HandleAddedCall(callGroup);
                                             break;
-                                        case ListChangeReason.Refresh:
+                                        case ChangeReason.Refresh:
                                             HandleRefreshedCall(callGroup);
                                             break;
-                                        case ListChangeReason.Remove:
+                                        case ChangeReason.Remove:
                                             HandleRemovedCall(callGroup);
                                             break;
                                     }
@@ -301,7 +300,7 @@ public partial class NotificationController : IDisposable
     {
         _chatConversationFactory.CreateAsync(jabberId).Await(chatConversationViewModel =>
         {
-            _dialogService.Show(chatConversationViewModel, jabberId, LocalizationResource.ErrorChatSessionCouldNotBeOpened, screenPosition: ScreenPosition.TopLeft);
+            _dialogService.Show(chatConversationViewModel, jabberId, LocalizationResource.ErrorChatSessionCouldNotBeOpened, startupPositionOnMainScreen: ScreenPosition.TopLeft);
         });
     }
 
@@ -540,7 +539,7 @@ public partial class NotificationController : IDisposable
     {
         if (_dialogService.TryGetCachedView("LoginViewModel", out var _))
         {
-            _loginRequestBus.Publish(new LoginRequest(CloseIfValid: true));
+            _loginRequestBus.Publish(new LoginRequest(AutoLogin: true));
             return;
         }
 

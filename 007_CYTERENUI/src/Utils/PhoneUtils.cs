@@ -16,7 +16,7 @@ namespace CYTEREN.UI.Utils
             { ".SFiphone", "iPhone" }
         };
 
-        public static string GetFriendlyPhoneId(string phoneId)
+        public static string GetFriendlyPhoneId(this string phoneId)
         {
             if (string.IsNullOrEmpty(phoneId))
             {

@@ -10,15 +10,11 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Call.Phone.Models;
-using CYTEREN.Domain.Services.Call.View.Models;
-using CYTEREN.Domain.Services.Calllog.Models;
 using CYTEREN.Domain.Services.Connection;
 using CYTEREN.Domain.Services.Fax;
 using CYTEREN.Domain.Services.Fax.Models;
 using CYTEREN.Domain.Services.Me;
 using CYTEREN.Domain.Services.Neon;
-using CYTEREN.Domain.Services.Notification;
-using CYTEREN.Domain.Services.Pkix;
 using CYTEREN.Domain.Services.Presence.Models;
 using CYTEREN.Domain.Services.Update;
 using CYTEREN.Domain.Utils;
@@ -38,6 +34,7 @@ using Rect = System.Windows.Rect;
 using SettingsManager = CYTEREN.UI.Various.SettingsManager;
 using ToastNotificationManagerCompat = Microsoft.Toolkit.Uwp.Notifications.ToastNotificationManagerCompat;
 using Window = System.Windows.Window;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels
 {
@@ -132,7 +129,7 @@ namespace CYTEREN.UI.ViewModels
         {
             if (IsDesiredToHide(windowState))
             {
-                _ = _dialogService.Hide(nameof(MainViewModel));
+                _dialogService.Hide(nameof(MainViewModel));
             }
         }
 
@@ -164,7 +161,7 @@ namespace CYTEREN.UI.ViewModels
 
         private void SwitchToCompactMode()
         {
-            _ = _dialogService.Close("FloatingCallManagerViewModel");
+            _dialogService.Close("FloatingCallManagerViewModel");
             _windowModeService.SwitchMode(WindowMode.Compact);
         }
 
@@ -189,7 +186,7 @@ namespace CYTEREN.UI.ViewModels
                 var sendFaxViewModels = pdfFilePaths.Select(pdfFile => new SendFaxViewModel(pdfFile));
                 foreach(var sendFaxViewModel in sendFaxViewModels)
                 {
-                    _ = _dialogService.Show(sendFaxViewModel, CommonUtils.GetBase64EncodedGuid(), null);
+                    _dialogService.Show(sendFaxViewModel, CommonUtils.GetBase64EncodedGuid());
                 }
             }
             else
@@ -222,7 +219,7 @@ namespace CYTEREN.UI.ViewModels
             if(string.IsNullOrEmpty(faxNumber))
             {
                 var sendFaxViewModel = new SendFaxViewModel(pdfFilePath);
-                _ = _dialogService.Show(sendFaxViewModel, CommonUtils.GetBase64EncodedGuid(), null);
+                _dialogService.Show(sendFaxViewModel, CommonUtils.GetBase64EncodedGuid());
             }
             else
             {
@@ -255,7 +252,7 @@ namespace CYTEREN.UI.ViewModels
                 if(string.IsNullOrEmpty(queuedFax.FaxNumber))
                 {
                     var sendFaxViewModel = new SendFaxViewModel(queuedFax.FilePath);
-                    _ = _dialogService.Show(sendFaxViewModel, CommonUtils.GetBase64EncodedGuid(), null);
+                    _dialogService.Show(sendFaxViewModel, CommonUtils.GetBase64EncodedGuid());
                 }
                 else
                 {

@@ -13,6 +13,8 @@ namespace CYTEREN.Domain.Models
 
         public bool IsExternal { get; }
 
+        public bool IsSelected { get; set; }
+
         internal PhoneNumberInfo(de.cyteren.integration.uci.java.v30.types.PhoneNumber phoneNumber)
         {
             NumberId = phoneNumber.getId();

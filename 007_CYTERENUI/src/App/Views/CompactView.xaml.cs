@@ -62,7 +62,7 @@ namespace CYTEREN.UI.Views
 
                 ToggleButtonPin.Events()
                     .Checked
-                    .Select(_ => this)
+                    .Select(_ => (Window)this)
                     .InvokeCommand(ViewModel, x => x.CommandPin)
                     .DisposeWith(disposable);
 

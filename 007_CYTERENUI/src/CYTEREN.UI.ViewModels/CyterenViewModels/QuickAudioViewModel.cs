@@ -19,14 +19,12 @@ using Splat;
 using CYTEREN.Domain.Services.Audio;
 using CYTEREN.Domain.Services.Audio.Models;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
-using CYTEREN.Domain.Services.Interfaces;
 using CYTEREN.Domain.Services.SIP;
 using CYTEREN.Domain.Services.SIP.Models;
 using CYTEREN.Domain.Utils;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Audio;
 using CYTEREN.UI.Models.Dialogs.Settings;
-using CYTEREN.UI.Models.Notifications;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Services.Dialogs.Models;
@@ -343,7 +341,7 @@ public class QuickAudioViewModel : DisposableReactiveObject
     private void OpenSettingsDialog()
     {
         var settingsDialogViewModel = new SettingsViewModel(SettingsCategory.Telephony, SettingsSection.TelephonyAudio);
-        _dialogService.Show(settingsDialogViewModel);
+        _dialogService.Show(settingsDialogViewModel, nameof(SettingsViewModel));
     }
 
     private async Task TestSoundAsync()

@@ -150,6 +150,8 @@ namespace CYTEREN.UI.Models
 
         public string NetworkHost { get; set; }
 
+        public int UciPort { get; set; }
+
         public string LoginId { get; set; }
 
         public string Password { get; set; }

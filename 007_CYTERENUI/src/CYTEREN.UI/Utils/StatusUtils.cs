@@ -64,7 +64,7 @@ public static class StatusUtils
 
         return ImageManager.GetEmptyImageSource();
     }
-    public static ImageSource GetChatPresenceImage(OneHubChatState chatState, bool includeUnavailable)
+    public static ImageSource GetChatPresenceImage(OneHubChatState chatState, bool includeUnavailable = false)
     {
         switch (chatState)
         {
@@ -89,7 +89,7 @@ public static class StatusUtils
 
         return ImageManager.GetEmptyImageSource();
     }
-    public static string GetChatPresenceText(OneHubChatState chatState, bool includeUnavailable)
+    public static string GetChatPresenceText(OneHubChatState chatState, bool includeUnavailable = false)
     {
         switch (chatState)
         {

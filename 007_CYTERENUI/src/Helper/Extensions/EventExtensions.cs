@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -15,6 +16,20 @@ namespace CYTEREN.UI.Helper.Extensions
         public static bool IsThumbAtBottom(this ScrollChangedEventArgs e, FrameworkElement element, int offset)
         {
             return (element == null || element.IsVisible) && e.IsThumbAtBottom(offset);
+        }
+
+        /// <summary>Keeps only the items this change selected: in a list box that allows more than one selection the items selected before are deselected.</summary>
+        public static void DeselectLastItems(this SelectionChangedEventArgs e)
+        {
+            if (e.OriginalSource is not ListBox listBox || listBox.SelectionMode == SelectionMode.Single)
+            {
+                return;
+            }
+
+            foreach (var item in listBox.SelectedItems.Cast<object>().Except(e.AddedItems.Cast<object>()).ToList())
+            {
+                listBox.SelectedItems.Remove(item);
+            }
         }
     }
 }

@@ -11,12 +11,6 @@ namespace CYTEREN.UI.Helper.Extensions
 {
     public static class ObservableTrackExtensions
     {
-        /// <summary>Hands each value of <paramref name="source"/> to <paramref name="onNext"/> until <paramref name="cleanUp"/> is disposed.</summary>
-        public static void Track<T>(this IObservable<T> source, Action<T> onNext, CompositeDisposable cleanUp)
-        {
-            source.Subscribe(onNext).DisposeWith(cleanUp);
-        }
-
         /// <summary>The first item of type <typeparamref name="T"/> in <paramref name="items"/>, or the default.</summary>
         public static T FirstOrDefault<T>(this IList items)
         {

@@ -9,7 +9,6 @@ using System.Reactive.Threading.Tasks;
 using System.Security.Cryptography.X509Certificates;
 using DynamicData;
 using NLog;
-using CYTEREN.Domain.Models.Sts;
 using CYTEREN.Domain.Services.Call.Models;
 using CYTEREN.Domain.Services.ContactResolver;
 using CYTEREN.Domain.Services.Fax;
@@ -29,6 +28,7 @@ using SolvaRia.Utils.Utils;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Various;
 using CYTEREN.Domain.Utils;
+using Splat;
 
 namespace CYTEREN.UI.Services.Notifications;
 

@@ -5,21 +5,19 @@ using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using NLog;
 using CYTEREN.Domain.Models.Events;
-using CYTEREN.Domain.Models.Presence.Records;
-using CYTEREN.Domain.Services.Asterisk;
 using CYTEREN.Domain.Services.Authentication;
 using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Domain.Services.Connection;
 using CYTEREN.Domain.Services.Me;
 using CYTEREN.Domain.Services.Presence;
 using CYTEREN.Domain.Services.Presence.Models;
-using CYTEREN.Domain.Services.Presence.Records;
 using CYTEREN.Domain.Services.User.Models;
 using CYTEREN.Domain.WCF.Services.Interfaces;
 using CYTEREN.Localization;
 using CYTEREN.UI.Utils;
 using CYTEREN.UI.Various;
 using SolvaRia.Utils.Utils;
+using Splat;
 
 namespace CYTEREN.UI.Services.Status
 {

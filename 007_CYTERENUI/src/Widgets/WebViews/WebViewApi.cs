@@ -15,7 +15,7 @@ using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using Splat;
 using SolvaRia.Utils.Utils;
-using Settings = CYTEREN.Domain.Models.Settings.Settings;
+using CYTEREN.UI.Models;
 
 namespace CYTEREN.UI.Various
 {
@@ -110,7 +110,7 @@ namespace CYTEREN.UI.Various
 
         private string GetNeonToken()
         {
-            Settings settings = SettingsManager.Settings;
+            ISettings settings = SettingsManager.Settings;
             string? customNeonToken = settings.CustomNeonToken;
             string token = _neonService.GetToken(customNeonToken);
             return token;

@@ -55,6 +55,11 @@ public class EntityStatusFieldViewModel : DisposableReactiveObject
 
         this.ForwardCallCommand = ReactiveCommand.CreateFromTask(this.ForwardCallAsync);
         this.CommandClick = ReactiveCommand.CreateFromTask<MouseButtonEventArgs>(this.HandleClickAsync);
+        this.CommandSingleClick = ReactiveCommand.CreateFromTask(this.HandleSingleClickAsync);
+        this.PlaceCallCommand = ReactiveCommand.CreateFromObservable<string, Unit>(phoneNumber =>
+            this.EntityStatusViewModel?.PlaceCallWithPhoneCommand.Execute((phoneNumber, string.Empty)) ?? Observable.Return(Unit.Default));
+        this.ShowRelatedChatCommand = ReactiveCommand.CreateFromObservable(() =>
+            this.EntityStatusViewModel?.ShowRelatedChatCommand.Execute() ?? Observable.Return(Unit.Default));
         this.CommandOpenContextMenu = ReactiveCommand.CreateFromTask<object?>(x =>
             ContextMenuHelper.ShowContextMenuAsync(x, this.ContextMenuEntries));
     }
@@ -231,6 +236,13 @@ public class EntityStatusFieldViewModel : DisposableReactiveObject
 
     public ReactiveCommand<MouseButtonEventArgs, Unit> CommandClick { get; }
 
+    public ReactiveCommand<Unit, Unit> CommandSingleClick { get; }
+
+    /// <summary>Calls the given number of the entity, its primary number where none is given.</summary>
+    public ReactiveCommand<string, Unit> PlaceCallCommand { get; }
+
+    public ReactiveCommand<Unit, Unit> ShowRelatedChatCommand { get; }
+
     protected virtual Task HandleSingleClickAsync()
     {
         return Task.CompletedTask;
@@ -282,6 +294,9 @@ public class EntityStatusFieldViewModel : DisposableReactiveObject
 
             this.ForwardCallCommand?.Dispose();
             this.CommandClick?.Dispose();
+            this.CommandSingleClick?.Dispose();
+            this.PlaceCallCommand?.Dispose();
+            this.ShowRelatedChatCommand?.Dispose();
             this.CommandOpenContextMenu?.Dispose();
 
             this.EntityStatusViewModel?.Dispose();

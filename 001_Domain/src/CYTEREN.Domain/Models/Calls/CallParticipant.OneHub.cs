@@ -34,7 +34,11 @@ public partial class CallParticipant
     public bool IsTalkingInConference => IsConferenceTalking;
 
     /// <summary>The user on the other side, known by the jabber id the PBX names.</summary>
+    public string PeerUserId => PeerJabberId;
     public IObservable<string> PeerUserIdChanged => PeerJabberIdChanged;
+
+    /// <summary>True once the participant was connected (a call that ends without it was missed).</summary>
+    public bool WasConnected => _wasConnected;
 
     /// <summary>The destination of a blind transfer that came back unanswered: the forwarder of the returned call.</summary>
     public string ReturnedBlindTransferDestination =>

@@ -7,5 +7,6 @@ public enum PhoneNumberFormat
 {
     Canonical,
     International,
-    National
+    National,
+    NationalOnly
 }

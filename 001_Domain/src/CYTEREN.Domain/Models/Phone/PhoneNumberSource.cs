@@ -38,5 +38,6 @@ public enum PhoneNumberSource
     Alternative,
     OperatingField,
     OneHubDirectDial,
-    ChatContent
+    ChatContent,
+    Hotkey
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using DynamicData;
 using SolvaRia.Utils.Utils;
@@ -20,6 +22,11 @@ public abstract class BaseChatSession : AsyncQueue<Func<Task>>
     private readonly ChatSession _chatSession;
     private readonly bool _isMultiUserChat;
     private readonly ISourceList<ChatMessage> _chatMessages = new SourceList<ChatMessage>();
+    private readonly BehaviorSubject<bool> _isHiddenChanged;
+    private readonly Subject<string> _peerNameChanged = new();
+    private readonly Subject<string> _subjectChanged = new();
+    private string _peerName;
+    private string _subject;
 
     protected BaseChatSession(ChatService chatService, BareJid ownBareJid, BareJid peerBareJid, string peerName, ChatSession chatSession,
         bool isMultiUserChat)
@@ -29,6 +36,7 @@ public abstract class BaseChatSession : AsyncQueue<Func<Task>>
         PeerBareJid = peerBareJid;
         PeerName = peerName;
         _chatSession = chatSession;
+        _isHiddenChanged = new BehaviorSubject<bool>(chatSession?.IsHidden ?? false);
         _isMultiUserChat = isMultiUserChat;
         BeginQueueing();
     }
@@ -39,9 +47,41 @@ public abstract class BaseChatSession : AsyncQueue<Func<Task>>
 
     public string PeerJabberId => PeerBareJid.toString();
 
-    public string PeerName { get; internal set; }
+    public string PeerName
+    {
+        get => _peerName;
+        internal set
+        {
+            _peerName = value;
+            _peerNameChanged.OnNext(value);
+        }
+    }
 
-    public string Subject { get; protected set; }
+    public IObservable<string> HasPeerNameChanged => _peerNameChanged.AsObservable();
+
+    public string Subject
+    {
+        get => _subject;
+        protected set
+        {
+            _subject = value;
+            _subjectChanged.OnNext(value);
+        }
+    }
+
+    public IObservable<string> HasSubjectChanged => _subjectChanged.AsObservable();
+
+    public bool IsHidden => _isHiddenChanged.Value;
+
+    public IObservable<bool> IsHiddenChanged => _isHiddenChanged.AsObservable();
+
+    /// <summary>The newest message of the conversation, if any.</summary>
+    public ChatMessage? LastChatMessage => _chatMessages.Items.OrderBy(chatMessage => chatMessage.Timestamp).LastOrDefault();
+
+    public IObservable<ChatMessage?> LastChatMessageChanged => _chatMessages.Connect().Select(_ => LastChatMessage);
+
+    public IObservable<bool> HasNewMessagesChanged =>
+        _chatMessages.Connect().AutoRefreshOnObservable(chatMessage => chatMessage.HasSeenChanged).Select(_ => HasNewMessages);
 
     /// <summary>The address the last message came from.</summary>
     public Jid LastReceivedJabberId { get; private set; }
@@ -58,11 +98,13 @@ public abstract class BaseChatSession : AsyncQueue<Func<Task>>
     public void ShowChatSession()
     {
         _chatSession?.SetIsHidden(false);
+        _isHiddenChanged.OnNext(false);
     }
 
     public void HideChatSession()
     {
         _chatSession?.SetIsHidden(true);
+        _isHiddenChanged.OnNext(true);
     }
 
     /// <summary>Adds up to count older messages of the conversation from the chat history; false when there were none.</summary>

@@ -19,6 +19,8 @@ namespace CYTEREN.Domain.Services.Call.Phone.Models
 
         public bool IsOwnConferenceAdmin => IsConferenceAdmin;
 
+        public bool IsVoicemailCall => UciCallState is Domain.Models.Calls.UciCallState.CallStateVoicemailMain or Domain.Models.Calls.UciCallState.CallStateVoicemailLinked;
+
         /// <summary>The participants, kept up to date with the group.</summary>
         public ObservableCollection<CallParticipant> CallParticipants
         {

@@ -10,7 +10,6 @@ using DynamicData.Binding;
 using NLog;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using Sentry;
 using CYTEREN.Domain.Models.Various.Update;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Journal;
@@ -241,7 +240,7 @@ public class FullViewModel : DisposableReactiveObject
 
         WorkspaceSetupViewModel workspaceSetupViewModel = new(workspaceId: workspaceId, workspaceService: _workspaceService);
 
-        _dialogService!.ShowCustom(viewModel: workspaceSetupViewModel, name: nameof(WorkspaceSetupViewModel), dialogBoxResult: false, showInTaskbar: true);
+        _dialogService!.ShowCustom(workspaceSetupViewModel, nameof(WorkspaceSetupViewModel));
 
         _workspaceService!.SetSelectedWorkspace(workspaceSetupViewModel.WorkspaceId);
     }

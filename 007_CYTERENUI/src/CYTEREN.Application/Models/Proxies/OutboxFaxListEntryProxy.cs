@@ -2,6 +2,7 @@ using System;
 using System.Reactive.Disposables;
 using CYTEREN.Domain.Models.Various;
 using CYTEREN.Domain.Models.Uci.Lists;
+using CYTEREN.Domain.Services.Fax.Models;
 using CYTEREN.Domain.Utils;
 
 namespace CYTEREN.UI.Models.Proxies

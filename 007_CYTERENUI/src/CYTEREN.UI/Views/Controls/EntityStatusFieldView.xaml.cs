@@ -11,6 +11,7 @@ using ReactiveUI;
 using CYTEREN.UI.Helper;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.ViewModels.Controls;
+using CYTEREN.Utils;
 
 namespace CYTEREN.UI.Views.Controls;
 
@@ -24,7 +25,7 @@ public partial class EntityStatusFieldView : ReactiveUserControl<EntityStatusFie
         {
             this.Events()
                 .ContextMenuOpening
-                .Subscribe(e => ContextMenuHelper.ShowContextMenu(e, this, ViewModel?.ContextMenuEntries))
+                .Subscribe(e => ContextMenuHelper.ShowContextMenuAsync(e, this, ViewModel?.ContextMenuEntries).Await())
                 .DisposeWith(disposable);
 
             this.Events()
@@ -45,7 +46,7 @@ public partial class EntityStatusFieldView : ReactiveUserControl<EntityStatusFie
                 .Events()
                 .Click
                 .Where(_ => ContextMenu != null)
-                .Subscribe(_ => ContextMenuHelper.ShowContextMenu(this, ViewModel?.ContextMenuEntries))
+                .Subscribe(_ => ContextMenuHelper.ShowContextMenuAsync(this, ViewModel?.ContextMenuEntries).Await())
                 .DisposeWith(disposable);
 
             this.BindCommand(ViewModel, viewModel => viewModel.PlaceCallCommand, view => view.ButtonPlaceCall)
@@ -74,7 +75,7 @@ public partial class EntityStatusFieldView : ReactiveUserControl<EntityStatusFie
             this.OneWayBind(ViewModel,
                     viewModel => viewModel.ContextMenuEntries,
                     view => view.ButtonOpenContextMenu.IsEnabled,
-                    contextMenuEntries => contextMenuEntries?.Any())
+                    contextMenuEntries => contextMenuEntries != null)
                 .DisposeWith(disposable);
             this.OneWayBind(ViewModel,
                     viewModel => viewModel.EntityStatusViewModel.PrimaryPhoneNumber,

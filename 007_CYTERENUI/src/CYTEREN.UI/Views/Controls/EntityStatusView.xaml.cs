@@ -114,12 +114,12 @@ public partial class EntityStatusView : ReactiveUserControl<EntityStatusViewMode
                 .DisposeWith(disposable);
 
             this.OneWayBind(ViewModel,
-                    viewModel => viewModel.TelephonyDetail.Description,
+                    viewModel => viewModel.TelephonyDetail.Name,
                     view => view.TextBlockCallDescription.Text)
                 .DisposeWith(disposable);
 
             this.OneWayBind(ViewModel,
-                    viewModel => viewModel.TelephonyDetail.Description,
+                    viewModel => viewModel.TelephonyDetail.Name,
                     view => view.TextBlockCallDescription.Visibility,
                     description => string.IsNullOrEmpty(description) ? Visibility.Collapsed : Visibility.Visible)
                 .DisposeWith(disposable);
@@ -131,12 +131,12 @@ public partial class EntityStatusView : ReactiveUserControl<EntityStatusViewMode
                 .DisposeWith(disposable);
 
             this.OneWayBind(ViewModel,
-                    viewModel => viewModel.TelephonyDetail.Description,
+                    viewModel => viewModel.TelephonyDetail.Name,
                     view => view.TextBlockCallDescriptionGrab.Text)
                 .DisposeWith(disposable);
 
             this.OneWayBind(ViewModel,
-                    viewModel => viewModel.TelephonyDetail.Description,
+                    viewModel => viewModel.TelephonyDetail.Name,
                     view => view.TextBlockCallDescriptionGrab.Visibility,
                     description => string.IsNullOrEmpty(description) ? Visibility.Collapsed : Visibility.Visible)
                 .DisposeWith(disposable);

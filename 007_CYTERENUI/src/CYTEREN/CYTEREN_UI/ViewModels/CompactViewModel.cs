@@ -187,8 +187,7 @@ public class CompactViewModel : DialogViewModel
         _dialogService.ShowDialog<CloseMessageViewModel>(
             nameof(CloseMessageViewModel),
             b => { dialogResult = b; },
-            modal: true,
-            position: ScreenPosition.Center);
+            startupPositionOnMainScreen: ScreenPosition.Center);
         return !(dialogResult ?? false);
     }
 

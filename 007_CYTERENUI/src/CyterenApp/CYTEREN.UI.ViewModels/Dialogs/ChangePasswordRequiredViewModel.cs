@@ -33,6 +33,9 @@ namespace CYTEREN.UI.ViewModels.Dialogs
 		[Reactive]
 		public bool ChangePasswordFailed { get; set; }
 
+		[Reactive]
+		public Models.Dialogs.DialogResult? DialogResult { get; private set; }
+
 		#endregion
 
 		#region constructors
@@ -97,6 +100,10 @@ namespace CYTEREN.UI.ViewModels.Dialogs
 
 			ChangePasswordFailed = !result;
 			TryChangePassword = false;
+			if (result)
+			{
+				DialogResult = Models.Dialogs.DialogResult.Primary;
+			}
 
 			return result;
 		}

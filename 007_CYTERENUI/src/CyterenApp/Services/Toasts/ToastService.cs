@@ -381,7 +381,7 @@ text {text}");
             _logger.Debug($"Avatar-Uri for app logo: {avatarUri}");
             if (avatarUri != null)
             {
-                toastContentBuilder.AddAppLogoOverride(avatarUri, crop: ToastGenericAppLogoCrop.Circle);
+                toastContentBuilder.AddAppLogoOverride(avatarUri, hintCrop: ToastGenericAppLogoCrop.Circle);
             }
             return toastContentBuilder;
         }

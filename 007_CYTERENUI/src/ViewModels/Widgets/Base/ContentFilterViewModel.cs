@@ -7,8 +7,6 @@ using DynamicData.Binding;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Extensions;
-using CYTEREN.Domain.Base.Filter.Entities;
-using CYTEREN.Domain.Base.Manager.Interfaces;
 using CYTEREN.UI.Models;
 using Splat;
 

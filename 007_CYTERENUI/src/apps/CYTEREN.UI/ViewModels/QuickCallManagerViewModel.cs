@@ -17,7 +17,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using static SolvaRia.Utils.Utils;
+using SolvaRia.Utils.Utils;
 using static CYTEREN.Domain.Utils.ValidateUtils;
 
 namespace CYTEREN.UI.ViewModels

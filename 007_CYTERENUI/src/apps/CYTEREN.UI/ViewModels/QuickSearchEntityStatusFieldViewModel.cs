@@ -50,7 +50,7 @@ namespace CYTEREN.UI.ViewModels
                     new(LocalizationResource.CommonSendEmail,
                         ImageManager.GetImageUri("mail.svg"),
                         EntityStatusViewModel.SendEmailCommand,
-                        contextMenuEntries: EntityStatusViewModel.CreateSendEmailContextMenuEntries())
+                        subEntries: EntityStatusViewModel.CreateSendEmailContextMenuEntries())
                 };
 
             _placeCallClearSuggestionsSubscribe = EntityStatusViewModel.PlaceCallWithPhoneCommand.Subscribe(_ => quickSearch.ClearSuggestions());

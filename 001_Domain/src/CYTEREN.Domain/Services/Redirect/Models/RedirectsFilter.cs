@@ -2,5 +2,10 @@ namespace CYTEREN.Domain.Services.Redirect.Models;
 
 public class RedirectsFilter
 {
-    public OneHubRedirectType? RedirectType { get; set; }
+    public RedirectsFilter(OneHubRedirectType redirectType)
+    {
+        RedirectType = redirectType;
+    }
+
+    public OneHubRedirectType RedirectType { get; }
 }

@@ -11,8 +11,12 @@ public interface IChatService
     IObservable<IChangeSet<Peer2PeerChatSession, string>> ConnectPeer2PeerChatSessions();
     Task<Peer2PeerChatSession> OpenPeer2PeerChatSessionAsync(string jabberId, bool showChatSession = false, bool isInitializing = false);
     Task<MultiUserChatSession> CreateTemporaryMultiUserChatAsync(string subject);
+    IObservable<IChangeSet<MultiUserChatSession>> ConnectMultiUserChatSessions();
+    IObservable<IChangeSet<ChatMessageCollection>> ConnectSearchResults();
+    void SearchMessages(BaseChatSession? chatSession, string searchString, int count = 25);
     List<ChatParticipant> GetAllAvailableChatParticipants();
     Task SetSessionMessageSeenAsync(string jabberId, string messageHash);
+    Task<bool> SendMessageAsync(string jabberId, string message);
     FileTransferDetails SendFile(Peer2PeerChatSession chatSession, string localFileFullPath);
     FileTransferDetails ReceiveFile(Peer2PeerChatSession chatSession, FileTransferDetails fileTransferDetails);
     void RejectFile(Peer2PeerChatSession chatSession, FileTransferDetails fileTransferDetails);

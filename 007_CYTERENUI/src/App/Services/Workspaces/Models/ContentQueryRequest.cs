@@ -1,4 +1,3 @@
-using CYTEREN.Domain.WCF.Message.Request;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 
 namespace CYTEREN.UI.Services.Workspaces.Models;

@@ -54,8 +54,8 @@ namespace CYTEREN.UI.Views.Widgets.WebViews
             Utils.WebViewUtils.HandleProcessFailed(
                 webView2: WebView2,
                 processFailedKind: e.ProcessFailedKind,
-                recreateWebView2: RecreateWebView2,
-                log: () =>
+                recreateCallback: RecreateWebView2,
+                logCallback: () =>
                 {
                     this.Log().Debug($"WebView2 crashed but recreated automatically.\r\nReason: {e.Reason}\r\nProcessFailedKind: {e.ProcessFailedKind}\r\nProcessDescription: {e.ProcessDescription}");
                 });

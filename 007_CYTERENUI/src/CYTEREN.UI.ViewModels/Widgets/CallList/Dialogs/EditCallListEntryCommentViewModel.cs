@@ -2,9 +2,11 @@ using System;
 using System.Reactive;
 using System.Reactive.Disposables;
 using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
 using Splat;
-using CYTEREN.Domain.Services.Uci.Interfaces;
+using CYTEREN.Domain.Services.Journal;
 using CYTEREN.Localization;
+using CYTEREN.UI.Models.Dialogs;
 using CYTEREN.UI.ViewModels.Dialogs.Base;
 
 namespace CYTEREN.UI.ViewModels.Widgets.CallList.Dialogs;
@@ -14,10 +16,10 @@ public class EditCallListEntryCommentViewModel : DialogViewModel
     #region Constructors
 
     public EditCallListEntryCommentViewModel(string callListEntryId, string comment,
-        IUciCallListService uciCallListService = null)
+        IOneHubJournalService oneHubJournalService = null)
     {
         _callListEntryId = callListEntryId;
-        _uciCallListService = uciCallListService ?? Locator.Current.GetService<IUciCallListService>();
+        _oneHubJournalService = oneHubJournalService ?? Locator.Current.GetService<IOneHubJournalService>();
         Comment = comment;
         IsEdit = !string.IsNullOrEmpty(comment);
         Title = IsEdit
@@ -41,18 +43,35 @@ public class EditCallListEntryCommentViewModel : DialogViewModel
 
     public ReactiveCommand<Unit, Unit> ClearCommentCommand { get; }
 
+    [Reactive] public DialogResult? DialogResult { get; private set; }
+
     #endregion
 
     #region Private Methods
 
     private void ClearComment()
     {
-        _uciCallListService.ClearCommentAsync(_callListEntryId);
+        _oneHubJournalService.ClearJournalEntryCommentAsync(_callListEntryId);
+    }
+
+    protected override bool CloseEx()
+    {
+        DialogResult = Models.Dialogs.DialogResult.Close;
+
+        return base.CloseEx();
+    }
+
+    protected override bool CancelEx()
+    {
+        DialogResult = Models.Dialogs.DialogResult.Close;
+
+        return base.CancelEx();
     }
 
     protected override bool SubmitEx()
     {
-        _uciCallListService.EditCommentAsync(_callListEntryId, Comment);
+        _oneHubJournalService.EditJournalEntryCommentAsync(_callListEntryId, Comment);
+        DialogResult = Models.Dialogs.DialogResult.Primary;
 
         return base.SubmitEx();
     }
@@ -79,7 +98,7 @@ public class EditCallListEntryCommentViewModel : DialogViewModel
 
     #region Private Fields
 
-    private readonly IUciCallListService _uciCallListService;
+    private readonly IOneHubJournalService _oneHubJournalService;
     private bool _disposed;
     private readonly IDisposable _clearCommentCloseSubscribe;
     private readonly string _callListEntryId;

@@ -10,6 +10,7 @@ using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
+using Splat;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Group;
 using CYTEREN.Domain.Services.Group.Models;
@@ -63,6 +64,7 @@ public class CallListFilterViewModel : ContentFilterViewModel
             .Transform(CreateGroupFilter)
             .OnItemAdded(AssignCachedGroupFilter)
             .OnItemRemoved(CacheGroupFilter, true)
+            .RemoveKey()
             .Merge(GroupFilter.GetDefault().AsObservableChangeSet())
             .AddKey(x => x.GroupId)
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)

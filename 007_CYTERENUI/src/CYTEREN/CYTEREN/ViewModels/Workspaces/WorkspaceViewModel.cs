@@ -9,7 +9,6 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Services.Queue.Models;
-using CYTEREN.Domain.Queue.Get;
 using CYTEREN.UI.Factories.Interfaces;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
@@ -74,7 +73,7 @@ public class WorkspaceViewModel: DisposableReactiveObject
 
         this.WhenAnyValue(x => x.WorkspaceProxy.Frames)
             .WhereNotNull()
-            .Select(workspaceFrames => workspaceFrames.Select(CreateWorkspaceFrame).WhereNotNull().ToList())
+            .Select(workspaceFrames => workspaceFrames.Select(CreateWorkspaceFrame).OfType<WorkspaceFrameViewModel>().ToList())
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
             .ToPropertyEx(this, x => x.WorkspaceFrames)
             .DisposeWith(_cleanUp);

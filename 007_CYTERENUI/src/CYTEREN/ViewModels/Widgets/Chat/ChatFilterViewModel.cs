@@ -21,6 +21,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat
 
         private bool _disposed;
         private readonly IDisposable _filterChangedSubscribe;
+        private readonly IDisposable _showFilterButtonSubscribe;
         private readonly ChatWorkspaceFrameContentFilter _workspaceFrameContentFilter;
 
         #endregion
@@ -45,6 +46,9 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat
                 .Where(chatFilter => string.IsNullOrEmpty(chatFilter.SearchTerm))
                 .ObserveOn(scheduler ?? RxApp.TaskpoolScheduler)
                 .Subscribe(chatFilter => { _filterChanged.OnNext(chatFilter); });
+            _showFilterButtonSubscribe = this.WhenAnyValue(x => x.ChatSearchMode)
+                .Select(chatSearchMode => (bool?)(chatSearchMode != ChatSearchMode.Session))
+                .ToPropertyEx(this, x => x.ShowFilterButton);
             CommandStartSearch = ReactiveCommand.Create(() =>
             {
                 _filterChanged.OnNext(CreateFilter(SearchTerm, ChatSearchMode));
@@ -76,6 +80,26 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat
         public ReactiveCommand<Unit, Unit> CommandStartSearch { get; }
 
         /// <summary>
+        /// Gets the search command the search box's enter key runs.
+        /// </summary>
+        public ReactiveCommand<Unit, Unit> CommandExecuteSearch => CommandStartSearch;
+
+        /// <summary>
+        /// Gets or sets whether the search box is open.
+        /// </summary>
+        [Reactive] public bool? ShowSearchTextBox { get; set; }
+
+        /// <summary>
+        /// Gets whether a search mode other than the current session's is chosen.
+        /// </summary>
+        [ObservableAsProperty] public bool? ShowFilterButton { get; }
+
+        /// <summary>
+        /// Gets the search modes to choose from.
+        /// </summary>
+        public ChatSearchMode[] ChatSearchModes { get; } = Enum.GetValues<ChatSearchMode>();
+
+        /// <summary>
         ///     Gets the workspaceFrameContentFilter.
         /// </summary>
         public override WorkspaceFrameContentFilter WorkspaceFrameContentFilter => _workspaceFrameContentFilter;
@@ -103,6 +127,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat
                 if (disposing)
                 {
                     _filterChangedSubscribe?.Dispose();
+                    _showFilterButtonSubscribe?.Dispose();
                     _filterChanged?.Dispose();
                     CommandStartSearch?.Dispose();
                 }

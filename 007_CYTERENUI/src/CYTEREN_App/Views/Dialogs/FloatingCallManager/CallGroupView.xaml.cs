@@ -53,7 +53,7 @@ namespace CYTEREN.UI.Views.Dialogs.FloatingCallManager
 
                 this.OneWayBind(ViewModel, viewModel => viewModel.CallDuration,
                     view => view.TextBlockCallDuration.Text,
-                    vmToViewConverter: new TimeSpanTypeConverter()
+                    vmToViewConverterOverride: new TimeSpanTypeConverter()
                 )
                     .DisposeWith(disposable);
 

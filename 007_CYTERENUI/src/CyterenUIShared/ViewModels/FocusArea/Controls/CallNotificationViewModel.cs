@@ -11,6 +11,7 @@ using CYTEREN.UI.Models;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
+using Splat;
 namespace CYTEREN.UI.ViewModels.FocusArea.Controls;
 
 public class CallNotificationViewModel : NotificationViewModel<CallNotification>

@@ -19,6 +19,7 @@ using CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs;
 using CYTEREN.Localization;
 using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.FocusArea.Controls;
 

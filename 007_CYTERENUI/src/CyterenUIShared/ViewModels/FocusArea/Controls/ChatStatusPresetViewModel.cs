@@ -7,6 +7,7 @@ using CYTEREN.Domain.Services.Chat.Models;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Utils;
 using System.Windows.Media;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.FocusArea.Controls;
 

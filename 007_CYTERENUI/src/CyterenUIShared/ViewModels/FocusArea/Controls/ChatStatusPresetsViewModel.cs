@@ -21,6 +21,7 @@ using NLog;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.FocusArea.Controls;
 

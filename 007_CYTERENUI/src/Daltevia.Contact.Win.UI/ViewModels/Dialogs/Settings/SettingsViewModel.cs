@@ -221,7 +221,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings
 				return;
 			}
 
-			CloseDialog();
+			CloseDialog(wasSaved);
 		}
 
 		/// <summary>

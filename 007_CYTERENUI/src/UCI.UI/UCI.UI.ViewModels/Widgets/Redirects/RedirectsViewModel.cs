@@ -70,7 +70,7 @@ public class RedirectsViewModel : WidgetViewModel, IContentFilter<RedirectsFilte
         {
             oneHubRedirectService.Connect()
                 .AutoRefreshOnObservable(redirect => redirect.RedirectTargetChanged)
-                .Filter(filterObservable.ObserveOn(scheduler ?? RxApp.TaskpoolScheduler).Select(ShouldShowRedirect), ListFilterPolicy.ClearAndReplace)
+                .Filter(filterObservable.ObserveOn(scheduler ?? RxApp.TaskpoolScheduler).Select(ShouldShowRedirect))
                 .Transform(uciRedirectSetting => new RedirectViewModel(uciRedirectSetting))
                 .Sort(SortExpressionComparer<RedirectViewModel>
                     .Ascending(x => x.IsGroupRedirect)

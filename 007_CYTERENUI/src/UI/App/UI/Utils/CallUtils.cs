@@ -20,8 +20,8 @@ public static class CallUtils
         (UciCallState callGroupCallState, bool callGroupIsConferenceActive) = callGroupProperties;
         return callGroupCallState switch
                {
-                   UciCallState.Connected when callGroupIsConferenceActive => ImageManager.GetImageSource("icons", "active_call.svg"),
-                   _ => ImageManager.GetImageSource("icons", "incoming_call.svg")
+                   UciCallState.CallStateConnected when callGroupIsConferenceActive => ImageManager.GetImageSource("active_call.svg"),
+                   _ => ImageManager.GetImageSource("incoming_call.svg")
                 };
     }
 
@@ -29,43 +29,43 @@ public static class CallUtils
     {
         return callState switch
                {
-                   UciCallState.Ringing or UciCallState.Bundle => LocalizationResource.CallStateIncoming,
-                   UciCallState.Dialing or UciCallState.EarlyMedia => LocalizationResource.CallStateOutgoing,
-                   UciCallState.Connected => LocalizationResource.CallStateConnected,
-                   UciCallState.Parked => LocalizationResource.CallStateParked,
-                   UciCallState.Conference => LocalizationResource.CommonConference,
-                   UciCallState.LoginLogout => LocalizationResource.CallStateLoginLogout,
-                   UciCallState.GetMessages => LocalizationResource.CommonVoicemail,
-                   UciCallState.GetMessagesMain => LocalizationResource.CallStateVoicemailMain,
-                   UciCallState.Consult => LocalizationResource.CallStateConsult,
-                   UciCallState.ConferenceConsult => LocalizationResource.CallStateConferenceConsult,
-                   UciCallState.ConsultationActive => LocalizationResource.CallStateConferenceInactive,
-                   UciCallState.CcbsReachedUser => LocalizationResource.CallStateCCBS,
-                   UciCallState.Disconnected => LocalizationResource.CallStateHangup,
+                   UciCallState.CallStateRinging or UciCallState.CallStateIncoming => LocalizationResource.CallStateIncoming,
+                   UciCallState.CallStateOutgoing or UciCallState.CallStateRingback => LocalizationResource.CallStateOutgoing,
+                   UciCallState.CallStateConnected => LocalizationResource.CallStateConnected,
+                   UciCallState.CallStateParked => LocalizationResource.CallStateParked,
+                   UciCallState.CallStateConferenceActive => LocalizationResource.CommonConference,
+                   UciCallState.CallStateLoginLogout => LocalizationResource.CallStateLoginLogout,
+                   UciCallState.CallStateVoicemailLinked => LocalizationResource.CommonVoicemail,
+                   UciCallState.CallStateVoicemailMain => LocalizationResource.CallStateVoicemailMain,
+                   UciCallState.CallStateConsult => LocalizationResource.CallStateConsult,
+                   UciCallState.CallStateConferenceConsult => LocalizationResource.CallStateConferenceConsult,
+                   UciCallState.CallStateConferenceInactive => LocalizationResource.CallStateConferenceInactive,
+                   UciCallState.CallStateCCBS => LocalizationResource.CallStateCCBS,
+                   UciCallState.CallStateHangup => LocalizationResource.CallStateHangup,
                    _ => string.Empty
                };
     }
 
     public static ICallActionViewModel? CreateCallAction(CallGroupProxy callGroupProxy, CallParticipantProxy callParticipantProxy, UciCallState uciCallState, bool isAnswerCallPossible)
     {
-        if (callParticipantProxy.IsDoorLineCall)
+        if (callParticipantProxy.IsOpenDoorPossible)
         {
             return new DoorLineCallActionViewModel(callParticipantProxy);
         }
 
         return uciCallState switch
                {
-                   UciCallState.Unknown => null,
-                   UciCallState.Dialing when !isAnswerCallPossible => new OutgoingCallActionViewModel(callParticipantProxy),
-                   UciCallState.EarlyMedia when !isAnswerCallPossible => new OutgoingCallActionViewModel(callParticipantProxy),
-                   UciCallState.Connected => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
-                   UciCallState.Parked => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
-                   UciCallState.Conference => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
-                   UciCallState.Consult => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
-                   UciCallState.ConferenceConsult => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
-                   UciCallState.ConsultationActive => new ConferenceInactiveCallActionViewModel(callGroupProxy, callParticipantProxy),
-                   UciCallState.CcbsReachedUser => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
-                   UciCallState.Disconnected => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
+                   UciCallState.CallStateNone => null,
+                   UciCallState.CallStateOutgoing when !isAnswerCallPossible => new OutgoingCallActionViewModel(callParticipantProxy),
+                   UciCallState.CallStateRingback when !isAnswerCallPossible => new OutgoingCallActionViewModel(callParticipantProxy),
+                   UciCallState.CallStateConnected => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
+                   UciCallState.CallStateParked => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
+                   UciCallState.CallStateConferenceActive => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
+                   UciCallState.CallStateConsult => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
+                   UciCallState.CallStateConferenceConsult => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
+                   UciCallState.CallStateConferenceInactive => new ConferenceInactiveCallActionViewModel(callGroupProxy, callParticipantProxy),
+                   UciCallState.CallStateCCBS => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
+                   UciCallState.CallStateHangup => new ActiveCallActionViewModel(callGroupProxy, callParticipantProxy),
                    _ => new IncomingCallActionViewModel(callParticipantProxy)
                };
     }
@@ -82,25 +82,25 @@ public static class CallUtils
 
         switch (uciCallState)
         {
-            case UciCallState.Ringing:
+            case UciCallState.CallStateRinging:
                 callGroupActionViewModels = GetRingingCallGroupActionViewModels(isDoorLineCall, hasPremiumLicence);
 
                 break;
-            case UciCallState.Connected:
+            case UciCallState.CallStateConnected:
                 callGroupActionViewModels = GetConnectedCallGroupActionViewModels(callHasConsultationCall, isDoorLineCall, hasPremiumLicence);
 
                 break;
-            case UciCallState.Conference:
-            case UciCallState.ConsultationActive:
+            case UciCallState.CallStateConferenceActive:
+            case UciCallState.CallStateConferenceInactive:
                 callGroupActionViewModels = GetConferenceCallGroupActionViewModels(isConferenceAdmin, hasPremiumLicence);
                 isExtrasRequired          = false;
 
                 break;
-            case UciCallState.Consult:
+            case UciCallState.CallStateConsult:
                 callGroupActionViewModels = GetConsultCallGroupActionViewModels(hasPremiumLicence);
 
                 break;
-            case UciCallState.ConferenceConsult:
+            case UciCallState.CallStateConferenceConsult:
                 callGroupActionViewModels = GetConferenceConsultCallGroupActionViewModels(hasPremiumLicence);
 
                 break;
@@ -198,7 +198,7 @@ public static class CallUtils
         return participantAction switch
                {
                    ParticipantAction.Conference => new ConferenceActionMenuViewModel(callParticipantProxy),
-                   ParticipantAction.Chat => new ChatActionMenuViewModel(callParticipantProxy.PeerJabberId),
+                   ParticipantAction.Chat => new ChatActionMenuViewModel(callParticipantProxy.PeerUserId),
                    ParticipantAction.Forward => new ForwardActionMenuViewModel(callParticipantProxy),
                    ParticipantAction.Hold => new ConsultationActionMenuViewModel(callParticipantProxy),
                    ParticipantAction.Extras => new ExtrasActionMenuViewModel(callParticipantProxy),
@@ -207,7 +207,7 @@ public static class CallUtils
                };
     }
 
-    public static CallGroupInstantActionViewModel? CreateInstantAction(Domain.Models.Calls.CallParticipant? callParticipant, ParticipantAction participantAction)
+    public static CallGroupInstantActionViewModel? CreateInstantAction(Domain.Services.Call.Phone.Models.CallParticipant? callParticipant, ParticipantAction participantAction)
     {
         if (callParticipant == null)
         {

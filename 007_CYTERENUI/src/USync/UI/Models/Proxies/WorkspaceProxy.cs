@@ -7,6 +7,8 @@ using CYTEREN.UI.Services.Workspaces.Models;
 
 namespace CYTEREN.UI.Models.Proxies
 {
+    using Workspace = CYTEREN.UI.Services.Workspaces.Models.Workspace;
+
     public class WorkspaceProxy : AbstractNotifyPropertyChanged, IDisposable
     {
         private bool _disposed;

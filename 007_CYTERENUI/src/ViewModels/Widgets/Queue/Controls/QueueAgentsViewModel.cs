@@ -19,7 +19,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Queue.Controls;
 
 public class QueueAgentsViewModel : DisposableReactiveObject
 {
-    private readonly ILogger _logger = SolvaRia.Utils.Utils.NLogConfigurator.GetLogger4CurrentClass();
+    private readonly Logger _logger = SolvaRia.Utils.Utils.NLogConfigurator.GetLogger4CurrentClass();
     private readonly IEntityDetailsFactory _entityDetailsFactory;
     private bool _disposed;
     

@@ -19,6 +19,10 @@ namespace CYTEREN.UI.Models
         Outlook,
         MultiUserChat,
         TemporaryMultiUserChat,
-        Other
+        Other,
+        None,
+        Contact,
+        PinnedContact,
+        ExternalContact
     }
 }

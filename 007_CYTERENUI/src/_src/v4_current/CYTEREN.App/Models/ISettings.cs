@@ -10,6 +10,7 @@ namespace CYTEREN.UI.Models
     public interface ISettings
     {
         string NetworkHost { get; set; }
+        int UciPort { get; set; }
         string LoginId { get; set; }
         string Password { get; set; }
         bool SavePassword { get; set; }

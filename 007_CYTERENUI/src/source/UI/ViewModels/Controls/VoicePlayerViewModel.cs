@@ -7,9 +7,11 @@ namespace CYTEREN.UI.ViewModels.Controls
 	using System.Threading.Tasks;
 	using Domain.Models.Uci.Lists;
 	using Domain.Models.Various.Proxies.Lists.Filter;
+	using Domain.Services.Audio;
 	using Domain.Services.Uci.Interfaces;
 	using Domain.Services.Various.Interfaces;
 	using Domain.Services.Various.Proxies.Interfaces;
+	using Domain.Services.Voicemail.Models;
 	using Models;
 	using NLog;
 	using ReactiveUI.Fody.Helpers;

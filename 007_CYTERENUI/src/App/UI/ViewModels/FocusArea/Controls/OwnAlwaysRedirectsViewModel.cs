@@ -62,7 +62,7 @@ public class OwnAlwaysRedirectsViewModel : DisposableReactiveObject
             SortExpressionComparer<RedirectViewModel>.Ascending(x => x.PhoneNumber?.StartsWith("+") ?? false)
             .ThenByAscending(x => x.PhoneNumber?.Length ?? 0)
             .ThenByAscending(x => x.PhoneNumber ?? string.Empty),
-            refreshThreshold: 50)
+            resetThreshold: 50)
 
         // Observe on Main Thread Scheduler in Rx World so that we don't have to worry about UI Threads
         .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
@@ -138,7 +138,7 @@ public class OwnAlwaysRedirectsViewModel : DisposableReactiveObject
         _redirectSettingsDialogOpenedSubject.OnNext(Unit.Default);
 
         var settingsViewModel = new SettingsViewModel(SettingsCategory.Redirection, SettingsSection.Redirections);
-        _dialogService.Show<SettingsViewModel>(settingsViewModel);
+        _dialogService.Show(settingsViewModel, nameof(SettingsViewModel));
     }
 
     private async Task ToggleRedirectionsAsync()

@@ -54,7 +54,7 @@ public class SimpleSignalPhoneNumbersViewModel : DisposableReactiveObject
         .Sort(
             SortExpressionComparer<SignalPhoneNumberViewModel>.Ascending(vm => vm.IsWithheld ? 2 : (vm.GroupVisible != false ? 1 : 0))
             .ThenByAscending(vm => vm.DisplayNumber),
-            refreshThreshold: 50)
+            resetThreshold: 50)
 
         // Observe on Main Thread Scheduler in Rx World so that we don't have to worry about UI Threads
         .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)

@@ -1,3 +1,4 @@
+using System.Reactive.Disposables;
 using ReactiveUI;
 
 namespace CYTEREN.UI.Views.Dialogs.Settings.Redirection;
@@ -11,5 +12,17 @@ public partial class SettingsRedirectionView
     {
         InitializeComponent();
         this.WhenActivated(OnActivated);
+    }
+
+    private void OnActivated(CompositeDisposable disposable)
+    {
+        this.OneWayBind(ViewModel, viewModel => viewModel.Title, view => view.TextBlockTitle.Text)
+            .DisposeWith(disposable);
+        this.OneWayBind(ViewModel, viewModel => viewModel.SettingSections, view => view.ItemsControlContent.ItemsSource)
+            .DisposeWith(disposable);
+        this.BindCommand(ViewModel, viewModel => viewModel.SaveCommand, view => view.ButtonSave)
+            .DisposeWith(disposable);
+        this.BindCommand(ViewModel, viewModel => viewModel.CancelCommand, view => view.ButtonCancel)
+            .DisposeWith(disposable);
     }
 }

@@ -21,13 +21,11 @@ using CYTEREN.Domain.Services.Search;
 using CYTEREN.Domain.Services.Search.Models;
 using CYTEREN.Domain.Utils;
 using CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions;
-using SolvaRia.Utils.Extensions;
 using CYTEREN.Utils;
 using CYTEREN.Utils.Extensions;
 using ObservableExtensions = CYTEREN.Utils.Extensions.ObservableExtensions;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
-using PropertyChanges = CYTEREN.Domain.Utils.PropertyChanges;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Operator.Controls;
 
@@ -109,7 +107,7 @@ public class OperatorConnectedCallViewModel : DisposableReactiveObject
         Note = callParticipant.Note;
 
         _phoneService.Connect()
-            .TransformMany(x => x.CallParticipants)
+            .TransformMany(x => x.CallParticipants, callParticipant => callParticipant.CallParticipantId)
             .AutoRefreshOnObservable(x => x.CallStateChanged, TimeSpan.FromMilliseconds(150))
             .Filter(x => x.CallState == OneHubCallState.UserHoldConsultation)
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
@@ -118,10 +116,10 @@ public class OperatorConnectedCallViewModel : DisposableReactiveObject
             .DisposeWith(_cleanUp);
 
         oneHubFavoriteService.Connect()
-            .TransformMany(x => x.Favorites)
+            .TransformMany(x => x.Favorites, favorite => favorite.Id)
             .Filter(FilterFavorites)
             .Sort(SortExpressionComparer<OneHubFavorite>.Ascending(favorite => favorite.Position))
-            .TransformAsync(favorite => ConsultationEntityStatusFieldViewModel.CreateInstanceAsync(favorite, _callParticipantId, callerBlacklisted: false))
+            .TransformAsync(favorite => ConsultationEntityStatusFieldViewModel.CreateInstanceAsync(favorite, _callParticipantId, isConference: false))
             .WhereNotNull()
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
             .Bind(out _favorites, 25)
@@ -131,7 +129,7 @@ public class OperatorConnectedCallViewModel : DisposableReactiveObject
 
 
         _searchService.SearchResults()
-            .Transform(searchResult => ConsultationEntityStatusFieldViewModel.CreateInstance(searchResult, _callParticipantId, callerBlacklisted: false))
+            .Transform(searchResult => ConsultationEntityStatusFieldViewModel.CreateInstance(searchResult, _callParticipantId, isConference: false))
             .Filter(x => x.PhoneNumbers.Any())
             .Sort(SortExpressionComparer<ConsultationEntityStatusFieldViewModel>.Descending(vm => vm.EntityStatusViewModel?.Group == EntityStatusGroup.User))
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)

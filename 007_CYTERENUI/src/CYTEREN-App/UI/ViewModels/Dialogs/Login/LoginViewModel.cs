@@ -31,7 +31,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Login;
 /// <summary>
 /// Login-ViewModel
 /// </summary>
-public class LoginViewModel : ValidateDialogViewModel, IActivatableViewModel
+public partial class LoginViewModel : ValidateDialogViewModel, IActivatableViewModel
 {
     private readonly Logger _logger;
     private readonly CompositeDisposable _cleanUp = [];
@@ -377,6 +377,7 @@ public class LoginViewModel : ValidateDialogViewModel, IActivatableViewModel
         ConnectionSettings connectionSettings = new(connectionId, NetworkHost!)
         {
             LoginId = SettingsManager.Settings.LoginId,
+            UciPort = SettingsManager.Settings.UciPort,
             WebPort = webPort,
         };
 

@@ -185,6 +185,7 @@ public class SettingsExpertModeViewModel : SettingsCategoryViewModel, IActivatab
                 }
             }
 
+        SettingsManager.Save();
         return base.SaveAsync();
     }
 

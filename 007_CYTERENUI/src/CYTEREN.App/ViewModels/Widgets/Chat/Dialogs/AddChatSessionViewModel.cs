@@ -19,7 +19,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs
         private readonly IChatService _chatService;
         
         public override DialogType DialogType => DialogType.Close;
-        public override DialogProperties DialogProperties => new()
+        public override DialogProperties? DialogProperties => new()
         {
             Title = LocalizationResource.TitleAddChatSession,
             Width = 462,
@@ -43,7 +43,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs
         public async Task OpenChatSessionAsync(string jabberId)
         {
             await _chatService.OpenPeer2PeerChatSessionAsync(jabberId, true);
-            CloseDialog();
+            CloseDialog(null);
         }
 
         public async Task OpenTemporaryMultiUserChatAsync(string subject, List<string> jabberIds)
@@ -54,7 +54,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs
             
             temporaryMultiUserChat.UpdateTemporaryMultiUserChatSubject(jabberIds).Await();
 
-            CloseDialog();
+            CloseDialog(null);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs
         private readonly INotificationService _notificationService;
         private bool _disposed;
         
-        public override DialogProperties DialogProperties => new()
+        public override DialogProperties? DialogProperties => new()
         {
             Title = LocalizationResource.CommonChat,
             Width = 550,

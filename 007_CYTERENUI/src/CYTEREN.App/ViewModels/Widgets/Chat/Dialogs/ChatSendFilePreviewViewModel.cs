@@ -16,7 +16,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Chat.Dialogs
         private bool _disposed;
         
         public override DialogType DialogType => DialogType.OverlappedClose;
-        public override DialogProperties DialogProperties => new()
+        public override DialogProperties? DialogProperties => new()
         {
             Title = LocalizationResource.TitleChatSendFilePreview,
             Width = 500,

@@ -33,6 +33,6 @@ public class QueueQueryActionViewModel : CallActionViewModel, IImmediateAction
     {
         var participantProxy = CallGroupProxy.PrimaryCallParticipantProxy;
         var viewModel = new QueueQueryDialogModel(participantProxy.PeerNumber, participantProxy.ConnectedTimestamp, participantProxy.BotOutput);
-        _dialogService.Show<QueueQueryDialogModel>(viewModel);
+        _dialogService.Show(viewModel, nameof(QueueQueryDialogModel));
     }
 }

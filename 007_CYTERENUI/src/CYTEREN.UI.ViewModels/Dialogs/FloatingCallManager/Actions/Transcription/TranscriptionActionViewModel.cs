@@ -117,7 +117,7 @@ public class TranscriptionActionViewModel : CallActionViewModel, IImmediateActio
             ShowCancelButton = false
         };
 
-        var result = _dialogService.ShowDialog<MessageViewModel>(messageViewModel);
+        var result = _dialogService.ShowDialog(messageViewModel, nameof(MessageViewModel));
         _confirmedTranscription = result == true;
 
         if (result == false)

@@ -3,6 +3,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.FunctionKeyEditor;
 using Base;
 using Domain.Services.Authentication;
 using Domain.Services.Common;
+using Domain.Services.Connection;
 using Domain.Services.System;
 using Localization;
 using Microsoft.Web.WebView2.Core;

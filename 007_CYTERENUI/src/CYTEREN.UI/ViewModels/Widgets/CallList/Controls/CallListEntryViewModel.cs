@@ -167,7 +167,7 @@ public class CallListEntryViewModel : DisposableReactiveObject
             ];
             contextMenuEntries.Add(new ContextMenuEntry(LocalizationResource.CommonBrowser, ImageManager.GetImageUri("browser.svg"),
                 CommandExecuteBrowserAction,
-                subContextMenuEntries: webViewCallResponses.Select(webView =>
+                subEntries: webViewCallResponses.Select(webView =>
                     new ContextMenuEntry(webView.Title, null, CommandExecuteBrowserAction, webView))));
             contextMenuEntries.Add(new ContextMenuEntry(LocalizationResource.CommonDelete, ImageManager.GetImageUri("trash.svg"), CommandDeleteEntry));
             return contextMenuEntries;
@@ -257,7 +257,7 @@ public class CallListEntryViewModel : DisposableReactiveObject
 
             if (webView is WebViewUrl webViewUrlCallResponse)
             {
-                _ = _webViewService.TriggerCallResponse(webViewUrlCallResponse, EntryProxy.PhoneNumber);
+                _webViewService.TriggerCallResponse(webViewUrlCallResponse, EntryProxy.PhoneNumber, true);
             }
         }
         catch (Exception exception)

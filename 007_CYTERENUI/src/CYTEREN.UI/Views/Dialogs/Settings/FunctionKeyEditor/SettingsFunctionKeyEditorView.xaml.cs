@@ -104,8 +104,8 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.FunctionKeyEditor
         private void OnProcessFailed(object? sender, CoreWebView2ProcessFailedEventArgs e)
         {
             WebViewUtils.HandleProcessFailed(WebView2, e.ProcessFailedKind,
-                onRecreate: RecreateWebView2,
-                onFallback: () => this.Log().Debug(
+                recreateCallback: RecreateWebView2,
+                logCallback: () => this.Log().Debug(
                     $"WebView2 crashed but recreated automatically.\r\nReason: {e.Reason}\r\nProcessFailedKind: {e.ProcessFailedKind}\r\nProcessDescription: {e.ProcessDescription}")
             );
         }

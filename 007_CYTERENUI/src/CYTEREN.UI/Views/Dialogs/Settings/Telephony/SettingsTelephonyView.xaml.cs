@@ -14,7 +14,7 @@ public partial class SettingsTelephonyView : ReactiveUserControl<SettingsTelepho
         InitializeComponent();
 
         ReactiveUI.ViewForMixins.WhenActivated(this, disposable => {
-            this.OneWayBind(ViewModel, viewModel => viewModel.Header, view => view.TextBlockTitle.Text)
+            this.OneWayBind(ViewModel, viewModel => viewModel.Title, view => view.TextBlockTitle.Text)
                 .DisposeWith(disposable);
         });
     }

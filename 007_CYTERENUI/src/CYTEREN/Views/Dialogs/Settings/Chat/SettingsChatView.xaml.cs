@@ -15,17 +15,10 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.Chat
 
 			this.WhenActivated(disposable =>
 			{
-				ViewModel?.CloseSettings.RegisterHandler(interaction =>
-				{
-					var dialogResult = interaction.Input(Window.GetWindow(this));
-					interaction.SetOutput(dialogResult);
-				})
-				.DisposeWith(disposable);
-
-				this.BindCommand(ViewModel, viewModel => viewModel!.CommandSave, view => view.ButtonSave)
+				this.BindCommand(ViewModel, viewModel => viewModel!.SaveCommand, view => view.ButtonSave)
 					.DisposeWith(disposable);
 
-				this.BindCommand(ViewModel, viewModel => viewModel!.CommandCancel, view => view.ButtonCancel)
+				this.BindCommand(ViewModel, viewModel => viewModel!.CancelCommand, view => view.ButtonCancel)
 					.DisposeWith(disposable);
 			});
 		}

@@ -83,8 +83,9 @@ public class OperatorViewModel : WidgetViewModel, IContent
 
     // Create a connection to the Active Call Hub room. The call participants are the ones that belong to registered phones.
     var callParticipantList = phoneService.Connect()
-                                          .TransformMany(callGroup => callGroup.CallParticipants)
+                                          .TransformMany(callGroup => callGroup.CallParticipants, callParticipant => callParticipant.CallParticipantId)
                                           .AutoRefreshOnObservable(callParticipant => callParticipant.CallStateChanged, TimeSpan.FromMilliseconds(150))
+                                          .RemoveKey()
                                           .AsObservableList();
 
     // IncomingCalls View Models

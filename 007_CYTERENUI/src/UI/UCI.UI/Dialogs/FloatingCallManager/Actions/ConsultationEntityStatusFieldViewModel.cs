@@ -12,7 +12,6 @@ using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Controls;
 using System;
 using System.Threading.Tasks;
-using CYTEREN.Domain.Services.Common.Models;
 using CYTEREN.Domain.Services.Call.Phone.Models;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions

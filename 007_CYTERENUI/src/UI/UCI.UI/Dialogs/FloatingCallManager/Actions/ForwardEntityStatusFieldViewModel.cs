@@ -13,7 +13,6 @@ using CYTEREN.UI.Models;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels.Controls;
 using CYTEREN.Domain.Services.Call.Phone.Models;
-using CYTEREN.Domain.Services.Common.Models;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions
 {

@@ -90,10 +90,10 @@ public partial class CallListEntryDetailsView
 			this.OneWayBind(ViewModel, viewModel => viewModel.SelectedEntryViewModel.EntryProxy.GroupName, view => view.TextBlockGroup.Text)
 				.DisposeWith(disposable);
 			
-			this.BindTo(this.WhenAnyValue(x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.IsGroupCall, x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.GroupName, (isGroupCall, groupName) => isGroupCall && !string.IsNullOrEmpty(groupName)), this, x => x.TextBlockGroupTitle.Visibility, null, new BooleanToVisibilityTypeConverter())
+			this.WhenAnyValue(x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.IsGroupCall, x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.GroupName, (isGroupCall, groupName) => isGroupCall && !string.IsNullOrEmpty(groupName)).BindTo(this, x => x.TextBlockGroupTitle.Visibility, null, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposable);
 			
-			this.BindTo(this.WhenAnyValue(x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.IsGroupCall, x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.GroupName, (isGroupCall, groupName) => isGroupCall && !string.IsNullOrEmpty(groupName)), this, x => x.BorderGroup.Visibility, null, new BooleanToVisibilityTypeConverter())
+			this.WhenAnyValue(x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.IsGroupCall, x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.GroupName, (isGroupCall, groupName) => isGroupCall && !string.IsNullOrEmpty(groupName)).BindTo(this, x => x.BorderGroup.Visibility, null, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposable);
 			
 			this.OneWayBind(ViewModel, viewModel => viewModel.SelectedEntryViewModel.EntryProxy.HasVoicemail, view => view.TextBlockVoicemail.Visibility, null, new BooleanToVisibilityTypeConverter())
@@ -105,25 +105,25 @@ public partial class CallListEntryDetailsView
 			this.OneWayBind(ViewModel, viewModel => viewModel.AudioPlayerViewModel, view => view.ContentControlPlayer.ViewModel)
 				.DisposeWith(disposable);
 
-			this.BindTo(this.WhenAnyValue(x => x.ViewModel!.HasTranscription, x => x.ViewModel!.HasTranscriptionCapability, (hasTranscription, hasTranscriptionCapability) => hasTranscription && hasTranscriptionCapability), this, x => x.StackPanelTranscriptionAvailable.Visibility, null, new BooleanToVisibilityTypeConverter())
+			this.WhenAnyValue(x => x.ViewModel!.HasTranscription, x => x.ViewModel!.HasTranscriptionCapability, (hasTranscription, hasTranscriptionCapability) => hasTranscription && hasTranscriptionCapability).BindTo(this, x => x.StackPanelTranscriptionAvailable.Visibility, null, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposable);
 			
-			this.BindTo(this.WhenAnyValue(x => x.ViewModel!.HasTranscription, x => x.ViewModel!.HasTranscriptionCapability, (hasTranscription, hasTranscriptionCapability) => hasTranscription == false && hasTranscriptionCapability), this, x => x.StackPanelTranscriptionNotAvailable.Visibility, null, new BooleanToVisibilityTypeConverter())
+			this.WhenAnyValue(x => x.ViewModel!.HasTranscription, x => x.ViewModel!.HasTranscriptionCapability, (hasTranscription, hasTranscriptionCapability) => hasTranscription == false && hasTranscriptionCapability).BindTo(this, x => x.StackPanelTranscriptionNotAvailable.Visibility, null, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposable);
 			
 			this.OneWayBind(ViewModel, viewModel => viewModel.HasTranscriptionCapability, view => view.TextBlockTranscription.Visibility, null, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposable);
 			
-			this.BindTo(this.WhenAnyValue(x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.Date, x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.Time, (date, time) => date + ", " + time), this, x => x.TextBlockDateTime.Text)
+			this.WhenAnyValue(x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.Date, x => x.ViewModel!.SelectedEntryViewModel.EntryProxy.Time, (date, time) => date + ", " + time).BindTo(this, x => x.TextBlockDateTime.Text)
 				.DisposeWith(disposable);
 			
 			this.OneWayBind(ViewModel, viewModel => viewModel.SummaryTasks, view => view.ItemsControlSummaryTasks.ItemsSource)
 				.DisposeWith(disposable);
 
-			this.BindTo(this.WhenAnyValue(x => x.ViewModel!.HasTranscription, x => x.ViewModel!.HasTranscriptionCapability, x => x.ViewModel!.HasSummaryTasks, (hasTranscription, hasTranscriptionCapability, hasSummaryTasks) => hasTranscription && hasTranscriptionCapability && hasSummaryTasks), this, x => x.ExpanderSummaryTasks.Visibility, null, new BooleanToVisibilityTypeConverter())
+			this.WhenAnyValue(x => x.ViewModel!.HasTranscription, x => x.ViewModel!.HasTranscriptionCapability, x => x.ViewModel!.HasSummaryTasks, (hasTranscription, hasTranscriptionCapability, hasSummaryTasks) => hasTranscription && hasTranscriptionCapability && hasSummaryTasks).BindTo(this, x => x.ExpanderSummaryTasks.Visibility, null, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposable);
 			
-			this.BindTo(this.WhenAnyValue(x => x.ViewModel!.HasTranscription, x => x.ViewModel!.HasTranscriptionCapability, x => x.ViewModel!.HasSummaryTasks, (hasTranscription, hasTranscriptionCapability, hasSummaryTasks) => hasTranscription && hasTranscriptionCapability && hasSummaryTasks), this, x => x.ExpanderSummaryTasks.Visibility, null, new BooleanToVisibilityTypeConverter())
+			this.WhenAnyValue(x => x.ViewModel!.HasTranscription, x => x.ViewModel!.HasTranscriptionCapability, x => x.ViewModel!.HasSummaryTasks, (hasTranscription, hasTranscriptionCapability, hasSummaryTasks) => hasTranscription && hasTranscriptionCapability && hasSummaryTasks).BindTo(this, x => x.ExpanderSummaryTasks.Visibility, null, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposable);
 			
 			this.Bind(ViewModel, viewModel => viewModel.AreSummaryTasksExpanded, view => view.ExpanderSummaryTasks.IsExpanded)
@@ -158,7 +158,7 @@ public partial class CallListEntryDetailsView
 			this.OneWayBind(ViewModel, viewModel => viewModel.ShowComment, view => view.UniformGridCommentButtons.Visibility, null, new BooleanToVisibilityTypeConverter())
 				.DisposeWith(disposable);
 			
-			this.BindTo(this.WhenAnyValue(x => x.TextBoxComment.Text, x => x.TextBoxComment.MaxLength, (comment, maxLength) => string.Format(LocalizationResource.EditCallListEntryCommentLength, comment.Length, maxLength.ToString())), this, x => x.TextBlockCommentLength.Text)
+			this.WhenAnyValue(x => x.TextBoxComment.Text, x => x.TextBoxComment.MaxLength, (comment, maxLength) => string.Format(LocalizationResource.EditCallListEntryCommentLength, comment.Length, maxLength.ToString())).BindTo(this, x => x.TextBlockCommentLength.Text)
 				.DisposeWith(disposable);
 		});
 	}

@@ -1,9 +1,8 @@
 using ReactiveUI;
-using CYTEREN.UI.ViewModels.Workspace;
+using CYTEREN.UI.ViewModels.Workspaces;
 using System.CodeDom.Compiler;
 using System.Reactive.Disposables;
 using System.Windows;
-using Binding = CYTEREN.UI.Various.Binding;
 
 namespace CYTEREN.UI.Views.Workspace
 {

@@ -1,4 +1,5 @@
 using DynamicData.Binding;
+using CYTEREN.Domain.Models.Uci.Lists;
 using CYTEREN.Domain.Models.Uci.Redirect;
 using System;
 using System.Collections.Generic;

@@ -29,7 +29,7 @@ public class SettingsChatNotificationsViewModel : SettingsSectionViewModel
         Anchor = new AnchorViewModel(LocalizationResource.CommonNotifications,
                                      ImageManager.GetImageUri("bell.svg", ImageCategory.Common));
 
-        this.WhenActivated(disposable =>
+        this.WhenActivated((CompositeDisposable disposable) =>
                            {
                                ShowNotificationOnNewChatMessage = SettingsManager.Settings.ShowNotificationOnNewChatMessage;
                                PlaySoundOnNewChatMessage = SettingsManager.Settings.PlaySoundOnNewChatMessage;

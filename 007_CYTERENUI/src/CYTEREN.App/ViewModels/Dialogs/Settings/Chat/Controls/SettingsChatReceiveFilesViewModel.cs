@@ -38,7 +38,7 @@ public class SettingsChatReceiveFilesViewModel : SettingsSectionViewModel
         Anchor = new AnchorViewModel(LocalizationResource.CommonReceiveFiles,
                                      ImageManager.GetImageUri("paperclip.svg", ImageCategory.Chat));
 
-        this.WhenActivated(disposable =>
+        this.WhenActivated((CompositeDisposable disposable) =>
                            {
                                ReceivedFilesFolder = SettingsManager.Settings.ReceivedFilesFolder;
                            });

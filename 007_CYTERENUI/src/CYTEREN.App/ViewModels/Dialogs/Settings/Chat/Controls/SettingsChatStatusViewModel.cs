@@ -47,7 +47,7 @@ public class SettingsChatStatusViewModel : SettingsSectionViewModel
         Anchor = new AnchorViewModel(LocalizationResource.CommonStatus,
                                      ImageManager.GetImageUri("chat_status_away.svg", ImageCategory.Chat));
 
-        this.WhenActivated(disposable =>
+        this.WhenActivated((CompositeDisposable disposable) =>
                            {
                                AutoAwayMessage = SettingsManager.Settings.AutoAwayMessage;
 

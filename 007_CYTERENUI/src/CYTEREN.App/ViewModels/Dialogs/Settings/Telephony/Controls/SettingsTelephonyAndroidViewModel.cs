@@ -20,7 +20,7 @@ public class SettingsTelephonyAndroidViewModel : SettingsSectionViewModel
     public SettingsTelephonyAndroidViewModel(IUciConnectionService? uciConnectionService = null)
     {
         uciConnectionService ??= Locator.Current.GetService<IUciConnectionService>();
-        Anchor = new AnchorViewModel("Android", ImageManager.GetIconUri("android.svg"));
+        Anchor = new AnchorViewModel("Android", ImageManager.GetImageUri("android.svg", ImageCategory.Settings));
         NetworkHost = uciConnectionService.NetworkHost;
         LoginId = uciConnectionService.LoginId;
         WebPort = uciConnectionService.WebPort;

@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI.Validation.Extensions;
@@ -27,7 +28,7 @@ public class SettingsUserAccountChangePasswordViewModel : SettingsSectionViewMod
     public SettingsUserAccountChangePasswordViewModel(IUciConnectionService? uciConnectionService = null)
     {
         uciConnectionService ??= Locator.Current.GetService<IUciConnectionService>();
-        Anchor = new AnchorViewModel(LocalizationResource.SettingsUserAccountChangePassword, ImageManager.GetIconUri("lock.svg"));
+        Anchor = new AnchorViewModel(LocalizationResource.SettingsUserAccountChangePassword, ImageManager.GetImageUri("lock.svg", ImageCategory.Common));
         var passwordsEqual = this.WhenAnyValue(x => x.NewPassword, x => x.ConfirmNewPassword,
             (password, confirmPassword) => password == confirmPassword);
 
@@ -39,7 +40,7 @@ public class SettingsUserAccountChangePasswordViewModel : SettingsSectionViewMod
             passwordsEqual,
             LocalizationResource.CommonValidationPasswordsMustMatch);
 
-        this.WhenActivated(disposable =>
+        this.WhenActivated((CompositeDisposable disposable) =>
         {
             NewPassword = string.Empty;
             ConfirmNewPassword = string.Empty;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using DynamicData;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using CYTEREN.Domain.Services.Logging;
 using CYTEREN.Domain.Services.Outlook;
 using CYTEREN.Domain.Services.Outlook.Models;
 using CYTEREN.Domain.Utils;

@@ -40,7 +40,7 @@ public class SettingsBrowserDoorCamerasViewModel : SettingsBrowserWebViewViewMod
 
         Anchor = new AnchorViewModel(LocalizationResource.SettingsBrowserDoorCameras, ImageManager.GetImageUri("camera.svg", ImageCategory.Common));
 
-        this.WhenActivated(disposable =>
+        this.WhenActivated((CompositeDisposable disposable) =>
         {
             WebViews.Clear();
             WebViews.AddRange(_webViewService?.GetOfType(WebViewType.DoorCamera).Select((WebView x) => x.Clone()) ?? Array.Empty<WebView>());

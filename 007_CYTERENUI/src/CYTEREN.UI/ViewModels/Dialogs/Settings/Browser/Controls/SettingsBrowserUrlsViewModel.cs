@@ -40,7 +40,7 @@ public class SettingsBrowserUrlsViewModel : SettingsBrowserWebViewViewModel
 
         Anchor = new AnchorViewModel(LocalizationResource.SettingsBrowserUrls, ImageManager.GetImageUri("browser.svg", ImageCategory.Common));
 
-        this.WhenActivated(disposable =>
+        this.WhenActivated((CompositeDisposable disposable) =>
         {
             WebViews.Clear();
             WebViews.AddRange(_webViewService?.GetExcept(WebViewType.DoorCamera).Select(x => x.Clone()) ?? Array.Empty<WebView>());

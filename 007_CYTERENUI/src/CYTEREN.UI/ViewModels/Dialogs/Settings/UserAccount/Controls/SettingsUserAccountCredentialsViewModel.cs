@@ -2,6 +2,7 @@ using System;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using ReactiveUI;
 using Splat;
@@ -60,7 +61,10 @@ public class SettingsUserAccountCredentialsViewModel : SettingsSectionViewModel
 
     private void ChangePassword()
     {
-        _ = _authenticationService.ChangePasswordAsync().Await(_ =>
+        _authenticationService.ChangePasswordAsync()
+            .ToObservable()
+            .ObserveOn(RxApp.MainThreadScheduler)
+            .Subscribe(unit =>
         {
             if (!_dialogService.TryGetCachedView(nameof(SettingsViewModel), out var settingsWindow))
             {
@@ -68,7 +72,7 @@ public class SettingsUserAccountCredentialsViewModel : SettingsSectionViewModel
             }
 
             _ = settingsWindow.TryActivateWindow();
-        }, RxApp.MainThreadScheduler);
+        });
     }
 
     public override bool IsChanged()

@@ -11,6 +11,7 @@ using CYTEREN.Domain.Services.Queue;
 using CYTEREN.Domain.Services.Queue.Models;
 using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Queue.Controls;
 

@@ -23,6 +23,7 @@ using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Services.Dialogs.Models;
 using CYTEREN.UI.ViewModels.Widgets.Queue.Dialogs;
 using CYTEREN.Utils.Extensions;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Queue.Controls;
 

@@ -18,6 +18,7 @@ using CYTEREN.Domain.Services.Queue;
 using CYTEREN.Domain.Services.Queue.Models;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.Utils.Extensions;
+using Splat;
 
 namespace CYTEREN.UI.ViewModels.Widgets.Queue.Controls;
 

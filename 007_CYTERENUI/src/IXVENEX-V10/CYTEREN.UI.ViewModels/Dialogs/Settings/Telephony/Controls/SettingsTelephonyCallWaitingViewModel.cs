@@ -37,7 +37,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
                 LocalizationResource.SettingsTelephonyCallWaiting,
                 ImageManager.GetImageUri("call-waiting.svg", ImageCategory.Settings));
 
-            this.WhenActivated(async disposable =>
+            this.WhenActivated(async (CompositeDisposable disposable) =>
             {
                 try
                 {

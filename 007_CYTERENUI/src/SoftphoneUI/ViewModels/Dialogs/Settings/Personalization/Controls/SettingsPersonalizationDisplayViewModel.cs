@@ -36,7 +36,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Personalization.Controls
         {
             Anchor = new AnchorViewModel(LocalizationResource.CommonDisplay, ImageManager.GetImageUri("pen.svg", ImageCategory.Common));
 
-            this.WhenActivated(disposable =>
+            this.WhenActivated((CompositeDisposable disposable) =>
             {
                 SelectedTheme = SettingsManager.Settings.Theme;
                 SelectedCulture = SettingsManager.Settings.Culture;

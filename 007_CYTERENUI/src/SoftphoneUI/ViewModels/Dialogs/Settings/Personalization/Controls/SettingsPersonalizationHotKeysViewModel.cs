@@ -84,7 +84,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Personalization.Controls
                 isValid => isValid,
                 _ => LocalizationResource.SettingsPersonalizationHotKeysNotAllowed);
 
-            this.WhenActivated(disposable =>
+            this.WhenActivated((CompositeDisposable disposable) =>
             {
                 DialSelectedNumberHotKeyIsValid = true;
                 DialNumberFromClipboardHotKeyIsValid = true;

@@ -110,7 +110,7 @@ namespace CYTEREN.UI.ViewModels.OwnPresence
                 .ToPropertyEx(this, x => x.IsOffline, initialValue: false)
                 .DisposeWith(_cleanUp);
 
-            IObservable<IChangeSet<OneHubRedirect>> rootRedirectsSource =
+            IObservable<IChangeSet<OneHubRedirect, string>> rootRedirectsSource =
                 oneHubRedirectService
                     .Connect()
                     .Filter(x => x.RedirectType == OneHubRedirectType.Root);

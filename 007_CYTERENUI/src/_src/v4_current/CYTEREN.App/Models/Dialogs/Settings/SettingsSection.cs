@@ -25,6 +25,9 @@ namespace CYTEREN.UI.Models.Dialogs.Settings
         UserAccountProfile,
         Voicemail,
         ExtrasApple,
-        ExtrasAndroid
+        ExtrasAndroid,
+        UserAccountChangePassword,
+        Android,
+        IOS
     }
 }

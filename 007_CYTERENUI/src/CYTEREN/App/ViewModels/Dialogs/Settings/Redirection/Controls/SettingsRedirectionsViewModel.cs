@@ -49,7 +49,6 @@ public class SettingsRedirectionsViewModel :
             .Filter(redirect => redirect.Visible)
             .Transform(redirect => new SettingsRedirectViewModel(redirect))
             .DisposeMany()
-            .AddKey(x => x.RedirectId)
             .PopulateInto(_redirectCache)
             .DisposeWith(_cleanUp);
 
@@ -78,7 +77,7 @@ public class SettingsRedirectionsViewModel :
             .ToPropertyEx(this, x => x.IsValid)
             .DisposeWith(_cleanUp);
 
-        this.WhenActivated(disposable =>
+        this.WhenActivated((CompositeDisposable disposable) =>
         {
             // Reset all redirects when activated
             foreach (var redirectViewModel in _redirectCache.Items)

@@ -88,7 +88,7 @@ public class ConferenceActionMenuViewModel : DisposableReactiveObject
                 
                 return oneHubFavoriteService
                     .Connect()
-                    .TransformMany(favoriteGroup => favoriteGroup.Favorites)
+                    .TransformMany(favoriteGroup => favoriteGroup.Favorites, favorite => favorite.Id)
                     .Filter(FilterFavorites)
                     .Sort(SortExpressionComparer<OneHubFavorite>.Ascending(favorite => favorite.Name))
                     .TransformAsync(favorite => ConsultationEntityStatusFieldViewModel.CreateInstanceAsync(favorite, callGroupProxy.PrimaryCallParticipantId, true))

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using NLog;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using CYTEREN.Domain.Models.Journal;
 using CYTEREN.Domain.Services.Audio;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Call.Phone.Models;

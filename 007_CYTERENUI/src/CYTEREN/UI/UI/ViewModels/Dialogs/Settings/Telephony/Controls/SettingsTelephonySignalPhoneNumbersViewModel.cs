@@ -45,7 +45,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
                         SortExpressionComparer<SettingsTelephonySignalPhoneNumberViewModel>
                             .Ascending(vm => vm.IsWithheld ? 2 : vm.GroupVisible != false ? 1 : 0)
                             .ThenByAscending(vm => vm.Number),
-                        SortOptions.None)
+                        SortOptimisations.None)
                     .ObserveOn(RxApp.MainThreadScheduler)
                     .Bind(out _signalPhoneNumberViewModels)
                     .Subscribe()

@@ -76,7 +76,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Forward
                         .Sort(SortExpressionComparer<ForwardEntityStatusFieldViewModel>.Descending(vm => vm.EntityStatusViewModel?.Group == EntityStatusGroup.User), resetThreshold: 50)
                     : oneHubFavoriteService
                         .Connect()
-                        .TransformMany(favoriteGroup => favoriteGroup.Favorites)
+                        .TransformMany(favoriteGroup => favoriteGroup.Favorites, favorite => favorite.Id)
                         .Filter(FilterFavorites)
                         .Sort(SortExpressionComparer<OneHubFavorite>.Ascending(favorite => favorite.Name), resetThreshold: 50)
                         .TransformAsync(favorite => ForwardEntityStatusFieldViewModel.CreateInstanceAsync(favorite, callGroupProxy.PrimaryCallParticipantId))

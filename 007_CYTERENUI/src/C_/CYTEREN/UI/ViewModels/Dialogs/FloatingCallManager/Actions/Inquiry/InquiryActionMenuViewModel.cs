@@ -3,8 +3,6 @@ using DynamicData.Binding;
 using NLog;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using CYTEREN.Domain.Helper;
-using CYTEREN.Domain.Resources;
 using CYTEREN.Domain.Services.Call.Models;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Call.Phone.Models;
@@ -75,7 +73,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Inquiry
             // call on hold
 
             _phoneService.Connect()
-                .TransformMany(callGroup => callGroup.CallParticipants)
+                .TransformMany(callGroup => callGroup.CallParticipants, callParticipant => callParticipant.CallParticipantId)
                 .AutoRefreshOnObservable(callParticipant => callParticipant.CallStateChanged, TimeSpan.FromMilliseconds(150))
                 .Filter(callParticipant => callParticipant.CallState == OneHubCallState.OnHold)
                 .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
@@ -96,15 +94,15 @@ namespace CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.Inquiry
                 .Select(searchTerm => !string.IsNullOrEmpty(searchTerm)
                     ? _searchService
                         .SearchResults()
-                        .Transform(searchResult => ConsultationEntityStatusFieldViewModel.CreateInstance(searchResult, callGroupProxy.PrimaryCallParticipantId))
+                        .Transform(searchResult => ConsultationEntityStatusFieldViewModel.CreateInstance(searchResult, callGroupProxy.PrimaryCallParticipantId, false))
                         .Filter(vm => vm.PhoneNumbers.Count > 0)
                         .Sort(SortExpressionComparer<ConsultationEntityStatusFieldViewModel>.Descending(vm => vm.EntityStatusViewModel?.Group == EntityStatusGroup.User), resetThreshold: 50)
                     : oneHubFavoriteService
                         .Connect()
-                        .TransformMany(favoriteGroup => favoriteGroup.Favorites)
+                        .TransformMany(favoriteGroup => favoriteGroup.Favorites, favorite => favorite.Id)
                         .Filter(FilterFavorites)
                         .Sort(SortExpressionComparer<OneHubFavorite>.Ascending(favorite => favorite.Name), resetThreshold: 50)
-                        .TransformAsync(favorite => ConsultationEntityStatusFieldViewModel.CreateInstanceAsync(favorite, callGroupProxy.PrimaryCallParticipantId))
+                        .TransformAsync(favorite => ConsultationEntityStatusFieldViewModel.CreateInstanceAsync(favorite, callGroupProxy.PrimaryCallParticipantId, false))
                         .Filter(vm => vm is not null))
                 .Switch()
                 .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)

@@ -2,7 +2,6 @@ using DynamicData;
 using DynamicData.Binding;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using CYTEREN.Domain.Resources;
 using CYTEREN.Domain.Services.Call;
 using CYTEREN.Domain.Services.Call.Models;
 using CYTEREN.Domain.Services.Call.Phone;

@@ -45,7 +45,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
                 LocalizationResource.SettingsTelephonyBusylight,
                 ImageManager.GetImageUri("busylight.svg", ImageCategory.Settings));
 
-            this.WhenActivated(disposable =>
+            this.WhenActivated((CompositeDisposable disposable) =>
             {
                 UseKuandoBusyLight = SettingsManager.Settings.UseKuandoBusyLight;
                 KuandoBusyLightRingingSound = SettingsManager.Settings.KuandoBusyLightRingingSound;

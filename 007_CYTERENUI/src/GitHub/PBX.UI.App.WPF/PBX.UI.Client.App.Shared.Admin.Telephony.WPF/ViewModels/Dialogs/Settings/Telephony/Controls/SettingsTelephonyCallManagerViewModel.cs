@@ -21,7 +21,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
                 LocalizationResource.CommonCallManager,
                 ImageManager.GetImageUri("telephone.svg", ImageCategory.Common));
 
-            this.WhenActivated(disposable =>
+            this.WhenActivated((CompositeDisposable disposable) =>
             {
                 SetWindowToForegroundOnCall = SettingsManager.Settings.SetWindowToForegroundOnCall;
             });

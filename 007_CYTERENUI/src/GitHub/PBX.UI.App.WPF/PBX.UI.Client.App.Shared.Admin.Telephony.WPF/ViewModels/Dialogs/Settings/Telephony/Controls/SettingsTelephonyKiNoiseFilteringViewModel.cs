@@ -32,7 +32,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
                 LocalizationResource.SettingsTelephonyNoiseFiltering,
                 ImageManager.GetImageUri("noise_filtering.svg", ImageCategory.Settings));
 
-            this.WhenActivated(disposable => { UseKiNoiseFiltering = SettingsManager.Settings.UseKiNoiseFiltering; });
+            this.WhenActivated((CompositeDisposable disposable) => { UseKiNoiseFiltering = SettingsManager.Settings.UseKiNoiseFiltering; });
         }
 
         public override bool IsChanged()

@@ -23,7 +23,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
                 LocalizationResource.CommonNotifications,
                 ImageManager.GetImageUri("bell.svg", ImageCategory.Common));
 
-            this.WhenActivated(disposable =>
+            this.WhenActivated((CompositeDisposable disposable) =>
             {
                 ShowMissedCallNotification = SettingsManager.Settings.ShowMissedCallNotification;
                 ShowMissedGroupCallNotification = SettingsManager.Settings.ShowMissedGroupCallNotification;

@@ -49,7 +49,7 @@ public class SettingsTelephonyDisplayNumberViewModel : SettingsSectionViewModel
     {
         _uciPhoneService = uciPhoneService ?? Locator.Current.GetService<IUciPhoneService>();
 
-        Anchor = new(LocalizationResource.SettingsTelephonyDisplayNumber, ImageManager.GetIconUri("display_number.svg", false));
+        Anchor = new(LocalizationResource.SettingsTelephonyDisplayNumber, ImageManager.GetImageUri("display_number.svg", ImageCategory.Settings));
         this.WhenActivated(disposable =>
         {
             LoadSettingsAsync();

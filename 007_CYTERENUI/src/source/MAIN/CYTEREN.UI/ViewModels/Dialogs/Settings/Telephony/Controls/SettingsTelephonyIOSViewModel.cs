@@ -32,7 +32,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
         {
             uciConnectionService = uciConnectionService ?? Locator.Current.GetService<IUciConnectionService>();
 
-            Anchor = new("iOS", ImageManager.GetIconUri("ios.svg", false));
+            Anchor = new("iOS", ImageManager.GetImageUri("ios.svg", ImageCategory.Settings));
             NetworkHost = uciConnectionService.NetworkHost;
             LoginId = uciConnectionService.LoginId;
             WebPort = uciConnectionService.WebPort;

@@ -7,23 +7,25 @@ using DynamicData;
 using NLog;
 using CYTEREN.Domain.Models.Various;
 using CYTEREN.Domain.Services.Events.Interfaces;
-using CYTEREN.Domain.Services.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.UI.Controls;
-using CYTEREN.UI.Services.Hotkeys;
 using CYTEREN.Utils;
+using Splat;
 
 
-namespace CYTEREN.UI.Services
+namespace CYTEREN.UI.Services.Hotkeys
 {
     public class HotKeyService : IHotKeyService, IEventReceiver
     {
         private static readonly List<HotKey> DefaultHotkeys = new()
         {
-            new HotKey(HotKeyType.ClipboardCall, Key.W, ModifierKeys.Control | ModifierKeys.Shift),
-            new HotKey(HotKeyType.DialSelectedText, Key.None, ModifierKeys.None),
-            new HotKey(HotKeyType.ReturnCall, Key.M, ModifierKeys.Control | ModifierKeys.Shift),
-            new HotKey(HotKeyType.DisconnectCall, Key.A, ModifierKeys.Control | ModifierKeys.Shift)
+            new HotKey(HotKeyType.DialSelectedNumber, Key.W, ModifierKeys.Control | ModifierKeys.Shift),
+            new HotKey(HotKeyType.DialNumberFromClipboard, Key.None, ModifierKeys.None),
+            new HotKey(HotKeyType.AcceptSoftphoneCall, Key.M, ModifierKeys.Control | ModifierKeys.Shift),
+            new HotKey(HotKeyType.DisconnectCurrentCall, Key.A, ModifierKeys.Control | ModifierKeys.Shift),
+            new HotKey(HotKeyType.ToggleWindow, Key.None, ModifierKeys.None)
         };
 
         private readonly NLog.Logger _logger =
@@ -37,11 +39,12 @@ namespace CYTEREN.UI.Services
 
         public List<Domain.Models.Events.EventType> EventTypes { get; } = new()
         {
-            Domain.Models.Events.EventType.ConnectionEnabledChanged
+            Domain.Models.Events.EventType.UciSoftPhoneConfigurationEvent
         };
 
         private readonly List<HotKey> _hotKeys;
         private bool _registerPremiumHotkeys;
+        private CallGroup _primaryCallGroup;
 
         public HotKeyService(IPhoneService phoneService = null,
             IEventService eventService = null,
@@ -54,6 +57,7 @@ namespace CYTEREN.UI.Services
 
             _hotKeys = new List<HotKey>();
             LoadHotkeys();
+            _phoneService.PrimaryCallGroupChanged.Subscribe(callGroup => _primaryCallGroup = callGroup);
 
             eventService?.Register(this);
         }
@@ -62,7 +66,7 @@ namespace CYTEREN.UI.Services
 
         public Task OnEventReceived(Domain.Models.Events.EventBase eventBase)
         {
-            if (eventBase.EventType == Domain.Models.Events.EventType.ConnectionEnabledChanged &&
+            if (eventBase.EventType == Domain.Models.Events.EventType.UciSoftPhoneConfigurationEvent &&
                 _uciConnectionService.SoftPhoneEnabled == false)
             {
                 UnregisterPremiumHotkeys();
@@ -104,22 +108,46 @@ namespace CYTEREN.UI.Services
             RegisterHotkeys(_registerPremiumHotkeys);
         }
 
+        public void RegisterHotkeys()
+        {
+            RegisterHotkeys(_uciConnectionService?.SoftPhoneEnabled ?? false);
+        }
+
         public void RegisterHotkeys(bool registerPremiumHotkeys)
         {
             _registerPremiumHotkeys = registerPremiumHotkeys;
 
-            var clipboardCallHotkey = GetHotkey(HotKeyType.ClipboardCall);
-            RegisterHotkey(clipboardCallHotkey, DialSelectedStringCallback);
-
-            var dialSelectedText = GetHotkey(HotKeyType.DialSelectedText);
-            RegisterHotkey(dialSelectedText, DialClipboardStringCallback);
-
-            var returnCallHotkey = GetHotkey(HotKeyType.ReturnCall);
-            RegisterHotkey(returnCallHotkey, AcceptCallCallback);
-
-            var disconnectCallHotkey = GetHotkey(HotKeyType.DisconnectCall);
-            RegisterHotkey(disconnectCallHotkey, DisconnectCallCallback);
+            foreach (var hotKey in _hotKeys)
+            {
+                RegisterHotkey(hotKey, GetCallback(hotKey.HotKeyType));
+            }
         }
+
+        /// <summary>
+        /// Takes the hot key in place of the one of its type and registers it; false when the system refuses the keys.
+        /// </summary>
+        public bool RegisterHotKey(HotKey hotKey)
+        {
+            var registration = _hotkeyRegistrations.FirstOrDefault(globalHotkey => globalHotkey.Id == (int)hotKey.HotKeyType);
+            if (registration != null)
+            {
+                _hotkeyRegistrations.Remove(registration);
+                registration.Dispose();
+            }
+
+            ReplaceHotkey(hotKey);
+            return RegisterHotkey(hotKey, GetCallback(hotKey.HotKeyType));
+        }
+
+        private Action GetCallback(HotKeyType hotKeyType) => hotKeyType switch
+        {
+            HotKeyType.DialSelectedNumber => DialSelectedStringCallback,
+            HotKeyType.DialNumberFromClipboard => DialClipboardStringCallback,
+            HotKeyType.AcceptSoftphoneCall => AcceptCallCallback,
+            HotKeyType.DisconnectCurrentCall => DisconnectCallCallback,
+            HotKeyType.ToggleWindow => ToggleWindowCallback,
+            _ => null
+        };
 
         public void UnregisterHotKeys()
         {
@@ -146,16 +174,16 @@ namespace CYTEREN.UI.Services
             _hotKeys.AddRange(loadedHotkeys);
         }
 
-        private void RegisterHotkey(HotKey hotKey, Action callback)
+        private bool RegisterHotkey(HotKey hotKey, Action callback)
         {
-            if (hotKey.Key == Key.None)
+            if (hotKey.Key == Key.None || callback == null)
             {
-                return;
+                return true;
             }
 
             if (IsPremiumHotkey(hotKey.HotKeyType) && _registerPremiumHotkeys == false)
             {
-                return;
+                return true;
             }
 
             var virtualKey = KeyInterop.VirtualKeyFromKey(hotKey.Key);
@@ -165,11 +193,11 @@ namespace CYTEREN.UI.Services
             if (registration != null)
             {
                 _hotkeyRegistrations.Add(registration);
+                return true;
             }
-            else
-            {
-                _logger.Error("Failed to register hotkey.");
-            }
+
+            _logger.Error("Failed to register hotkey.");
+            return false;
         }
 
         private void DialSelectedStringCallback()
@@ -204,7 +232,7 @@ namespace CYTEREN.UI.Services
 
                 _logger.Trace("Dial: {0}", dialString);
                 TrackingUtils.TrackEvent(TrackedEvent.PlaceCall, "Source", "Hotkey");
-                _phoneService.PlaceCallWithPhone(dialString, string.Empty, Domain.Models.Phone.PhoneNumberSource.Hotkey);
+                _phoneService.PlaceCallWithPhone(dialString, string.Empty, PhoneNumberSource.Hotkey);
             }
             catch (Exception ex)
             {
@@ -226,21 +254,41 @@ namespace CYTEREN.UI.Services
             _logger.Trace("Dial: " + dialString);
 
             TrackingUtils.TrackEvent(TrackedEvent.PlaceCall, "Source", "Hotkey");
-            _phoneService.PlaceCallWithPhone(dialString, string.Empty, Domain.Models.Phone.PhoneNumberSource.Hotkey);
+            _phoneService.PlaceCallWithPhone(dialString, string.Empty, PhoneNumberSource.Hotkey);
         }
 
         private void AcceptCallCallback()
         {
             _logger.Trace("Hotkey pressed: accept call");
             TrackingUtils.TrackEvent(TrackedEvent.PlaceCall, "Source", "Hotkey");
-            _phoneService.AnswerCall();
+            var callParticipantId = _primaryCallGroup?.PrimaryCallParticipant?.CallParticipantId;
+            if (callParticipantId != null)
+            {
+                _phoneService.AnswerCall(callParticipantId);
+            }
         }
 
         private void DisconnectCallCallback()
         {
             _logger.Trace("Hotkey pressed: disconnect call");
             TrackingUtils.TrackEvent(TrackedEvent.PlaceCall, "Source", "Hotkey");
-            _phoneService.HangupCall();
+            var callParticipantId = _primaryCallGroup?.PrimaryCallParticipant?.CallParticipantId;
+            if (callParticipantId != null)
+            {
+                _phoneService.HangupCall(callParticipantId);
+            }
+        }
+
+        private void ToggleWindowCallback()
+        {
+            _logger.Trace("Hotkey pressed: toggle window");
+            if (NativeUtils.IsApplicationActivated())
+            {
+                Splat.Locator.Current.GetService<Dialogs.IDialogService>()?.Hide("MainViewModel");
+                return;
+            }
+
+            Splat.Locator.Current.GetService<Windows.IWindowInteropService>()?.ReactivateMainAsync();
         }
 
         private void UnregisterPremiumHotkeys()
@@ -276,7 +324,7 @@ namespace CYTEREN.UI.Services
         /// </summary>
         private bool IsPremiumHotkey(HotKeyType hotKeyType)
         {
-            return hotKeyType == HotKeyType.ReturnCall;
+            return hotKeyType == HotKeyType.AcceptSoftphoneCall;
         }
     }
 }

@@ -1,0 +1,42 @@
+using System.Reactive.Disposables;
+using ReactiveUI;
+using CYTEREN.Localization;
+using CYTEREN.UI.ViewModels.Dialogs.Settings.Extras;
+
+namespace CYTEREN.UI.Views.Dialogs.Settings.Extras
+{
+	/// <summary>
+	/// The extras category of the settings: Microsoft Outlook and the connection data of the mobile apps.
+	/// </summary>
+	public partial class SettingsExtrasView : ReactiveUserControl<SettingsExtrasViewModel>
+	{
+		public SettingsExtrasView()
+		{
+			InitializeComponent();
+
+			ButtonSave.Content = LocalizationResource.CommonSave;
+			ButtonCancel.Content = LocalizationResource.CommonCancel;
+
+			this.WhenActivated(disposable =>
+			{
+				this.OneWayBind(ViewModel, viewModel => viewModel.Title, view => view.TextBlockTitle.Text)
+					.DisposeWith(disposable);
+
+				this.OneWayBind(ViewModel, viewModel => viewModel.SettingSections, view => view.ListBoxAnchors.ItemsSource)
+					.DisposeWith(disposable);
+
+				this.Bind(ViewModel, viewModel => viewModel.SelectedAnchor, view => view.ListBoxAnchors.SelectedItem)
+					.DisposeWith(disposable);
+
+				this.OneWayBind(ViewModel, viewModel => viewModel.SettingSections, view => view.ItemsControlContent.ItemsSource)
+					.DisposeWith(disposable);
+
+				this.BindCommand(ViewModel, viewModel => viewModel.SaveCommand, view => view.ButtonSave)
+					.DisposeWith(disposable);
+
+				this.BindCommand(ViewModel, viewModel => viewModel.CancelCommand, view => view.ButtonCancel)
+					.DisposeWith(disposable);
+			});
+		}
+	}
+}
