@@ -30,6 +30,9 @@ namespace PbxStandIn
 
         /// <summary>A callback on busy: the own phone rings instead of answering at once.</summary>
         public bool Recall { get; set; }
+
+        /// <summary>The users whose redirect took this call already.</summary>
+        public HashSet<PbxUser> RedirectedBy { get; } = new();
     }
 
     public partial class PbxState
@@ -102,14 +105,9 @@ namespace PbxStandIn
                 return;
             }
 
-            var redirect = target?.Redirects.FirstOrDefault(r => r.getType() == RedirectSettingType.ALWAYS && r.isEnabled()
-                && r.getDestinationType() == RedirectSettingDestinationType.NUMBER && UserByNumber(r.getDestination()) != null);
-            if (redirect != null)
+            if (Redirect(callerLeg, target))
             {
-                callerLeg.Call.setForwardType(ForwardType.CALL_FORWARD_UNCONDITIONAL);
-                callerLeg.Call.setForwarderCallerIdNumber(target.Data.Number);
-                callerLeg.Call.setForwarderCallerIdName(target.Data.Name);
-                target = UserByNumber(redirect.getDestination());
+                return;
             }
 
             var busy = target != null && !target.CallWaiting && LegsOf(target).Any();
@@ -140,6 +138,7 @@ namespace PbxStandIn
             SetState(callerLeg, CallState.RINGBACK);
             RaiseUserState(target);
             RaiseUserState(callerLeg.Owner);
+            RedirectWhenUnanswered(callerLeg, leg);
         }
 
         /// <summary>The target of a placed call rings after the set-up time, if the call is still being placed.</summary>

@@ -92,38 +92,17 @@ namespace PbxStandIn
             var leg = OwnLeg(callId);
             var owner = _state.Users.FirstOrDefault(u => u.Mailbox.getId() == mailboxId) ?? throw PbxState.NotFound("mailbox", mailboxId);
             var callerLeg = leg.Peer;
-            var caller = callerLeg?.Owner ?? User;
-            var entry = new VoicemailListEntry();
-            entry.setId(_state.NextId("vm"));
-            entry.setCdrId(entry.getId());
-            entry.setMailboxId(mailboxId);
-            entry.setMailboxName(owner.Mailbox.getName());
-            entry.setFolder(VoicemailFolder.INBOX);
-            entry.setCallerNumber(caller.Data.Number);
-            entry.setCalledNumber(owner.Data.Number);
-            entry.setCallDescription(caller.Data.Name);
-            entry.setCallerJabberId(caller.JabberId);
-            entry.setCallPartnerAccountId(caller.AccountId.ToString());
-            entry.setStartTime(PbxState.Millis(System.DateTime.UtcNow));
-            entry.setDuration(1);
             if (callerLeg == null)
             {
                 _state.Hangup(leg);
+                _state.AddVoicemail(owner, User);
             }
             else
             {
-                // the caller talks to the mailbox; its owner sees that call and can take it over
                 leg.Peer = callerLeg.Peer = null;
                 _state.End(leg);
-                var box = _state.NewLeg(owner, false, caller, owner.Data.Number, owner);
-                (box.Peer, callerLeg.Peer) = (callerLeg, box);
-                _state.SetState(callerLeg, CallState.CONNECTED);
-                _state.SetState(box, CallState.VOICEMAIL_LINKED);
+                _state.LinkToMailbox(callerLeg, owner);
             }
-
-            owner.Voicemails.Add(entry);
-            _state.Raise<UciVoicemailListEvents>(owner, nameof(UciVoicemailListEvents.newVoicemailListEntry), entry);
-            RaiseMessageWaiting(owner);
         }
 
         /// <summary>A ringing call rings at another number instead; a connected one (a blind transfer) comes back when nobody answers.</summary>
@@ -159,7 +138,7 @@ namespace PbxStandIn
 
         public Call getCallState(string callId) => OwnLeg(callId).Call;
 
-        public void getCurrentMessageWaitingState() => RaiseMessageWaiting(User);
+        public void getCurrentMessageWaitingState() => _state.RaiseMessageWaiting(User);
 
         public byte[] getImageOfHash(string hash) => _state.AvatarOfHash(hash);
 
@@ -287,17 +266,6 @@ namespace PbxStandIn
         {
             var leg = _state.Leg(callId);
             return leg.Owner == User ? leg : throw PbxState.NotFound("call", callId);
-        }
-
-        private void RaiseMessageWaiting(PbxUser user)
-        {
-            var info = new MessageWaitingIndicationInfo();
-            var count = user.Voicemails.Count(v => v.getFolder() == VoicemailFolder.INBOX);
-            info.setMessageWatingIndication(count > 0 ? "true" : "false");
-            info.setNewMessagesCount(count.ToString());
-            info.setVoiceMailBoxId(user.Mailbox.getId());
-            info.setVoiceMailBoxName(user.Mailbox.getName());
-            _state.Raise<UciCallEvents>(user, nameof(UciCallEvents.newMessageWaitingIndicationEvent), info);
         }
 
         private void UpdateCallListEntry(string id, System.Action<CallListEntry> update)

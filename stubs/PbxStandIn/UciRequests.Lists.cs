@@ -36,7 +36,7 @@ namespace PbxStandIn
         {
             User.Voicemails.RemoveAll(v => Contains(ids, v.getId()));
             _state.Raise<UciVoicemailListEvents>(User, nameof(UciVoicemailListEvents.deletedVoicemailListEntries), ids);
-            RaiseMessageWaiting(User);
+            _state.RaiseMessageWaiting(User);
         }
 
         public void moveVoicemailListEntry(string id, VoicemailFolder folder) => moveVoicemailListEntries(Bean.List(new[] { id }), folder);
@@ -51,7 +51,7 @@ namespace PbxStandIn
                 return data;
             });
             _state.Raise<UciVoicemailListEvents>(User, nameof(UciVoicemailListEvents.movedVoicemailListEntries), Bean.List(moved.ToList()));
-            RaiseMessageWaiting(User);
+            _state.RaiseMessageWaiting(User);
         }
 
         /// <summary>Sends the document to the user of that number: the sender sees it sent, the receiver gets it in its fax list.</summary>

@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 using DynamicData;
 
 using NUnit.Framework;
+
+using PbxStandIn;
 
 using de.cyteren.integration.uci.java.v30.values;
 
@@ -69,21 +72,62 @@ namespace CYTEREN.Domain.IntegrationTests
         public async Task RedirectSwitchedOnReachesThePbx()
         {
             var bob = await LoginAsync("bob");
-            var redirectService = new OneHubRedirectService(bob.Redirects);
-            var always = await redirectService.Connect().ToCollection()
-                .Select(redirects => redirects.FirstOrDefault(r => r.RedirectType == OneHubRedirectType.RedirectAlways))
-                .FirstAsync(redirect => redirect != null).Timeout(Timeout);
+            var always = await SwitchOnRedirectAsync(bob, OneHubRedirectType.RedirectAlways,
+                (redirectService, redirect) => redirectService.UpdateRedirectAsync(redirect.RedirectId, "203", TimeSpan.FromSeconds(15)));
 
-            await redirectService.UpdateRedirectAsync(always.RedirectId, "203", TimeSpan.FromSeconds(15));
-            await redirectService.EnableRedirectAsync(always.RedirectId);
-
-            await always.EnabledChanged.FirstAsync(enabled => enabled).Timeout(Timeout);
             Assert.AreEqual("203", always.RedirectTarget.PhoneNumber);
             var setting = Pbx.State.FindUser("bob").Redirects.Single(r => r.getType() == RedirectSettingType.ALWAYS);
             Assert.IsTrue(setting.isEnabled());
             Assert.AreEqual("203", setting.getDestination());
         }
 
+        [Test]
+        public async Task BusyRedirectTakesTheCallWhileTheUserHasOne()
+        {
+            var bob = await LoginAsync("bob");
+            var alice = await LoginAsync("alice");
+            await SwitchOnRedirectAsync(bob, OneHubRedirectType.Dynamic,
+                (redirectService, redirect) => redirectService.UpdateRedirectAsync(redirect.RedirectId, "203", TimeSpan.Zero));
+            await bob.Calls.PlaceCallWithPhoneAsync("201", "SIP/202");
+            WaitForLeg("alice", CallState.RINGING);
+
+            await alice.Calls.PlaceCallWithPhoneAsync("202", "SIP/201");
+
+            Assert.AreEqual("202", WaitForLeg("charlie", CallState.RINGING).Call.getForwarderCallerIdNumber());
+        }
+
+        [Test]
+        public async Task NoAnswerRedirectTakesTheCallAfterItsDelay()
+        {
+            var bob = await LoginAsync("bob");
+            var alice = await LoginAsync("alice");
+            await SwitchOnRedirectAsync(bob, OneHubRedirectType.NoAnswer,
+                (redirectService, redirect) => redirectService.UpdateRedirectAsync(redirect.RedirectId, "203", TimeSpan.FromSeconds(1)));
+
+            await alice.Calls.PlaceCallWithPhoneAsync("202", "SIP/201");
+            var ringing = WaitForLeg("bob", CallState.RINGING);
+
+            var redirected = WaitForLeg("charlie", CallState.RINGING);
+            Assert.GreaterOrEqual(redirected.Started - ringing.Started, TimeSpan.FromSeconds(1));
+            Assert.IsNull(FindLeg("bob", CallState.RINGING));
+        }
+
+        [Test]
+        public async Task MailboxRedirectLetsTheCallerLeaveAVoicemail()
+        {
+            var bob = await LoginAsync("bob");
+            var alice = await LoginAsync("alice");
+            await SwitchOnRedirectAsync(bob, OneHubRedirectType.RedirectAlways, (redirectService, redirect) =>
+                redirectService.UpdateRedirectAsync(redirect.RedirectId, redirect.Mailboxes.Single(), TimeSpan.Zero));
+
+            await alice.Calls.PlaceCallWithPhoneAsync("202", "SIP/201");
+
+            WaitForLeg("bob", CallState.VOICEMAIL_LINKED);
+            lock (Pbx.State)
+            {
+                Assert.AreEqual("201", Pbx.State.FindUser("bob").Voicemails.Single().getCallerNumber());
+            }
+        }
         [Test]
         public async Task FmcPhoneCreatedAndActivated()
         {
@@ -153,6 +197,35 @@ namespace CYTEREN.Domain.IntegrationTests
 
             await bobChat.SetSessionMessageSeenAsync(aliceChat.OwnXmppUserId, message.MessageHash);
             Assert.IsTrue(message.Seen);
+        }
+
+        /// <summary>Switches on the user's redirect of the kind, once the update has set its target.</summary>
+        private static async Task<OneHubRedirect> SwitchOnRedirectAsync(UserServices user, OneHubRedirectType redirectType,
+            Func<OneHubRedirectService, OneHubRedirect, Task> setTarget)
+        {
+            var redirectService = new OneHubRedirectService(user.Redirects);
+            var redirect = await redirectService.Connect().ToCollection()
+                .Select(redirects => redirects.FirstOrDefault(r => r.RedirectType == redirectType))
+                .FirstAsync(r => r != null).Timeout(Timeout);
+            await setTarget(redirectService, redirect);
+            await redirectService.EnableRedirectAsync(redirect.RedirectId);
+            await redirect.EnabledChanged.FirstAsync(enabled => enabled).Timeout(Timeout);
+            return redirect;
+        }
+
+        private Leg FindLeg(string loginId, CallState state)
+        {
+            lock (Pbx.State)
+            {
+                return Pbx.State.Legs.FirstOrDefault(leg => leg.Owner.Data.LoginId == loginId && leg.Call.getState() == state);
+            }
+        }
+
+        private Leg WaitForLeg(string loginId, CallState state)
+        {
+            Leg leg = null;
+            Assert.IsTrue(SpinWait.SpinUntil(() => (leg = FindLeg(loginId, state)) != null, Timeout), $"no {state} call of {loginId}");
+            return leg;
         }
 
         /// <summary>A user logged in with the older UCI and REST services the newer ones are built on, on the user's own event service.</summary>
