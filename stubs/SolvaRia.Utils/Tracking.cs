@@ -8,9 +8,9 @@ public static class Tracking
 {
     private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-    public static void TrackMetrics(string name, object? value = null)
+    public static void TrackMetrics(string name, object? objParameter = null)
     {
-        Logger.Info(value == null ? $"Metric {name}" : $"Metric {name}={value}");
+        Logger.Info(objParameter == null ? $"Metric {name}" : $"Metric {name}={objParameter}");
     }
 
     public static void TrackEvent(string name, string? propertyName = null, string? propertyValue = null)

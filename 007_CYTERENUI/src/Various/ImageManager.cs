@@ -143,6 +143,19 @@ public static class ImageManager
         return GetImageSource(image, ImageCategory.Common);
     }
 
+    /// <summary>
+    /// Uri of an icon (Resources\Icons) or else of an image of any category; relative as WPF resolves it, or absolute (pack uri).
+    /// </summary>
+    public static Uri? GetIconUri(string iconName, bool relative = true)
+    {
+        var iconPath = $"Resources\\Icons\\{iconName}";
+        var uri = ResourceCache.Exists(iconPath) && Uri.TryCreate(iconPath, UriKind.Relative, out var iconUri)
+            ? iconUri
+            : GetImageUri(iconName);
+
+        return relative || uri is null ? uri : new Uri(new Uri("pack://application:,,,/"), uri.OriginalString.Replace('\\', '/'));
+    }
+
     public static string GetIconPath(string iconName)
     {
         return CYTEREN.Utils.CommonUtils.GetBaseDirectoryWithArgument("Resources\\Icons\\" + iconName);

@@ -203,6 +203,8 @@ namespace CYTEREN.UI.Views
             }
         }
 
+        private void OnButtonCloseClicked(object sender, RoutedEventArgs e) => Close();
+
         private double GetMaxContentHeight()
         {
             return ScreenHelper.GetMaxContentHeight(new WindowInteropHelper(this), FullView.TitleBarHeight);

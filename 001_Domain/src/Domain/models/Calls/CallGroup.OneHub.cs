@@ -3,6 +3,8 @@ using System.Reactive.Linq;
 using DynamicData;
 using DynamicData.Binding;
 using CYTEREN.Domain.Services.Call.Models;
+using CYTEREN.Domain.Services.Uci.Interfaces;
+using Splat;
 
 namespace CYTEREN.Domain.Services.Call.Phone.Models
 {
@@ -18,6 +20,11 @@ namespace CYTEREN.Domain.Services.Call.Phone.Models
         public IObservable<OneHubCallState> CallStateChanged => UciCallStateChanged.Select(state => state.ToOneHubCallState());
 
         public bool IsOwnConferenceAdmin => IsConferenceAdmin;
+
+        /// <summary>An incoming call to the number of one of the own user's groups.</summary>
+        public bool IsGroupCall => !IsOutbound && PrimaryCallParticipant is { } participant &&
+                                   (Locator.Current.GetService<IUciGroupService>()?.GetCachedGroupSettings()
+                                       .Any(group => group.PhoneNumbers?.Contains(participant.OwnNumber) == true) ?? false);
 
         public bool IsVoicemailCall => UciCallState is Domain.Models.Calls.UciCallState.CallStateVoicemailMain or Domain.Models.Calls.UciCallState.CallStateVoicemailLinked;
 

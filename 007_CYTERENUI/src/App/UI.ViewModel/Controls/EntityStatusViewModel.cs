@@ -57,8 +57,8 @@ public class EntityStatusViewModel : DisposableReactiveObject
     
     public ImageSource DefaultAvatar => Group switch
     {
-        EntityStatusGroup.MultiUserChat          => ImageManager.GetImageSource("multiuser_chat_bubble.svg",           ImageCategory.Chat),
-        EntityStatusGroup.TemporaryMultiUserChat => ImageManager.GetImageSource("temporary_multiuser_chat_bubble.svg", ImageCategory.Chat),
+        EntityStatusGroup.MultiuserChatPersistent => ImageManager.GetImageSource("multiuser_chat_bubble.svg",           ImageCategory.Chat),
+        EntityStatusGroup.MultiuserChat           => ImageManager.GetImageSource("temporary_multiuser_chat_bubble.svg", ImageCategory.Chat),
         _                                        => ImageManager.GetAvatarImageSource()
     };
 

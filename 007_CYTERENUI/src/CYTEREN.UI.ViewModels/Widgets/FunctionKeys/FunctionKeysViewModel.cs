@@ -16,6 +16,7 @@ using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Various;
+using CYTEREN.UI.ViewModels.Dialogs.Settings;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.ViewModels.Widgets.FunctionKeys.Controls;
 using CYTEREN.Localization;
@@ -30,7 +31,8 @@ public class FunctionKeysViewModel : WidgetViewModel, IContent
     public static AttachableInfo AttachableInfo { get; } = new()
     {
         Title = LocalizationResource.CommonFunctionKeys,
-        IconUri = ImageManager.GetIconUri("function_keys.svg"),
+        IconName = "function_keys.svg",
+        ImageCategory = ImageCategory.Common,
         WorkspaceFrameContentType = WorkspaceFrameContentType.FunctionKeys,
         AttachableGroup = AttachableGroup.Telephony,
         AttachableType = UI.Controls.AttachableType.Unclosable,
@@ -95,9 +97,10 @@ public class FunctionKeysViewModel : WidgetViewModel, IContent
         return new FunctionKeyViewModel(new UciFunctionKeyProxy(uciFunctionKey));
     }
 
-    private async Task OpenFunctionKeyEditorSettingsDialogAsync()
+    private Task OpenFunctionKeyEditorSettingsDialogAsync()
     {
-        var _ = await _dialogService.OpenSettingsDialogAsync(SettingsCategory.FunctionKeyEditor);
+        _dialogService.Show(new SettingsViewModel(SettingsCategory.FunctionKeyEditor), nameof(SettingsViewModel));
+        return Task.CompletedTask;
     }
 
     #endregion

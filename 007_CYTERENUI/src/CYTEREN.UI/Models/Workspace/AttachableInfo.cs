@@ -11,6 +11,8 @@ public struct AttachableInfo
 
     public string IconName { get; set; }
 
+    public Uri? IconUri { get; set; }
+
     public ImageCategory ImageCategory { get; set; }
 
     public WorkspaceFrameContentType WorkspaceFrameContentType { get; set; }

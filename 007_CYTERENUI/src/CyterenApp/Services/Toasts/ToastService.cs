@@ -166,7 +166,7 @@ avatarHash {avatarHash}");
         /// <summary>
         /// Show toast for a chat message
         /// </summary>
-        public void ShowChatMessageToast(string name, string jabberId, string message, bool showInputField)
+        public void ShowChatMessageToast(string name, string jabberId, string message, bool showInputField = false, bool suppressPopup = false)
         {
 
             if (string.IsNullOrEmpty(name))
@@ -213,7 +213,7 @@ jabberId {jabberId}");
                     .AddText(message.ClipString(MaxTextContentLength), AdaptiveTextStyle.Subtitle)
                     .SetBackgroundActivation();
             }
-            ShowToastNotification(toastContentBuilder, jabberId);
+            ShowToastNotification(toastContentBuilder, jabberId, suppressPopup);
         }
 
         public void ShowCallTranscriptionToast(string sessionId)
@@ -389,7 +389,7 @@ text {text}");
         /// <summary>
         /// Show toast notification
         /// </summary>
-        private void ShowToastNotification(ToastContentBuilder toastContentBuilder, string tag)
+        private void ShowToastNotification(ToastContentBuilder toastContentBuilder, string tag, bool suppressPopup = false)
         {
             if (_toastNotificator == null)
             {
@@ -401,7 +401,8 @@ text {text}");
                 _logger.Info("Show toast notification");
                 _toastNotificator.Show(new global::Windows.UI.Notifications.ToastNotification(toastContentBuilder.GetXml())
                 {
-                    Tag = tag
+                    Tag = tag,
+                    SuppressPopup = suppressPopup
                 });
             }
             catch (Exception exception)

@@ -211,7 +211,7 @@ namespace CYTEREN.UI.ViewModels.Workspaces
 
         private void SetIconUri(AttachableInfo attachableInfo)
         {
-            IconUri ??= ImageManager.GetImageUri(attachableInfo.IconName, attachableInfo.ImageCategory);
+            IconUri ??= attachableInfo.IconUri ?? ImageManager.GetImageUri(attachableInfo.IconName, attachableInfo.ImageCategory);
         }
 
         private void SetAttachableType(AttachableInfo attachableInfo)

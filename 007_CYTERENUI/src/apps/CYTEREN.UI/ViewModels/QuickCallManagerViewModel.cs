@@ -18,7 +18,7 @@ using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using SolvaRia.Utils.Utils;
-using static CYTEREN.Domain.Utils.ValidateUtils;
+using CYTEREN.Domain.Utils;
 
 namespace CYTEREN.UI.ViewModels
 {
@@ -89,8 +89,8 @@ namespace CYTEREN.UI.ViewModels
         {
             _phoneService = phoneService ?? Locator.Current.GetService<IPhoneService>();
             _dialogService = dialogService ?? Locator.Current.GetService<IDialogService>();
-            windowInteropService = EnsureService(windowInteropService);
-            windowModeService = EnsureService(windowModeService);
+            windowInteropService = windowInteropService.EnsureService();
+            windowModeService = windowModeService.EnsureService();
 
             this.WhenAnyValue(x => x.CalculatePosition)
                 .WhereNotNull()

@@ -1,11 +1,12 @@
 namespace CYTEREN.Domain.Models.Uci.FunctionKeys;
 
 /// <summary>
-/// In the order of the UCI function key states.
+/// In the order of the UCI function key states; after them the state the function key widget shows for a key held on this device.
 /// </summary>
 public enum UciFunctionKeyState
 {
     Idle,
     Ringing,
-    Busy
+    Busy,
+    ConnectedOnCurrentDevice
 }

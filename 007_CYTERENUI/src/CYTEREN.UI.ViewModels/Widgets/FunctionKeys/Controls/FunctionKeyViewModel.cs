@@ -61,20 +61,20 @@ public class FunctionKeyViewModel : Models.DisposableReactiveObject
     {
         return keyType switch
         {
-            UciFunctionKeyType.Group => ImageManager.GetImageSource("functionkeys", "group.svg"),
-            UciFunctionKeyType.Number => ImageManager.GetImageSource("functionkeys", "show_number.svg"),
-            UciFunctionKeyType.Device => ImageManager.GetImageSource("functionkeys", "module.svg"),
-            UciFunctionKeyType.Dnd => ImageManager.GetImageSource("functionkeys", "dnd.svg"),
+            UciFunctionKeyType.Group => ImageManager.GetImageSource("group.svg"),
+            UciFunctionKeyType.Number => ImageManager.GetImageSource("show_number.svg"),
+            UciFunctionKeyType.Device => ImageManager.GetImageSource("module.svg"),
+            UciFunctionKeyType.Dnd => ImageManager.GetImageSource("dnd.svg"),
             UciFunctionKeyType.Busy => !isFlashy
-                ? ImageManager.GetImageSource("functionkeys", "call_back_if_busy.svg")
-                : ImageManager.GetImageSource("functionkeys", "call_back_if_busy_black.svg"),
+                ? ImageManager.GetImageSource("call_back_if_busy.svg")
+                : ImageManager.GetImageSource("call_back_if_busy_black.svg"),
             UciFunctionKeyType.Park => !isFlashy
-                ? ImageManager.GetImageSource("functionkeys", "park.svg")
-                : ImageManager.GetImageSource("functionkeys", "park_flashy.svg"),
+                ? ImageManager.GetImageSource("park.svg")
+                : ImageManager.GetImageSource("park_flashy.svg"),
             UciFunctionKeyType.ForwardBusy or UciFunctionKeyType.ForwardIntern or UciFunctionKeyType.ForwardExtern
                 or UciFunctionKeyType.ForwardImmediate or UciFunctionKeyType.Pickup => !isFlashy
-                ? ImageManager.GetImageSource("functionkeys", "redirect.svg")
-                : ImageManager.GetImageSource("functionkeys", "redirect_black.svg"),
+                ? ImageManager.GetImageSource("redirect.svg")
+                : ImageManager.GetImageSource("redirect_black.svg"),
             _ => null
         };
     }
@@ -93,7 +93,7 @@ public class FunctionKeyViewModel : Models.DisposableReactiveObject
                 isActive = true;
                 isFlashy = true;
                 activeBrushResourceKey = ResourceKeys.Signal500;
-                accessibilityImage = ImageManager.GetImageSource("functionkeys", "accessibility_flashy.svg");
+                accessibilityImage = ImageManager.GetImageSource("accessibility_flashy.svg");
                 break;
             case UciFunctionKeyType.Group when keyState == UciFunctionKeyState.ConnectedOnCurrentDevice:
                 isActive = true;
@@ -107,43 +107,43 @@ public class FunctionKeyViewModel : Models.DisposableReactiveObject
                 isActive = true;
                 isFlashy = true;
                 activeBrushResourceKey = ResourceKeys.Signal500;
-                accessibilityImage = ImageManager.GetImageSource("functionkeys", "accessibility_flashy.svg");
+                accessibilityImage = ImageManager.GetImageSource("accessibility_flashy.svg");
                 break;
             case UciFunctionKeyType.Device when keyState == UciFunctionKeyState.ConnectedOnCurrentDevice:
                 isActive = true;
                 activeBrushResourceKey = ResourceKeys.Warning300;
-                accessibilityImage = ImageManager.GetImageSource("functionkeys", "accessibility_active.svg");
+                accessibilityImage = ImageManager.GetImageSource("accessibility_active.svg");
                 break;
             case UciFunctionKeyType.Dnd
                 when keyState == UciFunctionKeyState.ConnectedOnCurrentDevice:
                 isActive = true;
                 activeBrushResourceKey = ResourceKeys.Warning300;
-                accessibilityImage = ImageManager.GetImageSource("functionkeys", "accessibility_active.svg");
+                accessibilityImage = ImageManager.GetImageSource("accessibility_active.svg");
                 break;
             case UciFunctionKeyType.Busy when keyState == UciFunctionKeyState.Ringing:
                 isActive = true;
                 isFlashy = true;
                 activeBrushResourceKey = ResourceKeys.Signal500;
-                accessibilityImage = ImageManager.GetImageSource("functionkeys", "accessibility_flashy_event.svg");
+                accessibilityImage = ImageManager.GetImageSource("accessibility_flashy_event.svg");
                 break;
             case UciFunctionKeyType.Busy when keyState == UciFunctionKeyState.ConnectedOnCurrentDevice:
                 isActive = true;
                 activeBrushResourceKey = ResourceKeys.Queue500;
-                accessibilityImage = ImageManager.GetImageSource("icons", "dotted_vertical.svg");
+                accessibilityImage = ImageManager.GetImageSource("dotted_vertical.svg");
                 break;
             case UciFunctionKeyType.Park
                 when keyState == UciFunctionKeyState.Ringing:
                 isActive = true;
                 isFlashy = true;
                 activeBrushResourceKey = ResourceKeys.Signal500;
-                accessibilityImage = ImageManager.GetImageSource("functionkeys", "accessibility_flashy_event.svg");
+                accessibilityImage = ImageManager.GetImageSource("accessibility_flashy_event.svg");
                 break;
             case UciFunctionKeyType.ForwardBusy or UciFunctionKeyType.ForwardIntern or UciFunctionKeyType.ForwardExtern
                 or UciFunctionKeyType.ForwardImmediate or UciFunctionKeyType.Pickup
                 when keyState == UciFunctionKeyState.ConnectedOnCurrentDevice:
                 isActive = true;
                 activeBrushResourceKey = ResourceKeys.Warning300;
-                accessibilityImage = ImageManager.GetImageSource("functionkeys", "accessibility_active.svg");
+                accessibilityImage = ImageManager.GetImageSource("accessibility_active.svg");
                 break;
             case UciFunctionKeyType.ForwardBusy or UciFunctionKeyType.ForwardIntern or UciFunctionKeyType.ForwardExtern
                 or UciFunctionKeyType.ForwardImmediate or UciFunctionKeyType.Pickup
@@ -151,7 +151,7 @@ public class FunctionKeyViewModel : Models.DisposableReactiveObject
                 isActive = true;
                 isFlashy = true;
                 activeBrushResourceKey = ResourceKeys.Signal500;
-                accessibilityImage = ImageManager.GetImageSource("functionkeys", "accessibility_flashy.svg");
+                accessibilityImage = ImageManager.GetImageSource("accessibility_flashy.svg");
                 break;
         }
 

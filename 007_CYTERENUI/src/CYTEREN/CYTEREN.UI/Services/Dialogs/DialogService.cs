@@ -227,7 +227,7 @@ public class DialogService : IDialogService
     public IObservable<Unit>   MainWindowDeactivatedChanged => _mainWindowDeactivatedChangedSubject.AsObservable();
     public IObservable<Unit>   MainWindowReadyChanged     => _mainWindowReadyChangedSubject.AsObservable();
 
-    public void ShowDialog<TViewModel>(string contract, Action<bool?> closedCallback, Window? owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel
+    public void ShowDialog<TViewModel>(string contract, Action<bool?> closedCallback, Window? owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None, bool isCentered = false, bool hideMainWindow = false) where TViewModel : IDialogViewModel
     {
         // IF WINDOW WITH CONTRACT ALREADY EXISTS
         if (this.TryActivateExisting(contract))
@@ -241,10 +241,10 @@ public class DialogService : IDialogService
         if (!this.TryResolveView(viewModel, out IViewFor view))
             return;
 
-        this.ShowDialog(viewModel, view, contract, closedCallback, owner, useOwnerFallback, startupPositionOnMainScreen);
+        this.ShowDialog(viewModel, view, contract, closedCallback, owner, useOwnerFallback, isCentered ? ScreenPosition.Center : startupPositionOnMainScreen, hideMainWindow);
     }
 
-    public bool? ShowDialog<TViewModel>(TViewModel viewModel, string contract, Action<bool?> closedCallback, Window? owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel
+    public bool? ShowDialog<TViewModel>(TViewModel viewModel, string contract, Action<bool?> closedCallback, Window? owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None, bool isCentered = false, bool hideMainWindow = false) where TViewModel : IDialogViewModel
     {
         // IF WINDOW WITH CONTRACT ALREADY EXISTS
         if (this.TryActivateExisting(contract))
@@ -253,7 +253,7 @@ public class DialogService : IDialogService
         if (!this.TryResolveView(viewModel, out IViewFor? view))
             return null;
 
-        return this.ShowDialog(viewModel, view, contract, closedCallback, owner, useOwnerFallback, startupPositionOnMainScreen);
+        return this.ShowDialog(viewModel, view, contract, closedCallback, owner, useOwnerFallback, isCentered ? ScreenPosition.Center : startupPositionOnMainScreen, hideMainWindow);
     }
 
     public void Show<TViewModel>(string contract, Window? owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel
@@ -273,17 +273,17 @@ public class DialogService : IDialogService
         this.Show(viewModel, view, contract, owner, useOwnerFallback, startupPositionOnMainScreen);
     }
 
-    public void Show<TViewModel>(TViewModel viewModel, string contract, Window? owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel
+    public void Show<TViewModel>(TViewModel viewModel, string viewModelKey, Window? owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel
     {
         // IF WINDOW WITH CONTRACT ALREADY EXISTS
-        if (this.TryActivateExisting(contract))
+        if (this.TryActivateExisting(viewModelKey))
             return;
 
         // RESOLVE VIEW
         if (!this.TryResolveView(viewModel, out IViewFor? view))
             return;
 
-        this.Show(viewModel, view, contract, owner, useOwnerFallback, startupPositionOnMainScreen);
+        this.Show(viewModel, view, viewModelKey, owner, useOwnerFallback, startupPositionOnMainScreen);
     }
 
     public void Show<TViewModel>(TViewModel viewModel, string contract, string fallbackMessage, Window? owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel
@@ -308,10 +308,10 @@ public class DialogService : IDialogService
         if (!this.TryResolveView(viewModel, out IViewFor? view))
             return;
 
-        this.Show(viewModel, view, contract, setToForeground, openOnMainWindowScreen);
+        this.Show(viewModel, view, contract, setToForeground, openOnMainWindowScreen, dismissOnBackgroundClick: false);
     }
 
-    public void ShowCustom<TViewModel>(TViewModel viewModel, string contract, bool setToForeground, bool openOnMainWindowScreen) where TViewModel : IDialogViewModel
+    public void ShowCustom<TViewModel>(TViewModel viewModel, string contract, bool setToForeground, bool openOnMainWindowScreen, bool dismissOnBackgroundClick = false) where TViewModel : IDialogViewModel
     {
         // IF WINDOW WITH CONTRACT ALREADY EXISTS
         if (this.TryActivateExisting(contract))
@@ -321,16 +321,16 @@ public class DialogService : IDialogService
         if (!this.TryResolveView(viewModel, out IViewFor? view))
             return;
 
-        this.Show(viewModel, view, contract, setToForeground, openOnMainWindowScreen);
+        this.Show(viewModel, view, contract, setToForeground, openOnMainWindowScreen, dismissOnBackgroundClick);
     }
 
-    public bool? ShowMessage(string header, string message, Window owner, string submitBtnText, string cancelBtnText, bool showCancelBtn)
+    public bool? ShowMessage(string header, string message, Window owner, string submitText, string cancelBtnText, bool showCancelBtn)
     {
         MessageViewModel vm = new()
         {
             Header          = header,
             Text            = message,
-            SubmitText      = submitBtnText ?? LocalizationResource.ButtonSubmit,
+            SubmitText      = submitText ?? LocalizationResource.ButtonSubmit,
             CancelText      = cancelBtnText ?? LocalizationResource.CommonCancel,
             ShowCancelButton = showCancelBtn,
         };
@@ -430,7 +430,7 @@ public class DialogService : IDialogService
         dialogView!.Hide();
     }
 
-    public string GetFilePathDialog(string initialDirectory, string filter, int maxFileSize = -1)
+    public string GetFilePathDialog(string initialDirectory, string? filter = null, int maxFileSize = -1)
     {
         Microsoft.Win32.OpenFileDialog fileDialog = new()
         {
@@ -579,7 +579,8 @@ public class DialogService : IDialogService
         Action<bool?> closedCallback,
         Window? owner,
         bool useOwnerFallback,
-        ScreenPosition mainViewScreenPosition) where TViewModel : IDialogViewModel
+        ScreenPosition mainViewScreenPosition,
+        bool hideMainWindow) where TViewModel : IDialogViewModel
     {
         Window dialogView = this.CreateDialogView(viewModel, owner, useOwnerFallback, mainViewScreenPosition);
 
@@ -591,7 +592,18 @@ public class DialogService : IDialogService
         this.CacheView<TViewModel>(contract, dialogView);
 
         this._logger.Debug($"Show dialog of contract {contract}");
-        return dialogView.ShowDialog();
+        if (!hideMainWindow)
+            return dialogView.ShowDialog();
+
+        this.MainWindow.Hide();
+        try
+        {
+            return dialogView.ShowDialog();
+        }
+        finally
+        {
+            this.Reactivate(this.MainWindow);
+        }
     }
 
     private void Show<TViewModel>(
@@ -616,11 +628,14 @@ public class DialogService : IDialogService
     }
 
     private void Show<TViewModel>(TViewModel viewModel, IViewFor view, string contract, bool setToForeground,
-        bool openOnMainWindowScreen) where TViewModel : IDialogViewModel
+        bool openOnMainWindowScreen, bool dismissOnBackgroundClick) where TViewModel : IDialogViewModel
     {
         var dialogView = (Window)view;
 
         this.RegisterEvents(viewModel, contract, closedCallback: null, dialogView, isDialog: false);
+
+        if (dismissOnBackgroundClick)
+            this.RegisterDismissOnBackgroundClick(dialogView);
 
         view.ViewModel = viewModel;
 
@@ -642,6 +657,27 @@ public class DialogService : IDialogService
 
         if (setToForeground)
             this.Reactivate(MainWindow);
+    }
+
+    private void RegisterDismissOnBackgroundClick(Window window)
+    {
+        // A CLICK OUTSIDE THE WINDOW DEACTIVATES IT; ITS OWN MESSAGES (OWNED WINDOWS) DO NOT DISMISS IT
+        EventHandler deactivatedEventHandler = (_, _) =>
+        {
+            if (window.OwnedWindows.Count > 0)
+                return;
+
+            window.Dispatcher.InvokeAsync(window.Close);
+        };
+        window.Deactivated += deactivatedEventHandler;
+
+        EventHandler closedEventHandler = null!;
+        closedEventHandler = (_, _) =>
+        {
+            window.Deactivated -= deactivatedEventHandler;
+            window.Closed -= closedEventHandler;
+        };
+        window.Closed += closedEventHandler;
     }
 
     private void Reactivate(Window window)

@@ -6,7 +6,6 @@ using JetBrains.Annotations;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
-using SolvaRia.Utils.Mail.Models;
 using SolvaRia.Utils.Utils;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Call.Phone.Models;

@@ -18,6 +18,7 @@ using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.Controls;
 using CYTEREN.UI.ViewModels.Widgets.Base;
 using CYTEREN.UI.Various;
+using CYTEREN.UI.ViewModels.Dialogs.Settings;
 using WorkspaceFrameContentType = CYTEREN.UI.Services.Workspaces.Models.WorkspaceFrameContentType;
 
 namespace CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects;
@@ -50,19 +51,19 @@ public class AlwaysRedirectsViewModel : WidgetViewModel, IContent
 
 		_redirectionsSubscribe = uciRedirectService?
 			.Connect()
-			.Filter(x => x.UciRedirectType == UciRedirectSettingType.AlwaysRedirect)
+			.Filter(x => x.UciRedirectType == UciRedirectSettingType.Always)
 			.Transform(uciRedirectSetting => new AlwaysRedirectViewModel(uciRedirectSetting))
 			.ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
 			.Bind(out _redirections)
 			.DisposeMany()
 			.Subscribe();
 
-		CommandOpenRedirectSettingsDialog = ReactiveCommand.CreateFromTask(OpenRedirectSettingsDialogAsync);
+		CommandOpenRedirectSettingsDialog = ReactiveCommand.Create(OpenRedirectSettingsDialog);
 	}
 
-	private async Task OpenRedirectSettingsDialogAsync()
+	private void OpenRedirectSettingsDialog()
 	{
-		await _dialogService.OpenSettingsDialogAsync(SettingsCategory.Redirection, SettingsSection.Redirections);
+		_dialogService.Show(new SettingsViewModel(SettingsCategory.Redirection, SettingsSection.Redirections), nameof(SettingsViewModel));
 	}
 
 	#region private fields

@@ -17,8 +17,8 @@ namespace CYTEREN.UI.Models
 
         [EnumLocalization("EnumEntityStatusGroupOutlook", typeof(LocalizationResource))]
         Outlook,
-        MultiUserChat,
-        TemporaryMultiUserChat,
+        MultiuserChatPersistent,
+        MultiuserChat,
         Other,
         None,
         Contact,

@@ -132,7 +132,7 @@ public class AddressBookEditCardViewModel : DialogViewModel
         }
     }
 
-    public static async Task<AddressBookEditCardViewModel?> Instance(string name, string number, bool useCallerIdSource, IOneHubContactService? oneHubContactService = null, IPhoneNumberConverterService? phoneNumberConverterService = null)
+    public static async Task<AddressBookEditCardViewModel?> Instance(string name, string number, bool useCallerIdSource = false, IOneHubContactService? oneHubContactService = null, IPhoneNumberConverterService? phoneNumberConverterService = null)
     {
         oneHubContactService ??= Locator.Current.GetService<IOneHubContactService>();
         phoneNumberConverterService ??= Locator.Current.GetService<IPhoneNumberConverterService>();

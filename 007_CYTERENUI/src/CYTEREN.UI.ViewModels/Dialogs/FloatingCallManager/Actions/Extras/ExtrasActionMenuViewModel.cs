@@ -261,7 +261,7 @@ public class ExtrasActionMenuViewModel : DisposableReactiveObject
                 .Where(wF => wF.ContentInfo is not null)
                 .SingleOrDefault(vm => ((WebViewWorkspaceFrameContentInfo)vm.ContentInfo!).WebViewId
                     .Equals(webView.Id));
-            if (!string.IsNullOrEmpty(workspaceFrameViewModel?.Id))
+            if (!string.IsNullOrEmpty(workspaceFrameViewModel.Id))
             {
                 _workspaceService.RaiseContentAction(new CallResponseContentAction(webView.Id,
                     CallGroupProxy.PrimaryCallParticipantProxy.PeerNumber));

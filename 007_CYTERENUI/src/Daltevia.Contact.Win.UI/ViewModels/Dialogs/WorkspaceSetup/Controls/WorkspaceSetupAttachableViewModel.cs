@@ -5,6 +5,8 @@ using CYTEREN.UI.Models.Workspace.Info;
 using CYTEREN.UI.Services.WebViews.Models;
 using CYTEREN.UI.Various;
 using System;
+using System.Reactive;
+using ReactiveUI;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 {
@@ -64,6 +66,11 @@ namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 		public int MinimalWidth { get; private set; }
 
 		/// <summary>
+		/// Gets the command that asks the workspace setup to attach this attachable to the first free frame of its grid.
+		/// </summary>
+		public ReactiveCommand<Unit, WorkspaceSetupAttachableViewModel> AttachCommand { get; }
+
+		/// <summary>
 		/// Creates a new instance of a workspace setup attachable view model.
 		/// </summary>
 		/// <param name="contentType">The content type of the attachable.</param>
@@ -72,6 +79,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 			Initialize(contentType);
 			ContentType = contentType;
 			CanAttach = true;
+			AttachCommand = CreateAttachCommand();
 		}
 
 		/// <summary>
@@ -82,6 +90,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 		{
 			ContentType = Initialize(webView);
 			CanAttach = true;
+			AttachCommand = CreateAttachCommand();
 			WorkspaceFrameContentInfo = new WebViewWorkspaceFrameContentInfo
 			{
 				WebViewId = webView.Id
@@ -99,6 +108,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 			ContentType = Initialize(queueName);
 			CanAttach = hasPremiumLicence;
 			ToolTip = CanAttach ? null : Localization.LocalizationResource.CommonBasicEditionTooltip;
+			AttachCommand = CreateAttachCommand();
 			WorkspaceFrameContentInfo = new QueueWorkspaceFrameContentInfo
 			{
 				QueueId = queueId,
@@ -167,6 +177,15 @@ namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 			}
 
 			return contentType;
+		}
+
+		/// <summary>
+		/// Creates the attach command, it can execute while the attachable may be attached and is not active.
+		/// </summary>
+		/// <returns>The attach command.</returns>
+		private ReactiveCommand<Unit, WorkspaceSetupAttachableViewModel> CreateAttachCommand()
+		{
+			return ReactiveCommand.Create(() => this, this.WhenAnyValue(x => x.IsActive, isActive => CanAttach && !isActive));
 		}
 
 		/// <inheritdoc />

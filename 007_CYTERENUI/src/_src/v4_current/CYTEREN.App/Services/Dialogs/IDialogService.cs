@@ -20,21 +20,21 @@ namespace CYTEREN.UI.Services.Dialogs
 
         IObservable<Unit> MainWindowReadyChanged { get; }
 
-        void ShowDialog<TViewModel>(string contract, Action<bool?> closedCallback = null, Window owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel;
+        void ShowDialog<TViewModel>(string contract, Action<bool?> closedCallback = null, Window owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None, bool isCentered = false, bool hideMainWindow = false) where TViewModel : IDialogViewModel;
 
-        bool? ShowDialog<TViewModel>(TViewModel viewModel, string contract, Action<bool?> closedCallback = null, Window owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel;
+        bool? ShowDialog<TViewModel>(TViewModel viewModel, string contract, Action<bool?> closedCallback = null, Window owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None, bool isCentered = false, bool hideMainWindow = false) where TViewModel : IDialogViewModel;
 
         void Show<TViewModel>(string contract, Window owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel;
 
-        void Show<TViewModel>(TViewModel viewModel, string contract, Window owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel;
+        void Show<TViewModel>(TViewModel viewModel, string viewModelKey, Window owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel;
 
         void Show<TViewModel>(TViewModel viewModel, string contract, string fallbackMessage, Window owner = null, bool useOwnerFallback = true, ScreenPosition startupPositionOnMainScreen = ScreenPosition.None) where TViewModel : IDialogViewModel;
 
         void ShowCustom<TViewModel>(string contract, bool setToForeground = false, bool openOnMainWindowScreen = false) where TViewModel : IDialogViewModel;
 
-        void ShowCustom<TViewModel>(TViewModel viewModel, string contract, bool setToForeground = false, bool openOnMainWindowScreen = false) where TViewModel : IDialogViewModel;
+        void ShowCustom<TViewModel>(TViewModel viewModel, string contract, bool setToForeground = false, bool openOnMainWindowScreen = false, bool dismissOnBackgroundClick = false) where TViewModel : IDialogViewModel;
 
-        bool? ShowMessage(string header, string message, Window owner = null, string submitBtnText = null, string cancelBtnText = null, bool showCancelBtn = true);
+        bool? ShowMessage(string header, string message, Window owner = null, string submitText = null, string cancelBtnText = null, bool showCancelBtn = true);
 
         bool TryCreateCallManagerView(Func<Point> calculatePosition);
 
@@ -54,7 +54,7 @@ namespace CYTEREN.UI.Services.Dialogs
 
         void Hide(string contract);
 
-        string GetFilePathDialog(string initialDirectory, string filter, int maxFileSize = -1);
+        string GetFilePathDialog(string initialDirectory, string filter = null, int maxFileSize = -1);
 
         List<string> GetFilePathsDialog(string initialDirectory, string filter, int maxFileSize = -1);
 

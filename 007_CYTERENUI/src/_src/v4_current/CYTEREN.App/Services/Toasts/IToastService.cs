@@ -11,7 +11,7 @@ namespace CYTEREN.UI.Services.Toasts
 
         Task ShowCallMissedToastAsync(string groupId, string name, string phoneNumber, string userId, string avatarHash);
 
-        void ShowChatMessageToast(string name, string jabberId, string message, bool showInputField = false);
+        void ShowChatMessageToast(string name, string jabberId, string message, bool showInputField = false, bool suppressPopup = false);
 
         void ShowUpdateAvailableToast(string title);
 

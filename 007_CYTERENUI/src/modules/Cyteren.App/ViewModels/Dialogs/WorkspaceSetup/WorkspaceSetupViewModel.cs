@@ -171,6 +171,12 @@ public class WorkspaceSetupViewModel : DialogViewModel
         ResetCommand = ReactiveCommand.CreateFromTask(ResetAsync);
         CommandHandleGridExOnError = ReactiveCommand.CreateFromTask<GridExErrorEventArgs>(HandleGridExOnErrorAsync);
 
+        new[] { _defaultAttachables!, _webViewAttachables!, _queueAttachables! }
+            .Select(attachables => attachables.ToObservableChangeSet().MergeMany(attachable => attachable.AttachCommand))
+            .Merge()
+            .Subscribe(AttachToFirstFreeFrame)
+            .DisposeWith(_cleanUp);
+
         #endregion
 
         #region Interactions
@@ -328,6 +334,38 @@ public class WorkspaceSetupViewModel : DialogViewModel
             WorkspaceTitle = _workspace.Title;
             WorkspaceIconUri = ImageManager.GetImageUri(_workspace.Icon);
             Frames = ConvertWorkspaceFrames(_workspace.Frames);
+        }
+    }
+
+    /// <summary>
+    /// Attaches the attachable to the first free frame of the workspace grid, as a drop on that frame does.
+    /// </summary>
+    /// <param name="attachable">The attachable to attach.</param>
+    private void AttachToFirstFreeFrame(WorkspaceSetupAttachableViewModel attachable)
+    {
+        var rows = (int)GridEx.RowsProperty.DefaultMetadata.DefaultValue;
+        var columns = (int)GridEx.ColumnsProperty.DefaultMetadata.DefaultValue;
+        var frames = Frames ?? [];
+        var occupiedCells = frames
+            .SelectMany(frame => GridExHelper.GetAffectedCells(frame.Row, frame.Column, frame.Height, frame.Width))
+            .ToHashSet();
+
+        for (var row = 0; row + attachable.DefaultHeight <= rows; row++)
+        {
+            for (var column = 0; column + attachable.DefaultWidth <= columns; column++)
+            {
+                if (GridExHelper.GetAffectedCells(row, column, attachable.DefaultHeight, attachable.DefaultWidth).Any(occupiedCells.Contains))
+                    continue;
+
+                var frame = attachable.CreateGridFrame();
+                frame.Row = row;
+                frame.Column = column;
+                frame.Height = attachable.DefaultHeight;
+                frame.Width = attachable.DefaultWidth;
+
+                Frames = [.. frames, frame];
+                return;
+            }
         }
     }
 

@@ -118,7 +118,7 @@ public class QueueCallsListTabViewModel : QueueCallsTabViewModel
         {
             var msgResult = _dialogService.ShowMessage(Localization.LocalizationResource.CallListEntryUnmarkHeader,
                 Localization.LocalizationResource.CallListEntryUnmarkMessage,
-                icon: null,
+                owner: null,
                 Localization.LocalizationResource.CommonYes,
                 Localization.LocalizationResource.CommonNo);
 

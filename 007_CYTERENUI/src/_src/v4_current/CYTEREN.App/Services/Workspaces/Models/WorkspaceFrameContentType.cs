@@ -21,6 +21,8 @@ namespace CYTEREN.UI.Services.Workspaces.Models
         Modules,
         AudioRecords,
         Transcriptions,
-        SignalingPhoneNumbers
+        SignalingPhoneNumbers,
+        FunctionKeys,
+        AlwaysRedirects
     }
 }
