@@ -2,5 +2,5 @@ namespace CYTEREN.Domain.Services.Call;
 
 public interface IOneHubCallService
 {
-    Task SetCallDataAsync(string uciCallId, string value, string value2);
+    Task SetCallDataAsync(string uciCallId, string key, string value);
 }
