@@ -296,13 +296,23 @@ namespace PbxStandIn
         }
 
         /// <summary>Runs the action later, under the lock.</summary>
-        internal void After(TimeSpan delay, Action action) => Task.Delay(delay).ContinueWith(_ =>
+        internal void After(TimeSpan delay, Action action)
         {
-            lock (this)
+            var due = DateTime.UtcNow + delay;
+            _ = Task.Run(async () =>
             {
-                action();
-            }
-        });
+                // Task.Delay may end a little before the wall clock that stamps the legs has moved on by the delay.
+                while (DateTime.UtcNow < due)
+                {
+                    await Task.Delay(due - DateTime.UtcNow + TimeSpan.FromMilliseconds(1));
+                }
+
+                lock (this)
+                {
+                    action();
+                }
+            });
+        }
 
         internal static long Millis(DateTime utc) => new DateTimeOffset(utc, TimeSpan.Zero).ToUnixTimeMilliseconds();
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -9,7 +8,7 @@ using System.Windows.Media;
 
 namespace CYTEREN.UI.Helper.Extensions
 {
-    public static class ObservableTrackExtensions
+    public static class ListExtensions
     {
         /// <summary>The first item of type <typeparamref name="T"/> in <paramref name="items"/>, or the default.</summary>
         public static T FirstOrDefault<T>(this IList items)
