@@ -41,6 +41,14 @@ namespace PbxStandIn
             data[key] = value;
         }
 
+        /// <summary>The call data of the user's call: what its own side and the other side of the call set on it.</summary>
+        internal Dictionary<string, string> CallDataOf(PbxUser user, string callId)
+        {
+            var leg = OwnLeg(user, callId);
+            return new[] { leg.Peer, leg }.Where(l => l != null && CallData.ContainsKey(l.Call.getId()))
+                .SelectMany(l => CallData[l.Call.getId()]).GroupBy(pair => pair.Key).ToDictionary(g => g.Key, g => g.Last().Value);
+        }
+
         /// <summary>Starts transcribing a call of the user that is connected; a second start of the same call resumes its session.</summary>
         internal Transcription StartTranscription(PbxUser user, string callId)
         {

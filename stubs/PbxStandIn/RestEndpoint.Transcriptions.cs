@@ -8,6 +8,7 @@ namespace PbxStandIn
         private void MapTranscriptionPaths()
         {
             Map("PUT", "calls/{callId}/data/{key}", r => Done(() => _state.SetCallData(r.User, r["callId"], r["key"], (string)r.Json["value"])));
+            Map("GET", "calls/{callId}/data", r => _state.CallDataOf(r.User, r["callId"]));
             Map("POST", "calls/{callId}/transcriptions", r => TranscriptionJson(_state.StartTranscription(r.User, r["callId"])));
             Map("GET", "transcriptions/{sessionId}", r => TranscriptionJson(_state.OwnTranscription(r.User, r["sessionId"])));
             Map("PUT", "transcriptions/{sessionId}/state", r =>

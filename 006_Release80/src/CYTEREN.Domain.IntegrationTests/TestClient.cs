@@ -167,6 +167,8 @@ namespace CYTEREN.Domain.IntegrationTests
         private readonly PhoneService _phoneService;
         internal IPhoneService Phone => _phoneService;
         internal RestCallsService RestCalls { get; }
+        internal IEventService Events => _eventService;
+        internal UciCallListService CallList => _uciCallListService;
         private readonly RingerService _ringerService;
         private readonly HeadsetService _headsetService;
         private readonly BusyLightService _busyLightService;

@@ -30,6 +30,11 @@ namespace IO.Swagger.Api
             return Configuration.ApiClient.CallApiAsync<object>(ApiClient.AddJson(request, new { value }), "SetCallData", ExceptionFactory);
         }
 
+        /// <summary>Returns the call data of a call: the values that its parties set</summary>
+        public async Task<Dictionary<string, string>> GetCallDataAsync(string callId) =>
+            (await Configuration.ApiClient.CallApiAsync<Dictionary<string, string>>(
+                new RestRequest("/calls/{callId}/data", Method.Get).AddUrlSegment("callId", callId), "GetCallData", ExceptionFactory)).Data;
+
         /// <summary>Starts (or resumes) transcribing a call</summary>
         public async Task<Transcription> StartTranscriptionAsync(string callId) =>
             (await Configuration.ApiClient.CallApiAsync<Transcription>(

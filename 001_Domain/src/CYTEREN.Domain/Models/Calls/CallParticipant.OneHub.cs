@@ -1,3 +1,4 @@
+using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using CYTEREN.Domain.Models.Calls;
@@ -15,10 +16,13 @@ public partial class CallParticipant
 
     public string CallId => UciCallId;
 
-    public OneHubCallState CallState => UciCallState.ToOneHubCallState();
-    public IObservable<OneHubCallState> CallStateChanged => UciCallStateChanged.Select(state => state.ToOneHubCallState());
+    public OneHubCallState CallState => this.ToOneHubCallState();
+    public IObservable<OneHubCallState> CallStateChanged => Observable.Merge(UciCallStateChanged.Select(_ => Unit.Default),
+            IsCallbackOnBusyPossibleChanged.Select(_ => Unit.Default), IsConsultationCallChanged.Select(_ => Unit.Default),
+            ConsultationCallReferenceChanged.Select(_ => Unit.Default))
+        .Select(_ => CallState).DistinctUntilChanged();
 
-    public OneHubCallDirection CallDirection => IsCaller ? OneHubCallDirection.Outbound : OneHubCallDirection.Inbound;
+    public OneHubCallDirection CallDirection => IsCaller ? OneHubCallDirection.Outgoing : OneHubCallDirection.Inbound;
 
     public OneHubForwardType ForwardType => UciForwardType.ToOneHubForwardType();
     public IObservable<OneHubForwardType> ForwardTypeChanged => UciForwardTypeChanged.Select(forwardType => forwardType.ToOneHubForwardType());

@@ -259,10 +259,10 @@ public partial class CallParticipant
             if (string.IsNullOrEmpty(call.getConferenceRoomId()))
             {
                 SetIsCaller(isCaller);
-                var calledName = call.getCalledName().Trim();
+                var calledName = call.getCalledName()?.Trim();
                 var calledNumber = call.getCalledNumber().Trim();
-                var callerName = call.getCallerName().Trim();
-                var callerNumber = call.getCallerNumber().Trim();
+                var callerName = call.getCallerName()?.Trim();
+                var callerNumber = call.getCallerNumber()?.Trim();
                 SetOwnNumber(isCaller ? callerNumber : calledNumber);
                 SetOwnName(isCaller ? callerName : calledName);
                 SetPeerNumber(isCaller ? calledNumber : callerNumber);

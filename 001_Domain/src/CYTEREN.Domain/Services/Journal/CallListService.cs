@@ -1,6 +1,7 @@
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using CYTEREN.Domain.Models.Uci.Lists;
+using CYTEREN.Domain.Services.Call.Models;
 using CYTEREN.Domain.Services.Journal.Models;
 using DynamicData;
 using CallListProxy = CYTEREN.Domain.Services.Various.Proxies.CallListService;
@@ -51,7 +52,7 @@ public class CallListService : ICallListService
 
     public IObservable<IChangeSet<OneHubJournalEntry, string>> ConnectRedials() =>
         _callListProxy.ConnectRedials()
-            .Transform(OneHubJournalService.ToJournalEntry)
+            .Transform(entry => OneHubJournalService.ToJournalEntry(entry, OneHubCallDirection.Outbound, OneHubCallDirection.Inbound))
             .AddKey(journalEntry => journalEntry.Id);
 
     public Task DeleteEntryAsync(string callId) => _callListProxy.DeleteEntryAsync(callId);

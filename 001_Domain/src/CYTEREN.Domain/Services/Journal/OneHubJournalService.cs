@@ -5,6 +5,7 @@ using CYTEREN.Domain.Services.Call.Models;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Journal.Models;
+using CYTEREN.Domain.Services.Transcription;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Utils;
 
@@ -22,7 +23,7 @@ public class OneHubJournalService : IOneHubJournalService
         _uciCallListService = uciCallListService;
         JournalEntryCreated = EventReceiverObservable.Of<UciCallListChangedEvent>(EventType.UciCallListChangedEvent, eventService)
             .Where(callListChanged => callListChanged.NewEntry != null)
-            .Select(callListChanged => ToJournalEntry(callListChanged.NewEntry));
+            .Select(callListChanged => ToJournalEntry(callListChanged.NewEntry, OneHubCallDirection.Outgoing, OneHubCallDirection.Incoming));
     }
 
     public IObservable<OneHubJournalEntry> JournalEntryCreated { get; }
@@ -35,7 +36,10 @@ public class OneHubJournalService : IOneHubJournalService
     public Task ToggleJournalEntryCalledBackAsync(string id, bool isCalledBack) =>
         _uciCallListService.EnsureService().ToggleCalledBackAsync(id, isCalledBack);
 
-    internal static OneHubJournalEntry ToJournalEntry(UciCallListEntry uciCallListEntry)
+    /// <summary>The entry as its readers see it: the call list compares INBOUND/OUTBOUND, the redial list Outbound, the missed-call
+    /// notification of a new entry Incoming.</summary>
+    internal static OneHubJournalEntry ToJournalEntry(UciCallListEntry uciCallListEntry,
+        OneHubCallDirection outbound = OneHubCallDirection.OUTBOUND, OneHubCallDirection inbound = OneHubCallDirection.INBOUND)
     {
         var journalEntry = new OneHubJournalEntry
         {
@@ -44,9 +48,7 @@ public class OneHubJournalService : IOneHubJournalService
             AnswerType = uciCallListEntry.CallResult == UciCallResult.CdrMissed
                 ? OneHubJournalEntryAnswerType.Missed
                 : OneHubJournalEntryAnswerType.Success,
-            CallDirection = uciCallListEntry.CallDirection == UciCallDirection.CdrOutbound
-                ? OneHubCallDirection.Outgoing
-                : OneHubCallDirection.Incoming,
+            CallDirection = uciCallListEntry.CallDirection == UciCallDirection.CdrOutbound ? outbound : inbound,
             Duration = uciCallListEntry.Duration,
             GroupCallAnsweredBy = uciCallListEntry.AnsweredBy,
             GroupId = uciCallListEntry.IsGroupCall ? uciCallListEntry.GroupId : string.Empty,
@@ -58,7 +60,8 @@ public class OneHubJournalService : IOneHubJournalService
                 UserId = uciCallListEntry.CallerAccountId
             },
             StartTimestamp = uciCallListEntry.StartTime,
-            VoiceMailId = uciCallListEntry.VoicemailId
+            VoiceMailId = uciCallListEntry.VoicemailId,
+            TranscriptionId = OneHubTranscriptionSessionService.TranscriptionOf(uciCallListEntry.PhoneNumber, uciCallListEntry.Duration)
         };
         UpdateMarks(journalEntry, uciCallListEntry);
         return journalEntry;
@@ -70,7 +73,7 @@ public class OneHubJournalService : IOneHubJournalService
         if (journalEntry.Comment?.Text != uciCallListEntry.Comment)
         {
             journalEntry.Comment = string.IsNullOrEmpty(uciCallListEntry.Comment)
-                ? null
+                ? new OneHubJournalComment { Text = uciCallListEntry.Comment }
                 : new OneHubJournalComment
                 {
                     Text = uciCallListEntry.Comment,

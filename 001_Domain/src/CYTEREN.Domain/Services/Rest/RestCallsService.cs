@@ -41,6 +41,9 @@ namespace CYTEREN.Domain.Services.Rest
 			});
 		}
 
+		public Task<Dictionary<string, string>> GetCallDataAsync(string uciCallId) =>
+			ExecuteApiRequestAsync(() => Api.GetCallDataAsync(uciCallId));
+
 		public Task<Transcription> StartTranscriptionAsync(string uciCallId) =>
 			ExecuteApiRequestAsync(() => Api.StartTranscriptionAsync(uciCallId));
 

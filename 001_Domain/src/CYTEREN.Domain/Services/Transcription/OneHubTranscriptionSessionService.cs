@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -22,6 +23,10 @@ public class OneHubTranscriptionSessionService : IOneHubTranscriptionSessionServ
     private const string Paused = "Paused";
 
     private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
+
+    /// <summary>The transcribed calls that ended, with their sessions: the call list entry of such a call (same peer, same
+    /// length) shows its transcription.</summary>
+    private static readonly ConcurrentQueue<(CallParticipant CallParticipant, string SessionId)> EndedCalls = new();
 
     private readonly SourceCache<OneHubTranscriptionSession, string> _sessions = new(session => session.SessionId);
     private readonly ISubject<OneHubTranscriptionContent?> _transcriptionReady = new Subject<OneHubTranscriptionContent?>();
@@ -95,6 +100,7 @@ public class OneHubTranscriptionSessionService : IOneHubTranscriptionSessionServ
 
         callParticipant.UciCallStateChanged
             .FirstAsync(state => state == UciCallState.CallStateHangup)
+            .Do(_ => EndedCalls.Enqueue((callParticipant, session.SessionId)))
             .SelectMany(_ => _restCallsService!.GetTranscriptionAsync(session.SessionId))
             .Subscribe(transcription =>
             {
@@ -105,6 +111,11 @@ public class OneHubTranscriptionSessionService : IOneHubTranscriptionSessionServ
                 }
             }, exception => Logger.Error(exception));
     }
+
+    /// <summary>The session of the transcribed call that the call list entry of the peer number and length stands for, if any.</summary>
+    internal static string? TranscriptionOf(string peerNumber, TimeSpan duration) =>
+        EndedCalls.LastOrDefault(call => call.CallParticipant.PeerNumber == peerNumber
+                                         && TimeSpan.FromSeconds(call.CallParticipant.Duration / 1000) == duration).SessionId;
 
     private static OneHubTranscriptionState ToTranscriptionState(string state) => state switch
     {

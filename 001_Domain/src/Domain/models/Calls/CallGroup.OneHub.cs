@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Reactive;
 using System.Reactive.Linq;
 using DynamicData;
 using DynamicData.Binding;
@@ -13,11 +14,15 @@ namespace CYTEREN.Domain.Services.Call.Phone.Models
     {
         private ObservableCollectionExtended<CallParticipant> _callParticipants;
 
-        public OneHubCallDirection CallDirection => IsOutbound ? OneHubCallDirection.Outbound : OneHubCallDirection.Inbound;
+        public OneHubCallDirection CallDirection => IsOutbound ? OneHubCallDirection.Outgoing : OneHubCallDirection.Inbound;
 
-        public OneHubCallState CallState => UciCallState.ToOneHubCallState();
+        public OneHubCallState CallState => this.ToOneHubCallState();
 
-        public IObservable<OneHubCallState> CallStateChanged => UciCallStateChanged.Select(state => state.ToOneHubCallState());
+        public IObservable<OneHubCallState> CallStateChanged => Observable.Merge(UciCallStateChanged.Select(_ => Unit.Default),
+                IsConferenceAdminChanged.Select(_ => Unit.Default),
+                PrimaryCallParticipantChanged.Select(participant => participant.CallStateChanged.Select(_ => Unit.Default)
+                    .Merge(participant.UciForwardTypeChanged.Select(_ => Unit.Default))).Switch())
+            .Select(_ => CallState).DistinctUntilChanged();
 
         public bool IsOwnConferenceAdmin => IsConferenceAdmin;
 

@@ -9,6 +9,7 @@ using CYTEREN.UI.Models;
 using CYTEREN.UI.Models.Proxies;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Services.Windows;
+using CYTEREN.UI.Various;
 using System;
 using System.Linq;
 using System.Reactive;
@@ -120,7 +121,15 @@ namespace CYTEREN.UI.ViewModels
             _phoneService.IsCallActiveChanged
                 .DistinctUntilChanged()
                 .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
-                .Subscribe(isCallActive => IsCallActive = isCallActive);
+                .Subscribe(isCallActive =>
+                {
+                    IsCallActive = isCallActive;
+                    // a call arrives: the floating call manager opens as its toggle opens it
+                    if (isCallActive && SettingsManager.Settings.ShowFloatingCallManagerOnCall)
+                    {
+                        IsFloatingCallManagerVisible = true;
+                    }
+                });
 
             _phoneService.PrimaryCallGroupChanged
                 .Select(CreateOrDisposeCallGroupProxy)

@@ -141,7 +141,11 @@ public partial class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEven
             call.setCaller(java.lang.Boolean.TRUE);
             call.setCalledNumber(phoneNumberCleaned);
 
-            OnUciCallState(call, requestedCallParticipantId);
+            // under the lock of the events: the PBX's own first state of the call may come at the same time
+            lock (_lock)
+            {
+                OnUciCallState(call, requestedCallParticipantId);
+            }
         });
     }
 
