@@ -19,6 +19,7 @@ using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Services.AudioRecord;
 using CYTEREN.Domain.Services.AudioRecord.Models;
+using CYTEREN.Domain.Services.Call.Models;
 using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
@@ -82,6 +83,47 @@ namespace CYTEREN.Domain.IntegrationTests
             Assert.AreEqual(OneHubJournalEntryAnswerType.Success, entry.AnswerType);
             Assert.AreEqual("call back on Monday", comment.Text);
             Assert.AreEqual("Alice Example", comment.Author);
+        }
+
+        [Test]
+        public async Task IncomingAndOutgoingEntriesAreReadWithTheirDirections()
+        {
+            var created = new OneHubJournalService().JournalEntryCreated.Take(2).ToList().Timeout(Timeout).ToTask();
+            using var callListService = new CallListService();
+            callListService.Load(new CallListFilter(CallFolder.All, TimeFilter.Today, GroupFilter.All), clear: true);
+
+            HangUp(CallBob(answer: true));
+            var bobsCalls = await LogInBobAsync();
+            bobsCalls.hangupCall(Call(bobsCalls, "201", answer: true));
+
+            var entries = await WaitForAsync(callListService.Connect(), entries => entries.Count == 2);
+            CollectionAssert.AreEquivalent(new[] { OneHubCallDirection.OUTBOUND, OneHubCallDirection.INBOUND },
+                entries.Select(entry => entry.CallDirection));
+            var redial = (await WaitForAsync(callListService.ConnectRedials(), redials => redials.Count == 1)).Single();
+            Assert.AreEqual(OneHubCallDirection.Outbound, redial.CallDirection);
+            CollectionAssert.AreEqual(new[] { OneHubCallDirection.Outgoing, OneHubCallDirection.Incoming },
+                (await created).Select(entry => entry.CallDirection));
+        }
+
+        [Test]
+        public async Task RemovedCommentLeavesTheListUpdating()
+        {
+            HangUp(CallBob(answer: true));
+            using var callListService = new CallListService();
+            callListService.Load(new CallListFilter(CallFolder.All, TimeFilter.Today, GroupFilter.All), clear: true);
+            var entry = (await WaitForAsync(callListService.Connect(), entries => entries.Count == 1)).Single();
+            var journalService = new OneHubJournalService();
+            await journalService.EditJournalEntryCommentAsync(entry.Id, "call back on Monday");
+            await entry.CommentChanged.FirstAsync(comment => comment?.Text == "call back on Monday").Timeout(Timeout);
+            // the call list's row takes the text of each comment as it changes
+            var texts = new List<string>();
+            using var row = entry.CommentChanged.Subscribe(comment => texts.Add(comment.Text));
+
+            await journalService.ClearJournalEntryCommentAsync(entry.Id);
+            HangUp(CallBob(answer: true));
+
+            await WaitForAsync(callListService.Connect(), entries => entries.Count == 2);
+            Assert.IsTrue(string.IsNullOrEmpty(texts.Last()));
         }
 
         [Test]
@@ -209,9 +251,11 @@ namespace CYTEREN.Domain.IntegrationTests
             Assert.IsTrue(File.Exists(await new OneHubAudioRecordService().DownloadAudioRecordFileAsync(audioRecord.Id)));
         }
 
-        private string CallBob(bool answer)
+        private string CallBob(bool answer) => Call(_uciCallRequests, "202", answer);
+
+        private string Call(UciCallRequests from, string number, bool answer)
         {
-            var callId = _uciCallRequests.placeCallWithPhone("202", string.Empty, string.Empty);
+            var callId = from.placeCallWithPhone(number, string.Empty, string.Empty);
             var callerLeg = Pbx.State.Legs.Single(leg => leg.Call.getId() == callId);
             SpinWait.SpinUntil(() => callerLeg.Peer != null, Timeout);
             if (answer)
@@ -220,6 +264,21 @@ namespace CYTEREN.Domain.IntegrationTests
             }
 
             return callId;
+        }
+
+        /// <summary>Bob's call requests, over a UCI session of his own (not in the resolver).</summary>
+        private async Task<UciCallRequests> LogInBobAsync()
+        {
+            var bob = new UciConnectionService(new EventService(new List<EventType> { EventType.UciConnectionStateEvent }));
+            bob.Login(new ConnectionSettings
+            {
+                NetworkHost = PbxHost,
+                UciPort = Pbx.Port,
+                LoginId = "bob",
+                Password = PasswordEncryption.StringToSecureString("bob")
+            });
+            Assert.IsTrue(await bob.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedIn, Timeout));
+            return (UciCallRequests)bob.UciProxy.getRequests(typeof(UciCallRequests));
         }
 
         private static void DeleteSavedFaxQueue()

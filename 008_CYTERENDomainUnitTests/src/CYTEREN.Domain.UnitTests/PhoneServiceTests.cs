@@ -8,6 +8,7 @@ using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Call.Phone;
+using CYTEREN.Domain.Services.Call.Models;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using CYTEREN.Domain.Services.SIP;
@@ -450,5 +451,26 @@ public class PhoneServiceTests
         
         Assert.AreEqual(0, callGroups.Count);
         Assert.AreEqual(0, callParticipants.Count);
+    }
+
+    [Test]
+    public void PlacedCallIsKnownUnderTheRequestedParticipantIdBeforeThePbxNamesItsParties()
+    {
+        var uciConnectionService = new Mock<IUciConnectionService>();
+        var sut = new PhoneService(null!, uciConnectionService.Object, null!, null!, null!, null!, null!, null!,
+            new PhoneNumberConverterService(false, null!, null!, null!, null!), null!, null!);
+        using var changeSet = sut.Connect().Bind(out var callGroups).Subscribe();
+
+        // the first state of a placed call as the service reports it once the PBX took the call: the parties are not named yet
+        var call = new Call();
+        call.setId("call1");
+        call.setState(CallState.OUTGOING);
+        call.setCaller(java.lang.Boolean.TRUE);
+        call.setCalledNumber("202");
+        sut.OnUciCallState(call, "requested");
+
+        Assert.AreEqual(1, callGroups.Count);
+        Assert.AreEqual("requested", callGroups[0].PrimaryCallParticipant.CallParticipantId);
+        Assert.AreEqual(OneHubCallState.NotKnownYet, callGroups[0].PrimaryCallParticipant.CallState);
     }
 }
