@@ -419,6 +419,8 @@ public sealed class Bootstrapper
         _mutableResolver.Register(() => new WebViewDoorCameraViewModel());
         _mutableResolver.Register(() => new WebViewNeonViewModel());
         _mutableResolver.Register(() => new WebViewTranscriptionsViewModel());
+        _mutableResolver.Register(() => new CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.AlwaysRedirectsViewModel());
+        _mutableResolver.Register(() => new CYTEREN.UI.ViewModels.Widgets.FunctionKeys.FunctionKeysViewModel());
     }
 
     private void RegisterViewModelToView()
@@ -597,5 +599,11 @@ public sealed class Bootstrapper
         _mutableResolver.Register<IViewFor<WebViewTranscriptionsViewModel>>(() => new WebViewTranscriptionsView());
         _mutableResolver.Register<IViewFor<WorkspaceFrameViewModel>>(() => new WorkspaceFrameView());
         _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.WorkspaceSetupViewModel>>(() => new CYTEREN.UI.Views.Dialogs.WorkspaceSetup.WorkspaceSetupView());
+        _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.AlwaysRedirectsViewModel>>(() => new CYTEREN.UI.Views.Widgets.AlwaysRedirects.AlwaysRedirectsView());
+        _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.Controls.AlwaysRedirectViewModel>>(() => new CYTEREN.UI.Views.Widgets.AlwaysRedirects.Controls.AlwaysRedirectView());
+        _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.FunctionKeys.FunctionKeysViewModel>>(() => new CYTEREN.UI.Views.Widgets.FunctionKeys.FunctionKeysView());
+        _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.FunctionKeys.Controls.FunctionKeyViewModel>>(() => new CYTEREN.UI.Views.Widgets.FunctionKeys.Controls.FunctionKeyView());
+        _mutableResolver.Register<IViewFor<WorkspaceViewModel>>(() => new WorkspaceTabView());
+        _mutableResolver.Register(() => new CYTEREN.UI.Views.Controls.EntityStatusFieldView(), typeof(IViewFor<QueueAgentEntityStatusFieldViewModel>));
     }
 }

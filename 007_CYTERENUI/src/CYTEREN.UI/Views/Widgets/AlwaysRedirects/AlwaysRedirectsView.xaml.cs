@@ -15,6 +15,9 @@ namespace CYTEREN.UI.Views.Widgets.AlwaysRedirects
                 this.BindCommand(ViewModel, viewModel => viewModel.CommandOpenRedirectSettingsDialog, view => view.ButtonChangeRedirectSettings)
                     .DisposeWith(disposable);
 
+                this.OneWayBind(ViewModel, viewModel => viewModel.Redirections, view => view.ItemsControlRedirections.ItemsSource)
+                    .DisposeWith(disposable);
+
                 this.WhenAnyValue(x => x.ViewModel)
                     .BindTo(this, x => x.DataContext)
                     .DisposeWith(disposable);

@@ -22,7 +22,7 @@ public partial class RedirectsFilterView : ReactiveUserControl<RedirectsFilterVi
 
                 this.Bind(ViewModel,
                     viewModel => viewModel.SelectedRedirectType,
-                    view => view.ComboBoxRedirectType.SelectedItem)
+                    view => view.ComboBoxRedirectType.SelectedValue)
                     .DisposeWith(disposable);
             }
         );

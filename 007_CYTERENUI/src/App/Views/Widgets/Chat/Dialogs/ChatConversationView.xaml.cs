@@ -17,6 +17,9 @@ namespace CYTEREN.UI.Views.Widgets.Chat.Dialogs
             
             this.WhenActivated(disposable =>
             {
+                this.OneWayBind(ViewModel, viewModel => viewModel.ChatSessionContent, view => view.ContentControlChatSessionContent.ViewModel)
+                    .DisposeWith(disposable);
+
                 this.WhenAnyValue(x => x.ViewModel)
                     .BindTo(this, x => x.DataContext)
                     .DisposeWith(disposable);

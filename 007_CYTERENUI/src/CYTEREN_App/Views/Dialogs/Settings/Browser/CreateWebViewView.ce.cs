@@ -16,13 +16,13 @@ public partial class CreateWebViewView : ReactiveUserControl<CreateWebViewViewMo
 
         this.WhenActivated(disposable =>
         {
-            this.BindCommand(ViewModel, viewModel => viewModel.CallResponseUrlVariableCommand, view => view.ButtonVariableCallerId)
+            this.BindCommand(ViewModel, viewModel => viewModel.CallResponseUrlVariableCommand, view => view.ButtonVariableCallerId, Observable.Return("$(callerId)"))
                 .DisposeWith(disposable);
 
-            this.BindCommand(ViewModel, viewModel => viewModel.CallResponseUrlVariableCommand, view => view.ButtonVariableCallerIdNational)
+            this.BindCommand(ViewModel, viewModel => viewModel.CallResponseUrlVariableCommand, view => view.ButtonVariableCallerIdNational, Observable.Return("$(callerIdNational)"))
                 .DisposeWith(disposable);
 
-            this.BindCommand(ViewModel, viewModel => viewModel.CallResponseUrlVariableCommand, view => view.ButtonVariableCallerIdCanonical)
+            this.BindCommand(ViewModel, viewModel => viewModel.CallResponseUrlVariableCommand, view => view.ButtonVariableCallerIdCanonical, Observable.Return("$(callerIdCanonical)"))
                 .DisposeWith(disposable);
 
             this.BindCommand(ViewModel, viewModel => viewModel.SubmitCommand, view => view.ButtonSave)
@@ -48,6 +48,9 @@ public partial class CreateWebViewView : ReactiveUserControl<CreateWebViewViewMo
                 .DisposeWith(disposable);
 
             this.Bind(ViewModel, viewModel => viewModel.CallResponseUrl, view => view.TextBoxCallResponseUrl.Text)
+                .DisposeWith(disposable);
+
+            this.Bind(ViewModel, viewModel => viewModel.CallIdFilter, view => view.TextBoxCallIdFilter.Text)
                 .DisposeWith(disposable);
 
             this.Bind(ViewModel, viewModel => viewModel.SelectedCallState, view => view.ComboBoxCallState.SelectedItem)

@@ -37,6 +37,13 @@ public partial class ChatSessionContentView : ReactiveUserControl<ChatSessionCon
                 .Select(_ => Unit.Default)
                 .InvokeCommand(ViewModel, x => x.CommandUpdateSeenMessages)
                 .DisposeWith(disposable);
+
+            // Load older messages when scrolled up to the first one
+            scrollViewerChatMessages.Events().ScrollChanged
+                .Where(e => e.VerticalChange < 0 && e.VerticalOffset == 0)
+                .Select(_ => Unit.Default)
+                .InvokeCommand(ViewModel, x => x.CommandLoadChatMessages)
+                .DisposeWith(disposable);
             
             // Open extras menu
             ButtonExtras.Events().Click
@@ -59,6 +66,18 @@ public partial class ChatSessionContentView : ReactiveUserControl<ChatSessionCon
                 .DisposeWith(disposable);
             
             this.BindCommand(ViewModel, viewModel => viewModel.CommandSendMessage, view => view.ButtonSendMessage)
+                .DisposeWith(disposable);
+            
+            this.BindCommand(ViewModel, viewModel => viewModel.CommandPlaceCall, view => view.MenuItemPlaceCall)
+                .DisposeWith(disposable);
+            
+            this.BindCommand(ViewModel, viewModel => viewModel.CommandSendEmail, view => view.MenuItemSendEmail)
+                .DisposeWith(disposable);
+            
+            this.BindCommand(ViewModel, viewModel => viewModel.CommandHideChatSession, view => view.MenuItemHideChatSession)
+                .DisposeWith(disposable);
+            
+            this.OneWayBind(ViewModel, viewModel => viewModel.ChatSessionFieldViewModel.ChatMessages, view => view.ItemsControlChatMessages.ItemsSource)
                 .DisposeWith(disposable);
             
             this.OneWayBind(ViewModel, viewModel => viewModel.ChatSessionFieldViewModel, view => view.BorderChatSessionTitleBar.Visibility, chatSession => chatSession == null ? Visibility.Collapsed : Visibility.Visible)

@@ -36,6 +36,9 @@ public partial class SettingsFmcPhoneView : ReactiveUserControl<SettingsFmcPhone
             this.OneWayBind(ViewModel, viewModel => viewModel.FmcPhoneScheduleViewModels, view => view.DataGridSchedules.ItemsSource)
                 .DisposeWith(disposable);
 
+            this.Bind(ViewModel, viewModel => viewModel.Number, view => view.TextBoxNumber.Text)
+                .DisposeWith(disposable);
+
             this.Bind(ViewModel, viewModel => viewModel.IsEnabled, view => view.CheckBoxEnabled.IsChecked)
                 .DisposeWith(disposable);
 

@@ -17,6 +17,10 @@ public partial class FunctionKeysView : ReactiveUserControl<FunctionKeysViewMode
             this
                 .BindCommand(ViewModel, viewModel => viewModel.CommandOpenFunctionKeyEditorSettingsDialog, view => view.ButtonChangeFunctionKeys)
                 .DisposeWith(disposable);
+
+            this
+                .OneWayBind(ViewModel, viewModel => viewModel.FunctionKeys, view => view.ItemsControlFunctionKeys.ItemsSource)
+                .DisposeWith(disposable);
             
             this
                 .WhenAnyValue(x => x.ViewModel)

@@ -61,6 +61,15 @@ namespace CYTEREN.UI.Views.Dialogs.WorkspaceSetup
                         this.OneWayBind(this.ViewModel, viewModel => viewModel.Placeholder, view => view.GridEx.Placeholder)
                             .DisposeWith(disposable);
 
+                        this.OneWayBind(this.ViewModel, viewModel => viewModel.DefaultAttachables, view => view.ItemsControlDefaultAttachables.ItemsSource)
+                            .DisposeWith(disposable);
+
+                        this.OneWayBind(this.ViewModel, viewModel => viewModel.WebViewAttachables, view => view.ItemsControlWebViewAttachables.ItemsSource)
+                            .DisposeWith(disposable);
+
+                        this.OneWayBind(this.ViewModel, viewModel => viewModel.QueueAttachables, view => view.ItemsControlQueueAttachables.ItemsSource)
+                            .DisposeWith(disposable);
+
                         this.OneWayBind(this.ViewModel, viewModel => viewModel.IsQueueAssigned, view => view.ExpanderQueues.Visibility, null, new BooleanToVisibilityTypeConverter())
                             .DisposeWith(disposable);
 

@@ -28,7 +28,7 @@ public partial class SettingsRedirectionsView
                 .DisposeWith(disposable);
 
             // Bind the selected redirect type to the ListBox selection
-            this.Bind(ViewModel, x => x.SelectedRedirectType, y => y.ListBoxRedirectSettingType.SelectedItem)
+            this.Bind(ViewModel, x => x.SelectedRedirectType, y => y.ListBoxRedirectSettingType.SelectedValue)
                 .DisposeWith(disposable);
         });
     }

@@ -31,6 +31,7 @@ namespace CYTEREN.UI.Views.Widgets.Chat
                 }) .DisposeWith(disposable);
                 this.OneWayBind(ViewModel, viewModel => viewModel.ShowFilterButton, view => view.ToggleButtonFilter .IsChecked) .DisposeWith(disposable);
                 this.BindList(ViewModel, viewModel => viewModel.ChatSearchModes, view => view.ListBoxChatSearchMode) .DisposeWith(disposable);
+                this.Bind(ViewModel, viewModel => viewModel.ChatSearchMode, view => view.ListBoxChatSearchMode.SelectedItem).DisposeWith(disposable);
                 this.Bind(ViewModel, viewModel => viewModel.SearchTerm, view => view.SearchTextBoxChat.Text).DisposeWith(disposable);
                 this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext) .DisposeWith(disposable);
 

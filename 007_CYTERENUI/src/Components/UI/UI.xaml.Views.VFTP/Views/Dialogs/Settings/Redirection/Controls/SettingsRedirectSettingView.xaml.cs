@@ -132,6 +132,11 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.Redirection.Controls
 					.DisposeWith(disposable);
 
 				this.Bind(ViewModel,
+						viewModel => viewModel.DestinationPhoneNumber,
+						view => view.TextBoxDestinationPhoneNumber.Text)
+					.DisposeWith(disposable);
+
+				this.Bind(ViewModel,
 						viewModel => viewModel.DestinationMailbox,
 						view => view.ComboBoxDestinationMailbox.SelectedItem)
 					.DisposeWith(disposable);
