@@ -603,7 +603,6 @@ public sealed class Bootstrapper
         _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.Controls.AlwaysRedirectViewModel>>(() => new CYTEREN.UI.Views.Widgets.AlwaysRedirects.Controls.AlwaysRedirectView());
         _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.FunctionKeys.FunctionKeysViewModel>>(() => new CYTEREN.UI.Views.Widgets.FunctionKeys.FunctionKeysView());
         _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.FunctionKeys.Controls.FunctionKeyViewModel>>(() => new CYTEREN.UI.Views.Widgets.FunctionKeys.Controls.FunctionKeyView());
-        _mutableResolver.Register<IViewFor<WorkspaceViewModel>>(() => new WorkspaceTabView());
         _mutableResolver.Register(() => new CYTEREN.UI.Views.Controls.EntityStatusFieldView(), typeof(IViewFor<QueueAgentEntityStatusFieldViewModel>));
     }
 }
