@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 
 namespace CYTEREN.UI.Helper.Extensions
 {
@@ -36,6 +37,14 @@ namespace CYTEREN.UI.Helper.Extensions
                 scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset - e.Delta);
                 e.Handled = true;
             }
+        }
+
+        /// <summary>Scrolls the row that shows <paramref name="item"/> into view once the rows are laid out (a jump list's target).</summary>
+        public static void BringItemIntoView(this ItemsControl itemsControl, object item)
+        {
+            itemsControl.Dispatcher.BeginInvoke(
+                () => (itemsControl.ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement)?.BringIntoView(),
+                DispatcherPriority.Loaded);
         }
     }
 }

@@ -1,7 +1,10 @@
+using System;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
 using ReactiveUI;
+using CYTEREN.Localization;
+using CYTEREN.UI.Helper.Extensions;
 using CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony;
 
 namespace CYTEREN.UI.Views.Dialogs.Settings.Telephony;
@@ -13,8 +16,25 @@ public partial class SettingsTelephonyView : ReactiveUserControl<SettingsTelepho
     public SettingsTelephonyView() {
         InitializeComponent();
 
+        ButtonSave.Content = LocalizationResource.CommonSave;
+        ButtonCancel.Content = LocalizationResource.CommonCancel;
+
         ReactiveUI.ViewForMixins.WhenActivated(this, disposable => {
             this.OneWayBind(ViewModel, viewModel => viewModel.Title, view => view.TextBlockTitle.Text)
+                .DisposeWith(disposable);
+            this.OneWayBind(ViewModel, viewModel => viewModel.SettingSections, view => view.ListBoxAnchors.ItemsSource)
+                .DisposeWith(disposable);
+            this.Bind(ViewModel, viewModel => viewModel.SelectedAnchor, view => view.ListBoxAnchors.SelectedItem)
+                .DisposeWith(disposable);
+            this.OneWayBind(ViewModel, viewModel => viewModel.SettingSections, view => view.ItemsControlContent.ItemsSource)
+                .DisposeWith(disposable);
+            this.WhenAnyValue(x => x.ViewModel!.SelectedAnchor)
+                .WhereNotNull()
+                .Subscribe(ItemsControlContent.BringItemIntoView)
+                .DisposeWith(disposable);
+            this.BindCommand(ViewModel, viewModel => viewModel.SaveCommand, view => view.ButtonSave)
+                .DisposeWith(disposable);
+            this.BindCommand(ViewModel, viewModel => viewModel.CancelCommand, view => view.ButtonCancel)
                 .DisposeWith(disposable);
         });
     }

@@ -1,8 +1,10 @@
+using System;
 using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
 using ReactiveUI;
 using CYTEREN.Localization;
+using CYTEREN.UI.Helper.Extensions;
 using CYTEREN.UI.ViewModels.Dialogs.Settings.Chat;
 
 namespace CYTEREN.UI.Views.Dialogs.Settings.Chat
@@ -13,8 +15,28 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.Chat
 		{
 			InitializeComponent();
 
+			ButtonSave.Content = LocalizationResource.CommonSave;
+			ButtonCancel.Content = LocalizationResource.CommonCancel;
+
 			this.WhenActivated(disposable =>
 			{
+				this.OneWayBind(ViewModel, viewModel => viewModel!.Title, view => view.TextBlockTitle.Text)
+					.DisposeWith(disposable);
+
+				this.OneWayBind(ViewModel, viewModel => viewModel!.SettingSections, view => view.ListBoxAnchors.ItemsSource)
+					.DisposeWith(disposable);
+
+				this.Bind(ViewModel, viewModel => viewModel!.SelectedAnchor, view => view.ListBoxAnchors.SelectedItem)
+					.DisposeWith(disposable);
+
+				this.OneWayBind(ViewModel, viewModel => viewModel!.SettingSections, view => view.ItemsControlContent.ItemsSource)
+					.DisposeWith(disposable);
+
+				this.WhenAnyValue(x => x.ViewModel!.SelectedAnchor)
+					.WhereNotNull()
+					.Subscribe(ItemsControlContent.BringItemIntoView)
+					.DisposeWith(disposable);
+
 				this.BindCommand(ViewModel, viewModel => viewModel!.SaveCommand, view => view.ButtonSave)
 					.DisposeWith(disposable);
 

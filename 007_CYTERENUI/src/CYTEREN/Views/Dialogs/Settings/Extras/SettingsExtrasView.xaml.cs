@@ -1,6 +1,8 @@
+using System;
 using System.Reactive.Disposables;
 using ReactiveUI;
 using CYTEREN.Localization;
+using CYTEREN.UI.Helper.Extensions;
 using CYTEREN.UI.ViewModels.Dialogs.Settings.Extras;
 
 namespace CYTEREN.UI.Views.Dialogs.Settings.Extras
@@ -29,6 +31,11 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.Extras
 					.DisposeWith(disposable);
 
 				this.OneWayBind(ViewModel, viewModel => viewModel.SettingSections, view => view.ItemsControlContent.ItemsSource)
+					.DisposeWith(disposable);
+
+				this.WhenAnyValue(x => x.ViewModel!.SelectedAnchor)
+					.WhereNotNull()
+					.Subscribe(ItemsControlContent.BringItemIntoView)
 					.DisposeWith(disposable);
 
 				this.BindCommand(ViewModel, viewModel => viewModel.SaveCommand, view => view.ButtonSave)

@@ -1,5 +1,8 @@
 using ReactiveUI;
+using CYTEREN.Localization;
+using CYTEREN.UI.Helper.Extensions;
 using CYTEREN.UI.ViewModels.Dialogs.Settings.Personalization;
+using System;
 using System.Reactive.Disposables;
 using System.Windows;
 using System.Windows.Controls;
@@ -20,6 +23,9 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.Personalization
 		{
 			InitializeComponent();
 
+			ButtonSave.Content = LocalizationResource.CommonSave;
+			ButtonCancel.Content = LocalizationResource.CommonCancel;
+
 			// Lifecycle
 			this.WhenActivated(OnActivated);
 		}
@@ -36,6 +42,11 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.Personalization
 		///	</summary>
 		private void OnActivated(CompositeDisposable disposable)
 		{
+			this.OneWayBind(ViewModel, viewModel => viewModel.Title          , view => view.TextBlockTitle.Text)?            .DisposeWith(disposable);
+			this.OneWayBind(ViewModel, viewModel => viewModel.SettingSections, view => view.ListBoxAnchors.ItemsSource)?      .DisposeWith(disposable);
+			this.Bind      (ViewModel, viewModel => viewModel.SelectedAnchor , view => view.ListBoxAnchors.SelectedItem)?     .DisposeWith(disposable);
+			this.OneWayBind(ViewModel, viewModel => viewModel.SettingSections, view => view.ItemsControlContent.ItemsSource)?.DisposeWith(disposable);
+			this.WhenAnyValue(x => x.ViewModel!.SelectedAnchor).WhereNotNull().Subscribe(ItemsControlContent.BringItemIntoView).DisposeWith(disposable);
 			this.BindCommand(ViewModel, viewModel => viewModel.SaveCommand  , view => view.ButtonSave)?  .DisposeWith(disposable);
 			this.BindCommand(ViewModel, viewModel => viewModel.CancelCommand, view => view.ButtonCancel)?.DisposeWith(disposable);
 		}
