@@ -1,5 +1,8 @@
 using ReactiveUI;
+using CYTEREN.Localization;
+using CYTEREN.UI.Models;
 using CYTEREN.UI.ViewModels.Dialogs.Settings.Personalization.Controls;
+using System;
 using System.Reactive.Disposables;
 using System.Windows;
 
@@ -18,6 +21,9 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.Personalization.Controls
 		public SettingsPersonalizationDisplayView()
 		{
 			InitializeComponent();
+
+			ComboBoxThemes.ItemsSource = Enum.GetValues<Theme>();
+			ComboBoxCultures.ItemsSource = LocalizationManager.SupportedCultures;
 
 			// Lifecycle
 			this.WhenActivated(OnActivated);
