@@ -1,9 +1,12 @@
+using DynamicData;
+using DynamicData.Binding;
 using ReactiveUI;
 using CYTEREN.UI.Controls;
 using CYTEREN.UI.Helper.Extensions;
 using CYTEREN.UI.ViewModels.Widgets.Conferences;
 using CYTEREN.Utils.Extensions;
 using System;
+using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
@@ -36,6 +39,21 @@ public partial class ConferencesView
                           .DisposeWith(disposable);
 
             this.BindCommand(ViewModel, (viewModel) => viewModel.AddConferenceCommand, (view) => view.ButtonAddWorkspace)
+                .DisposeWith(disposable);
+
+            this.OneWayBind(ViewModel, viewModel => viewModel.ConferenceViewModels, (view) => view.ListBoxEntries.ItemsSource)
+                .DisposeWith(disposable);
+
+            // load the conferences when the widget opens and after a conference was created, deleted or started
+            this.WhenAnyValue(x => x.ViewModel)
+                .WhereNotNull()
+                .Select(viewModel => viewModel.AddConferenceCommand
+                    .Merge(viewModel.DetailsViewModel.CommandDeleteConference)
+                    .Merge(viewModel.ConferenceViewModels.ToObservableChangeSet()
+                        .MergeMany(conference => conference.CommandStartConference.Merge(conference.CommandDeleteConference)))
+                    .StartWith(Unit.Default))
+                .Switch()
+                .InvokeCommand(this, (x) => x.ViewModel!.CommandLoadConferences)
                 .DisposeWith(disposable);
 
             this

@@ -15,6 +15,9 @@ public partial class SignalPhoneNumbersView : ReactiveUserControl<SignalPhoneNum
 
         this.WhenActivated(disposable =>
         {
+            this.OneWayBind(ViewModel, viewModel => viewModel.SignalPhoneNumbers, view => view.ItemsControlSignalPhoneNumbers.ItemsSource)
+                .DisposeWith(disposable);
+
             this.WhenAnyValue(x => x.ViewModel)
                 .BindTo(this, view => view.DataContext)
                 .DisposeWith(disposable);

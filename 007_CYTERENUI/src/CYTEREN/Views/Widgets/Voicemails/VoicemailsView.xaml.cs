@@ -35,6 +35,9 @@ public partial class VoicemailsView : ReactiveUserControl<VoicemailsViewModel>
             this.OneWayBind(ViewModel, viewModel => viewModel.FilterViewModel, view => view.ContentControlFilter.ViewModel)
                 .DisposeWith(disposable);
 
+            this.OneWayBind(ViewModel, viewModel => viewModel.EntryViewModels, view => view.ListBoxEntries.ItemsSource)
+                .DisposeWith(disposable);
+
             this.OneWayBind(ViewModel, viewModel => viewModel.IsDetailsVisible,
                     view => view.BorderDetails.Visibility, isDetailsVisible => isDetailsVisible ? Visibility.Visible : Visibility.Collapsed)
                 .DisposeWith(disposable);

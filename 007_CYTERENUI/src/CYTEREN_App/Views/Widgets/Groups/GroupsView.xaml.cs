@@ -12,6 +12,9 @@ namespace CYTEREN.UI.Views.Widgets.Groups
 
             this.WhenActivated(disposable =>
             {
+                this.OneWayBind(ViewModel, viewModel => viewModel.Groups, view => view.ItemsControlGroups.ItemsSource)
+                    .DisposeWith(disposable);
+
                 this.WhenAnyValue(x => x.ViewModel)
                     .BindTo(this, x => x.DataContext)
                     .DisposeWith(disposable);

@@ -59,6 +59,42 @@ public partial class AddressBookView : ReactiveUserControl<AddressBookViewModel>
                     view => view.ButtonCreateAddressBookEntry)
                 .DisposeWith(disposable);
 
+            // the contact card opens on a double click and from the context menu
+            this.DataGridAddressBookEntrySummaries.Events()
+                .MouseDoubleClick
+                .Select(_ => this.ViewModel.SelectedContact)
+                .WhereNotNull()
+                .InvokeCommand(this, x => x.ViewModel.ShowContactCommand)
+                .DisposeWith(disposable);
+
+            this.BindCommand(
+                    this.ViewModel,
+                    viewModel => viewModel.ShowContactCommand,
+                    view => view.MenuItemShowContact,
+                    viewModel => viewModel.SelectedContact)
+                .DisposeWith(disposable);
+
+            this.BindCommand(
+                    this.ViewModel,
+                    viewModel => viewModel.EditContactCommand,
+                    view => view.MenuItemEditContact,
+                    viewModel => viewModel.SelectedContact)
+                .DisposeWith(disposable);
+
+            this.BindCommand(
+                    this.ViewModel,
+                    viewModel => viewModel.DeleteContactCommand,
+                    view => view.MenuItemDeleteContact,
+                    viewModel => viewModel.SelectedContact.Id)
+                .DisposeWith(disposable);
+
+            this.BindCommand(
+                    this.ViewModel,
+                    viewModel => viewModel.PlaceCallCommand,
+                    view => view.MenuItemPlaceCall,
+                    viewModel => viewModel.SelectedContact.DefaultPhoneNumber)
+                .DisposeWith(disposable);
+
             this.OneWayBind(
                     this.ViewModel,
                     viewModel => viewModel.FilterViewModel,

@@ -54,6 +54,31 @@ namespace CYTEREN.UI.Views.Widgets.AddressBook.Dialogs
                                 .BringIntoView();
                     })
                     .DisposeWith(disposables);
+
+                this.WhenAnyValue(x => x.ViewModel.Contact)
+                    .Subscribe(CreateDetails)
+                    .DisposeWith(disposables);
+
+                this.OneWayBind(ViewModel, viewModel => viewModel.Anchors, view => view.ListBoxAnchors.ItemsSource)
+                    .DisposeWith(disposables);
+
+                this.OneWayBind(ViewModel, viewModel => viewModel.AddressBookTagGroups, view => view.ListBoxTagGroups.ItemsSource)
+                    .DisposeWith(disposables);
+
+                this.Bind(ViewModel, viewModel => viewModel.SelectedContactFolderGroup, view => view.ListBoxTagGroups.SelectedItem)
+                    .DisposeWith(disposables);
+
+                this.OneWayBind(ViewModel, viewModel => viewModel.ContactFolders, view => view.ListBoxTags.ItemsSource)
+                    .DisposeWith(disposables);
+
+                this.Bind(ViewModel, viewModel => viewModel.SelectedContactFolder, view => view.ListBoxTags.SelectedItem)
+                    .DisposeWith(disposables);
+
+                this.BindCommand(ViewModel, viewModel => viewModel.SubmitAsyncCommand, view => view.ButtonSave)
+                    .DisposeWith(disposables);
+
+                this.BindCommand(ViewModel, viewModel => viewModel.CancelCommand, view => view.ButtonCancel)
+                    .DisposeWith(disposables);
             });
         }
 

@@ -12,6 +12,9 @@ public partial class ModulesView
 
         this.WhenActivated(disposable =>
         {
+            this.OneWayBind(ViewModel, viewModel => viewModel.Modules, view => view.ItemsControlModules.ItemsSource)
+                .DisposeWith(disposable);
+
             this.WhenAnyValue(x => x.ViewModel)
                 .BindTo(this, x => x.DataContext)
                 .DisposeWith(disposable);

@@ -40,6 +40,18 @@ public partial class AddConferenceView : ReactiveUserControl<AddConferenceViewMo
             this.Bind(ViewModel, viewModel => viewModel.SearchTerm, view => view.CustomSearchTextBox.Text)
                 .DisposeWith(disposable);
 
+            this.OneWayBind(ViewModel, viewModel => viewModel.SearchResults, view => view.CustomSearchTextBox.ItemsSource)
+                .DisposeWith(disposable);
+
+            this.Bind(ViewModel, viewModel => viewModel.ConferenceName, view => view.TextBoxConferenceName.Text)
+                .DisposeWith(disposable);
+
+            this.Bind(ViewModel, viewModel => viewModel.SelectedTime, view => view.TextBoxTime.Text)
+                .DisposeWith(disposable);
+
+            this.OneWayBind(ViewModel, viewModel => viewModel.SelectedParticipantViewModels, view => view.ItemsControlParticipants.ItemsSource)
+                .DisposeWith(disposable);
+
             this.WhenAnyValue(x => x.ViewModel)
                 .BindTo(this, x => x.DataContext)
                 .DisposeWith(disposable);

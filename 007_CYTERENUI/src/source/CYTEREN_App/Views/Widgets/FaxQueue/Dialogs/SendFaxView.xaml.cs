@@ -55,6 +55,8 @@ namespace CYTEREN.UI.Views.Widgets.FaxQueue.Dialogs
 
                 this.Bind(ViewModel, viewModel => viewModel.SearchTerm, view => view.CustomSearchTextBox.Text)
                    .DisposeWith(disposable);
+                this.OneWayBind(ViewModel, viewModel => viewModel.SearchResults, view => view.CustomSearchTextBox.ItemsSource)
+                    .DisposeWith(disposable);
                 this.Bind(ViewModel, viewModel => viewModel.CreateCoverSheet, view => view.CheckBoxCreateCoverSheet.IsChecked)
                     .DisposeWith(disposable);
                 this.Bind(ViewModel, viewModel => viewModel.CoverSheetSubject, view => view.TextBoxCoverSheetSubject.Text)
