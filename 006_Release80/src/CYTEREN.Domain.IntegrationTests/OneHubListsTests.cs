@@ -181,17 +181,29 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
-        public async Task FaxToAnUnknownNumberIsRetriedThenGivenUp()
+        public async Task FaxOutOfRetriesStaysQueuedAndIsSentByHand()
         {
             var document = Path.Combine(Path.GetTempPath(), $"fax-{Guid.NewGuid()}.pdf");
             File.WriteAllText(document, "%PDF-1.4 one page");
             DeleteSavedFaxQueue();
 
+            var faxQueueService = new FaxQueueService();
             var queuedFax = new QueuedFax { FaxNumber = "299", FilePath = document };
-            new FaxQueueService().Enqueue(queuedFax);
+            faxQueueService.Enqueue(queuedFax);
 
             await queuedFax.StateChanged.FirstAsync(state => state == OneHubOutgoingFaxState.NotTransmittedMaxRetriesExceeded).Timeout(Timeout);
             Assert.AreEqual(3, queuedFax.RetryCount);
+            Assert.AreSame(queuedFax, (await WaitForAsync(faxQueueService.Connect(), queued => queued.Count == 1)).Single(), "a fax out of retries stays queued");
+
+            lock (Pbx.State)
+            {
+                Pbx.State.FindUser("charlie").Data.Number = "299"; // the number answers now
+            }
+
+            var sent = queuedFax.StateChanged.FirstAsync(state => state == OneHubOutgoingFaxState.SentSuccessful).Timeout(Timeout).ToTask();
+            await faxQueueService.SendQueuedFaxManuallyAsync(queuedFax.Id);
+            await sent;
+            await WaitForAsync(faxQueueService.Connect(), queued => queued.Count == 0);
         }
 
         [Test]

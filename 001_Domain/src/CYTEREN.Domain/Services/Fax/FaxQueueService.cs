@@ -260,7 +260,7 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
     }
 
     /// <summary>
-    /// Puts a queued fax first and sends it now, unless another fax is being sent.
+    /// Puts a queued fax first, to be sent again from the start, and sends it now, unless another fax is being sent.
     /// </summary>
     public Task SendQueuedFaxManuallyAsync(string queuedFaxId)
     {
@@ -272,6 +272,9 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
                 return;
             }
 
+            QueuedFax queuedFax = _faxQueue.Items.ElementAt(indexOfQueuedFax);
+            queuedFax.OutgoingFaxState = OneHubOutgoingFaxState.Sending;
+            queuedFax.RetryCount = 0;
             _faxQueue.Move(indexOfQueuedFax, 0);
 
             SaveFaxQueue();
@@ -356,7 +359,11 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
 
         Locator.Current.GetService<IFaxReporterService>()?.Report(queuedFax, uciFax);
         
-        _faxQueue.Remove(queuedFax);
+        // a fax out of retries stays listed, to be sent by hand
+        if (queuedFax.OutgoingFaxState != OneHubOutgoingFaxState.NotTransmittedMaxRetriesExceeded)
+        {
+            _faxQueue.Remove(queuedFax);
+        }
 
         _nextFaxToSend = null;
         
