@@ -145,12 +145,38 @@ namespace CYTEREN.Domain.IntegrationTests
             Assert.IsTrue(File.Exists(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)));
 
             await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
-            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Old).Timeout(Timeout);
-            Assert.AreEqual(OneHubVoicemailFolder.Old, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
+            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Active).Timeout(Timeout);
+            Assert.AreEqual(OneHubVoicemailFolder.Active, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
 
             var deleted = WaitForAsync(voicemailService.Connect(), entries => entries.Count == 0);
-            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Deleted);
+            await voicemailService.DeleteEntryAsync(voicemail.Id);
             await deleted;
+        }
+
+        [Test]
+        public async Task HeardVoicemailMovedToPrivateIsListedInTheArchiveAndMovedBack()
+        {
+            var oneHubVoicemailService = new OneHubVoicemailService();
+            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
+            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
+            using var voicemailService = new VoicemailService();
+            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            var voicemail = (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
+            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
+            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Active).Timeout(Timeout);
+
+            // the detail screen offers "Move to private" for a message not in Private, and moves one not in Old to Old
+            Assert.AreNotEqual(OneHubVoicemailFolder.Private, voicemail.VoicemailFolder);
+            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Old);
+            using var archive = new VoicemailService();
+            archive.Load(new VoicemailsFilter(VoicemailFolder.Archive, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            var archived = (await WaitForAsync(archive.Connect(), entries => entries.Count == 1)).Single();
+
+            // for a message in Private it offers "Move to Voicemail", and moves one in Old to Deleted
+            Assert.AreEqual(OneHubVoicemailFolder.Private, archived.VoicemailFolder);
+            await archive.MoveEntryAsync(archived.Id, OneHubVoicemailFolder.Deleted);
+            await archived.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Inbox).Timeout(Timeout);
+            Assert.AreEqual(OneHubVoicemailFolder.Inbox, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
         }
 
         [Test]

@@ -60,10 +60,7 @@ public class OneHubVoicemailService : IOneHubVoicemailService
 
     public Task MoveVoiceMailAsync(string voicemailId, OneHubVoicemailFolder moveToFolder)
     {
-        var uciVoicemailListService = _uciVoicemailListService.EnsureService();
-        return moveToFolder == OneHubVoicemailFolder.Deleted
-            ? uciVoicemailListService.DeleteVoiceMailListEntryAsync(voicemailId)
-            : uciVoicemailListService.MoveVoiceMailListEntryAsync(voicemailId, ToUciVoiceFolder(moveToFolder));
+        return _uciVoicemailListService.EnsureService().MoveVoiceMailListEntryAsync(voicemailId, ToUciVoiceFolder(moveToFolder));
     }
 
     internal static OneHubVoicemailEntry ToVoicemailEntry(UciVoiceListEntry uciVoiceListEntry) => new()
@@ -85,14 +82,14 @@ public class OneHubVoicemailService : IOneHubVoicemailService
 
     internal static OneHubVoicemailFolder ToVoicemailFolder(UciVoiceFolder uciVoiceFolder) => uciVoiceFolder switch
     {
-        UciVoiceFolder.VoicemailOld => OneHubVoicemailFolder.Old,
+        UciVoiceFolder.VoicemailOld => OneHubVoicemailFolder.Active,
         UciVoiceFolder.VoicemailPrivate => OneHubVoicemailFolder.Archive,
         _ => OneHubVoicemailFolder.Inbox
     };
 
     internal static UciVoiceFolder ToUciVoiceFolder(OneHubVoicemailFolder voicemailFolder) => voicemailFolder switch
     {
-        OneHubVoicemailFolder.Old => UciVoiceFolder.VoicemailOld,
+        OneHubVoicemailFolder.Active => UciVoiceFolder.VoicemailOld,
         OneHubVoicemailFolder.Archive => UciVoiceFolder.VoicemailPrivate,
         _ => UciVoiceFolder.VoicemailInbox
     };

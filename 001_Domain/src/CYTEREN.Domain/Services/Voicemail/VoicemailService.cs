@@ -42,9 +42,7 @@ public class VoicemailService : IVoicemailService
     public void Load(VoicemailsFilter? voicemailsFilter, bool reload) => _voicemailListService.Load(voicemailsFilter, reload);
 
     public Task MoveEntryAsync(string voicemailId, OneHubVoicemailFolder voicemailFolder) =>
-        voicemailFolder == OneHubVoicemailFolder.Deleted
-            ? _voicemailListService.DeleteEntryAsync(voicemailId)
-            : _voicemailListService.MoveEntryAsync(voicemailId, OneHubVoicemailService.ToUciVoiceFolder(voicemailFolder));
+        _voicemailListService.MoveEntryAsync(voicemailId, OneHubVoicemailService.ToUciVoiceFolder(voicemailFolder));
 
     public void Dispose()
     {

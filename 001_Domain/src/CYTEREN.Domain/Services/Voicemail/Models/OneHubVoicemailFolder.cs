@@ -1,14 +1,15 @@
 namespace CYTEREN.Domain.Services.Voicemail.Models;
 
 /// <summary>
-/// Where a voicemail lies: the inbox (new), old or active (heard), the archive (private), or deleted.
+/// Where a voicemail lies: the inbox (new), active (heard), or the archive (private). The voicemail detail screen moves a
+/// message "to private" as Old and back "to Voicemail" (the inbox) as Deleted; deleting goes through DeleteEntryAsync.
 /// </summary>
 public enum OneHubVoicemailFolder
 {
     Inbox,
-    Old,
+    Active,
     Archive,
-    Deleted,
-    Active = Old,
-    Private = Archive
+    Old = Archive,
+    Private = Archive,
+    Deleted = Inbox
 }
