@@ -90,6 +90,21 @@ namespace PbxStandIn
             Conferences.Add(conference);
         }
 
+        /// <summary>A started conference is active and calls, from the moderator who started it, the number of each participant
+        /// marked to be called on start (a user's own number where the participant names none).</summary>
+        internal void StartConference(PbxUser moderator, PbxConference conference)
+        {
+            conference.Active = true;
+            foreach (var participant in conference.Body["participants"]?.Where(p => (bool?)p["callOnStart"] == true) ?? Enumerable.Empty<JToken>())
+            {
+                var number = (string)participant["phoneNumber"] ?? UserByAccountId((int?)participant["userId"] ?? 0)?.Data.Number;
+                if (!string.IsNullOrEmpty(number))
+                {
+                    PlaceCall(moderator, number);
+                }
+            }
+        }
+
         /// <summary>The folders the user sees: the public one and the user's private one.</summary>
         internal string[] TagsOf(PbxUser user) => new[] { "folder/all", $"folder/private/{user.Data.LoginId}" };
 

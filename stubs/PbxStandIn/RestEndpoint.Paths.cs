@@ -78,7 +78,7 @@ namespace PbxStandIn
             Map("DELETE", "users/{userId}/conferences/{conferenceId}", r => Done(() =>
                 _state.Conferences.Remove(_state.ModeratedConference(r.Account("userId"), r.Int("conferenceId")))));
             Map("POST", "users/{userId}/conferences/{conferenceId}/start", r => Done(() =>
-                _state.ModeratedConference(r.Account("userId"), r.Int("conferenceId")).Active = true));
+                _state.StartConference(r.Account("userId"), _state.ModeratedConference(r.Account("userId"), r.Int("conferenceId")))));
 
             Map("GET", "contacts/scheme", _ => new { summaryBlock = Block("summary"), detailBlocks = new[] { Block("person"), Block("communication") } });
             Map("GET", "contacts/tags", r => _state.TagsOf(r.User).Select(tag => TagJson(tag)));

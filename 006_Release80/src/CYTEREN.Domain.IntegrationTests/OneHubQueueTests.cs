@@ -174,6 +174,34 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
+        public async Task ConferenceKeepsAnOutsideParticipantAndCallsTheMarkedOnStart()
+        {
+            var bob = await LoginAsync("bob");
+            var participants = new List<OneHubConferenceParticipant>
+            {
+                new("2", "2", "Bob Example", "202", true, false, "bob@example.org"),
+                new("1", "1", "Alice Example", "201", false, false, "alice@example.org"),
+                new("3", "3", "Charlie Example", "203", false, true, "charlie@example.org"),
+                new(string.Empty, string.Empty, "Dora Miller", "02215550101", false, true, "dora@example.org")
+            };
+            var conferenceService = new OneHubConferenceService(bob.Conferences, bob.Users);
+            await conferenceService.CreateConferenceAsync("Review", DateTime.Now.AddHours(1), OneHubRecurrence.OneTimeEvent, participants);
+            var conferencesService = new ConferencesService(bob.Conferences, bob.Users);
+            await conferencesService.LoadAsync();
+
+            var conference = (await conferencesService.Connect().ToCollection().FirstAsync().Timeout(Timeout)).Single();
+            var outside = conference.ConferenceParticipants.Single(p => p.UserId == string.Empty);
+            Assert.AreEqual(("02215550101", "dora@example.org", true), (outside.PhoneNumber, outside.EmailAddress, outside.CallOnStart));
+            var charlie = conference.ConferenceParticipants.Single(p => p.UserId == "3");
+            Assert.AreEqual(("203", "charlie@example.org", true), (charlie.PhoneNumber, charlie.EmailAddress, charlie.CallOnStart));
+
+            await conferenceService.StartConferenceAsync(conference.Id);
+
+            WaitForLeg("charlie", CallState.RINGING);
+            Assert.IsNull(FindLeg("alice", CallState.RINGING), "alice is not marked to be called on start");
+        }
+
+        [Test]
         public async Task ChatMessageBetweenTwoUsers()
         {
             var alice = await LoginAsync("alice");

@@ -58,8 +58,8 @@ public class ConferencesService : IConferencesService
             var user = participant.UserId is { } userId ? await RestUsersService.GetUserAsync(userId) : null;
             var userIdText = participant.UserId?.ToString() ?? string.Empty;
             participants.Add(new OneHubConferenceParticipant(userIdText, userIdText,
-                user == null ? string.Empty : $"{user.FirstName} {user.FamilyName}".Trim(), string.Empty,
-                participant.IsModerator ?? false, false, string.Empty));
+                user == null ? string.Empty : $"{user.FirstName} {user.FamilyName}".Trim(), participant.PhoneNumber ?? string.Empty,
+                participant.IsModerator ?? false, participant.CallOnStart ?? false, participant.EmailAddress ?? string.Empty));
         }
 
         return new OneHubConference

@@ -42,11 +42,13 @@ public class OneHubConferenceService : IOneHubConferenceService
     private static ManagedConference ToManagedConference(int? conferenceId, string conferenceName, DateTime startTime,
         OneHubRecurrence recurrence, List<OneHubConferenceParticipant> participants) =>
         new(conferenceId, conferenceName, (ManagedConference.OccurrenceEnum)(int)recurrence, TimeUtils.ToJavaTimeStamp(startTime),
-            participants.Where(participant => int.TryParse(participant.UserId, out _))
-                .Select(participant => new ManagedConferenceParticipant
+            participants.Select(participant => new ManagedConferenceParticipant
                 {
-                    UserId = int.Parse(participant.UserId),
-                    IsModerator = participant.IsModerator
+                    UserId = int.TryParse(participant.UserId, out var userId) ? userId : null,
+                    IsModerator = participant.IsModerator,
+                    PhoneNumber = participant.PhoneNumber,
+                    EmailAddress = participant.EmailAddress,
+                    CallOnStart = participant.CallOnStart
                 })
                 .ToList());
 }
