@@ -227,6 +227,26 @@ namespace CYTEREN.Domain.IntegrationTests
             Assert.IsFalse(await bobSession.HasNewMessagesChanged.FirstAsync().Timeout(Timeout));
         }
 
+        [Test]
+        public async Task ChatSearchInTheSessionOrInAllSessions()
+        {
+            var alice = await LoginAsync("alice");
+            await alice.Chat.IsLoggedInChanged.FirstAsync(isLoggedIn => isLoggedIn).Timeout(Timeout);
+            IChatService aliceChat = alice.Chat;
+            var bobSession = await aliceChat.OpenPeer2PeerChatSessionAsync(await new OneHubChatService(alice.Accounts).GetChatIdAsync("2"), true);
+            var charlieSession = await aliceChat.OpenPeer2PeerChatSessionAsync(await new OneHubChatService(alice.Accounts).GetChatIdAsync("3"), true);
+            Assert.AreEqual(ErrorCode.NoError, await bobSession.SendChatMessageAsync("Agenda for Monday"));
+            Assert.AreEqual(ErrorCode.NoError, await charlieSession.SendChatMessageAsync("The agenda is out"));
+
+            aliceChat.SearchMessages(bobSession, "agenda");
+            var inSession = await aliceChat.ConnectSearchResults().ToCollection().FirstAsync().Timeout(Timeout);
+            Assert.AreEqual(new[] { bobSession.PeerJabberId }, inSession.Select(found => found.PeerJabberId));
+
+            aliceChat.SearchMessages(null, "agenda");
+            var inAll = await aliceChat.ConnectSearchResults().ToCollection().FirstAsync().Timeout(Timeout);
+            CollectionAssert.AreEquivalent(new[] { bobSession.PeerJabberId, charlieSession.PeerJabberId }, inAll.Select(found => found.PeerJabberId));
+        }
+
         /// <summary>Switches on the user's redirect of the kind, once the update has set its target.</summary>
         private static async Task<OneHubRedirect> SwitchOnRedirectAsync(UserServices user, OneHubRedirectType redirectType,
             Func<OneHubRedirectService, OneHubRedirect, Task> setTarget)

@@ -12,6 +12,7 @@ using ReactiveUI.Fody.Helpers;
 using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Domain.Utils;
 using CYTEREN.UI.Controls;
+using CYTEREN.UI.Models.Chat;
 using CYTEREN.Localization;
 using CYTEREN.UI.Models.Workspace;
 using CYTEREN.UI.Models.Workspace.Filter;
@@ -87,24 +88,25 @@ public class ChatViewModel : WidgetViewModel, IContentFilter<ChatFilterViewModel
             .SubscribeWithErrorLogging(Logger, "Error in chat search results observable pipeline")
             .DisposeWith(_cleanUp);
 
-        var searchTerms = this.WhenAnyValue(x => x.FilterViewModel)
+        var chatFilters = this.WhenAnyValue(x => x.FilterViewModel)
             .WhereNotNull()
             .Select(filterViewModel => filterViewModel.FilterChanged)
             .Switch()
-            .Select(chatFilter => chatFilter.SearchTerm)
             .Publish()
             .RefCount();
 
-        searchTerms
-            .Select(searchTerm => !string.IsNullOrEmpty(searchTerm))
+        chatFilters
+            .Select(chatFilter => !string.IsNullOrEmpty(chatFilter.SearchTerm))
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
             .Subscribe(isSearching => IsSearching = isSearching)
             .DisposeWith(_cleanUp);
 
-        searchTerms
-            .Where(searchTerm => !string.IsNullOrEmpty(searchTerm))
+        // the session mode searches the selected session, all sessions otherwise
+        chatFilters
+            .Where(chatFilter => !string.IsNullOrEmpty(chatFilter.SearchTerm))
             .ObserveOn(scheduler ?? RxApp.TaskpoolScheduler)
-            .SubscribeWithErrorLogging(Logger, "Error while searching chat messages", searchTerm => _chatService.SearchMessages(null, searchTerm))
+            .SubscribeWithErrorLogging(Logger, "Error while searching chat messages", chatFilter => _chatService.SearchMessages(
+                chatFilter.ChatSearchMode == ChatSearchMode.Session ? SelectedChatSessionFieldViewModel?.ChatSession : null, chatFilter.SearchTerm))
             .DisposeWith(_cleanUp);
 
         this.WhenAnyValue(x => x.SelectedChatSessionFieldViewModel)
