@@ -114,14 +114,15 @@ public class WebViewNeonViewModel : WidgetViewModel, IContent
     public WebViewApi WebViewApi { get; }
 
     /// <summary>
-    /// The NEON dashboard's address with the given query: on the custom NEON host where one is set, else on the server's web application.
+    /// The NEON dashboard's address with the given query: on the custom NEON host where one is set, else on the server's web
+    /// application (its parameters added to those the web application's address has).
     /// </summary>
     public static Uri CreateUri(string query)
     {
         var customNeonDashboardHost = SettingsManager.Settings.CustomNeonDashboardHost;
 
         return string.IsNullOrEmpty(customNeonDashboardHost)
-            ? WebViewUtils.GetAuthenticatedWebViewUri(NeonResource)
+            ? new Uri(WebViewUtils.GetAuthenticatedWebViewUri(NeonResource).OriginalString + "&" + query.TrimStart('?'))
             : CommonUtils.CreateValidUri(customNeonDashboardHost.TrimEnd('/') + "/" + query);
     }
 
