@@ -7,6 +7,7 @@ using System.Windows.Input;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
+using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Localization;
 using CYTEREN.UI.Models.Dialogs.Settings;
 using CYTEREN.UI.Services.Dialogs;
@@ -19,6 +20,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Chat.Controls;
 public class SettingsChatReceiveFilesViewModel : SettingsSectionViewModel
 {
     private readonly IDialogService _dialogService;
+    private readonly IChatService _chatService;
 
     #region member
 
@@ -31,9 +33,10 @@ public class SettingsChatReceiveFilesViewModel : SettingsSectionViewModel
 
     #region lifecycle
 
-    public SettingsChatReceiveFilesViewModel(IDialogService? dialogService = null)
+    public SettingsChatReceiveFilesViewModel(IDialogService? dialogService = null, IChatService? chatService = null)
     {
         _dialogService = dialogService ?? Locator.Current.GetService<IDialogService>()!;
+        _chatService = chatService ?? Locator.Current.GetService<IChatService>()!;
 
         Anchor = new AnchorViewModel(LocalizationResource.CommonReceiveFiles,
                                      ImageManager.GetImageUri("paperclip.svg", ImageCategory.Chat));
@@ -63,6 +66,7 @@ public class SettingsChatReceiveFilesViewModel : SettingsSectionViewModel
     public override async Task<bool> SaveAsync()
     {
         SettingsManager.Settings.ReceivedFilesFolder = ReceivedFilesFolder;
+        _chatService.SetReceivedFilesFolder(ReceivedFilesFolder);
 
         return await base.SaveAsync();
     }
