@@ -135,12 +135,8 @@ namespace CYTEREN.Domain.IntegrationTests
         public async Task VoicemailLeftForAliceIsListedHeardAndDeleted()
         {
             var oneHubVoicemailService = new OneHubVoicemailService();
-            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
-            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
-
             using var voicemailService = new VoicemailService();
-            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
-            var voicemail = (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
+            var voicemail = await LeaveVoicemailAsync(oneHubVoicemailService, voicemailService);
             Assert.AreEqual(OneHubVoicemailFolder.Inbox, voicemail.VoicemailFolder);
             Assert.IsTrue(File.Exists(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)));
 
@@ -157,11 +153,8 @@ namespace CYTEREN.Domain.IntegrationTests
         public async Task HeardVoicemailMovedToPrivateIsListedInTheArchiveAndMovedBack()
         {
             var oneHubVoicemailService = new OneHubVoicemailService();
-            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
-            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
             using var voicemailService = new VoicemailService();
-            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
-            var voicemail = (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
+            var voicemail = await LeaveVoicemailAsync(oneHubVoicemailService, voicemailService);
             await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
             await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Active).Timeout(Timeout);
 
@@ -258,6 +251,15 @@ namespace CYTEREN.Domain.IntegrationTests
             }
 
             return callId;
+        }
+
+        /// <summary>Bob's call goes to alice's mailbox; the voicemail is listed in all her voicemails.</summary>
+        private async Task<OneHubVoicemailEntry> LeaveVoicemailAsync(OneHubVoicemailService oneHubVoicemailService, VoicemailService voicemailService)
+        {
+            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
+            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
+            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            return (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
         }
 
         private static void DeleteSavedFaxQueue()
