@@ -32,6 +32,9 @@ public partial class CallListEntryView : ReactiveUI.ReactiveUserControl
                 )
                 .DisposeWith(disposable);
 
+            this.OneWayBind(ViewModel, viewModel => viewModel.EntityStatusViewModel, view => view.ContentControlEntityStatus.ViewModel)
+                .DisposeWith(disposable);
+
             this.OneWayBind(ViewModel, viewModel => viewModel.EntryProxy.Name, view => view.TextBlockName.Text)
                 .DisposeWith(disposable);
             this.OneWayBind(ViewModel, viewModel => viewModel.EntryProxy.Name, view => view.TextBlockName.ToolTip)

@@ -597,5 +597,12 @@ public sealed class Bootstrapper
         _mutableResolver.Register<IViewFor<WebViewTranscriptionsViewModel>>(() => new WebViewTranscriptionsView());
         _mutableResolver.Register<IViewFor<WorkspaceFrameViewModel>>(() => new WorkspaceFrameView());
         _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.WorkspaceSetupViewModel>>(() => new CYTEREN.UI.Views.Dialogs.WorkspaceSetup.WorkspaceSetupView());
+        // The rows of the quick search, the inquiry, forward and conference menus, the operator, the send-fax and add-conference suggestions.
+        _mutableResolver.Register<IViewFor<EntityStatusFieldViewModel>>(() => new EntityStatusFieldView());
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<QuickSearchEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.ConsultationEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.ForwardEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Widgets.FaxQueue.Dialogs.Controls.SendFaxEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<ConferenceEntityStatusFieldViewModel>));
     }
 }

@@ -68,6 +68,15 @@ namespace CYTEREN.UI.Views
                         )
                         .DisposeWith(disposable);
 
+                    this.BindCommand(ViewModel, vm => vm.CommandOpenHelpAreaLink, v => v.MenuItemHelpArea)
+                        .DisposeWith(disposable);
+
+                    this.BindCommand(ViewModel, vm => vm.CommandOpenCreateSupportPackageDialog, v => v.MenuItemCreateSupportPackage)
+                        .DisposeWith(disposable);
+
+                    this.BindCommand(ViewModel, vm => vm.CommandOpenAboutDialog, v => v.MenuItemAbout)
+                        .DisposeWith(disposable);
+
                     #endregion
 
                     #region ViewModels

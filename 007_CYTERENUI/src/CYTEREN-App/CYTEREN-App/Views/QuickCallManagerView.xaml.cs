@@ -57,7 +57,7 @@ namespace CYTEREN.UI.Views
                 // Hides the view if no call is active, otherwise shows it.
                 this.OneWayBind(ViewModel,
                                 viewModel => viewModel.IsCallActive,
-                                view => view.ToggleButtonShowCalls.Visibility,
+                                view => view.StackPanelCall.Visibility,
                                 isCallActive => isCallActive ? Visibility.Visible : Visibility.Collapsed)
                     .DisposeWith(disposable);
 
@@ -66,6 +66,12 @@ namespace CYTEREN.UI.Views
                         ViewModel,
                         viewModel => viewModel.IsFloatingCallManagerVisible,
                         view => view.ToggleButtonShowCalls.IsChecked)
+                    .DisposeWith(disposable);
+
+                this.BindCommand(ViewModel, viewModel => viewModel.CommandToggleMuteMicrophone, view => view.ButtonMicrophone)
+                    .DisposeWith(disposable);
+
+                this.BindCommand(ViewModel, viewModel => viewModel.CommandHangupCall, view => view.ButtonHangup)
                     .DisposeWith(disposable);
 
                 this.WhenAnyValue(x => x.ViewModel)

@@ -39,6 +39,9 @@ namespace CYTEREN.UI.Views
                     .Subscribe(redial => redial.PlaceCallCommand.Execute().Subscribe())
                     .DisposeWith(disposable);
 
+                this.OneWayBind(ViewModel, viewModel => viewModel.Redials, view => view.ListBoxRedials.ItemsSource)
+                    .DisposeWith(disposable);
+
                 this.WhenAnyValue(x => x.ViewModel)
                     .BindTo(this,
                         x => x.DataContext)

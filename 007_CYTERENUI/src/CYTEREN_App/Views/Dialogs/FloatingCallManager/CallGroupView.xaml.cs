@@ -61,6 +61,10 @@ namespace CYTEREN.UI.Views.Dialogs.FloatingCallManager
                     view => view.ItemsControlParticipants.ItemsSource)
                     .DisposeWith(disposable);
 
+                this.OneWayBind(ViewModel, viewModel => viewModel.VisibleCallActionViewModels,
+                    view => view.ListBoxCallGroupActions.ItemsSource)
+                    .DisposeWith(disposable);
+
                 this.OneWayBind(ViewModel, viewModel => viewModel.CallConferenceParticipantViewModels,
                     view => view.ItemsControlConferenceParticipants.ItemsSource)
                     .DisposeWith(disposable);

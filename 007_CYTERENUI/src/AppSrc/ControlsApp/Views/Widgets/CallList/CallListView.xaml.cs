@@ -49,6 +49,9 @@ namespace CYTEREN.UI.Views.Widgets.CallList
                 this.OneWayBind(ViewModel, viewModel => viewModel.ContentInfo.IsDetailsCollapsed, view => view.ControlControlDetails.Visibility, conversionHint: ReactiveUI.BooleanToVisibilityHint.Inverse, vmToViewConverterOverride: new ReactiveUI.BooleanToVisibilityTypeConverter())
                     .DisposeWith(disposable);
 
+                this.OneWayBind(ViewModel, viewModel => viewModel.EntryViewModels, view => view.ListBoxEntries.ItemsSource)
+                    .DisposeWith(disposable);
+
                 this.Bind(ViewModel, viewModel => viewModel.SelectedEntryViewModel, view => view.ListBoxEntries.SelectedItem)
                     .DisposeWith(disposable);
 

@@ -16,7 +16,7 @@ public partial class ChatStatusPresetsView : ReactiveUserControl<ChatStatusPrese
         this.WhenActivated(disposable =>
         {
             this.BindCommand(ViewModel, viewModel => viewModel.CommandCreateChatStatusPreset,
-                view => view.ButtonAddChatStatusPreset).DisposeWith(disposable);
+                view => view.ButtonAddChatStatusPreset, viewModel => viewModel.SelectedChatStatusOption).DisposeWith(disposable);
 
             this.OneWayBind(ViewModel, viewModel => viewModel.ChatStatusOptions, view => view.ComboBoxChatStatusImages.ItemsSource)
                 .DisposeWith(disposable);

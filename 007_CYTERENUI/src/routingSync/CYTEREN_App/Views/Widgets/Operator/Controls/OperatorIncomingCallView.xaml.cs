@@ -28,6 +28,9 @@ public partial class OperatorIncomingCallView
             this.BindCommand(ViewModel, viewModel => viewModel.CommandAcceptCall, view => view.ButtonAcceptCall)
                 .DisposeWith(disposable);
 
+            this.BindCommand(ViewModel, viewModel => viewModel.CommandForwardCall, view => view.ButtonForwardCall)
+                .DisposeWith(disposable);
+
             this.OneWayBind(ViewModel, viewModel => viewModel.Name, view => view.TextBlockName.Text)
                 .DisposeWith(disposable);
             
