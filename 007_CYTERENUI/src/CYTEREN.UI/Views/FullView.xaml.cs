@@ -77,6 +77,18 @@ namespace CYTEREN.UI.Views
                     this.BindCommand(ViewModel, vm => vm.CommandOpenAboutDialog, v => v.MenuItemAbout)
                         .DisposeWith(disposable);
 
+                    this.BindCommand(ViewModel, vm => vm.CommandEditWorkspace, v => v.MenuItemEditWorkspace, vm => vm.SelectedWorkspace)
+                        .DisposeWith(disposable);
+
+                    this.BindCommand(ViewModel, vm => vm.CommandDeleteWorkspace, v => v.MenuItemDeleteWorkspace, vm => vm.SelectedWorkspace)
+                        .DisposeWith(disposable);
+
+                    this.BindCommand(ViewModel, vm => vm.CommandWorkspaceMovePositionUp, v => v.MenuItemWorkspaceMoveUp, vm => vm.SelectedWorkspace)
+                        .DisposeWith(disposable);
+
+                    this.BindCommand(ViewModel, vm => vm.CommandWorkspaceMovePositionDown, v => v.MenuItemWorkspaceMoveDown, vm => vm.SelectedWorkspace)
+                        .DisposeWith(disposable);
+
                     #endregion
 
                     #region ViewModels
