@@ -604,5 +604,12 @@ public sealed class Bootstrapper
         _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.FunctionKeys.FunctionKeysViewModel>>(() => new CYTEREN.UI.Views.Widgets.FunctionKeys.FunctionKeysView());
         _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.FunctionKeys.Controls.FunctionKeyViewModel>>(() => new CYTEREN.UI.Views.Widgets.FunctionKeys.Controls.FunctionKeyView());
         _mutableResolver.Register(() => new CYTEREN.UI.Views.Controls.EntityStatusFieldView(), typeof(IViewFor<QueueAgentEntityStatusFieldViewModel>));
+        // The rows of the quick search, the inquiry, forward and conference menus, the operator, the send-fax and add-conference suggestions.
+        _mutableResolver.Register<IViewFor<EntityStatusFieldViewModel>>(() => new EntityStatusFieldView());
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<QuickSearchEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.ConsultationEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.ForwardEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Widgets.FaxQueue.Dialogs.Controls.SendFaxEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<ConferenceEntityStatusFieldViewModel>));
     }
 }
