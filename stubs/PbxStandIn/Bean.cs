@@ -14,6 +14,15 @@ namespace PbxStandIn
             return mailbox;
         }
 
+        /// <summary>A number as the UCI side names it: its id is its digits.</summary>
+        public static PhoneNumber PhoneNumber(string number)
+        {
+            var phoneNumber = new PhoneNumber();
+            phoneNumber.setId(number);
+            phoneNumber.setNumber(number);
+            return phoneNumber;
+        }
+
         public static List List(System.Collections.IEnumerable elements)
         {
             var list = new LinkedList();

@@ -33,6 +33,9 @@ namespace PbxStandIn
 
         /// <summary>The users whose redirect took this call already.</summary>
         public HashSet<PbxUser> RedirectedBy { get; } = new();
+
+        /// <summary>The group whose call the leg took (a queue's account id), null for an own call.</summary>
+        public string GroupId { get; set; }
     }
 
     public partial class PbxState
@@ -179,29 +182,23 @@ namespace PbxStandIn
             }
         }
 
-        /// <summary>Ends one leg: hung up for its owner, written to the owner's call list (and recordings).</summary>
+        /// <summary>Ends one leg: hung up for its owner, written to the owner's call list (and recordings); a mailbox's leg whose
+        /// caller is still there leaves the voicemail.</summary>
         internal void End(Leg leg)
         {
+            // a caller in the mailbox leaves a message as long as its stay there
+            if (leg.Call.getState() == CallState.VOICEMAIL_LINKED && leg.Peer != null)
+            {
+                AddVoicemail(leg.Owner, leg.Peer.Owner, leg.Started);
+            }
+
             Legs.Remove(leg);
             Ended[leg.Call.getId()] = leg;
             SetState(leg, CallState.HANGUP);
             LeaveQueue(leg);
             var call = leg.Call;
             var isCaller = call.isCaller().booleanValue();
-            var peerUser = isCaller ? UserByNumber(call.getCalledNumber()) : UserByNumber(call.getCallerNumber());
-            var entry = new CallListEntry();
-            entry.setId(NextId("cdr"));
-            entry.setDirection(isCaller ? CallDirection.OUTBOUND : CallDirection.INBOUND);
-            entry.setResult(leg.Connected.HasValue ? CallResult.NORMAL : CallResult.MISSED);
-            entry.setCallerNumber(call.getCallerNumber());
-            entry.setCalledNumber(call.getCalledNumber());
-            entry.setCallDescription(isCaller ? call.getCalledName() : call.getCallerName());
-            entry.setCallerJabberId(call.getJabberId());
-            entry.setCallPartnerAccountId(peerUser?.AccountId.ToString() ?? string.Empty);
-            entry.setStartTime(Millis(leg.Started));
-            entry.setDuration((int)(call.getDuration() / 1000));
-            leg.Owner.CallList.Add(entry);
-            Raise<UciCallListEvents>(leg.Owner, nameof(UciCallListEvents.newCallListEntry), entry);
+            var entry = AddCallListEntry(leg.Owner, call, leg.Started, leg.Connected.HasValue, leg.GroupId);
             if (leg.Recorded)
             {
                 var recording = new MonitorListEntry();
@@ -228,6 +225,28 @@ namespace PbxStandIn
                     PlaceCall(ccbs.Value.Caller, leg.Owner.Data.Number, recall: true);
                 }
             }
+        }
+
+        /// <summary>Writes an ended call, as the owner saw it, to the owner's call list (of the group, when it is a group's call).</summary>
+        internal CallListEntry AddCallListEntry(PbxUser owner, Call call, DateTime started, bool connected, string groupId)
+        {
+            var isCaller = call.isCaller().booleanValue();
+            var peerUser = isCaller ? UserByNumber(call.getCalledNumber()) : UserByNumber(call.getCallerNumber());
+            var entry = new CallListEntry();
+            entry.setId(NextId("cdr"));
+            entry.setGroupId(groupId);
+            entry.setDirection(isCaller ? CallDirection.OUTBOUND : CallDirection.INBOUND);
+            entry.setResult(connected ? CallResult.NORMAL : CallResult.MISSED);
+            entry.setCallerNumber(call.getCallerNumber());
+            entry.setCalledNumber(call.getCalledNumber());
+            entry.setCallDescription(isCaller ? call.getCalledName() : call.getCallerName());
+            entry.setCallerJabberId(call.getJabberId());
+            entry.setCallPartnerAccountId(peerUser?.AccountId.ToString() ?? string.Empty);
+            entry.setStartTime(Millis(started));
+            entry.setDuration((int)(call.getDuration() / 1000));
+            owner.CallList.Add(entry);
+            Raise<UciCallListEvents>(owner, nameof(UciCallListEvents.newCallListEntry), entry);
+            return entry;
         }
 
         internal void RaiseCcbs(string callId, PbxUser caller, CcbsCallState state, PbxUser busy)
@@ -316,12 +335,13 @@ namespace PbxStandIn
 
         internal static long Millis(DateTime utc) => new DateTimeOffset(utc, TimeSpan.Zero).ToUnixTimeMilliseconds();
 
+        /// <summary>A new leg of the owner; the caller shows the display number it chose (setDisplayNumberId), else its own.</summary>
         internal Leg NewLeg(PbxUser owner, bool isCaller, PbxUser caller, string calledNumber, PbxUser called)
         {
             var call = new Call();
             call.setId(NextId("call"));
             call.setCaller(java.lang.Boolean.valueOf(isCaller));
-            call.setCallerNumber(caller.Data.Number);
+            call.setCallerNumber(caller.DisplayNumberId ?? caller.Data.Number);
             call.setCallerName(caller.Data.Name);
             call.setCalledNumber(calledNumber);
             call.setCalledName(called?.Data.Name ?? string.Empty);

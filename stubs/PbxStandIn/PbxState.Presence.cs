@@ -12,7 +12,7 @@ namespace PbxStandIn
         internal ChatPresenceState ChatPresence(PbxUser user)
         {
             var sessions = Sessions(user).ToList();
-            var shows = sessions.Where(s => s.ChatPresence is not null).Select(s => (string)s.ChatPresence.Element("show")).ToList();
+            var shows = sessions.Where(s => s.ChatPresence is not null).Select(s => (string)s.ChatPresence.Element(s.ChatPresence.Name.Namespace + "show")).ToList();
             return !sessions.Any() ? ChatPresenceState.UNAVAILABLE
                 : shows.Any(show => show is null or "chat") ? ChatPresenceState.AVAILABLE
                 : shows.Contains("dnd") ? ChatPresenceState.DO_NOT_DISTURB

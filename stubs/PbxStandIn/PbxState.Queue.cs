@@ -1,6 +1,9 @@
 // Stand-in for the PBX: the queues. A call to a queue's number waits there (the caller hears the ring-back) until an
 // agent grabs it onto one of its phones; the caller's hang-up, or the end of the grabbed call, lets it leave. Each change
-// is raised to the queue's agents as a queue call and as the queue's statistics, which count what the queue saw.
+// is raised to the queue's agents as a queue call and as the queue's statistics, which count what the queue saw. A queue
+// is a group of its agents (its id is its account id): an agent logs on and off there as at a group, and pauses while
+// logged on with do-not-disturb set; everyone hears of an agent's state. A call that left the queue is in the call list
+// of each agent, under the queue's group id: lost when no agent grabbed it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,10 +38,32 @@ namespace PbxStandIn
         /// <summary>What each queue saw, by its account id.</summary>
         public Dictionary<int, PbxQueueCounts> QueueCounts { get; } = new();
 
+        /// <summary>The groups and the queues the user is a member of.</summary>
+        internal IEnumerable<(string Id, string Name, string Number)> GroupsOf(PbxUser user) =>
+            Data.Groups.Where(g => g.Members.Contains(user.Data.LoginId)).Select(g => (g.Id, g.Name, g.Number))
+                .Concat(Data.Queues.Where(q => q.Members.Contains(user.Data.LoginId)).Select(q => (q.AccountId.ToString(), q.Name, q.Number)));
+
+        internal static bool LoggedOn(PbxUser agent, PbxQueueData queue) => agent.LoggedOnGroups.Contains(queue.AccountId.ToString());
+
+        /// <summary>An agent logged on at a queue pauses there while its do-not-disturb is set.</summary>
+        internal bool Paused(PbxUser user) => user.DoNotDisturb && Data.Queues.Any(q => LoggedOn(user, q));
+
+        internal QueueAgentState QueueAgentState(PbxQueueData queue, PbxUser agent)
+        {
+            var state = new QueueAgentState();
+            state.setAccountId(agent.AccountId);
+            state.setQueueAccountId(queue.AccountId);
+            state.setName(agent.Data.Name);
+            state.setLoggedIn(LoggedOn(agent, queue));
+            state.setDoNotDisturbSetting(agent.DoNotDisturb);
+            state.setTelephonyState(UserState(agent).getTelephonyState());
+            return state;
+        }
+
         /// <summary>A call to a queue's number waits in the queue; false when the number is no queue's.</summary>
         internal bool EnterQueue(Leg callerLeg)
         {
-            var queue = Data.Queues.FirstOrDefault(q => q.Number != null && q.Number == callerLeg.Call.getCalledNumber()?.Trim());
+            var queue = Data.Queues.FirstOrDefault(q => q.Number != null && q.Number == InternalNumber(callerLeg.Call.getCalledNumber()));
             if (queue == null)
             {
                 return false;
@@ -70,6 +95,7 @@ namespace PbxStandIn
 
             var caller = queueCall.Caller;
             var leg = NewLeg(agent, false, caller.Owner, caller.Call.getCalledNumber(), agent);
+            leg.GroupId = queue.AccountId.ToString();
             caller.Call.setCalledName(agent.Data.Name);
             caller.Call.setJabberId(agent.JabberId);
             SetState(leg, CallState.INCOMING);
@@ -98,6 +124,17 @@ namespace PbxStandIn
             }
 
             RaiseQueueCall(queueCall, QueueCallState.exited);
+            foreach (var agent in queueCall.Queue.Members.Select(FindUser).Where(u => u != null && u != queueCall.Agent))
+            {
+                // the agent that grabbed the call has it in its list through its own leg
+                var call = new Call();
+                call.setCallerNumber(queueCall.Caller.Call.getCallerNumber());
+                call.setCallerName(queueCall.Caller.Call.getCallerName());
+                call.setCalledNumber(queueCall.Queue.Number);
+                call.setJabberId(queueCall.Caller.Owner.JabberId);
+                call.setDuration(queueCall.Connected.HasValue ? (long)(DateTime.UtcNow - queueCall.Connected.Value).TotalMilliseconds : 0);
+                AddCallListEntry(agent, call, queueCall.Incoming, queueCall.Connected.HasValue, queueCall.Queue.AccountId.ToString());
+            }
         }
 
         internal UciQueueCall QueueCallBean(PbxQueueCall queueCall) => QueueCallBean(queueCall,
@@ -109,7 +146,7 @@ namespace PbxStandIn
             var statistics = new QueueStatistics();
             statistics.setId(queue.AccountId);
             statistics.setAccountId(queue.AccountId);
-            statistics.setFreeAgents(queue.Members.Select(FindUser).Count(u => u != null && Sessions(u).Any() && !LegsOf(u).Any()));
+            statistics.setFreeAgents(queue.Members.Select(FindUser).Count(u => u != null && LoggedOn(u, queue) && !Paused(u) && !LegsOf(u).Any()));
             statistics.setCallersInQueue(QueueCalls.Count(c => c.Queue == queue && c.Agent == null));
             statistics.setTotalCalls(counts.Total);
             statistics.setMissedCalls(counts.Missed);

@@ -1,7 +1,8 @@
 // Stand-in for the PBX: the redirects of a called user, carried out as its state asks when a call comes to it. "Always"
 // takes every call, "busy" the calls while the user already has one, "no answer" a call its phone rang for the
 // redirect's delay without being answered. A redirect sends the call to a number (a user, a queue or an outside number
-// as if dialled) or to a mailbox, where the caller leaves a voicemail. A call is redirected once by each user.
+// as if dialled) or to a mailbox, where the caller leaves a voicemail as long as it stays there (until the mailbox's leg
+// ends, PbxState.End). A call is redirected once by each user.
 using System;
 using System.Linq;
 using de.cyteren.integration.uci.java.v30.messages.events;
@@ -59,11 +60,10 @@ namespace PbxStandIn
             (box.Peer, callerLeg.Peer) = (callerLeg, box);
             SetState(callerLeg, CallState.CONNECTED);
             SetState(box, CallState.VOICEMAIL_LINKED);
-            AddVoicemail(owner, callerLeg.Owner);
         }
 
-        /// <summary>A voicemail of the caller in the owner's mailbox.</summary>
-        internal void AddVoicemail(PbxUser owner, PbxUser caller)
+        /// <summary>A voicemail of the caller in the owner's mailbox, as long as the caller spoke since it started.</summary>
+        internal void AddVoicemail(PbxUser owner, PbxUser caller, DateTime started)
         {
             var entry = new VoicemailListEntry();
             entry.setId(NextId("vm"));
@@ -76,8 +76,8 @@ namespace PbxStandIn
             entry.setCallDescription(caller.Data.Name);
             entry.setCallerJabberId(caller.JabberId);
             entry.setCallPartnerAccountId(caller.AccountId.ToString());
-            entry.setStartTime(Millis(DateTime.UtcNow));
-            entry.setDuration(1);
+            entry.setStartTime(Millis(started));
+            entry.setDuration((int)(DateTime.UtcNow - started).TotalSeconds);
             owner.Voicemails.Add(entry);
             Raise<UciVoicemailListEvents>(owner, nameof(UciVoicemailListEvents.newVoicemailListEntry), entry);
             RaiseMessageWaiting(owner);

@@ -44,7 +44,16 @@ namespace PbxStandIn
 
         public PbxUser FindUser(string loginId) => Users.FirstOrDefault(u => u.Data.LoginId == loginId);
 
-        internal PbxUser UserByNumber(string number) => Users.FirstOrDefault(u => u.Data.Number == number?.Trim());
+        internal PbxUser UserByNumber(string number) => Users.FirstOrDefault(u => u.Data.Number == InternalNumber(number));
+
+        /// <summary>The number as the PBX knows it: dialled with the PBX's own location prefix (+, country and area code, as the
+        /// client's number converter adds it to a number it does not know as internal), the internal number after it.</summary>
+        internal string InternalNumber(string number)
+        {
+            var location = $"+{Data.CountryCode}{Data.AreaCode}";
+            number = number?.Trim();
+            return number?.StartsWith(location) == true ? number[location.Length..] : number;
+        }
 
         internal PbxUser UserByAccountId(int accountId) => Users.FirstOrDefault(u => u.AccountId == accountId);
 
@@ -103,6 +112,12 @@ namespace PbxStandIn
             {
                 Raise<UciFunctionKeyEvents>(other, nameof(UciFunctionKeyEvents.receiveFunctionKeyState), FunctionKey(user));
             }
+
+            foreach (var queue in Data.Queues.Where(q => q.Members.Contains(user.Data.LoginId)))
+            {
+                Users.ForEach(u => Raise<UciQueueEvents>(u, nameof(UciQueueEvents.queueAgentStateChanged), QueueAgentState(queue, user)));
+                Users.ForEach(u => Raise<UciQueueEvents>(u, nameof(UciQueueEvents.queueStatisticsEvent), QueueStatistics(queue)));
+            }
         }
 
         internal UserState UserState(PbxUser user)
@@ -116,7 +131,7 @@ namespace PbxStandIn
             state.setRedirectAlwaysActive(user.Redirects.Any(r => r.getType() == RedirectSettingType.ALWAYS && r.isEnabled()));
             var legs = LegsOf(user).ToList();
             state.setTelephonyState(legs.Any(l => l.Call.getState() == CallState.RINGING) ? TelephonyUserState.RINGING
-                : legs.Any() ? TelephonyUserState.BUSY : TelephonyUserState.AVAILABLE);
+                : legs.Any() ? TelephonyUserState.BUSY : Paused(user) ? TelephonyUserState.QUEUE_PAUSE : TelephonyUserState.AVAILABLE);
             return state;
         }
 

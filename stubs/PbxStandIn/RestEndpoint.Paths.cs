@@ -111,7 +111,7 @@ namespace PbxStandIn
         }
 
         /// <summary>A contact's value matches a search term that it contains; a number also matches when their digits do.</summary>
-        private static bool Matches(string value, string searchTerm)
+        internal static bool Matches(string value, string searchTerm)
         {
             static string Digits(string text) => new(text.Where(char.IsDigit).ToArray());
             return value.Contains(searchTerm, StringComparison.OrdinalIgnoreCase)

@@ -95,7 +95,7 @@ namespace PbxStandIn
             if (callerLeg == null)
             {
                 _state.Hangup(leg);
-                _state.AddVoicemail(owner, User);
+                _state.AddVoicemail(owner, User, System.DateTime.UtcNow);
             }
             else
             {

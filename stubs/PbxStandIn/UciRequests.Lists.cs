@@ -1,9 +1,12 @@
 // Stand-in for the PBX: the answers to the voicemail, fax and recording (monitor) list requests of one session's
-// user. Faxes carry the sent document; voicemails and recordings get a short silent WAV file.
+// user. Faxes carry the sent document and its pages (the page objects the PDF holds); a voicemail's audio is silence as
+// long as the message, a recording's a second of silence.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using de.cyteren.integration.uci.java.v30.messages.events;
 using de.cyteren.integration.uci.java.v30.messages.requests;
 using de.cyteren.integration.uci.java.v30.types;
@@ -22,7 +25,7 @@ namespace PbxStandIn
 
         public List getMailboxes() => Bean.List(new[] { User.Mailbox });
 
-        public File getVoicemailFile(string id) => SilentWav(Voicemail(id).getId());
+        public File getVoicemailFile(string id) => SilentWav(Voicemail(id).getId(), Voicemail(id).getDuration());
 
         public void callVoicemailWithPhone(string id, string phoneId)
         {
@@ -57,22 +60,24 @@ namespace PbxStandIn
         /// <summary>Sends the document to the user of that number: the sender sees it sent, the receiver gets it in its fax list.</summary>
         public string sendFax(string number, string displayNumberId, string coverPage, File document)
         {
+            var content = System.IO.File.ReadAllBytes(document.getPath());
+            var pages = Regex.Matches(Encoding.Latin1.GetString(content), @"/Type\s*/Page\b").Count;
             var fax = new Fax();
             fax.setId(_state.NextId("fax"));
             fax.setCalledNumber(number);
-            fax.setTotalPages(1);
+            fax.setTotalPages(pages);
             fax.setTimestamp(PbxState.Millis(DateTime.UtcNow));
             fax.setState(FaxState.SENDING);
             _state.Raise<UciFaxEvents>(User, nameof(UciFaxEvents.receiveFaxState), fax);
             var receiver = _state.UserByNumber(number);
             fax.setState(receiver is null ? FaxState.NO_ANSWER : FaxState.SENT);
-            fax.setSentPages(receiver is null ? 0 : 1);
+            fax.setSentPages(receiver is null ? 0 : pages);
             _state.Raise<UciFaxEvents>(User, nameof(UciFaxEvents.receiveFaxState), fax);
             if (receiver != null)
             {
                 var entry = FaxEntry(fax.getId(), User, receiver, true, FaxFolder.NEW);
                 receiver.Faxes.Add(entry);
-                _state.FaxDocuments[fax.getId()] = System.IO.File.ReadAllBytes(document.getPath());
+                _state.FaxDocuments[fax.getId()] = content;
                 _state.Raise<UciFaxListEvents>(receiver, nameof(UciFaxListEvents.newFaxListEntry), entry);
                 User.Faxes.Add(FaxEntry(fax.getId(), User, receiver, false, FaxFolder.OUTBOX));
             }
@@ -148,10 +153,10 @@ namespace PbxStandIn
             return entry;
         }
 
-        /// <summary>One second of 8 kHz 16-bit mono silence.</summary>
-        private static File SilentWav(string name)
+        /// <summary>Seconds of 8 kHz 16-bit mono silence.</summary>
+        private static File SilentWav(string name, int seconds = 1)
         {
-            const int dataLength = 16000;
+            var dataLength = seconds * 16000;
             using var content = new MemoryStream();
             using (var writer = new BinaryWriter(content))
             {

@@ -25,23 +25,22 @@ namespace PbxStandIn
             _state.RaiseUserState(User);
         }
 
-        public List getGroupSettings() => Bean.List(_state.Data.Groups.Where(g => g.Members.Contains(User.Data.LoginId)).Select(g =>
+        /// <summary>The user's groups and queues; logged on is what the user last set.</summary>
+        public List getGroupSettings() => Bean.List(_state.GroupsOf(User).Select(g =>
         {
-            var number = new PhoneNumber();
-            number.setId(g.Number);
-            number.setNumber(g.Number);
             var setting = new GroupSetting();
             setting.setId(g.Id);
             setting.setName(g.Name);
             setting.setLogonId(User.Data.LoginId);
             setting.setLoggedOn(User.LoggedOnGroups.Contains(g.Id));
-            setting.getPhoneNumbers().add(number);
+            setting.getPhoneNumbers().add(Bean.PhoneNumber(g.Number));
             return setting;
         }));
 
+        /// <summary>Logs the user on or off at a group or queue; the agents' state changes for everyone.</summary>
         public void setGroupSetting(GroupSetting groupSetting)
         {
-            if (!_state.Data.Groups.Any(g => g.Id == groupSetting.getId() && g.Members.Contains(User.Data.LoginId)))
+            if (!_state.GroupsOf(User).Any(g => g.Id == groupSetting.getId()))
             {
                 throw PbxState.NotFound("group", groupSetting.getId());
             }
@@ -56,6 +55,7 @@ namespace PbxStandIn
             }
 
             _state.Raise<UciGroupEvents>(User, nameof(UciGroupEvents.groupSettingsChanged), getGroupSettings());
+            _state.RaiseUserState(User);
         }
 
         public List getQueueSettings() => Bean.List(_state.Data.Queues.Select(q =>
@@ -72,16 +72,8 @@ namespace PbxStandIn
         /// <summary>The calls in the queues the user is an agent of.</summary>
         public List getQueueCalls() => Bean.List(_state.QueueCalls.Where(c => c.Queue.Members.Contains(User.Data.LoginId)).Select(_state.QueueCallBean));
 
-        public List getQueueAgents(int queueAccountId) => Bean.List(Queue(queueAccountId).Members.Select(_state.FindUser).Where(u => u != null).Select(u =>
-        {
-            var agent = new QueueAgentState();
-            agent.setAccountId(u.AccountId);
-            agent.setQueueAccountId(queueAccountId);
-            agent.setName(u.Data.Name);
-            agent.setLoggedIn(_state.Sessions(u).Any());
-            agent.setTelephonyState(_state.UserState(u).getTelephonyState());
-            return agent;
-        }));
+        public List getQueueAgents(int queueAccountId) =>
+            Bean.List(Queue(queueAccountId).Members.Select(_state.FindUser).Where(u => u != null).Select(u => _state.QueueAgentState(Queue(queueAccountId), u)));
 
         public QueueStatistics getQueueStatistics(int queueAccountId) => _state.QueueStatistics(Queue(queueAccountId));
 
@@ -141,7 +133,7 @@ namespace PbxStandIn
         public List getRedirectSettingsForKey(string keyId) => Bean.List(KeyUser(keyId).Redirects);
 
         public FunctionKeySearchResult searchFunctionKeys(string term, string searchId) =>
-            SearchResult(searchId, u => u.Data.Name.Contains(term, StringComparison.OrdinalIgnoreCase) || u.Data.Number == term);
+            SearchResult(searchId, u => u.Data.Name.Contains(term, StringComparison.OrdinalIgnoreCase) || RestEndpoint.Matches(u.Data.Number, term));
 
         public FunctionKeySearchResult searchFunctionKeysByAccountId(java.lang.Integer accountId, string searchId) =>
             SearchResult(searchId, u => u.AccountId == accountId.intValue());

@@ -76,7 +76,7 @@ namespace PbxStandIn
             return Bean.List(_state.Users.Where(u =>
                     (types.Contains(UserDataSearchType.BY_ACCOUNT_ID) && u.AccountId.ToString() == searchValue)
                     || (types.Contains(UserDataSearchType.BY_JABBER_ID) && string.Equals(u.JabberId, searchValue, StringComparison.OrdinalIgnoreCase))
-                    || (types.Contains(UserDataSearchType.BY_PHONE_NUMBER) && u.Data.Number == searchValue)
+                    || (types.Contains(UserDataSearchType.BY_PHONE_NUMBER) && RestEndpoint.Matches(u.Data.Number, searchValue))
                     || (types.Contains(UserDataSearchType.BY_NAME) && u.Data.Name.Contains(searchValue, StringComparison.OrdinalIgnoreCase)))
                 .Select(UserData));
         }
@@ -144,13 +144,8 @@ namespace PbxStandIn
 
         public void setCallWaitingIndication(bool enabled) => User.CallWaiting = enabled;
 
-        public List getAvailableDisplayNumbers()
-        {
-            var number = new PhoneNumber();
-            number.setId(User.Data.Number);
-            number.setNumber(User.Data.Number);
-            return Bean.List(new[] { number });
-        }
+        /// <summary>The own number and the numbers of the user's groups and queues.</summary>
+        public List getAvailableDisplayNumbers() => Bean.List(_state.GroupsOf(User).Select(g => g.Number).Prepend(User.Data.Number).Select(Bean.PhoneNumber));
 
         public string getDisplayNumberId() => User.DisplayNumberId ?? User.Data.Number;
 

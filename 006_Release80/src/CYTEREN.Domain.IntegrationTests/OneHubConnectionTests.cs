@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 
+using DynamicData;
+
 using NUnit.Framework;
 
 using CYTEREN.Domain.Models.Events;
@@ -23,7 +25,7 @@ using CYTEREN.Utils;
 namespace CYTEREN.Domain.IntegrationTests
 {
     /// <summary>
-    /// Login, logout, own presence and the user search of the newer services, over the UCI login to the PBX stand-in.
+    /// Login, logout, own presence, the signal number and the user search of the newer services, over the UCI login to the PBX stand-in.
     /// </summary>
     [TestFixture]
     public class OneHubConnectionTests : PbxStandInTests
@@ -96,11 +98,34 @@ namespace CYTEREN.Domain.IntegrationTests
             var byName = await alice.Users.SearchUsersAsync("bob", OneHubUserSearchType.UserNumber, OneHubUserSearchType.Name);
             var byNumber = await alice.Users.SearchUsersAsync("203", OneHubUserSearchType.UserNumber, OneHubUserSearchType.Name);
             var byNameOnly = await alice.Users.SearchUsersAsync("203", OneHubUserSearchType.Name);
+            var byFirstDigits = await alice.Users.SearchUsersAsync("20", OneHubUserSearchType.UserNumber);
 
             Assert.AreEqual("Bob Example", byName.Single().Name);
             Assert.AreEqual("202", byName.Single().InternalPhoneNumber.SubscriberNumber);
             Assert.AreEqual("Charlie", byNumber.Single().FirstName);
             Assert.IsEmpty(byNameOnly);
+            CollectionAssert.AreEquivalent(new[] { "Alice", "Bob", "Charlie" }, byFirstDigits.Select(user => user.FirstName));
+        }
+
+        [Test]
+        public async Task ChosenSignalNumberIsWhatTheCalledUserSees()
+        {
+            var alice = new Client();
+            var bob = new Client();
+            await alice.LoginAsync(PbxHost, Pbx.Port, "alice", "alice");
+            await bob.LoginAsync(PbxHost, Pbx.Port, "bob", "bob");
+            var signalNumbers = await alice.Me.ConnectSignalPhoneNumbers().ToCollection().FirstAsync(numbers => numbers.Count > 0).Timeout(Timeout);
+            CollectionAssert.AreEquivalent(new[] { "201", "250" }, signalNumbers.Select(number => number.PhoneNumber.Id));
+
+            await alice.Me.SetSignalPhoneNumberAsync("250");
+            await alice.Calls.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+            await alice.Calls.PlaceCallWithPhoneAsync("202", "SIP/201");
+
+            var bobsId = (await bob.Me.UserChanged.FirstAsync().Timeout(Timeout)).Id;
+            var ringing = await Observable.Interval(TimeSpan.FromMilliseconds(100))
+                .SelectMany(_ => bob.Presence.GetTelephonyDetails(bobsId, PresenceTarget.User))
+                .FirstAsync(details => details.Count > 0).Timeout(Timeout);
+            Assert.AreEqual("250", ringing.Single().Number);
         }
 
         /// <summary>
@@ -120,6 +145,7 @@ namespace CYTEREN.Domain.IntegrationTests
                     new UciPhoneService(uciConnectionService, eventService));
                 Presence = new OneHubPresenceService(uciUserStateService, null, Me);
                 Users = new OneHubUserService(uciAccountService, uciUserStateService);
+                Calls = new UciCallService(uciConnectionService, eventService);
             }
 
             public string ConnectionId { get; } = Guid.NewGuid().ToString();
@@ -133,6 +159,8 @@ namespace CYTEREN.Domain.IntegrationTests
             public OneHubPresenceService Presence { get; }
 
             public OneHubUserService Users { get; }
+
+            public UciCallService Calls { get; }
 
             public async Task<ConnectionStatus> LoginAsync(string host, int uciPort, string loginId, string password) =>
                 await Authentication.LoginAsync(new ConnectionSettings(ConnectionId, host)

@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 
 using DynamicData;
 
+using NAudio.Wave;
+
 using NUnit.Framework;
 
 using de.cyteren.integration.uci.java.v30.messages.requests;
@@ -137,12 +139,18 @@ namespace CYTEREN.Domain.IntegrationTests
             var oneHubVoicemailService = new OneHubVoicemailService();
             var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
             _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
+            await Task.Delay(TimeSpan.FromSeconds(2));
+            HangUp(Pbx.State.Legs.Single(leg => leg.Owner.Data.LoginId == "alice").Call.getId());
 
             using var voicemailService = new VoicemailService();
             voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
             var voicemail = (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
             Assert.AreEqual(OneHubVoicemailFolder.Inbox, voicemail.VoicemailFolder);
-            Assert.IsTrue(File.Exists(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)));
+            Assert.AreEqual("00:02", voicemail.Duration, "bob stayed 2 s in the mailbox");
+            using (var audio = new WaveFileReader(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)))
+            {
+                Assert.AreEqual(TimeSpan.FromSeconds(2), audio.TotalTime);
+            }
 
             await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
             await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Old).Timeout(Timeout);
@@ -154,13 +162,14 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
-        public async Task QueuedFaxIsSentListedForItsTargetAndReported()
+        public async Task QueuedFaxIsSentListedForItsTargetAndReportedWithItsPages()
         {
             Locator.CurrentMutable.RegisterConstant<IFaxReporterService>(new FaxReporterService());
             DeleteSavedFaxQueue();
             var document = Path.Combine(Path.GetTempPath(), $"fax-{Guid.NewGuid()}.pdf");
             var report = Path.ChangeExtension(document, ".csv");
-            File.WriteAllText(document, "%PDF-1.4 one page");
+            const string twoPages = "%PDF-1.4 1 0 obj << /Type /Pages /Count 2 >> 2 0 obj << /Type /Page >> 3 0 obj << /Type /Page >>";
+            File.WriteAllText(document, twoPages);
 
             using var faxListService = new FaxListService();
             faxListService.Load(new FaxListFilter(FaxFolder.Inbox, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
@@ -175,9 +184,9 @@ namespace CYTEREN.Domain.IntegrationTests
 
             Assert.AreEqual(OneHubFaxFolder.Unread, fax.FaxFolder);
             Assert.AreEqual("Alice Example", fax.Name);
-            Assert.AreEqual("%PDF-1.4 one page", File.ReadAllText(await new OneHubFaxService().DownloadFaxAsync(fax.Id)));
+            Assert.AreEqual(twoPages, File.ReadAllText(await new OneHubFaxService().DownloadFaxAsync(fax.Id)));
             Assert.IsFalse(File.Exists(document), "a sent temporary document is deleted");
-            StringAssert.Contains("\"201\";\"" + document + "\";\"FaxSent\";\"0\";\"1/1\"", File.ReadAllText(report));
+            StringAssert.Contains("\"201\";\"" + document + "\";\"FaxSent\";\"0\";\"2/2\"", File.ReadAllText(report));
         }
 
         [Test]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -11,29 +12,43 @@ using NUnit.Framework;
 
 using PbxStandIn;
 
+using Splat;
+
 using de.cyteren.integration.uci.java.v30.values;
 
 using CYTEREN.Domain.Models;
 using CYTEREN.Domain.Models.Events;
+using CYTEREN.Domain.Services.Call.Phone;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Chat;
+using CYTEREN.Domain.Services.Common;
 using CYTEREN.Domain.Services.Common.Utils;
 using CYTEREN.Domain.Services.Conference;
 using CYTEREN.Domain.Services.Conference.Models;
 using CYTEREN.Domain.Services.Events;
+using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.FmcPhone;
 using CYTEREN.Domain.Services.FmcPhone.Models;
+using CYTEREN.Domain.Services.Group;
+using CYTEREN.Domain.Services.Group.Models;
+using CYTEREN.Domain.Services.Journal;
+using CYTEREN.Domain.Services.Journal.Models;
+using CYTEREN.Domain.Services.Me;
+using CYTEREN.Domain.Services.Presence;
+using CYTEREN.Domain.Services.Presence.Models;
 using CYTEREN.Domain.Services.Queue;
 using CYTEREN.Domain.Services.Queue.Models;
 using CYTEREN.Domain.Services.Redirect;
 using CYTEREN.Domain.Services.Redirect.Models;
 using CYTEREN.Domain.Services.Rest;
 using CYTEREN.Domain.Services.Uci;
+using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Utils;
 
 namespace CYTEREN.Domain.IntegrationTests
 {
     /// <summary>
-    /// Queues, redirects, FMC phones, managed conferences and chat between users of the PBX stand-in, through the newer services
+    /// Queues, redirects, FMC phones, managed conferences, chat and presence between users of the PBX stand-in, through the newer services
     /// as the program joins them to the older UCI and REST services.
     /// </summary>
     [TestFixture]
@@ -51,8 +66,10 @@ namespace CYTEREN.Domain.IntegrationTests
                 .Select(agents => agents.FirstOrDefault(a => a.Name == "Bob Example")).FirstAsync(a => a != null).Timeout(Timeout);
             var queue = queueService.GetQueues().Single();
             Assert.AreEqual("Hotline", queue.Name);
+            Assert.IsTrue(SpinWait.SpinUntil(() => alice.Converter.AreaCode == "221", Timeout), "no line configuration");
 
-            await alice.Calls.PlaceCallWithPhoneAsync("290", "SIP/201");
+            // dialled as the program dials: the converter makes "290", which it does not know as internal, +49221290
+            await alice.Calls.PlaceCallWithPhoneAsync(alice.Converter.CleanAndFixDialString("290", PhoneNumberSource.DialIn), "SIP/201");
 
             var waiting = await queueService.ConnectQueueCalls(queue.Id).ToCollection()
                 .Select(calls => calls.FirstOrDefault(c => c.QueueCallState == OneHubQueueCallState.CallWaiting))
@@ -66,6 +83,82 @@ namespace CYTEREN.Domain.IntegrationTests
             await waiting.QueueCallStateChanged.FirstAsync(state => state == OneHubQueueCallState.CallConnected).Timeout(Timeout);
             Assert.AreSame(waiting, await agent.UciQueueCallChanged.FirstAsync(call => call != null).Timeout(Timeout));
             Assert.IsTrue(Pbx.State.Legs.Any(leg => leg.Owner.Data.LoginId == "bob" && leg.Call.getState() == CallState.CONNECTED));
+        }
+
+        [Test]
+        public async Task AgentLogsOnAndPausesAtTheQueueAsAnotherAgentSees()
+        {
+            var bob = await LoginAsync("bob");
+            var charlie = await LoginAsync("charlie");
+            var bobsGroups = new OneHubGroupService(new UciGroupService(bob.Connection, bob.Events));
+            var bobInTheQueue = await new OneHubQueueService(charlie.Queue, charlie.Phone).ConnectQueueAgents("900").ToCollection()
+                .Select(agents => agents.FirstOrDefault(a => a.Name == "Bob Example")).FirstAsync(a => a != null).Timeout(Timeout);
+            Assert.IsFalse(bobInTheQueue.IsLoggedOn);
+            var hotline = await bobsGroups.Connect().ToCollection().Select(groups => groups.FirstOrDefault(g => g.Id == "900"))
+                .FirstAsync(g => g != null).Timeout(Timeout);
+            Assert.AreEqual("Hotline", hotline.Name);
+
+            await bobsGroups.LogOnAsync("900");
+
+            await bobInTheQueue.LoggedInChanged.FirstAsync(isLoggedOn => isLoggedOn).Timeout(Timeout);
+            var bobsUserStates = new UciUserStateService(bob.Connection, bob.Events);
+            var charliesUserStates = new UciUserStateService(charlie.Connection, charlie.Events);
+            await Task.WhenAll(bobsUserStates.IsConnected.FirstAsync(c => c).Timeout(Timeout).ToTask(),
+                charliesUserStates.IsConnected.FirstAsync(c => c).Timeout(Timeout).ToTask());
+            var bobsPresence = await new OneHubPresenceService(charliesUserStates).SubscribeUserPresenceStateAsync("2");
+            Assert.AreEqual(OneHubTelephonyState.Available, bobsPresence.TelephonyState);
+
+            await new OneHubMeService(uciUserStateService: bobsUserStates).SetDoNotDisturbAsync(true);
+
+            await bobsPresence.TelephonyStateChanged.FirstAsync(state => state == OneHubTelephonyState.Break).Timeout(Timeout);
+        }
+
+        [Test]
+        public async Task QueueCallsAreInTheAgentsQueueListLostOrSuccessful()
+        {
+            var bob = await LoginAsync("bob");
+            var alice = await LoginAsync("alice");
+            var uciCallListService = new UciCallListService(bob.Connection, bob.Events);
+            Locator.CurrentMutable.RegisterConstant<IEventService>(bob.Events);
+            Locator.CurrentMutable.RegisterConstant<IUciConnectionService>(bob.Connection);
+            Locator.CurrentMutable.RegisterConstant<IUciCallListService>(uciCallListService);
+            Locator.CurrentMutable.RegisterConstant<IUciGroupService>(new UciGroupService(bob.Connection, bob.Events));
+            await uciCallListService.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+            var queueService = new OneHubQueueService(bob.Queue, bob.Phone);
+            var queueCalls = queueService.ConnectQueueCalls("900").ToCollection().Replay(1).AutoConnect();
+
+            var lost = await alice.Calls.PlaceCallWithPhoneAsync("290", "SIP/201");
+            await queueCalls.FirstAsync(calls => calls.Any(c => c.CallId == lost)).Timeout(Timeout);
+            await alice.Calls.HangupCallAsync(lost);
+            var successful = await alice.Calls.PlaceCallWithPhoneAsync("290", "SIP/201");
+            await queueCalls.FirstAsync(calls => calls.Any(c => c.CallId == successful)).Timeout(Timeout);
+            await queueService.GrabQueueCallAsync("900", successful);
+            WaitForLeg("bob", CallState.CONNECTED);
+            await alice.Calls.HangupCallAsync(successful);
+
+            foreach (var callFolder in new[] { CallFolder.LostCalls, CallFolder.SuccessfulCalls })
+            {
+                using var queueList = new CallListService();
+                queueList.Load(new CallListFilter(callFolder, TimeFilter.Today, new GroupFilter("900")), clear: true);
+                var entry = (await queueList.Connect().ToCollection().FirstAsync(entries => entries.Count > 0).Timeout(Timeout)).Single();
+                Assert.AreEqual("201", entry.RemoteParticipant.Number, callFolder.ToString());
+            }
+        }
+
+        [Test]
+        public async Task AwaySetInTheChatIsSeenByAnotherUser()
+        {
+            var alice = await LoginAsync("alice");
+            var bob = await LoginAsync("bob");
+            await alice.Chat.IsLoggedInChanged.FirstAsync(isLoggedIn => isLoggedIn).Timeout(Timeout);
+            var bobsUserStates = new UciUserStateService(bob.Connection, bob.Events);
+            await bobsUserStates.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+            var alicesPresence = await new OneHubPresenceService(bobsUserStates).SubscribeUserPresenceStateAsync("1");
+            Assert.AreEqual(OneHubChatState.Available, alicesPresence.ChatState);
+
+            await alice.Chat.SetOwnPresenceAsync(XmppPresenceState.Away, null);
+
+            await alicesPresence.ChatStateChanged.FirstAsync(chatState => chatState == OneHubChatState.Away).Timeout(Timeout);
         }
 
         [Test]
@@ -120,9 +213,10 @@ namespace CYTEREN.Domain.IntegrationTests
             await SwitchOnRedirectAsync(bob, OneHubRedirectType.RedirectAlways, (redirectService, redirect) =>
                 redirectService.UpdateRedirectAsync(redirect.RedirectId, redirect.Mailboxes.Single(), TimeSpan.Zero));
 
-            await alice.Calls.PlaceCallWithPhoneAsync("202", "SIP/201");
+            var callId = await alice.Calls.PlaceCallWithPhoneAsync("202", "SIP/201");
 
             WaitForLeg("bob", CallState.VOICEMAIL_LINKED);
+            await alice.Calls.HangupCallAsync(callId);
             lock (Pbx.State)
             {
                 Assert.AreEqual("201", Pbx.State.FindUser("bob").Voicemails.Single().getCallerNumber());
@@ -236,6 +330,9 @@ namespace CYTEREN.Domain.IntegrationTests
             var uciConnectionService = new UciConnectionService(eventService);
             var restUsersService = new RestUsersService(restLoginService, eventService);
             var user = new UserServices(
+                eventService,
+                uciConnectionService,
+                new PhoneNumberConverterService(false, eventService, restUsersService),
                 new UciCallService(uciConnectionService, eventService),
                 new UciPhoneService(uciConnectionService, eventService),
                 new UciQueueService(uciConnectionService, eventService),
@@ -266,7 +363,8 @@ namespace CYTEREN.Domain.IntegrationTests
             return user;
         }
 
-        private sealed record UserServices(UciCallService Calls, UciPhoneService Phone, UciQueueService Queue, UciRedirectService Redirects,
-            UciFmcPhoneService FmcPhones, RestUsersService Users, RestConferencesService Conferences, UciAccountService Accounts, ChatService Chat);
+        private sealed record UserServices(EventService Events, UciConnectionService Connection, PhoneNumberConverterService Converter,
+            UciCallService Calls, UciPhoneService Phone, UciQueueService Queue, UciRedirectService Redirects, UciFmcPhoneService FmcPhones,
+            RestUsersService Users, RestConferencesService Conferences, UciAccountService Accounts, ChatService Chat);
     }
 }

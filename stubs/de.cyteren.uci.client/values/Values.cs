@@ -37,9 +37,10 @@ namespace de.cyteren.integration.uci.java.v30.values
         private CcbsAccountState() { }
     }
 
+    /// <summary>QUEUE_PAUSE: a queue agent that pauses at its queue (the client's TelephonyUserState.QueuePause, by ordinal).</summary>
     public sealed class TelephonyUserState : Enum
     {
-        public static readonly TelephonyUserState UNAVAILABLE = new(), AVAILABLE = new(), RINGING = new(), BUSY = new();
+        public static readonly TelephonyUserState UNAVAILABLE = new(), AVAILABLE = new(), RINGING = new(), BUSY = new(), QUEUE_PAUSE = new();
         private TelephonyUserState() { }
     }
 
