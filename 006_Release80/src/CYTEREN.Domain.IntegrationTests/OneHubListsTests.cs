@@ -137,14 +137,8 @@ namespace CYTEREN.Domain.IntegrationTests
         public async Task VoicemailLeftForAliceIsListedHeardAndDeleted()
         {
             var oneHubVoicemailService = new OneHubVoicemailService();
-            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
-            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
-            await Task.Delay(TimeSpan.FromSeconds(2));
-            HangUp(Pbx.State.Legs.Single(leg => leg.Owner.Data.LoginId == "alice").Call.getId());
-
             using var voicemailService = new VoicemailService();
-            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
-            var voicemail = (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
+            var voicemail = await LeaveVoicemailAsync(oneHubVoicemailService, voicemailService, TimeSpan.FromSeconds(2));
             Assert.AreEqual(OneHubVoicemailFolder.Inbox, voicemail.VoicemailFolder);
             Assert.AreEqual("00:02", voicemail.Duration, "bob stayed 2 s in the mailbox");
             using (var audio = new WaveFileReader(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)))
@@ -153,12 +147,35 @@ namespace CYTEREN.Domain.IntegrationTests
             }
 
             await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
-            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Old).Timeout(Timeout);
-            Assert.AreEqual(OneHubVoicemailFolder.Old, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
+            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Active).Timeout(Timeout);
+            Assert.AreEqual(OneHubVoicemailFolder.Active, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
 
             var deleted = WaitForAsync(voicemailService.Connect(), entries => entries.Count == 0);
-            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Deleted);
+            await voicemailService.DeleteEntryAsync(voicemail.Id);
             await deleted;
+        }
+
+        [Test]
+        public async Task HeardVoicemailMovedToPrivateIsListedInTheArchiveAndMovedBack()
+        {
+            var oneHubVoicemailService = new OneHubVoicemailService();
+            using var voicemailService = new VoicemailService();
+            var voicemail = await LeaveVoicemailAsync(oneHubVoicemailService, voicemailService);
+            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
+            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Active).Timeout(Timeout);
+
+            // the detail screen offers "Move to private" for a message not in Private, and moves one not in Old to Old
+            Assert.AreNotEqual(OneHubVoicemailFolder.Private, voicemail.VoicemailFolder);
+            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Old);
+            using var archive = new VoicemailService();
+            archive.Load(new VoicemailsFilter(VoicemailFolder.Archive, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            var archived = (await WaitForAsync(archive.Connect(), entries => entries.Count == 1)).Single();
+
+            // for a message in Private it offers "Move to Voicemail", and moves one in Old to Deleted
+            Assert.AreEqual(OneHubVoicemailFolder.Private, archived.VoicemailFolder);
+            await archive.MoveEntryAsync(archived.Id, OneHubVoicemailFolder.Deleted);
+            await archived.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Inbox).Timeout(Timeout);
+            Assert.AreEqual(OneHubVoicemailFolder.Inbox, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
         }
 
         [Test]
@@ -190,17 +207,29 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
-        public async Task FaxToAnUnknownNumberIsRetriedThenGivenUp()
+        public async Task FaxOutOfRetriesStaysQueuedAndIsSentByHand()
         {
             var document = Path.Combine(Path.GetTempPath(), $"fax-{Guid.NewGuid()}.pdf");
             File.WriteAllText(document, "%PDF-1.4 one page");
             DeleteSavedFaxQueue();
 
+            var faxQueueService = new FaxQueueService();
             var queuedFax = new QueuedFax { FaxNumber = "299", FilePath = document };
-            new FaxQueueService().Enqueue(queuedFax);
+            faxQueueService.Enqueue(queuedFax);
 
             await queuedFax.StateChanged.FirstAsync(state => state == OneHubOutgoingFaxState.NotTransmittedMaxRetriesExceeded).Timeout(Timeout);
             Assert.AreEqual(3, queuedFax.RetryCount);
+            Assert.AreSame(queuedFax, (await WaitForAsync(faxQueueService.Connect(), queued => queued.Count == 1)).Single(), "a fax out of retries stays queued");
+
+            lock (Pbx.State)
+            {
+                Pbx.State.FindUser("charlie").Data.Number = "299"; // the number answers now
+            }
+
+            var sent = queuedFax.StateChanged.FirstAsync(state => state == OneHubOutgoingFaxState.SentSuccessful).Timeout(Timeout).ToTask();
+            await faxQueueService.SendQueuedFaxManuallyAsync(queuedFax.Id);
+            await sent;
+            await WaitForAsync(faxQueueService.Connect(), queued => queued.Count == 0);
         }
 
         [Test]
@@ -229,6 +258,19 @@ namespace CYTEREN.Domain.IntegrationTests
             }
 
             return callId;
+        }
+
+        /// <summary>Bob's call goes to alice's mailbox, where he stays for the time given until alice's mailbox call ends; the voicemail
+        /// is listed in all her voicemails.</summary>
+        private async Task<OneHubVoicemailEntry> LeaveVoicemailAsync(OneHubVoicemailService oneHubVoicemailService, VoicemailService voicemailService,
+            TimeSpan stay = default)
+        {
+            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
+            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
+            await Task.Delay(stay);
+            HangUp(Pbx.State.Legs.Single(leg => leg.Owner.Data.LoginId == "alice").Call.getId());
+            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            return (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
         }
 
         private static void DeleteSavedFaxQueue()

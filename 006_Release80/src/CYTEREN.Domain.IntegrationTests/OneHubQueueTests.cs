@@ -268,6 +268,34 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
+        public async Task ConferenceKeepsAnOutsideParticipantAndCallsTheMarkedOnStart()
+        {
+            var bob = await LoginAsync("bob");
+            var participants = new List<OneHubConferenceParticipant>
+            {
+                new("2", "2", "Bob Example", "202", true, false, "bob@example.org"),
+                new("1", "1", "Alice Example", "201", false, false, "alice@example.org"),
+                new("3", "3", "Charlie Example", "203", false, true, "charlie@example.org"),
+                new(string.Empty, string.Empty, "Dora Miller", "02215550101", false, true, "dora@example.org")
+            };
+            var conferenceService = new OneHubConferenceService(bob.Conferences, bob.Users);
+            await conferenceService.CreateConferenceAsync("Review", DateTime.Now.AddHours(1), OneHubRecurrence.OneTimeEvent, participants);
+            var conferencesService = new ConferencesService(bob.Conferences, bob.Users);
+            await conferencesService.LoadAsync();
+
+            var conference = (await conferencesService.Connect().ToCollection().FirstAsync().Timeout(Timeout)).Single();
+            var outside = conference.ConferenceParticipants.Single(p => p.UserId == string.Empty);
+            Assert.AreEqual(("02215550101", "dora@example.org", true), (outside.PhoneNumber, outside.EmailAddress, outside.CallOnStart));
+            var charlie = conference.ConferenceParticipants.Single(p => p.UserId == "3");
+            Assert.AreEqual(("203", "charlie@example.org", true), (charlie.PhoneNumber, charlie.EmailAddress, charlie.CallOnStart));
+
+            await conferenceService.StartConferenceAsync(conference.Id);
+
+            WaitForLeg("charlie", CallState.RINGING);
+            Assert.IsNull(FindLeg("alice", CallState.RINGING), "alice is not marked to be called on start");
+        }
+
+        [Test]
         public async Task ChatMessageBetweenTwoUsers()
         {
             var alice = await LoginAsync("alice");
@@ -291,6 +319,26 @@ namespace CYTEREN.Domain.IntegrationTests
             await bobChat.SetSessionMessageSeenAsync(aliceChat.OwnXmppUserId, message.MessageHash);
             Assert.IsTrue(message.Seen);
             Assert.IsFalse(await bobSession.HasNewMessagesChanged.FirstAsync().Timeout(Timeout));
+        }
+
+        [Test]
+        public async Task ChatSearchInTheSessionOrInAllSessions()
+        {
+            var alice = await LoginAsync("alice");
+            await alice.Chat.IsLoggedInChanged.FirstAsync(isLoggedIn => isLoggedIn).Timeout(Timeout);
+            IChatService aliceChat = alice.Chat;
+            var bobSession = await aliceChat.OpenPeer2PeerChatSessionAsync(await new OneHubChatService(alice.Accounts).GetChatIdAsync("2"), true);
+            var charlieSession = await aliceChat.OpenPeer2PeerChatSessionAsync(await new OneHubChatService(alice.Accounts).GetChatIdAsync("3"), true);
+            Assert.AreEqual(ErrorCode.NoError, await bobSession.SendChatMessageAsync("Agenda for Monday"));
+            Assert.AreEqual(ErrorCode.NoError, await charlieSession.SendChatMessageAsync("The agenda is out"));
+
+            aliceChat.SearchMessages(bobSession, "agenda");
+            var inSession = await aliceChat.ConnectSearchResults().ToCollection().FirstAsync().Timeout(Timeout);
+            Assert.AreEqual(new[] { bobSession.PeerJabberId }, inSession.Select(found => found.PeerJabberId));
+
+            aliceChat.SearchMessages(null, "agenda");
+            var inAll = await aliceChat.ConnectSearchResults().ToCollection().FirstAsync().Timeout(Timeout);
+            CollectionAssert.AreEquivalent(new[] { bobSession.PeerJabberId, charlieSession.PeerJabberId }, inAll.Select(found => found.PeerJabberId));
         }
 
         /// <summary>Switches on the user's redirect of the kind, once the update has set its target.</summary>
