@@ -186,7 +186,7 @@ namespace PbxStandIn
         /// caller is still there leaves the voicemail.</summary>
         internal void End(Leg leg)
         {
-            // a caller in the mailbox leaves a message as long as its stay there
+            // a caller still in the mailbox leaves a message as long as it stayed there
             if (leg.Call.getState() == CallState.VOICEMAIL_LINKED && leg.Peer != null)
             {
                 AddVoicemail(leg.Owner, leg.Peer.Owner, leg.Started);
