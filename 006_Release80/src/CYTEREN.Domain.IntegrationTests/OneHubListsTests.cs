@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 
 using DynamicData;
 
+using NAudio.Wave;
+
 using NUnit.Framework;
 
 using de.cyteren.integration.uci.java.v30.messages.requests;
@@ -136,9 +138,13 @@ namespace CYTEREN.Domain.IntegrationTests
         {
             var oneHubVoicemailService = new OneHubVoicemailService();
             using var voicemailService = new VoicemailService();
-            var voicemail = await LeaveVoicemailAsync(oneHubVoicemailService, voicemailService);
+            var voicemail = await LeaveVoicemailAsync(oneHubVoicemailService, voicemailService, TimeSpan.FromSeconds(2));
             Assert.AreEqual(OneHubVoicemailFolder.Inbox, voicemail.VoicemailFolder);
-            Assert.IsTrue(File.Exists(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)));
+            Assert.AreEqual("00:02", voicemail.Duration, "bob stayed 2 s in the mailbox");
+            using (var audio = new WaveFileReader(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)))
+            {
+                Assert.AreEqual(TimeSpan.FromSeconds(2), audio.TotalTime);
+            }
 
             await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
             await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Active).Timeout(Timeout);
@@ -173,13 +179,14 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
-        public async Task QueuedFaxIsSentListedForItsTargetAndReported()
+        public async Task QueuedFaxIsSentListedForItsTargetAndReportedWithItsPages()
         {
             Locator.CurrentMutable.RegisterConstant<IFaxReporterService>(new FaxReporterService());
             DeleteSavedFaxQueue();
             var document = Path.Combine(Path.GetTempPath(), $"fax-{Guid.NewGuid()}.pdf");
             var report = Path.ChangeExtension(document, ".csv");
-            File.WriteAllText(document, "%PDF-1.4 one page");
+            const string twoPages = "%PDF-1.4 1 0 obj << /Type /Pages /Count 2 >> 2 0 obj << /Type /Page >> 3 0 obj << /Type /Page >>";
+            File.WriteAllText(document, twoPages);
 
             using var faxListService = new FaxListService();
             faxListService.Load(new FaxListFilter(FaxFolder.Inbox, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
@@ -194,9 +201,9 @@ namespace CYTEREN.Domain.IntegrationTests
 
             Assert.AreEqual(OneHubFaxFolder.Unread, fax.FaxFolder);
             Assert.AreEqual("Alice Example", fax.Name);
-            Assert.AreEqual("%PDF-1.4 one page", File.ReadAllText(await new OneHubFaxService().DownloadFaxAsync(fax.Id)));
+            Assert.AreEqual(twoPages, File.ReadAllText(await new OneHubFaxService().DownloadFaxAsync(fax.Id)));
             Assert.IsFalse(File.Exists(document), "a sent temporary document is deleted");
-            StringAssert.Contains("\"201\";\"" + document + "\";\"FaxSent\";\"0\";\"1/1\"", File.ReadAllText(report));
+            StringAssert.Contains("\"201\";\"" + document + "\";\"FaxSent\";\"0\";\"2/2\"", File.ReadAllText(report));
         }
 
         [Test]
@@ -253,11 +260,15 @@ namespace CYTEREN.Domain.IntegrationTests
             return callId;
         }
 
-        /// <summary>Bob's call goes to alice's mailbox; the voicemail is listed in all her voicemails.</summary>
-        private async Task<OneHubVoicemailEntry> LeaveVoicemailAsync(OneHubVoicemailService oneHubVoicemailService, VoicemailService voicemailService)
+        /// <summary>Bob's call goes to alice's mailbox, where he stays for the time given until alice's mailbox call ends; the voicemail
+        /// is listed in all her voicemails.</summary>
+        private async Task<OneHubVoicemailEntry> LeaveVoicemailAsync(OneHubVoicemailService oneHubVoicemailService, VoicemailService voicemailService,
+            TimeSpan stay = default)
         {
             var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
             _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
+            await Task.Delay(stay);
+            HangUp(Pbx.State.Legs.Single(leg => leg.Owner.Data.LoginId == "alice").Call.getId());
             voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
             return (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
         }
