@@ -20,7 +20,7 @@ namespace PbxStandIn
         {
             ["summary"] = new[] { "firstname", "familyname", "company" },
             ["phonenumbers"] = new[] { "phone", "mobile" },
-            ["person"] = new[] { "firstname", "familyname", "company" },
+            ["contact"] = new[] { "firstname", "familyname", "company" },
             ["communication"] = new[] { "phone", "mobile", "email" }
         };
 
@@ -80,7 +80,7 @@ namespace PbxStandIn
             Map("POST", "users/{userId}/conferences/{conferenceId}/start", r => Done(() =>
                 _state.StartConference(r.Account("userId"), _state.ModeratedConference(r.Account("userId"), r.Int("conferenceId")))));
 
-            Map("GET", "contacts/scheme", _ => new { summaryBlock = Block("summary"), detailBlocks = new[] { Block("person"), Block("communication") } });
+            Map("GET", "contacts/scheme", _ => new { summaryBlock = Block("summary"), detailBlocks = new[] { Block("contact"), Block("communication") } });
             Map("GET", "contacts/tags", r => _state.TagsOf(r.User).Select(tag => TagJson(tag)));
             Map("GET", "contacts", r => new
             {
@@ -99,7 +99,7 @@ namespace PbxStandIn
                 return new
                 {
                     id = contact.Id, editable = true, tags = contact.Tags.Select(TagJson),
-                    blocks = new[] { Block("person", contact), Block("communication", contact) }
+                    blocks = new[] { Block("contact", contact), Block("communication", contact) }
                 };
             });
             Map("POST", "contacts", r => Done(() => _state.Contacts.Add(Contact(r.Json, (string)r.Json["id"] ?? Guid.NewGuid().ToString()))));

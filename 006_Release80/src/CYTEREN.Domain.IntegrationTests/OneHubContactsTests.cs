@@ -99,6 +99,7 @@ namespace CYTEREN.Domain.IntegrationTests
         {
             var contactService = new OneHubContactService(_restContactsService);
             using var contact = await contactService.GetContactAsync("c1");
+            Assert.AreEqual("Dora Miller", contact.DisplayName);
             var email = contact.ContactBlocks.SelectMany(block => block.ContactAttributes)
                 .Single(attribute => attribute.ContactDisplayType == OneHubContactDisplayType.EMAIL);
 
