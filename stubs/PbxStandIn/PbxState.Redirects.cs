@@ -77,7 +77,7 @@ namespace PbxStandIn
             entry.setCallerJabberId(caller.JabberId);
             entry.setCallPartnerAccountId(caller.AccountId.ToString());
             entry.setStartTime(Millis(started));
-            entry.setDuration((int)(DateTime.UtcNow - started).TotalSeconds);
+            entry.setDuration((int)Math.Round((DateTime.UtcNow - started).TotalSeconds));
             owner.Voicemails.Add(entry);
             Raise<UciVoicemailListEvents>(owner, nameof(UciVoicemailListEvents.newVoicemailListEntry), entry);
             RaiseMessageWaiting(owner);
