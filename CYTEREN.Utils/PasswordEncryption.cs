@@ -1,5 +1,6 @@
 // Part of CYTEREN.Utils, the product's own utility library (missing from the first commit, written from its callers).
 using System;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Cryptography;
@@ -56,10 +57,14 @@ public static class PasswordEncryption
         }
     }
 
-    /// <summary>The text encrypted for the current Windows user (DPAPI), as base 64, for storing in the settings.</summary>
+    /// <summary>
+    /// The text encrypted for the current Windows user (DPAPI), as base 64, for storing in the settings. DPAPI is Windows' own:
+    /// elsewhere (the tests on Linux; the program runs on Windows only) the text is only base-64 encoded.
+    /// </summary>
     public static string Protect(string value)
     {
-        return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value ?? string.Empty), null, DataProtectionScope.CurrentUser));
+        var bytes = Encoding.UTF8.GetBytes(value ?? string.Empty);
+        return Convert.ToBase64String(OperatingSystem.IsWindows() ? ProtectForUser(bytes) : bytes);
     }
 
     public static string ProtectSecureString(SecureString value)
@@ -77,14 +82,21 @@ public static class PasswordEncryption
 
         try
         {
-            var bytes = ProtectedData.Unprotect(Convert.FromBase64String(protectedValue), null, DataProtectionScope.CurrentUser);
-            return StringToSecureString(Encoding.UTF8.GetString(bytes));
+            var bytes = Convert.FromBase64String(protectedValue);
+            return StringToSecureString(Encoding.UTF8.GetString(OperatingSystem.IsWindows() ? UnprotectForUser(bytes) : bytes));
         }
         catch (Exception exception) when (exception is CryptographicException or FormatException or PlatformNotSupportedException)
         {
             return null;
         }
     }
+
+    // Apart, so that only Windows loads the DPAPI assembly.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static byte[] ProtectForUser(byte[] bytes) => ProtectedData.Protect(bytes, null, DataProtectionScope.CurrentUser);
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static byte[] UnprotectForUser(byte[] bytes) => ProtectedData.Unprotect(bytes, null, DataProtectionScope.CurrentUser);
 
     private static string Sha256Hex(string text)
     {

@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 
+using Moq;
 using NUnit.Framework;
 
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Services.Authentication;
 using CYTEREN.Domain.Services.Authentication.Models;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Connection;
 using CYTEREN.Domain.Services.Connection.Models;
 using CYTEREN.Domain.Services.Events;
@@ -115,7 +118,8 @@ namespace CYTEREN.Domain.IntegrationTests
                 var uciAccountService = new UciAccountService(uciConnectionService, eventService);
                 var uciUserStateService = new UciUserStateService(uciConnectionService, eventService);
                 Connection = new OneHubConnectionService(eventService);
-                Authentication = new AuthenticationService(uciConnectionService, null, Connection);
+                Authentication = new AuthenticationService(uciConnectionService, null, Connection, Mock.Of<IPhoneService>(),
+                    Path.Combine(Path.GetTempPath(), $"token-{ConnectionId}.xml"));
                 Me = new OneHubMeService(uciConnectionService, uciAccountService, uciUserStateService,
                     new UciPhoneService(uciConnectionService, eventService));
                 Presence = new OneHubPresenceService(uciUserStateService, null, Me);

@@ -183,7 +183,8 @@ namespace CYTEREN.Domain.IntegrationTests
             ((ITelephonyApi)connectionApi).PlaceCallEx("202", UccPhoneNumberSource.IsUserInput);
             var call = NextCallEvent<UccNewCallEvent>(callEvents).CallEventParams;
             Assert.AreEqual("202", call.PeerNumber);
-            Pbx.State.AnswerCall(Pbx.State.Legs.Single(leg => leg.Call.getId() == call.UciCallId).Peer.Call.getId());
+            await WaitUntilAsync(() => Pbx.State.Legs.ToList().Any(leg => leg.Owner.Data.LoginId == "bob"));
+            Pbx.State.AnswerCall(Pbx.State.Legs.ToList().Single(leg => leg.Owner.Data.LoginId == "bob").Call.getId());
             while (NextCallEvent<UccCallStateChangedEvent>(callEvents).CallEventParams.CallState != UccCallState.CallStateConnected)
             {
             }
@@ -247,12 +248,16 @@ namespace CYTEREN.Domain.IntegrationTests
         /// <summary>What Bootstrapper.RegisterUciAndRestServices and RegisterDomainServices register, in their order, the settings at their defaults.</summary>
         private static void RegisterUciRestAndDomainServices(IMutableDependencyResolver resolver)
         {
-            resolver.RegisterConstant<IEventService>(new EventService(new List<EventType> { EventType.UciConnectionStateEvent }));
+            resolver.RegisterConstant<IEventService>(new EventService(new List<EventType> { EventType.UciConnectionStateEvent, EventType.RestConnectionStateEvent }));
             resolver.RegisterConstant<IRestLoginService>(new RestLoginService());
             resolver.RegisterConstant<IRestPhoneNumbersService>(new RestPhoneNumbersService());
             resolver.RegisterConstant<IRestUsersService>(new RestUsersService());
             resolver.RegisterConstant<IRestContactsService>(new RestContactsService());
             resolver.RegisterConstant<IRestNeonService>(new RestNeonService());
+            resolver.RegisterConstant<IRestFunctionKeysService>(new RestFunctionKeysService());
+            resolver.RegisterConstant<IRestCallsService>(new RestCallsService());
+            resolver.RegisterConstant<IRestConferencesService>(new RestConferencesService());
+            resolver.RegisterConstant<IPhoneNumberConverterService>(new PhoneNumberConverterService(false));
             resolver.RegisterConstant<IUciConnectionService>(new UciConnectionService());
             resolver.RegisterConstant<IUciAccountService>(new UciAccountService());
             resolver.RegisterConstant<IUciUserStateService>(new UciUserStateService());
@@ -265,6 +270,7 @@ namespace CYTEREN.Domain.IntegrationTests
             resolver.RegisterConstant<IUciModuleService>(new UciModuleService());
             resolver.RegisterConstant<IUciQueueService>(new UciQueueService());
             resolver.RegisterConstant<IUciRedirectService>(new UciRedirectService());
+            resolver.RegisterConstant<IUciFmcPhoneService>(new UciFmcPhoneService());
             resolver.RegisterConstant<IUciCallListService>(new UciCallListService());
             resolver.RegisterConstant<IUciVoicemailListService>(new UciVoicemailListService());
             resolver.RegisterConstant<IUciMonitorListService>(new UciMonitorListService());
@@ -292,7 +298,6 @@ namespace CYTEREN.Domain.IntegrationTests
             resolver.RegisterConstant<IOneHubPresenceService>(new OneHubPresenceService());
             resolver.RegisterConstant<IOneHubContactService>(new OneHubContactService());
             resolver.RegisterConstant<IOneHubNeonService>(new OneHubNeonService());
-            resolver.RegisterConstant<IPhoneNumberConverterService>(new PhoneNumberConverterService(false));
             resolver.RegisterConstant<IOneHubJournalService>(new OneHubJournalService());
             resolver.RegisterConstant<IOneHubFaxService>(new OneHubFaxService());
             resolver.RegisterConstant<IOneHubSipDeviceService>(new OneHubSipDeviceService());
@@ -335,6 +340,7 @@ namespace CYTEREN.Domain.IntegrationTests
             resolver.RegisterConstant<IWcfService>(new WcfService());
             resolver.RegisterConstant<IContactResolverService>(new ContactResolverService());
             resolver.Register<ISearchService>(() => new SearchService());
+            resolver.Register<CYTEREN.Domain.Services.Various.Interfaces.ISearchService>(() => new SearchService());
             resolver.Register<IWebViewUriBuilder>(() => new WebViewUriBuilder());
         }
 

@@ -259,12 +259,16 @@ public sealed class Bootstrapper
     /// </summary>
     private void RegisterUciAndRestServices()
     {
-        _mutableResolver.RegisterConstant<IEventService>(new EventService(new List<EventType> { EventType.UciConnectionStateEvent }));
+        _mutableResolver.RegisterConstant<IEventService>(new EventService(new List<EventType> { EventType.UciConnectionStateEvent, EventType.RestConnectionStateEvent }));
         _mutableResolver.RegisterConstant<IRestLoginService>(new RestLoginService());
         _mutableResolver.RegisterConstant<IRestPhoneNumbersService>(new RestPhoneNumbersService());
         _mutableResolver.RegisterConstant<IRestUsersService>(new RestUsersService());
         _mutableResolver.RegisterConstant<IRestContactsService>(new RestContactsService());
         _mutableResolver.RegisterConstant<IRestNeonService>(new RestNeonService());
+        _mutableResolver.RegisterConstant<IRestFunctionKeysService>(new RestFunctionKeysService());
+        _mutableResolver.RegisterConstant<IRestCallsService>(new RestCallsService());
+        _mutableResolver.RegisterConstant<IRestConferencesService>(new RestConferencesService());
+        _mutableResolver.RegisterConstant<IPhoneNumberConverterService>(new PhoneNumberConverterService(SettingsManager.Settings.HideOwnCountryCode));
         _mutableResolver.RegisterConstant<IUciConnectionService>(new UciConnectionService());
         _mutableResolver.RegisterConstant<IUciAccountService>(new UciAccountService());
         _mutableResolver.RegisterConstant<IUciUserStateService>(new UciUserStateService());
@@ -277,6 +281,7 @@ public sealed class Bootstrapper
         _mutableResolver.RegisterConstant<IUciModuleService>(new UciModuleService());
         _mutableResolver.RegisterConstant<IUciQueueService>(new UciQueueService());
         _mutableResolver.RegisterConstant<IUciRedirectService>(new UciRedirectService());
+        _mutableResolver.RegisterConstant<IUciFmcPhoneService>(new UciFmcPhoneService());
         _mutableResolver.RegisterConstant<IUciCallListService>(new UciCallListService());
         _mutableResolver.RegisterConstant<IUciVoicemailListService>(new UciVoicemailListService());
         _mutableResolver.RegisterConstant<IUciMonitorListService>(new UciMonitorListService());
@@ -309,7 +314,6 @@ public sealed class Bootstrapper
         _mutableResolver.RegisterConstant<IOneHubPresenceService>(new OneHubPresenceService());
         _mutableResolver.RegisterConstant<IOneHubContactService>(new OneHubContactService());
         _mutableResolver.RegisterConstant<IOneHubNeonService>(new OneHubNeonService());
-        _mutableResolver.RegisterConstant<IPhoneNumberConverterService>(new PhoneNumberConverterService(SettingsManager.Settings.HideOwnCountryCode));
         _mutableResolver.RegisterConstant<IOneHubJournalService>(new OneHubJournalService());
         _mutableResolver.RegisterConstant<IOneHubFaxService>(new OneHubFaxService());
         _mutableResolver.RegisterConstant<IOneHubSipDeviceService>(new OneHubSipDeviceService());
@@ -354,6 +358,7 @@ public sealed class Bootstrapper
         _mutableResolver.RegisterConstant<IWcfService>(new WcfService());
         _mutableResolver.RegisterConstant<IContactResolverService>(new ContactResolverService());
         _mutableResolver.Register<ISearchService>(() => new SearchService());
+        _mutableResolver.Register<Domain.Services.Various.Interfaces.ISearchService>(() => new SearchService());
         _mutableResolver.Register<IWebViewUriBuilder>(() => new WebViewUriBuilder());
     }
 

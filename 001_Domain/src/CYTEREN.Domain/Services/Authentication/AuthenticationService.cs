@@ -1,44 +1,56 @@
 using System.Diagnostics;
+using System.IO;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Services.Authentication.Models;
+using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Connection;
 using CYTEREN.Domain.Services.Rest.Interfaces;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Domain.Utils;
+using CYTEREN.Utils;
 using NLog;
 using Splat;
 
 namespace CYTEREN.Domain.Services.Authentication;
 
 /// <summary>
-/// Login and logout through the UCI login (the REST login follows it). The credentials of the last successful login
-/// stand for the cached token: a later login without credentials uses them, until a logout clears them.
+/// Login and logout through the UCI login (the REST login follows it), with the soft phone as the phone service chose it.
+/// The credentials of the last successful login stand for the cached token: kept protected in the settings folder, so that
+/// a later login, also after a new start, without credentials uses them, until a logout clears them.
 /// </summary>
 public class AuthenticationService : IAuthenticationService
 {
     private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
     private static readonly TimeSpan LoginTimeout = TimeSpan.FromSeconds(30);
     private static readonly TimeSpan LogoutTimeout = TimeSpan.FromSeconds(10);
+    private const string CachedTokenXmlRoot = "Token";
 
     private readonly ISubject<ConnectionStateCode> _refreshedExpiredToken = new Subject<ConnectionStateCode>();
     private IUciConnectionService? _uciConnectionService;
     private IRestLoginService? _restLoginService;
     private OneHubConnectionService? _oneHubConnectionService;
+    private IPhoneService? _phoneService;
+    private readonly string _cachedTokenFilePath;
     private CYTEREN.Domain.Models.ConnectionSettings? _cachedCredentials;
     private CancellationTokenSource? _loginCancellation;
 
     public AuthenticationService(IUciConnectionService? uciConnectionService = null, IRestLoginService? restLoginService = null,
-        OneHubConnectionService? oneHubConnectionService = null)
+        OneHubConnectionService? oneHubConnectionService = null, IPhoneService? phoneService = null, string? cachedTokenFilePath = null)
     {
         _uciConnectionService = uciConnectionService;
         _restLoginService = restLoginService;
         _oneHubConnectionService = oneHubConnectionService;
+        _phoneService = phoneService;
+        _cachedTokenFilePath = cachedTokenFilePath ?? CommonUtils.GetCombinedSettingsPath("token.xml");
+        _cachedCredentials = ReadCachedCredentials();
     }
 
     private IUciConnectionService UciConnectionService => _uciConnectionService ??= ValidateUtils.EnsureService<IUciConnectionService>(null);
+
+    private IPhoneService PhoneService => _phoneService ??= ValidateUtils.EnsureService<IPhoneService>(null);
 
     private OneHubConnectionService ConnectionService => _oneHubConnectionService ??=
         Locator.Current.GetService<IOneHubConnectionService>() as OneHubConnectionService
@@ -96,6 +108,7 @@ public class AuthenticationService : IAuthenticationService
                 or UciConnectionState.ConnectionStateFailed or UciConnectionState.ConnectionStateFailedAuthentication)
             .ToTask(cancellation.Token);
 
+        connectionSettings.UseSoftPhone = PhoneService.UseSoftPhone;
         try
         {
             if (!(silentLogin && UciConnectionService.SilentLogin()))
@@ -131,13 +144,13 @@ public class AuthenticationService : IAuthenticationService
         switch (uciConnectionState)
         {
             case UciConnectionState.ConnectionStateLoggedIn:
-                _cachedCredentials = connectionSettings;
+                SetCachedCredentials(connectionSettings);
                 ConnectionTimestamp = DateTime.Now;
                 _ = RefreshAccessTokenAsync();
                 return new ConnectionStatus(ConnectionState.Connected);
 
             case UciConnectionState.ConnectionStateFailedAuthentication:
-                _cachedCredentials = null;
+                SetCachedCredentials(null);
                 return new ConnectionStatus(ConnectionState.Inactive, ConnectionStateCode.UserDataInvalid);
 
             default:
@@ -150,7 +163,7 @@ public class AuthenticationService : IAuthenticationService
         Logger.Debug($"Logout, manual: {isManualLogout}, clear credentials: {clearCredentials}");
         if (clearCredentials)
         {
-            _cachedCredentials = null;
+            SetCachedCredentials(null);
             AccessToken = null;
         }
 
@@ -185,6 +198,33 @@ public class AuthenticationService : IAuthenticationService
         }
 
         return connectionSettings;
+    }
+
+    /// <summary>The cached credentials of an earlier start: host, UCI port, login id and password, one a line, protected.</summary>
+    private CYTEREN.Domain.Models.ConnectionSettings? ReadCachedCredentials()
+    {
+        var protectedToken = XmlUtils.LoadXmlFile<string>(_cachedTokenFilePath, null, CachedTokenXmlRoot);
+        var lines = PasswordEncryption.StringFromSecureString(PasswordEncryption.UnProtectToSecureString(protectedToken))?.Split('\n');
+        return lines is { Length: 4 }
+            ? new CYTEREN.Domain.Models.ConnectionSettings
+            {
+                NetworkHost = lines[0], UciPort = int.Parse(lines[1]), LoginId = lines[2], Password = PasswordEncryption.StringToSecureString(lines[3])
+            }
+            : null;
+    }
+
+    private void SetCachedCredentials(CYTEREN.Domain.Models.ConnectionSettings? credentials)
+    {
+        _cachedCredentials = credentials;
+        if (credentials is null)
+        {
+            File.Delete(_cachedTokenFilePath);
+            return;
+        }
+
+        var token = string.Join('\n', credentials.NetworkHost, credentials.UciPort, credentials.LoginId,
+            PasswordEncryption.StringFromSecureString(credentials.Password));
+        XmlUtils.SaveXmlFile(_cachedTokenFilePath, PasswordEncryption.Protect(token), CachedTokenXmlRoot);
     }
 
     private async Task RefreshAccessTokenAsync()

@@ -109,12 +109,24 @@ public class OneHubMeService : IOneHubMeService
         (await UciPhoneService.GetPhoneInfosAsync() ?? new List<string>()).Select(ToPhone).ToList();
 
     /// <summary>
-    /// The user may use this client when the server accepted its UCI login.
+    /// The user may use this client when the server accepted its UCI login; the own user is there before the answer (the
+    /// answer makes the connection count as connected).
     /// </summary>
-    public Task<bool> HasLoginPermissionAsync()
+    public async Task<bool> HasLoginPermissionAsync()
     {
         EnsureStarted();
-        return Task.FromResult(UciConnectionService.ConnectionState == UciConnectionState.ConnectionStateLoggedIn);
+        if (UciConnectionService.ConnectionState != UciConnectionState.ConnectionStateLoggedIn)
+        {
+            return false;
+        }
+
+        var ownUserState = await UciUserStateService.GetOwnUserStateAsync();
+        if (ownUserState is not null)
+        {
+            await OnOwnUserStateChangedAsync(ownUserState);
+        }
+
+        return true;
     }
 
     public bool IsPermissionGranted(string permission)

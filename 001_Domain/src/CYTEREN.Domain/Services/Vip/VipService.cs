@@ -1,4 +1,6 @@
+using System.Reactive.Linq;
 using CYTEREN.Domain.Services.Common;
+using CYTEREN.Domain.Services.Connection;
 using CYTEREN.Domain.Utils;
 using CYTEREN.Utils;
 using DynamicData;
@@ -6,7 +8,10 @@ using NLog;
 
 namespace CYTEREN.Domain.Services.Vip;
 
-/// <summary>The user's VIPs (user ids), kept in a settings file; their details are put together when they are first shown.</summary>
+/// <summary>
+/// The user's VIPs (user ids), kept in a settings file; their details are put together once they are first shown and the
+/// services are connected.
+/// </summary>
 public class VipService : IVipService
 {
     private const string XmlRoot = "Vips";
@@ -16,12 +21,15 @@ public class VipService : IVipService
     private readonly string _filePath;
     private readonly ISourceCache<UserDetails, string> _vipDetails = new SourceCache<UserDetails, string>(userDetails => userDetails.Id);
     private IEntityDetailsFactory? _entityDetailsFactory;
+    private readonly IOneHubConnectionService? _oneHubConnectionService;
     private List<string> _vips;
     private bool _detailsLoaded;
 
-    public VipService(IEntityDetailsFactory? entityDetailsFactory = null, string? filePath = null)
+    public VipService(IEntityDetailsFactory? entityDetailsFactory = null, string? filePath = null,
+        IOneHubConnectionService? oneHubConnectionService = null)
     {
         _entityDetailsFactory = entityDetailsFactory;
+        _oneHubConnectionService = oneHubConnectionService;
         _filePath = filePath ?? CommonUtils.GetCombinedSettingsPath("vips.xml");
         _vips = XmlUtils.LoadXmlFile<List<string>>(_filePath, null, XmlRoot) ?? new List<string>();
     }
@@ -33,7 +41,8 @@ public class VipService : IVipService
         if (!_detailsLoaded)
         {
             _detailsLoaded = true;
-            _ = LoadDetailsAsync(_vips);
+            _oneHubConnectionService.EnsureService().ServicesConnectionStatusChanged.FirstAsync(status => status.Connected)
+                .Subscribe(_ => LoadDetailsAsync(_vips));
         }
 
         return _vipDetails.Connect();

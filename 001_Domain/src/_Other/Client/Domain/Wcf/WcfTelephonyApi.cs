@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using DynamicData;
 using NLog;
+using CYTEREN.Domain.Models.Calls;
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Models.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Models;
@@ -115,7 +116,12 @@ public sealed class WcfTelephonyApi : CYTEREN.Domain.WCF.Wcf.TelephonyApi, IEven
 			ConnectedTimestamp = callGroup.PrimaryCallParticipant.ConnectedTimestamp,
 			IsInternalCall = callGroup.PrimaryCallParticipant.IsInternalCall,
 			UciCallId = callGroup.PrimaryCallParticipant.CallParticipantId,
-			CallState = Enum.Parse<UccCallState>(callGroup.PrimaryCallParticipant.UciCallState.ToString())
+			CallState = callGroup.PrimaryCallParticipant.UciCallState switch
+			{
+				UciCallState.CallStateCalling => UccCallState.CallStateRingback,
+				UciCallState.CallStateTalking => UccCallState.CallStateConnected,
+				var uciCallState => Enum.Parse<UccCallState>(uciCallState.ToString())
+			}
 		};
 	}
 
