@@ -1,5 +1,5 @@
 // Stands in for ReactiveUI.Validation's ValidationContext: holds the validation rules of a view model;
-// Valid tells (at once on subscription, then on every change) whether all of them hold.
+// Valid tells (at once on subscription, then on every change) whether all of them hold, Text the messages of those broken.
 using System;
 using System.Collections.Immutable;
 using System.Linq;
@@ -23,9 +23,17 @@ public class ValidationContext : IDisposable
             .Switch()
             .DistinctUntilChanged();
         Valid = scheduler is null ? valid : valid.ObserveOn(scheduler);
+        Text = _rules
+            .Select(rules => rules.IsEmpty
+                ? Observable.Return(string.Empty)
+                : rules.Select(rule => rule.Message).CombineLatest(messages => string.Join(Environment.NewLine, messages.Where(message => message.Length > 0))))
+            .Switch()
+            .DistinctUntilChanged();
     }
 
     public IObservable<bool> Valid { get; }
+
+    internal IObservable<string> Text { get; }
 
     internal void Add(ValidationHelper rule) => _rules.OnNext(_rules.Value.Add(rule));
 

@@ -13,6 +13,9 @@ using NUnit.Framework;
 using ReactiveUI;
 using Splat;
 
+using de.cyteren.integration.uci.java.v30.types;
+using de.cyteren.integration.uci.java.v30.values;
+
 using CYTEREN.Domain.Models.Events;
 using CYTEREN.Domain.Services.AudioRecord;
 using CYTEREN.Domain.Services.Authentication;
@@ -24,6 +27,7 @@ using CYTEREN.Domain.Services.Call.CallBackOnBusy;
 using CYTEREN.Domain.Services.Call.ConferenceCall;
 using CYTEREN.Domain.Services.Call.Phone;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
+using CYTEREN.Domain.Services.Call.Phone.Models;
 using CYTEREN.Domain.Services.Capability;
 using CYTEREN.Domain.Services.Chat;
 using CYTEREN.Domain.Services.Common;
@@ -169,13 +173,7 @@ namespace CYTEREN.Domain.IntegrationTests
         public async Task AddInSearchAndCallsAreAnsweredThroughTheHost()
         {
             await LogInAsync("alice", "alice");
-            var connectionApi = new WcfConnectionApi(false);
-            Get<IWcfService>().StartWcfService(new ServiceHost(connectionApi.EventQueue, connectionApi), connectionApi);
-            var callEvents = new BlockingCollection<UccEventBase>();
-            var addIn = new Mock<IEventCallback>();
-            addIn.Setup(callback => callback.OnUccEvent(It.IsAny<UccEventBase>())).Callback<UccEventBase>(callEvents.Add);
-            OperationContext.Current = new OperationContext(addIn.Object);
-            ((IConnectionApi)connectionApi).RegisterCallback((int)UccEventTypeFilter.UccCallEvents);
+            var (connectionApi, callEvents) = StartAddInApi();
 
             var found = await ((ISearchApi)connectionApi).SearchFunctionKeys("Bob", false);
             Assert.AreEqual("202", found.FunctionKeys.Single().InternalPhone);
@@ -194,7 +192,44 @@ namespace CYTEREN.Domain.IntegrationTests
             Get<IWcfService>().StopWcfService();
         }
 
+        [Test]
+        public void CallStatesOfConferenceMembersReachTheAddIn()
+        {
+            var (connectionApi, callEvents) = StartAddInApi();
+            var callGroups = new SourceCache<CallGroup, string>(callGroup => callGroup.CallGroupId);
+            using var telephonyApi = new WcfTelephonyApi(connectionApi, Get<IEventService>(), Mock.Of<IPhoneService>(phone => phone.Connect() == callGroups.Connect()));
+
+            callGroups.AddOrUpdate(new CallGroup(ConferenceMember("talking", CallState.TALKING)));
+            callGroups.AddOrUpdate(new CallGroup(ConferenceMember("calling", CallState.CALLING)));
+
+            Assert.AreEqual(UccCallState.CallStateConnected, NextCallEvent<UccNewCallEvent>(callEvents).CallEventParams.CallState);
+            Assert.AreEqual(UccCallState.CallStateRingback, NextCallEvent<UccNewCallEvent>(callEvents).CallEventParams.CallState);
+            Get<IWcfService>().StopWcfService();
+        }
+
         private static T Get<T>() => Locator.Current.GetService<T>()!;
+
+        /// <summary>The add-in API as StartupController.StartWcfService starts it, with an add-in that listens to its call events.</summary>
+        private static (WcfConnectionApi ConnectionApi, BlockingCollection<UccEventBase> CallEvents) StartAddInApi()
+        {
+            var connectionApi = new WcfConnectionApi(false);
+            Get<IWcfService>().StartWcfService(new ServiceHost(connectionApi.EventQueue, connectionApi), connectionApi);
+            var callEvents = new BlockingCollection<UccEventBase>();
+            var addIn = new Mock<IEventCallback>();
+            addIn.Setup(callback => callback.OnUccEvent(It.IsAny<UccEventBase>())).Callback<UccEventBase>(callEvents.Add);
+            OperationContext.Current = new OperationContext(addIn.Object);
+            ((IConnectionApi)connectionApi).RegisterCallback((int)UccEventTypeFilter.UccCallEvents);
+            return (connectionApi, callEvents);
+        }
+
+        private static ConferenceCall ConferenceMember(string callId, CallState callState)
+        {
+            var conferenceCall = new ConferenceCall();
+            conferenceCall.setId(callId);
+            conferenceCall.setRoomId("room");
+            conferenceCall.setState(callState);
+            return conferenceCall;
+        }
 
         private static T NextCallEvent<T>(BlockingCollection<UccEventBase> callEvents) where T : UccEventBase
         {

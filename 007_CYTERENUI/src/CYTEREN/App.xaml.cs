@@ -6,14 +6,12 @@ using System.Threading;
 using System.Windows;
 using Microsoft.Toolkit.Uwp.Notifications;
 using NLog;
-using ReactiveUI;
 using Splat;
 using CYTEREN.Domain.Services.SIP;
 using CYTEREN.UI.Services.Dialogs;
 using CYTEREN.UI.Various;
 using CYTEREN.UI.ViewModels;
 using CYTEREN.UI.ViewModels.Dialogs.Login;
-using CYTEREN.UI.Views;
 using CYTEREN.Utils.CommandLine;
 
 namespace CYTEREN.UI;
@@ -55,13 +53,11 @@ public partial class App : Application
         _ = new Bootstrapper();
 
         _mainViewModel = Locator.Current.GetService<MainViewModel>()!;
-        var mainView = (MainView)Locator.Current.GetService<IViewFor<MainViewModel>>()!;
-        mainView.ViewModel = _mainViewModel;
-        mainView.Closed += (_, _) => Shutdown();
-        mainView.Show();
+        var dialogService = Locator.Current.GetService<IDialogService>()!;
+        dialogService.ShowCustom(_mainViewModel, nameof(MainViewModel));
+        dialogService.MainWindow.Closed += (_, _) => Shutdown();
 
         var commandLineArgs = e.Args.Length > 0 ? CommandLineArgsUtils.ParseCommandLineArgs(e.Args) : null;
-        var dialogService = Locator.Current.GetService<IDialogService>()!;
         dialogService.ShowDialog(new LoginViewModel { DoAutomaticLogin = true }, nameof(LoginViewModel), loggedIn =>
         {
             if (loggedIn != true)

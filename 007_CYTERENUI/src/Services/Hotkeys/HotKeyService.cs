@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using DynamicData;
@@ -9,9 +11,11 @@ using CYTEREN.Domain.Models.Various;
 using CYTEREN.Domain.Services.Events.Interfaces;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Call.Phone.Models;
+using CYTEREN.Domain.Services.Connection;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.UI.Controls;
 using CYTEREN.Utils;
+using ReactiveUI;
 using Splat;
 
 
@@ -46,9 +50,14 @@ namespace CYTEREN.UI.Services.Hotkeys
         private bool _registerPremiumHotkeys;
         private CallGroup _primaryCallGroup;
 
+        /// <summary>
+        /// The hot keys of the settings; registered (on the UI thread) again whenever the services connect, when the soft phone
+        /// is known, and unregistered when the connection is cleaned up.
+        /// </summary>
         public HotKeyService(IPhoneService phoneService = null,
             IEventService eventService = null,
-            IUciConnectionService uciConnectionService = null)
+            IUciConnectionService uciConnectionService = null,
+            IOneHubConnectionService oneHubConnectionService = null)
         {
             _phoneService = phoneService ?? Splat.Locator.Current.GetService<IPhoneService>();
             _uciConnectionService = uciConnectionService ?? Splat.Locator.Current.GetService<IUciConnectionService>();
@@ -58,6 +67,16 @@ namespace CYTEREN.UI.Services.Hotkeys
             _hotKeys = new List<HotKey>();
             LoadHotkeys();
             _phoneService.PrimaryCallGroupChanged.Subscribe(callGroup => _primaryCallGroup = callGroup);
+            (oneHubConnectionService ?? Splat.Locator.Current.GetService<IOneHubConnectionService>()).ServicesConnectionStatusChanged
+                .Select(servicesConnectionStatus => servicesConnectionStatus.Connected)
+                .DistinctUntilChanged()
+                .Where(connected => connected)
+                .ObserveOn(RxApp.MainThreadScheduler)
+                .Subscribe(_ =>
+                {
+                    UnregisterHotKeys();
+                    RegisterHotkeys();
+                });
 
             eventService?.Register(this);
         }
@@ -77,7 +96,7 @@ namespace CYTEREN.UI.Services.Hotkeys
 
         public void CleanUpData(bool userChanged)
         {
-            UnregisterHotKeys();
+            RxApp.MainThreadScheduler.Schedule(UnregisterHotKeys);
         }
 
         #endregion

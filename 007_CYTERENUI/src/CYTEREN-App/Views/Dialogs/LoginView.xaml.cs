@@ -1,5 +1,6 @@
 using NLog;
 using ReactiveUI;
+using ReactiveUI.Validation.Extensions;
 using SolvaRia.Utils.Utils;
 using CYTEREN.UI.Controls;
 using CYTEREN.UI.ViewModels.Dialogs.Login;
@@ -26,6 +27,7 @@ public partial class LoginView : ReactiveUserControl<LoginViewModel>
             this.OneWayBind(ViewModel, viewModel => viewModel.IsLoggingIn, view => view.TextBoxWebPort.IsEnabled, isLoggingIn => !isLoggingIn).DisposeWith(disposable);
             this.Bind(ViewModel, viewModel => viewModel.ShowAdvanced, view => view.CheckBoxLoginShowAdvancedOptions.IsChecked).DisposeWith(disposable);
             this.Bind(ViewModel, viewModel => viewModel.UseSoftPhone, view => view.CheckBoxUseSoftphone.IsChecked).DisposeWith(disposable);
+            this.BindValidation(ViewModel, view => view.TextBlockValidation.Text).DisposeWith(disposable);
 
             // ViewModel
             this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext).DisposeWith(disposable);

@@ -2,6 +2,7 @@ namespace CYTEREN.Domain.Services.Group.Models;
 
 /// <summary>
 /// The group whose entries a list shows: all, only the own calls (those of no group), or one group; equal by group id.
+/// Kept in the workspace file with the list's filter (XML: created empty, then its properties set).
 /// </summary>
 public class GroupFilter : IEquatable<GroupFilter>
 {
@@ -11,6 +12,10 @@ public class GroupFilter : IEquatable<GroupFilter>
 
     public static GroupFilter Own { get; } = new(OwnGroupId, string.Empty, true, true);
 
+    public GroupFilter() : this(string.Empty)
+    {
+    }
+
     public GroupFilter(string groupId, string groupName = "", bool isDefault = false, bool isOwn = false)
     {
         GroupId = isOwn ? OwnGroupId : groupId ?? string.Empty;
@@ -18,11 +23,11 @@ public class GroupFilter : IEquatable<GroupFilter>
         IsDefault = isDefault;
     }
 
-    public string GroupId { get; }
+    public string GroupId { get; init; }
 
-    public string GroupName { get; }
+    public string GroupName { get; init; }
 
-    public bool IsDefault { get; }
+    public bool IsDefault { get; init; }
 
     /// <summary>The filters every list offers before the groups: all and own.</summary>
     public static IEnumerable<GroupFilter> GetDefault() => new[] { All, Own };

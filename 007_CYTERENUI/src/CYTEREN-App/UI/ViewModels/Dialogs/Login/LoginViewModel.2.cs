@@ -2,6 +2,7 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
+using ReactiveUI.Validation.Extensions;
 using CYTEREN.Domain.Services.Authentication;
 using CYTEREN.Domain.Services.Call.Phone.Interfaces;
 using CYTEREN.Domain.Services.Connection;
@@ -43,6 +44,10 @@ public partial class LoginViewModel
                                           (networkHost, isLoggingIn) => !string.IsNullOrWhiteSpace(networkHost) && !isLoggingIn);
         SubmitAsyncCommand = ReactiveCommand.CreateFromTask(SubmitAsync, canSubmit);
         CancelAsyncCommand = ReactiveCommand.CreateFromTask(CancelAsync);
+        this.ValidationRule(viewModel => viewModel.ConnectionStatus,
+                connectionStatus => string.IsNullOrEmpty(GetErrorMessage(connectionStatus.Error)),
+                connectionStatus => GetErrorMessage(connectionStatus.Error))
+            .DisposeWith(_cleanUp);
 
         Activator = new ViewModelActivator();
         this.WhenActivated(disposable =>
