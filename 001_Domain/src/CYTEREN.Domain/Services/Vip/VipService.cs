@@ -42,7 +42,7 @@ public class VipService : IVipService
         {
             _detailsLoaded = true;
             _oneHubConnectionService.EnsureService().ServicesConnectionStatusChanged.FirstAsync(status => status.Connected)
-                .Subscribe(_ => LoadDetailsAsync(_vips));
+                .Subscribe(status => _ = LoadDetailsAsync(_vips));
         }
 
         return _vipDetails.Connect();
