@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 
 using DynamicData;
 
+using NAudio.Wave;
+
 using NUnit.Framework;
 
 using de.cyteren.integration.uci.java.v30.messages.requests;
@@ -135,32 +137,56 @@ namespace CYTEREN.Domain.IntegrationTests
         public async Task VoicemailLeftForAliceIsListedHeardAndDeleted()
         {
             var oneHubVoicemailService = new OneHubVoicemailService();
-            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
-            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
-
             using var voicemailService = new VoicemailService();
-            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
-            var voicemail = (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
+            var voicemail = await LeaveVoicemailAsync(oneHubVoicemailService, voicemailService, TimeSpan.FromSeconds(2));
             Assert.AreEqual(OneHubVoicemailFolder.Inbox, voicemail.VoicemailFolder);
-            Assert.IsTrue(File.Exists(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)));
+            Assert.AreEqual("00:02", voicemail.Duration, "bob stayed 2 s in the mailbox");
+            using (var audio = new WaveFileReader(await oneHubVoicemailService.DownloadVoiceMailFileAsync(voicemail.Id)))
+            {
+                Assert.AreEqual(TimeSpan.FromSeconds(2), audio.TotalTime);
+            }
 
             await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
-            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Old).Timeout(Timeout);
-            Assert.AreEqual(OneHubVoicemailFolder.Old, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
+            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Active).Timeout(Timeout);
+            Assert.AreEqual(OneHubVoicemailFolder.Active, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
 
             var deleted = WaitForAsync(voicemailService.Connect(), entries => entries.Count == 0);
-            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Deleted);
+            await voicemailService.DeleteEntryAsync(voicemail.Id);
             await deleted;
         }
 
         [Test]
-        public async Task QueuedFaxIsSentListedForItsTargetAndReported()
+        public async Task HeardVoicemailMovedToPrivateIsListedInTheArchiveAndMovedBack()
+        {
+            var oneHubVoicemailService = new OneHubVoicemailService();
+            using var voicemailService = new VoicemailService();
+            var voicemail = await LeaveVoicemailAsync(oneHubVoicemailService, voicemailService);
+            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Active);
+            await voicemail.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Active).Timeout(Timeout);
+
+            // the detail screen offers "Move to private" for a message not in Private, and moves one not in Old to Old
+            Assert.AreNotEqual(OneHubVoicemailFolder.Private, voicemail.VoicemailFolder);
+            await voicemailService.MoveEntryAsync(voicemail.Id, OneHubVoicemailFolder.Old);
+            using var archive = new VoicemailService();
+            archive.Load(new VoicemailsFilter(VoicemailFolder.Archive, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            var archived = (await WaitForAsync(archive.Connect(), entries => entries.Count == 1)).Single();
+
+            // for a message in Private it offers "Move to Voicemail", and moves one in Old to Deleted
+            Assert.AreEqual(OneHubVoicemailFolder.Private, archived.VoicemailFolder);
+            await archive.MoveEntryAsync(archived.Id, OneHubVoicemailFolder.Deleted);
+            await archived.VoiceMailFolderChanged.FirstAsync(folder => folder == OneHubVoicemailFolder.Inbox).Timeout(Timeout);
+            Assert.AreEqual(OneHubVoicemailFolder.Inbox, await oneHubVoicemailService.GetVoiceMailFolderAsync(voicemail.Id));
+        }
+
+        [Test]
+        public async Task QueuedFaxIsSentListedForItsTargetAndReportedWithItsPages()
         {
             Locator.CurrentMutable.RegisterConstant<IFaxReporterService>(new FaxReporterService());
             DeleteSavedFaxQueue();
             var document = Path.Combine(Path.GetTempPath(), $"fax-{Guid.NewGuid()}.pdf");
             var report = Path.ChangeExtension(document, ".csv");
-            File.WriteAllText(document, "%PDF-1.4 one page");
+            const string twoPages = "%PDF-1.4 1 0 obj << /Type /Pages /Count 2 >> 2 0 obj << /Type /Page >> 3 0 obj << /Type /Page >>";
+            File.WriteAllText(document, twoPages);
 
             using var faxListService = new FaxListService();
             faxListService.Load(new FaxListFilter(FaxFolder.Inbox, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
@@ -175,23 +201,35 @@ namespace CYTEREN.Domain.IntegrationTests
 
             Assert.AreEqual(OneHubFaxFolder.Unread, fax.FaxFolder);
             Assert.AreEqual("Alice Example", fax.Name);
-            Assert.AreEqual("%PDF-1.4 one page", File.ReadAllText(await new OneHubFaxService().DownloadFaxAsync(fax.Id)));
+            Assert.AreEqual(twoPages, File.ReadAllText(await new OneHubFaxService().DownloadFaxAsync(fax.Id)));
             Assert.IsFalse(File.Exists(document), "a sent temporary document is deleted");
-            StringAssert.Contains("\"201\";\"" + document + "\";\"FaxSent\";\"0\";\"1/1\"", File.ReadAllText(report));
+            StringAssert.Contains("\"201\";\"" + document + "\";\"FaxSent\";\"0\";\"2/2\"", File.ReadAllText(report));
         }
 
         [Test]
-        public async Task FaxToAnUnknownNumberIsRetriedThenGivenUp()
+        public async Task FaxOutOfRetriesStaysQueuedAndIsSentByHand()
         {
             var document = Path.Combine(Path.GetTempPath(), $"fax-{Guid.NewGuid()}.pdf");
             File.WriteAllText(document, "%PDF-1.4 one page");
             DeleteSavedFaxQueue();
 
+            var faxQueueService = new FaxQueueService();
             var queuedFax = new QueuedFax { FaxNumber = "299", FilePath = document };
-            new FaxQueueService().Enqueue(queuedFax);
+            faxQueueService.Enqueue(queuedFax);
 
             await queuedFax.StateChanged.FirstAsync(state => state == OneHubOutgoingFaxState.NotTransmittedMaxRetriesExceeded).Timeout(Timeout);
             Assert.AreEqual(3, queuedFax.RetryCount);
+            Assert.AreSame(queuedFax, (await WaitForAsync(faxQueueService.Connect(), queued => queued.Count == 1)).Single(), "a fax out of retries stays queued");
+
+            lock (Pbx.State)
+            {
+                Pbx.State.FindUser("charlie").Data.Number = "299"; // the number answers now
+            }
+
+            var sent = queuedFax.StateChanged.FirstAsync(state => state == OneHubOutgoingFaxState.SentSuccessful).Timeout(Timeout).ToTask();
+            await faxQueueService.SendQueuedFaxManuallyAsync(queuedFax.Id);
+            await sent;
+            await WaitForAsync(faxQueueService.Connect(), queued => queued.Count == 0);
         }
 
         [Test]
@@ -220,6 +258,19 @@ namespace CYTEREN.Domain.IntegrationTests
             }
 
             return callId;
+        }
+
+        /// <summary>Bob's call goes to alice's mailbox, where he stays for the time given until alice's mailbox call ends; the voicemail
+        /// is listed in all her voicemails.</summary>
+        private async Task<OneHubVoicemailEntry> LeaveVoicemailAsync(OneHubVoicemailService oneHubVoicemailService, VoicemailService voicemailService,
+            TimeSpan stay = default)
+        {
+            var mailbox = (await WaitForAsync(oneHubVoicemailService.ConnectMailboxes(), mailboxes => mailboxes.Count > 0)).Single();
+            _uciCallRequests.transferToVoicemailBox(CallBob(answer: false), mailbox.Id);
+            await Task.Delay(stay);
+            HangUp(Pbx.State.Legs.Single(leg => leg.Owner.Data.LoginId == "alice").Call.getId());
+            voicemailService.Load(new VoicemailsFilter(VoicemailFolder.All, TimeFilter.All, GroupFilter.All, ListSort.Default), true);
+            return (await WaitForAsync(voicemailService.Connect(), entries => entries.Count == 1)).Single();
         }
 
         private static void DeleteSavedFaxQueue()
