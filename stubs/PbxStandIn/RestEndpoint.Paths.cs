@@ -20,7 +20,7 @@ namespace PbxStandIn
         {
             ["summary"] = new[] { "firstname", "familyname", "company" },
             ["phonenumbers"] = new[] { "phone", "mobile" },
-            ["person"] = new[] { "firstname", "familyname", "company" },
+            ["contact"] = new[] { "firstname", "familyname", "company" },
             ["communication"] = new[] { "phone", "mobile", "email" }
         };
 
@@ -78,9 +78,9 @@ namespace PbxStandIn
             Map("DELETE", "users/{userId}/conferences/{conferenceId}", r => Done(() =>
                 _state.Conferences.Remove(_state.ModeratedConference(r.Account("userId"), r.Int("conferenceId")))));
             Map("POST", "users/{userId}/conferences/{conferenceId}/start", r => Done(() =>
-                _state.ModeratedConference(r.Account("userId"), r.Int("conferenceId")).Active = true));
+                _state.StartConference(r.Account("userId"), _state.ModeratedConference(r.Account("userId"), r.Int("conferenceId")))));
 
-            Map("GET", "contacts/scheme", _ => new { summaryBlock = Block("summary"), detailBlocks = new[] { Block("person"), Block("communication") } });
+            Map("GET", "contacts/scheme", _ => new { summaryBlock = Block("summary"), detailBlocks = new[] { Block("contact"), Block("communication") } });
             Map("GET", "contacts/tags", r => _state.TagsOf(r.User).Select(tag => TagJson(tag)));
             Map("GET", "contacts", r => new
             {
@@ -99,7 +99,7 @@ namespace PbxStandIn
                 return new
                 {
                     id = contact.Id, editable = true, tags = contact.Tags.Select(TagJson),
-                    blocks = new[] { Block("person", contact), Block("communication", contact) }
+                    blocks = new[] { Block("contact", contact), Block("communication", contact) }
                 };
             });
             Map("POST", "contacts", r => Done(() => _state.Contacts.Add(Contact(r.Json, (string)r.Json["id"] ?? Guid.NewGuid().ToString()))));
@@ -111,7 +111,7 @@ namespace PbxStandIn
         }
 
         /// <summary>A contact's value matches a search term that it contains; a number also matches when their digits do.</summary>
-        private static bool Matches(string value, string searchTerm)
+        internal static bool Matches(string value, string searchTerm)
         {
             static string Digits(string text) => new(text.Where(char.IsDigit).ToArray());
             return value.Contains(searchTerm, StringComparison.OrdinalIgnoreCase)

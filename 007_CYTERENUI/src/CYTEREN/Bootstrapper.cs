@@ -259,12 +259,16 @@ public sealed class Bootstrapper
     /// </summary>
     private void RegisterUciAndRestServices()
     {
-        _mutableResolver.RegisterConstant<IEventService>(new EventService(new List<EventType> { EventType.UciConnectionStateEvent }));
+        _mutableResolver.RegisterConstant<IEventService>(new EventService(new List<EventType> { EventType.UciConnectionStateEvent, EventType.RestConnectionStateEvent }));
         _mutableResolver.RegisterConstant<IRestLoginService>(new RestLoginService());
         _mutableResolver.RegisterConstant<IRestPhoneNumbersService>(new RestPhoneNumbersService());
         _mutableResolver.RegisterConstant<IRestUsersService>(new RestUsersService());
         _mutableResolver.RegisterConstant<IRestContactsService>(new RestContactsService());
         _mutableResolver.RegisterConstant<IRestNeonService>(new RestNeonService());
+        _mutableResolver.RegisterConstant<IRestFunctionKeysService>(new RestFunctionKeysService());
+        _mutableResolver.RegisterConstant<IRestCallsService>(new RestCallsService());
+        _mutableResolver.RegisterConstant<IRestConferencesService>(new RestConferencesService());
+        _mutableResolver.RegisterConstant<IPhoneNumberConverterService>(new PhoneNumberConverterService(SettingsManager.Settings.HideOwnCountryCode));
         _mutableResolver.RegisterConstant<IUciConnectionService>(new UciConnectionService());
         _mutableResolver.RegisterConstant<IUciAccountService>(new UciAccountService());
         _mutableResolver.RegisterConstant<IUciUserStateService>(new UciUserStateService());
@@ -277,6 +281,7 @@ public sealed class Bootstrapper
         _mutableResolver.RegisterConstant<IUciModuleService>(new UciModuleService());
         _mutableResolver.RegisterConstant<IUciQueueService>(new UciQueueService());
         _mutableResolver.RegisterConstant<IUciRedirectService>(new UciRedirectService());
+        _mutableResolver.RegisterConstant<IUciFmcPhoneService>(new UciFmcPhoneService());
         _mutableResolver.RegisterConstant<IUciCallListService>(new UciCallListService());
         _mutableResolver.RegisterConstant<IUciVoicemailListService>(new UciVoicemailListService());
         _mutableResolver.RegisterConstant<IUciMonitorListService>(new UciMonitorListService());
@@ -309,7 +314,6 @@ public sealed class Bootstrapper
         _mutableResolver.RegisterConstant<IOneHubPresenceService>(new OneHubPresenceService());
         _mutableResolver.RegisterConstant<IOneHubContactService>(new OneHubContactService());
         _mutableResolver.RegisterConstant<IOneHubNeonService>(new OneHubNeonService());
-        _mutableResolver.RegisterConstant<IPhoneNumberConverterService>(new PhoneNumberConverterService(SettingsManager.Settings.HideOwnCountryCode));
         _mutableResolver.RegisterConstant<IOneHubJournalService>(new OneHubJournalService());
         _mutableResolver.RegisterConstant<IOneHubFaxService>(new OneHubFaxService());
         _mutableResolver.RegisterConstant<IOneHubSipDeviceService>(new OneHubSipDeviceService());
@@ -354,6 +358,7 @@ public sealed class Bootstrapper
         _mutableResolver.RegisterConstant<IWcfService>(new WcfService());
         _mutableResolver.RegisterConstant<IContactResolverService>(new ContactResolverService());
         _mutableResolver.Register<ISearchService>(() => new SearchService());
+        _mutableResolver.Register<Domain.Services.Various.Interfaces.ISearchService>(() => new SearchService());
         _mutableResolver.Register<IWebViewUriBuilder>(() => new WebViewUriBuilder());
     }
 
@@ -419,6 +424,8 @@ public sealed class Bootstrapper
         _mutableResolver.Register(() => new WebViewDoorCameraViewModel());
         _mutableResolver.Register(() => new WebViewNeonViewModel());
         _mutableResolver.Register(() => new WebViewTranscriptionsViewModel());
+        _mutableResolver.Register(() => new CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.AlwaysRedirectsViewModel());
+        _mutableResolver.Register(() => new CYTEREN.UI.ViewModels.Widgets.FunctionKeys.FunctionKeysViewModel());
     }
 
     private void RegisterViewModelToView()
@@ -597,5 +604,17 @@ public sealed class Bootstrapper
         _mutableResolver.Register<IViewFor<WebViewTranscriptionsViewModel>>(() => new WebViewTranscriptionsView());
         _mutableResolver.Register<IViewFor<WorkspaceFrameViewModel>>(() => new WorkspaceFrameView());
         _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.WorkspaceSetupViewModel>>(() => new CYTEREN.UI.Views.Dialogs.WorkspaceSetup.WorkspaceSetupView());
+        _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.AlwaysRedirectsViewModel>>(() => new CYTEREN.UI.Views.Widgets.AlwaysRedirects.AlwaysRedirectsView());
+        _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.AlwaysRedirects.Controls.AlwaysRedirectViewModel>>(() => new CYTEREN.UI.Views.Widgets.AlwaysRedirects.Controls.AlwaysRedirectView());
+        _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.FunctionKeys.FunctionKeysViewModel>>(() => new CYTEREN.UI.Views.Widgets.FunctionKeys.FunctionKeysView());
+        _mutableResolver.Register<IViewFor<CYTEREN.UI.ViewModels.Widgets.FunctionKeys.Controls.FunctionKeyViewModel>>(() => new CYTEREN.UI.Views.Widgets.FunctionKeys.Controls.FunctionKeyView());
+        _mutableResolver.Register(() => new CYTEREN.UI.Views.Controls.EntityStatusFieldView(), typeof(IViewFor<QueueAgentEntityStatusFieldViewModel>));
+        // The rows of the quick search, the inquiry, forward and conference menus, the operator, the send-fax and add-conference suggestions.
+        _mutableResolver.Register<IViewFor<EntityStatusFieldViewModel>>(() => new EntityStatusFieldView());
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<QuickSearchEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.ConsultationEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Dialogs.FloatingCallManager.Actions.ForwardEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<CYTEREN.UI.ViewModels.Widgets.FaxQueue.Dialogs.Controls.SendFaxEntityStatusFieldViewModel>));
+        _mutableResolver.Register(() => new EntityStatusFieldView(), typeof(IViewFor<ConferenceEntityStatusFieldViewModel>));
     }
 }
