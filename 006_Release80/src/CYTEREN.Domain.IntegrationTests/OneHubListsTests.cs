@@ -308,14 +308,7 @@ namespace CYTEREN.Domain.IntegrationTests
         private async Task<UciCallRequests> LogInBobAsync()
         {
             var bob = new UciConnectionService(new EventService(new List<EventType> { EventType.UciConnectionStateEvent }));
-            bob.Login(new ConnectionSettings
-            {
-                NetworkHost = PbxHost,
-                UciPort = Pbx.Port,
-                LoginId = "bob",
-                Password = PasswordEncryption.StringToSecureString("bob")
-            });
-            Assert.IsTrue(await bob.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedIn, Timeout));
+            await LogInAsync(bob, "bob", Timeout);
             return (UciCallRequests)bob.UciProxy.getRequests(typeof(UciCallRequests));
         }
 

@@ -43,15 +43,21 @@ namespace CYTEREN.Domain.IntegrationTests
             var uciConnectionService = new UciConnectionService(eventService);
             Locator.CurrentMutable.RegisterConstant<IEventService>(eventService);
             Locator.CurrentMutable.RegisterConstant<IUciConnectionService>(uciConnectionService);
+            await LogInAsync(uciConnectionService, "alice", timeout);
+            return (eventService, uciConnectionService);
+        }
+
+        /// <summary>Logs the user in over UCI (password = login).</summary>
+        protected async Task LogInAsync(UciConnectionService uciConnectionService, string loginId, TimeSpan timeout)
+        {
             uciConnectionService.Login(new ConnectionSettings
             {
                 NetworkHost = PbxHost,
                 UciPort = Pbx.Port,
-                LoginId = "alice",
-                Password = PasswordEncryption.StringToSecureString("alice")
+                LoginId = loginId,
+                Password = PasswordEncryption.StringToSecureString(loginId)
             });
             Assert.IsTrue(await uciConnectionService.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedIn, timeout));
-            return (eventService, uciConnectionService);
         }
 
         [TearDown]
