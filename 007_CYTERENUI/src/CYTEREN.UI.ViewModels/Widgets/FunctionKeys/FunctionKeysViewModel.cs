@@ -31,8 +31,7 @@ public class FunctionKeysViewModel : WidgetViewModel, IContent
     public static AttachableInfo AttachableInfo { get; } = new()
     {
         Title = LocalizationResource.CommonFunctionKeys,
-        IconName = "function_keys.svg",
-        ImageCategory = ImageCategory.Common,
+        IconUri = ImageManager.GetIconUri("function_keys.svg"),
         WorkspaceFrameContentType = WorkspaceFrameContentType.FunctionKeys,
         AttachableGroup = AttachableGroup.Telephony,
         AttachableType = UI.Controls.AttachableType.Unclosable,

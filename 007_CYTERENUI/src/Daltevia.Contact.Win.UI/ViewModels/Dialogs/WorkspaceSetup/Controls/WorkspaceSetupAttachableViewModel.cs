@@ -209,7 +209,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.WorkspaceSetup.Controls
 		/// <param name="attachableInfo">The attachable informations.</param>
 		private void SetIconUri(AttachableInfo attachableInfo)
 		{
-			IconUri = ImageManager.GetImageUri(attachableInfo.IconName, attachableInfo.ImageCategory);
+			IconUri = attachableInfo.IconUri ?? ImageManager.GetImageUri(attachableInfo.IconName, attachableInfo.ImageCategory);
 		}
 
 		/// <summary>
