@@ -367,6 +367,42 @@ public class PhoneServiceTests
     }
     
     [Test]
+    public void IncomingUciCallWithoutCalledNumberTest()
+    {
+        var uciConnectionService = new Mock<IUciConnectionService>();
+        uciConnectionService.Setup(x => x.IsOwnJabberId(It.IsAny<string>())).Returns(false);
+
+        IPhoneNumberConverterService phoneNumberConverterService = new PhoneNumberConverterService(
+            false,
+            null!,
+            null!, null!, null!);
+
+        var sut = new PhoneService(
+            null!,
+            uciConnectionService.Object,
+            null!,
+            null!,
+            null!,
+            null!,
+            null!,
+            null!,
+            phoneNumberConverterService,
+            null!,
+            null!);
+
+        var changeSetBack = sut.Connect().Bind(out var callGroups).Subscribe();
+
+        var ucicall = new Call();
+        ucicall.setId(Guid.NewGuid().ToString());
+        ucicall.setState(CallState.RINGING);
+        ucicall.setCallerNumber("4711");
+        sut.OnUciCallState(ucicall, "");
+
+        Assert.AreEqual(1, callGroups.Count);
+        Assert.AreEqual(UciCallState.CallStateRinging, callGroups[0].UciCallState);
+    }
+
+    [Test]
     public void OutgoingUciCallTest()
     {
         var uciConnectionService = new Mock<IUciConnectionService>();

@@ -260,7 +260,7 @@ public partial class CallParticipant
             {
                 SetIsCaller(isCaller);
                 var calledName = call.getCalledName()?.Trim();
-                var calledNumber = call.getCalledNumber().Trim();
+                var calledNumber = call.getCalledNumber()?.Trim();
                 var callerName = call.getCallerName()?.Trim();
                 var callerNumber = call.getCallerNumber()?.Trim();
                 SetOwnNumber(isCaller ? callerNumber : calledNumber);
