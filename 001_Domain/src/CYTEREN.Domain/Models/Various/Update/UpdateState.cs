@@ -14,11 +14,11 @@ namespace CYTEREN.Domain.Models.Various.Update
         DownloadFinished,
         Error,
         Ready,
+        UpdateAvailable,
+        IsUpdateAvailable,
         NotChecked = None,
         IsSearchingForUpdate = Checking,
         NoUpdateAvailable = Unavailable,
-        NewVersionAvailable = Available,
-        UpdateAvailable,
-        IsUpdateAvailable
+        NewVersionAvailable = Available
     }
 }
