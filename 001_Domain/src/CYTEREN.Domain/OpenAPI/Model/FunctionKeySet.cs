@@ -119,7 +119,7 @@ namespace IO.Swagger.Model
                 if (this.Id != null)
                     hashCode = hashCode * 59 + this.Id.GetHashCode();
                 if (this.KeyOrder != null)
-                    hashCode = hashCode * 59 + this.KeyOrder.GetHashCode();
+                    hashCode = hashCode * 59 + this.KeyOrder.Aggregate(17, (h, s) => unchecked(h * 31 + (s == null ? 0 : s.GetHashCode())));
                 if (this.Name != null)
                     hashCode = hashCode * 59 + this.Name.GetHashCode();
                 return hashCode;
