@@ -22,6 +22,7 @@ namespace CYTEREN.Domain.Services.Audio
         private IWavePlayer _waveOut;
         private WaveFileReader _waveFileReader;
         private string _fileId;
+        private FileStream _fileStream;
         private string _deviceName;
         private bool _preferDefaultCommunicationDevice;
 
@@ -38,9 +39,10 @@ namespace CYTEREN.Domain.Services.Audio
         /// <param name="fileId">Die Id der Datei, unter der der Fortschritt gemeldet wird.</param>
         public async Task PlayAsync(string filePath, string fileId)
         {
-            await using FileStream fileStream = global::System.IO.File.OpenRead(path: filePath);
+            FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
 
             Dispose();
+            _fileStream = fileStream;
             _fileId = fileId;
             _waveOut = CreateWavePlayer();
             _waveFileReader = new WaveFileReader(fileStream);
@@ -48,7 +50,8 @@ namespace CYTEREN.Domain.Services.Audio
             _waveOut.Init(_waveFileReader);
             _waveOut.Play();
 
-            while (!_isPlaybackStopped)
+            IWavePlayer waveOut = _waveOut;
+            while (!_isPlaybackStopped && ReferenceEquals(waveOut, _waveOut))
             {
                 PublishStatus(_waveOut.PlaybackState == PlaybackState.Playing);
                 await Task.Delay(100);
@@ -145,8 +148,13 @@ namespace CYTEREN.Domain.Services.Audio
         // Reset mittels Stop oder am Ende des Files
         private void OnPlaybackStopped(object sender, StoppedEventArgs e)
         {
+            ((IWavePlayer)sender).PlaybackStopped -= OnPlaybackStopped;
+            if (!ReferenceEquals(sender, _waveOut))
+            {
+                return;
+            }
+
             _isPlaybackStopped = true;
-            _waveOut.PlaybackStopped -= OnPlaybackStopped;
             _playbackStatusChanged.OnNext(new PlaybackStatus { FileId = _fileId, TotalTime = TimeSpan.MaxValue });
         }
 
@@ -154,6 +162,7 @@ namespace CYTEREN.Domain.Services.Audio
         {
             _waveOut?.Dispose();
             _waveFileReader?.Dispose();
+            _fileStream?.Dispose();
             _isPlaybackStopped = false;
         }
     }
