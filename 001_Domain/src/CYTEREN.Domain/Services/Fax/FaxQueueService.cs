@@ -472,6 +472,15 @@ public class FaxQueueService : AsyncQueue<Action>, IFaxQueueService
         
         _faxQueue.AddRange(queuedFaxList);
 
-        TrySendNextQueuedFax();
+        Enqueue(() =>
+        {
+            EnsureUciServices();
+            if (!_uciConnectionService.IsPermissionGranted("fax"))
+            {
+                return;
+            }
+
+            TrySendNextQueuedFax();
+        });
     }
 }
