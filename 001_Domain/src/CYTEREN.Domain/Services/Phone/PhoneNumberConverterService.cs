@@ -688,7 +688,7 @@ namespace CYTEREN.Domain.Services.Call.Phone
                                                     {
                                                         format = ParsedNumberFormat.IsNationalNumber;
                                                         cleanPhoneNumber = cleanPhoneNumber.Substring(
-                                                            _publicAccessPrefix.Length + LongDistanceCallPrefix.Length);
+                                                            _publicAccessPrefix.Length + (LongDistanceCallPrefix?.Length ?? 0));
                                                     }
                                                     else if (cleanPhoneNumber.StartsWith(_publicAccessPrefix))
                                                     {
@@ -728,7 +728,7 @@ namespace CYTEREN.Domain.Services.Call.Phone
                                                     {
                                                         format = ParsedNumberFormat.IsNationalNumber;
                                                         cleanPhoneNumber = cleanPhoneNumber.Substring(
-                                                            LongDistanceCallPrefix.Length);
+                                                            LongDistanceCallPrefix?.Length ?? 0);
                                                     }
                                                     else
                                                     {

@@ -251,4 +251,14 @@ public partial class PhoneNumberConverterTests
         Assert.AreEqual("001555123456", nationalNumber);
         Assert.AreEqual("+1555123456", numberInE164);
     }
+
+    [Test]
+    public void TestMethodDialWithUnknownCountryCode()
+    {
+        var converterService = new PhoneNumberConverterService("", "721", "999");
+        Assert.AreEqual("+9990721123456", converterService.CleanAndFixDialString("0721123456"));
+
+        converterService = new PhoneNumberConverterService("0", "721", "999");
+        Assert.AreEqual("+9990721123456", converterService.CleanAndFixDialString("00721123456"));
+    }
 }
