@@ -6,7 +6,7 @@ namespace CYTEREN.Domain.Services.Queue.Models;
 public class OneHubQueueCall
 {
     private int _position;
-    private OneHubQueueCallState _queueCallState;
+    private OneHubQueueCallState? _queueCallState;
 
     private readonly ISubject<int> _positionChanged = new ReplaySubject<int>(1);
     private readonly ISubject<OneHubQueueCallState> _queueCallStateChanged = new ReplaySubject<OneHubQueueCallState>(1);
@@ -37,7 +37,7 @@ public class OneHubQueueCall
 
     public OneHubQueueCallState QueueCallState
     {
-        get => _queueCallState;
+        get => _queueCallState.GetValueOrDefault();
         set
         {
             if (Equals(_queueCallState, value))
