@@ -12,12 +12,12 @@ public class OneHubQueueStatistics
     private int _totalCalls;
     private int _unansweredCalls;
 
-    private readonly ISubject<int> _averageWaitingTimeChanged = new ReplaySubject<int>(1);
-    private readonly ISubject<int> _callersInQueueChanged = new ReplaySubject<int>(1);
-    private readonly ISubject<int> _freeAgentsChanged = new ReplaySubject<int>(1);
-    private readonly ISubject<int> _missedCallsChanged = new ReplaySubject<int>(1);
-    private readonly ISubject<int> _totalCallsChanged = new ReplaySubject<int>(1);
-    private readonly ISubject<int> _unansweredCallsChanged = new ReplaySubject<int>(1);
+    private readonly ISubject<int> _averageWaitingTimeChanged = new BehaviorSubject<int>(0);
+    private readonly ISubject<int> _callersInQueueChanged = new BehaviorSubject<int>(0);
+    private readonly ISubject<int> _freeAgentsChanged = new BehaviorSubject<int>(0);
+    private readonly ISubject<int> _missedCallsChanged = new BehaviorSubject<int>(0);
+    private readonly ISubject<int> _totalCallsChanged = new BehaviorSubject<int>(0);
+    private readonly ISubject<int> _unansweredCallsChanged = new BehaviorSubject<int>(0);
 
     public IObservable<int> AverageWaitingTimeChanged => _averageWaitingTimeChanged.AsObservable();
     public IObservable<int> CallersInQueueChanged => _callersInQueueChanged.AsObservable();
