@@ -91,6 +91,8 @@ namespace CYTEREN.Domain.Services.Rest
 
 		public async Task<string> GetAuthTokenAsync()
 		{
+			if (_loginApi == null)
+				return null;
 			return await TryConnectAsync(_lastLoginId, _lastPassword) ? _authToken?.Token : null;
 		}
 
