@@ -66,7 +66,7 @@ namespace CYTEREN.Domain.Services.Rest
                 {
                     var user = await GetOwnUserAsync();
                     user.Password = PasswordEncryption.StringFromSecureString(newPassword);
-                    Api?.PutUserAsync(user.Id, user);
+                    await Api?.PutUserAsync(user.Id, user);
                 }
                 catch (Exception exception)
                 {
