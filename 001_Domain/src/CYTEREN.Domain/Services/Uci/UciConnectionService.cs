@@ -812,7 +812,7 @@ namespace CYTEREN.Domain.Services.Uci
                     string? rangeEnd = numberBlock.getInternalNumberRangeEnd();
                     string? prefix = numberBlock.getPrefix();
 
-                    var totalLength = rangeEnd.Length + prefix.Length;
+                    var totalLength = (rangeEnd?.Length ?? 0) + (prefix?.Length ?? 0);
                     if (totalLength > internalNumberLength)
                     {
                         internalNumberLength = totalLength;
