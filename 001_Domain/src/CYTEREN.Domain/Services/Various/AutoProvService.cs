@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using NLog;
@@ -151,7 +152,8 @@ namespace CYTEREN.Domain.Services.AutoProv
 
                 do
                 {
-                    received = await socket.ReceiveAsync(receiveBuffer);
+                    using var receiveTimeout = new CancellationTokenSource(5000);
+                    received = await socket.ReceiveAsync(receiveBuffer, SocketFlags.None, receiveTimeout.Token);
                     receivedMessage = DecodeReceivedData(receiveBuffer, received);
 
                     if (string.IsNullOrEmpty(receivedMessage))
