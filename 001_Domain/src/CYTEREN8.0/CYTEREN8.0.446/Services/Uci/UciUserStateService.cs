@@ -398,6 +398,10 @@ namespace CYTEREN.Domain.Services.Uci
                         {
                             accountIdsToUnsubscribe.Add(accountId);
                         }
+                        else
+                        {
+                            _userStateSubscriptions[accountId] = subscriptions - 1;
+                        }
 
                         continue;
                     }
