@@ -63,7 +63,7 @@ public class FileTransferController : FileTransferListener, IDisposable
         else
         {
             fileTransferDetails.FullJabberId = FindFileTransferDestinationJid(chatSession).asEntityFullJidIfPossible();
-            if (!fileTransferDetails.FullJabberId.hasResource())
+            if (fileTransferDetails.FullJabberId is null || !fileTransferDetails.FullJabberId.hasResource())
             {
                 fileTransferDetails.FileTransferStatus = FileTransferStatus.NoDestinationWithResource;
             }
