@@ -396,11 +396,14 @@ public class UciFunctionKeyService : UciService<UciFunctionKeyEvents, UciFunctio
 
             try
             {
-                if (_avatarCache.TryGetValue(functionKey.ImageHash, out var avatarCached))
+                lock (_avatarCache)
                 {
-                    functionKey.Avatar = avatarCached;
+                    if (_avatarCache.TryGetValue(functionKey.ImageHash, out var avatarCached))
+                    {
+                        functionKey.Avatar = avatarCached;
 
-                    return;
+                        return;
+                    }
                 }
 
                 var avatar =
@@ -409,7 +412,8 @@ public class UciFunctionKeyService : UciService<UciFunctionKeyEvents, UciFunctio
                 functionKey.Avatar = avatar;
 
                 if (avatar != null)
-                    _avatarCache[functionKey.ImageHash] = avatar;
+                    lock (_avatarCache)
+                        _avatarCache[functionKey.ImageHash] = avatar;
             }
             catch (Exception e)
             {
