@@ -74,10 +74,15 @@ namespace CYTEREN.Domain.Wcf
 
 			try
 			{
-				_searchRequestCancellation = new CancellationTokenSource();
+				CancellationToken token;
+				lock (_terminateLock)
+				{
+					_searchRequestCancellation = new CancellationTokenSource();
+					token = _searchRequestCancellation.Token;
+				}
 
 				string searchId = Guid.NewGuid().ToString();
-				Task<string> cb = _searchService.SearchFinished.Where(x => x.Equals(searchId)).FirstAsync().ToTask();
+				Task<string> cb = _searchService.SearchFinished.Where(x => x.Equals(searchId)).FirstAsync().ToTask(token);
 				_searchService.Search(searchTerm, searchId, false);
 
 				try
