@@ -110,6 +110,12 @@ public class Peer2PeerChatSession : BaseChatSession,IDisposable
                         ChatService.LogPacket(true, message, "Peer2PeerChatSession.SendChatMessage");
                         connection.sendStanza(message);
                     }
+                    else
+                    {
+                        _logger.Error("Could not send chat message.");
+                        errorCode = 503;
+                        return;
+                    }
                 }
 
                 AddSentChatMessage(message.getStanzaId(), messageText, DateTime.Now);
