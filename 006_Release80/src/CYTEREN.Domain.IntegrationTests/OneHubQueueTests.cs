@@ -86,6 +86,24 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
+        public async Task QueueCallsReachTheListShownBeforeTheAgentsConnectionCameBack()
+        {
+            var bob = await LoginAsync("bob");
+            var alice = await LoginAsync("alice");
+            var queueCalls = new OneHubQueueService(bob.Queue, bob.Phone).ConnectQueueCalls("900").ToCollection().Replay(1);
+            using var shown = queueCalls.Connect();
+
+            bob.Connection.Logout(false);
+            Assert.IsTrue(await bob.Connection.WaitForUciConnectionState(UciConnectionState.ConnectionStateLoggedOut, Timeout));
+            await LogInAsync(bob.Connection, "bob", Timeout);
+            await bob.Queue.IsConnected.FirstAsync(isConnected => isConnected).Timeout(Timeout);
+            Assert.IsTrue(SpinWait.SpinUntil(() => alice.Converter.AreaCode == "221", Timeout), "no line configuration");
+            await alice.Calls.PlaceCallWithPhoneAsync(alice.Converter.CleanAndFixDialString("290", PhoneNumberSource.DialIn), "SIP/201");
+
+            await queueCalls.FirstAsync(calls => calls.Any(call => call.Number == "201")).Timeout(Timeout);
+        }
+
+        [Test]
         public async Task AgentLogsOnAndPausesAtTheQueueAsAnotherAgentSees()
         {
             var bob = await LoginAsync("bob");

@@ -430,7 +430,10 @@ namespace CYTEREN.Domain.Services.Uci
 
 				if (!uciQueueCallsFound)
 				{
-					AddUciQueueCallsAssignment(queueAccountId, queueCallId, associatedQueueAgentAccountIds, queueCall);
+					if (queueCallState != QueueCallState.exited)
+					{
+						AddUciQueueCallsAssignment(queueAccountId, queueCallId, associatedQueueAgentAccountIds, queueCall);
+					}
 					return;
 				}
 
@@ -449,7 +452,10 @@ namespace CYTEREN.Domain.Services.Uci
 				var uciQueueCall = uciQueueCalls.Items.SingleOrDefault(x => x.CallId == queueCallId);
 				if (uciQueueCall == null)
 				{
-					AddUciQueueCall(queueAccountId, associatedQueueAgentAccountIds, queueCall, uciQueueCalls);
+					if (queueCallState != QueueCallState.exited)
+					{
+						AddUciQueueCall(queueAccountId, associatedQueueAgentAccountIds, queueCall, uciQueueCalls);
+					}
 					return;
 				}
 
@@ -610,9 +616,14 @@ namespace CYTEREN.Domain.Services.Uci
 			lock (_lock)
 			{
 				_uciQueueSettings.Clear();
-				_uciQueueCalls.Clear();
-				_uciQueueAgents.Clear();
-				_uciQueueStatistics.Clear();
+				foreach (var uciQueueCalls in _uciQueueCalls.Values)
+				{
+					uciQueueCalls.Clear();
+				}
+				foreach (var uciQueueAgents in _uciQueueAgents.Values)
+				{
+					uciQueueAgents.Clear();
+				}
 			}
 		}
 	}
