@@ -50,7 +50,7 @@ namespace CYTEREN.Domain.Services.Neon
 
                 var auth = await GetAuthentication();
 
-                LaunchNeon(token ?? auth.Token, auth.Id, meetingId, displayName, joinPassword, skipLobby, muteMicrophone, muteCamera);
+                LaunchNeon(token ?? auth?.Token, auth?.Id, meetingId, displayName, joinPassword, skipLobby, muteMicrophone, muteCamera);
             }
             catch (Exception e)
             {
