@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 
 namespace CYTEREN.Domain.Models.Chat;
 
@@ -27,13 +28,13 @@ public class ChatMessageElement
         {
             using var xmlWriter = new StringWriter();
             var jidAttribute = string.Empty;
-            if (!string.IsNullOrEmpty(Jid)) jidAttribute = $"jid='{Jid}'";
+            if (!string.IsNullOrEmpty(Jid)) jidAttribute = $"jid='{SecurityElement.Escape(Jid)}'";
             if (Outbound)
                 xmlWriter.Write(
-                    $"<to secs='{Seconds}' {jidAttribute}><body>{Body}</body><messageid>{MessageId}</messageid></to>");
+                    $"<to secs='{Seconds}' {jidAttribute}><body>{SecurityElement.Escape(Body)}</body><messageid>{SecurityElement.Escape(MessageId)}</messageid></to>");
             else
                 xmlWriter.Write(
-                    $"<from secs='{Seconds}' {jidAttribute}><body>{Body}</body><messageid>{MessageId}</messageid></from>");
+                    $"<from secs='{Seconds}' {jidAttribute}><body>{SecurityElement.Escape(Body)}</body><messageid>{SecurityElement.Escape(MessageId)}</messageid></from>");
             xml = xmlWriter.ToString();
         }
         catch (Exception)
