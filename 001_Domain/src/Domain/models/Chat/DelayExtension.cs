@@ -150,7 +150,7 @@ namespace CYTEREN.Domain.Models.Chat
                 var eventType = xpp.getEventType();
                 while (!(eventType == XmlPullParser.Event.END_ELEMENT && xpp.getName() == "x"))
                 {
-                    if (eventType == XmlPullParser.Event.END_ELEMENT)
+                    if (eventType == XmlPullParser.Event.TEXT_CHARACTERS)
                     {
                         extension.SetContent(xpp.getText());
                     }
