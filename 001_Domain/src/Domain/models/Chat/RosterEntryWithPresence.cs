@@ -47,7 +47,7 @@ namespace CYTEREN.Domain.Models.Chat
             }
             else
             {
-                _presences.TryAdd(presence.Jid, presence);
+                _presences[presence.Jid] = presence;
             }
 
             UpdateCombinedPresence();
