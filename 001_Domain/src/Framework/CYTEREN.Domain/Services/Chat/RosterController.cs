@@ -226,7 +226,10 @@ public class RosterController : AsyncQueue<Func<Task>>, RosterListener, RosterLo
                         var smackRosterEntry = _roster?.getEntry(jid.asBareJid());
 
                         if (smackRosterEntry == null)
+                        {
+                            _jabberIdToRosterEntry.TryRemove(jid.asBareJid(), out _);
                             continue;
+                        }
 
                         RemoveRosterEntry(smackRosterEntry);
                     }
