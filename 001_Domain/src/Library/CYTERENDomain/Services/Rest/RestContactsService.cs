@@ -130,7 +130,7 @@ public class RestContactsService : RestService<ContactsApi>, IRestContactsServic
     public async Task<List<ResolvedContact>> SearchAddressBookEntriesWithDetailsAsync(string        searchTerm, int page, int pageSize,
                                                                                        List<string>? tagIds = null)
     {
-        return await SearchAddressBookEntriesWithDetailsAsync(searchTerm, 0, pageSize, true, tagIds);
+        return await SearchAddressBookEntriesWithDetailsAsync(searchTerm, page, pageSize, true, tagIds);
     }
     /// <summary>
     ///     Sucht nach Kontakten im Adressbuch.
