@@ -255,7 +255,10 @@ public partial class PhoneService : AsyncQueue<Func<Task>>, IPhoneService, IEven
             call.setId(callParticipant.UciCallId);
             call.setState(CallState.HANGUP);
             
-            OnUciCallState(call);
+            lock (_lock)
+            {
+                OnUciCallState(call);
+            }
         }
     }
 
