@@ -614,9 +614,9 @@ namespace CYTEREN.Domain.Services.Chat
 
                         if (string.IsNullOrEmpty(msgs.Title))
                         {
-                            msgs.Title = GetDisplayNameForJabberIdFromRoster(string.IsNullOrEmpty(msgs.PeerJabberId)
+                            msgs.Title = string.IsNullOrEmpty(msgs.PeerJabberId)
                                 ? DisplayName
-                                : msgs.PeerJabberId);
+                                : GetDisplayNameForJabberIdFromRoster(msgs.PeerJabberId);
                         }
 
                         return msgs;
@@ -1131,7 +1131,7 @@ namespace CYTEREN.Domain.Services.Chat
                     if (ex.getMessage().Contains("Tag mismatch"))
                     {
                         _logger.Info("Retry chat login for solving SSL Exception");
-                        return;
+                        retryConnect = true;
                     }
 
                     if (ex is XMPPException.StreamErrorException && ((XMPPException.StreamErrorException)ex).getStreamError().getCondition().Equals(StreamError.Condition.conflict))
