@@ -109,6 +109,10 @@ namespace CYTEREN.Domain.Models.Uci.AddressBook
 			{
 				_attribute.AdditionalValues = new Dictionary<string, string>();
 			}
+			else
+			{
+				_attribute.AdditionalValues = new Dictionary<string, string>(attr.AdditionalValues);
+			}
 		}
 
 		public string GetEnumMemberAttrValue(object enumVal)
