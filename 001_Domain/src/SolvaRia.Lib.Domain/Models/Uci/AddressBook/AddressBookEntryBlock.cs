@@ -90,6 +90,7 @@ namespace CYTEREN.Domain.Models.Uci.AddressBook
 			BlockName = block.BlockName;
 			BlockResourceKey = block.BlockResourceKey;
 			_blockAttributes = new ObservableCollection<AddressBookAttribute>();
+			_blockAttributes.CollectionChanged += OnBlockAttributesCollectionChanged;
 			if (block.BlockAttributes == null)
 			{
 				return;
