@@ -47,17 +47,17 @@ namespace CYTEREN.Domain.Models.Uci.AddressBook
 
         private string GetFirstName(AddressBookEntryDetails addressBookEntryDetails)
         {
-	        return addressBookEntryDetails.Blocks?.First(block => block.BlockName.Equals("contact")).BlockAttributes.First(attribute => attribute.Name.Equals("firstname")).Value;
+	        return addressBookEntryDetails.Blocks?.FirstOrDefault(block => block.BlockName.Equals("contact"))?.BlockAttributes.FirstOrDefault(attribute => attribute.Name.Equals("firstname"))?.Value;
         }
         
         private string GetFamilyName(AddressBookEntryDetails addressBookEntryDetails)
         {
-	        return addressBookEntryDetails.Blocks?.First(block => block.BlockName.Equals("contact")).BlockAttributes.First(attribute => attribute.Name.Equals("familyname")).Value;
+	        return addressBookEntryDetails.Blocks?.FirstOrDefault(block => block.BlockName.Equals("contact"))?.BlockAttributes.FirstOrDefault(attribute => attribute.Name.Equals("familyname"))?.Value;
         }
         
         private string GetCompany(AddressBookEntryDetails addressBookEntryDetails)
         {
-	        return addressBookEntryDetails.Blocks?.First(block => block.BlockName.Equals("contact")).BlockAttributes.First(attribute => attribute.Name.Equals("company")).Value;
+	        return addressBookEntryDetails.Blocks?.FirstOrDefault(block => block.BlockName.Equals("contact"))?.BlockAttributes.FirstOrDefault(attribute => attribute.Name.Equals("company"))?.Value;
         }
     }
 }
