@@ -95,7 +95,7 @@ namespace CYTEREN.Domain.Models.Uci.Account
         private string GetInternalPhoneNumber(java.lang.Integer internalPhoneNumberId, List<UciPhoneNumber> phoneNumbers)
         {
             var number = string.Empty;
-            if (phoneNumbers is null)
+            if (phoneNumbers is null || internalPhoneNumberId is null)
                 return number;
 
             foreach (var phoneNumber in phoneNumbers.Where(phoneNumber => phoneNumber.Id == internalPhoneNumberId.intValue()))
