@@ -1,4 +1,5 @@
 using RestSharp;
+using System;
 using System.Net.Http;
 
 namespace CYTEREN.Domain.Utils;
@@ -7,6 +8,6 @@ public static class RestSharpExtensions
 {
 	public static Method ToRestSharpMethod(this HttpMethod method)
 	{
-		return (Method)(object)method;
+		return Enum.Parse<Method>(method.Method, true);
 	}
 }
