@@ -226,7 +226,14 @@ namespace CYTEREN.Domain.Services.Update
 
             _logger.Info($"Update {NewestUpdate.Version} of {appReleaseChannel ?? _appReleaseChannel}, updater {updaterReleaseChannel}");
             _isUpdateInitialized = true;
-            DownloadUpdateAsync().ContinueWith(_ => InstallUpdate(), TaskScheduler.Default);
+            DownloadUpdateAsync().ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    _logger.Error(t.Exception, "Download of the update failed");
+                    UpdateState = UpdateState.Error;
+                }
+            }, TaskScheduler.Default);
             return true;
         }
 
@@ -313,6 +320,11 @@ namespace CYTEREN.Domain.Services.Update
         {
             UpdateState = UpdateState.DownloadFinished;
             _downloadPath = path;
+
+            if (_isUpdateInitialized)
+            {
+                InstallUpdate();
+            }
         }
 
         private void OnDownloadHadError(AppCastItem item, string path, Exception exception)
