@@ -15,7 +15,7 @@ public enum UccOfficeCalendarState
     UccOfficeCalendarStateOutOfOffice = 2,
 
     [EnumMember]
-    UccOfficeCalendarStateUnknown = 0,
+    UccOfficeCalendarStateUnknown = 3,
 
     None = UccOfficeCalendarStateUnknown
 }
