@@ -494,7 +494,10 @@ namespace SolvaRia.Headsets.Headsets
                 Logger.Error(exception);
             }
 
-            CleanUpSocket(false);
+            if (ReferenceEquals(asyncResult.AsyncState, _tcpSocket))
+            {
+                CleanUpSocket(false);
+            }
         }
 
         #endregion
