@@ -481,6 +481,7 @@ namespace SolvaRia.Headsets.Headsets
         {
             try
             {
+                UnInitializeHidDevices();
                 _cachedHandsetDevices = HidUtils.SearchSupportedHidDevices();
                 foreach (var hidDevice in _cachedHandsetDevices)
                 {
@@ -505,6 +506,7 @@ namespace SolvaRia.Headsets.Headsets
                     hidDevice.HangupEventReceived -= OnEndCallPressed;
                     hidDevice.Dispose();
                 }
+                _cachedHandsetDevices = new List<HidWrapper.Devices.HidDevice>();
             }
             catch (Exception)
             {
