@@ -48,15 +48,23 @@ namespace SolvaRia.Headsets.Headsets
         private void InitCallControl(ICallControl callControl)
         {
             _callControl = callControl;
+            LockSet = false;
 
             if (_deviceService == null) return;
             if (_deviceService.CallControlFactory == null) return;
 
             _callControl.OnDisconnect.Subscribe(async _ =>
             {
-                if (!_deviceService.CallControlFactory.SupportsCallControl(_device)) return;
+                try
+                {
+                    if (!_deviceService.CallControlFactory.SupportsCallControl(_device)) return;
 
-                InitCallControl(await _deviceService.CallControlFactory.CreateCallControl(_device));
+                    InitCallControl(await _deviceService.CallControlFactory.CreateCallControl(_device));
+                }
+                catch (Exception e)
+                {
+                    Logger.Error(e);
+                }
             });
 
             _callControl.DeviceSignals.Subscribe(callControlSignal =>
