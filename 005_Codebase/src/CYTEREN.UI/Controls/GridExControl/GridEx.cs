@@ -50,6 +50,7 @@ namespace CYTEREN.UI.Controls
 		public GridEx()
 		{
 			AllowDrop = true;
+			SetCurrentValue(GridFramesProperty, new List<IGridExFrame>());
 		}
 
 		#endregion
@@ -963,7 +964,7 @@ namespace CYTEREN.UI.Controls
 
 		private List<IGridExVisual> GetVisualsExcept(IGridExVisual gridExVisual)
 		{
-			return _activeGridContainer.Select(x => x.GridExFrame.Visual).Where(x => x != gridExVisual).ToList();
+			return _activeGridContainer.Select(x => x.GridExFrame.Visual).Where(x => x != null && x != gridExVisual).ToList();
 		}
 
 		private void LockVisual(List<IGridExVisual> gridExVisuals)
