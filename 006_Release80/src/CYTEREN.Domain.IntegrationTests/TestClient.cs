@@ -823,7 +823,7 @@ namespace CYTEREN.Domain.IntegrationTests
             {
                 try
                 {
-                    var redirect = _uciRedirectSettingsObservableCollection?.SingleOrDefault(uciRedirectSetting =>
+                    var redirect = _uciRedirectSettingsObservableCollection?.FirstOrDefault(uciRedirectSetting =>
                         uciRedirectSetting.IsEnabled);
                     if (redirect == null)
                     {
