@@ -377,7 +377,12 @@ public class LoadTests : IntegrationTestsBase
                     }
                 }
 
-                var avgDuration = sumSearchDuration / countSearches;
+                if (countSearches == 0)
+                {
+                    minSearchDuration = maxSearchDuration = 0;
+                }
+
+                var avgDuration = sumSearchDuration / Math.Max(countSearches, 1);
 
                 double deviation = 0;
                 foreach (var testClient in TestClients)
@@ -388,7 +393,7 @@ public class LoadTests : IntegrationTestsBase
                     }
                 }
 
-                deviation = Math.Sqrt(deviation / countSearches);
+                deviation = Math.Sqrt(deviation / Math.Max(countSearches, 1));
 
                 _logger.Info($"LoadTestStats: Count blf searches: {countSearches}");
                 _logger.Info($"LoadTestStats: Parallel search: {_parallelBlfSearch}");
