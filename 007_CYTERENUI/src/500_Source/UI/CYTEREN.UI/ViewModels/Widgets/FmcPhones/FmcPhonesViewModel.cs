@@ -50,6 +50,7 @@ public class FmcPhonesViewModel : WidgetViewModel, IContent, IDisposable
 
         _fmcPhonesSubscribe = oneHubFmcPhoneService?.Connect()
             .Transform(uciFmcPhone => new FmcPhoneViewModel(uciFmcPhone))
+            .AutoRefresh(x => x.Number)
             .Sort(SortExpressionComparer<FmcPhoneViewModel>.Ascending(x => x.Number ?? string.Empty))
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
             .Bind(out _fmcPhones, resetThreshold: 25)
