@@ -406,8 +406,8 @@ public class WorkspaceService : IWorkspaceService
     {
         var workspaces = _workspaceViewModels.Items.ToList();
 
-        for (int i = startPosition, size = _workspaceViewModels.Count; i < size; i++)
-            workspaces[i].Position--;
+        foreach (var workspace in workspaces.Where(x => x.Position > startPosition))
+            workspace.Position--;
     }
 
     private bool IsPositionDefined(IEnumerable<int> workspacesPositions) => workspacesPositions.All(position => position != -1);
