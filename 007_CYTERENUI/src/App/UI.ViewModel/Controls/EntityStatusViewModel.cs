@@ -309,7 +309,7 @@ public class EntityStatusViewModel : DisposableReactiveObject
         NameInitials                    = GetNameInitials(groupDetails.Group.Name, "");
         
         this.WhenAnyValue(x => x.PresenceStateProxy.TelephonyState)
-            .Where(telephonyState => telephonyState == OneHubTelephonyState.Established)
+            .DistinctUntilChanged()
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
             .Subscribe(_ => TelephonyDetail = null)
             .DisposeWith(_cleanUp);
