@@ -129,12 +129,17 @@ public class ManageVipsViewModel : ValidateDialogViewModel
         .ToPropertyEx(this, x => x.IsLimitReached);
 
         //Enable / disable move up and move down buttons
-        var canMoveUpSelectedVip = this.WhenAnyValue(x => x.SelectedVip)
-            .Select(vip => vip?.Position)
+        var selectedVipPosition = this.WhenAnyValue(x => x.SelectedVip)
+            .Select(vip => vip == null
+                ? Observable.Return<int?>(null)
+                : vip.WhenAnyValue(v => v.Position).Select(p => (int?)p))
+            .Switch();
+
+        var canMoveUpSelectedVip = selectedVipPosition
             .Select(position => position.HasValue && position > 0);
 
-        var canMoveDownSelectedVip = this.WhenAnyValue(x => x.SelectedVip)
-            .Select(vip => vip?.Position)
+        var canMoveDownSelectedVip = selectedVipPosition
+            .CombineLatest(this.WhenAnyValue(x => x.VipSelectionCount), (position, _) => position)
             .Select(position => position.HasValue && position < _selectedVips.Count - 1);
 
         var canRemoveSelectedVip = this.WhenAnyValue(x => x.SelectedVip)
