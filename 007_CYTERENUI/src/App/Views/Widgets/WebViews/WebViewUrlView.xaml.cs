@@ -73,8 +73,8 @@ namespace CYTEREN.UI.Views.Widgets.WebViews
                 OnCoreWebView2InitializationCompleted,
                 newWebView2 =>
                 {
+                    WebView2 = newWebView2;
                     ContainerWebView2.Child = newWebView2;
-                    InitializeWebView2();
                 },
                 ex =>
                 {
