@@ -359,10 +359,13 @@ public class WorkspaceService : IWorkspaceService
     {
         var list = _workspaceCollection.Items.ToList();
         int count = _workspaceCollection.Items.Count;
-        for (var i = startPosition; i < count; i++)
+        for (var i = 0; i < count; i++)
         {
             var workspace = list[i];
-            workspace.SetPosition(workspace.Position - 1);
+            if (workspace.Position > startPosition)
+            {
+                workspace.SetPosition(workspace.Position - 1);
+            }
         }
     }
 
