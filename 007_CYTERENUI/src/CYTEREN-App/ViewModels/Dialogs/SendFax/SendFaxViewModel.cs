@@ -215,8 +215,8 @@ namespace CYTEREN.UI.ViewModels.Dialogs.SendFax
             //Show send screen
             ShowSendScreen = true;
 
-            //Check if no number has been passed and fix it
-            if (string.IsNullOrEmpty(_queuedFax.FaxNumber))
+            //Check if no number has been passed or the number has been changed and fix it
+            if (string.IsNullOrEmpty(_queuedFax.FaxNumber) || !_queuedFax.FaxNumber.Equals(SearchTerm))
             {
                 _queuedFax.FaxNumber = _phoneNumberConverterService.CleanAndFixDialString(SearchTerm, PhoneNumberSource.PictureInPictureClient);
             }
@@ -297,7 +297,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.SendFax
                     _sentFaxSubscribe?.Dispose();
                     _faxProxySubscribe?.Dispose();
                     _faxStateSubscribe?.Dispose();
-                    _searchFinishedTasks?.ForEach(task => task.Dispose());
+                    _searchFinishedTasks?.ForEach(task => { if ((task as Task)?.IsCompleted != false) task.Dispose(); });
 
                     // Dispose of commands
                     SendCommand?.Dispose();
