@@ -24,7 +24,7 @@ public static class ConferenceValidationRules
         var dateTimeObservable = viewModel
             .WhenAnyValue(x => x.SelectedDate, x => x.SelectedTime, (date, time) =>
             {
-                if (!TimeSpan.TryParseExact(time, TimeFormat, CultureInfo.InvariantCulture, out var parsed))
+                if (!TimeSpan.TryParseExact(time, new[] { TimeFormat, "h\\:mm" }, CultureInfo.InvariantCulture, out var parsed))
                     return date.Date;
                 return date.Date.Add(parsed);
             });
