@@ -74,7 +74,7 @@ public class ActiveCallActionViewModel : DisposableReactiveObject, ICallActionVi
                 break;
             case UciCallState.ESTABLISHED:
             case UciCallState.ESTABLISHED_HOLD:
-                _phoneService.RemoveCallbackOnBusy(CallParticipant.CallParticipantId);
+                _phoneService.HangupCall(CallParticipant.CallParticipantId);
                 break;
             default:
                 _phoneService.HangupCall(CallParticipant.CallParticipantId);
