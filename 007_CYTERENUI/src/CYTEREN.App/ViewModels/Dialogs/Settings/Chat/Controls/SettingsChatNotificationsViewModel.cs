@@ -16,9 +16,21 @@ public class SettingsChatNotificationsViewModel : SettingsSectionViewModel
 
     public override SettingsSection SettingsSection => SettingsSection.ChatNotifications;
 
-    public bool ShowNotificationOnNewChatMessage { get; set; }
+    private bool _showNotificationOnNewChatMessage;
 
-    public bool PlaySoundOnNewChatMessage { get; set; }
+    public bool ShowNotificationOnNewChatMessage
+    {
+        get => _showNotificationOnNewChatMessage;
+        set => this.RaiseAndSetIfChanged(ref _showNotificationOnNewChatMessage, value);
+    }
+
+    private bool _playSoundOnNewChatMessage;
+
+    public bool PlaySoundOnNewChatMessage
+    {
+        get => _playSoundOnNewChatMessage;
+        set => this.RaiseAndSetIfChanged(ref _playSoundOnNewChatMessage, value);
+    }
 
     #endregion member
 
