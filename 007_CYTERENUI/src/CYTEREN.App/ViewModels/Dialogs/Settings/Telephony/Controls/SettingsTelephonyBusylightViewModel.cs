@@ -36,10 +36,10 @@ public class SettingsTelephonyBusylightViewModel : SettingsSectionViewModel
         return UseKuandoBusyLight != SettingsManager.Settings.UseKuandoBusyLight || base.IsChanged();
     }
         
-    public override async Task SaveAsync()
+    public override async Task<bool> SaveAsync()
     {
         SettingsManager.Settings.UseKuandoBusyLight = UseKuandoBusyLight;
-        await base.SaveAsync();
+        return await base.SaveAsync();
     }
 
     protected override Task DoAfterSave()
