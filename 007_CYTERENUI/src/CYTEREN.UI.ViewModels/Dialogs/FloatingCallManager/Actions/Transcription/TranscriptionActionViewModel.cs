@@ -71,7 +71,7 @@ public class TranscriptionActionViewModel : CallActionViewModel, IImmediateActio
             case OneHubTranscriptionState.Aborted:
                 _transcriptionSession = await _oneHubTranscriptionSessionService.StartTranscriptionAsync(CallGroupProxy.PrimaryCallParticipantProxy.UciCallId);
                 UpdateTranscriptionSessionProxy(_transcriptionSession);
-                NotifyTranscriptionStarted();
+                await NotifyTranscriptionStarted();
                 break;
 
             case OneHubTranscriptionState.Processing:
@@ -80,7 +80,7 @@ public class TranscriptionActionViewModel : CallActionViewModel, IImmediateActio
 
             case OneHubTranscriptionState.Paused:
                 await _oneHubTranscriptionSessionService.ResumeTranscriptionAsync(_transcriptionSession);
-                NotifyTranscriptionStarted();
+                await NotifyTranscriptionStarted();
                 break;
         }
     }
@@ -92,7 +92,7 @@ public class TranscriptionActionViewModel : CallActionViewModel, IImmediateActio
     }
 
     private bool _confirmedTranscription;
-    private void NotifyTranscriptionStarted()
+    private async Task NotifyTranscriptionStarted()
     {
         // After aborting the session, the State will be restored - otherwise multiple toasts are displayed.
         if (_transcriptionSession.TranscriptionState == OneHubTranscriptionState.Aborted)
@@ -123,7 +123,7 @@ public class TranscriptionActionViewModel : CallActionViewModel, IImmediateActio
         if (result == false)
         {
             // Stop recording if rejected
-            _oneHubTranscriptionSessionService.PauseTranscriptionAsync(_transcriptionSession);
+            await _oneHubTranscriptionSessionService.PauseTranscriptionAsync(_transcriptionSession);
         }
 
         WindowUtils.TryActivateWindow(_dialogService.MainWindow);
