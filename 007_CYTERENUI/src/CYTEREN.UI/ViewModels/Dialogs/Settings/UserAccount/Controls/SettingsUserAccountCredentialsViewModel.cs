@@ -72,7 +72,7 @@ public class SettingsUserAccountCredentialsViewModel : SettingsSectionViewModel
             }
 
             _ = settingsWindow.TryActivateWindow();
-        });
+        }, _ => { });
     }
 
     public override bool IsChanged()
