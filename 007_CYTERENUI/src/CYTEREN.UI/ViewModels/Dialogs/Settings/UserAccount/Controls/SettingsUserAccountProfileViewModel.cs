@@ -146,8 +146,16 @@ public class SettingsUserAccountProfileViewModel : SettingsSectionViewModel
                 return ImageManager.GetAvatarImageSource();
             }
 
-            var image = await _oneHubUserService.GetAvatarAsync(ownId);
-            return image.ToImageSource() ?? ImageManager.GetAvatarImageSource();
+            try
+            {
+                var image = await _oneHubUserService.GetAvatarAsync(ownId);
+                return image.ToImageSource() ?? ImageManager.GetAvatarImageSource();
+            }
+            catch (Exception e)
+            {
+                _logger.Error(e);
+                return ImageManager.GetAvatarImageSource();
+            }
         }
 
         if (!string.IsNullOrEmpty(avatarPath) && !ShouldDeleteAvatar)
