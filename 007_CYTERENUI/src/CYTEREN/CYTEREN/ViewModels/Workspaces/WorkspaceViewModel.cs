@@ -53,7 +53,7 @@ public class WorkspaceViewModel: DisposableReactiveObject
             checkRequest =>
             {
                 // ReSharper disable once HeapView.CaptureContext
-                var workspaceFrames = WorkspaceFrames!.Where(workspaceFrame => workspaceFrame.WorkspaceFrameContentType == checkRequest.ContentType).ToList();
+                var workspaceFrames = WorkspaceFrames?.Where(workspaceFrame => workspaceFrame.WorkspaceFrameContentType == checkRequest.ContentType).ToList() ?? new List<WorkspaceFrameViewModel>();
 
                 if (workspaceFrames.Count != 1 || workspaceFrames.FirstOrDefault() == null)
                 {
