@@ -51,6 +51,7 @@ namespace CYTEREN.UI.Helper
                 return;
             }
 
+            e.Handled = true;
             List<ContextMenuEntry> contextMenuEntries = await createContextMenuEntries();
             if (contextMenuEntries == null || contextMenuEntries.Count == 0)
             {
@@ -62,6 +63,7 @@ namespace CYTEREN.UI.Helper
             if (contextMenu.Items.Count > 0)
             {
                 frameworkElement.ContextMenu = contextMenu;
+                contextMenu.IsOpen = true;
             }
             else
             {
