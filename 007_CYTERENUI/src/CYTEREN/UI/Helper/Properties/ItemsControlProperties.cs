@@ -81,7 +81,7 @@ namespace CYTEREN.UI.Helper.Properties
             }
 
             capture.Terminate();
-            ItemsControlCaptures.Remove(itemsControl);
+            capture.Initialize();
         }
 
         public static readonly DependencyProperty GapProperty = DependencyProperty.RegisterAttached
@@ -247,7 +247,7 @@ namespace CYTEREN.UI.Helper.Properties
             if (_falselyExtentHeightChange < 0)
             {
                 var falselyExtentHeightChange = _falselyExtentHeightChange + extentHeightChange;
-                _falselyExtentHeightChange -= extentHeightChange;
+                _falselyExtentHeightChange += extentHeightChange;
                 if (_falselyExtentHeightChange < 0)
                 {
                     return false;
