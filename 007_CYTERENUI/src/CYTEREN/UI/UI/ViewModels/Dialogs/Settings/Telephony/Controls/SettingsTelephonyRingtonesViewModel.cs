@@ -138,12 +138,12 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
                 return true;
             }
 
-            if (!_internalRingtoneFile.Equals(SettingsManager.Settings.InternalRingtoneFile))
+            if (!string.Equals(_internalRingtoneFile, SettingsManager.Settings.InternalRingtoneFile))
             {
                 return true;
             }
 
-            if (!_externalRingtoneFile.Equals(SettingsManager.Settings.ExternalRingtoneFile))
+            if (!string.Equals(_externalRingtoneFile, SettingsManager.Settings.ExternalRingtoneFile))
             {
                 return true;
             }
