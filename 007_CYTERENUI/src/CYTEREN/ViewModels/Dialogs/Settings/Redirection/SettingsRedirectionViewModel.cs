@@ -32,11 +32,11 @@ public class SettingsRedirectionViewModel : SettingsCategoryViewModel
         ];
 
         settingsRedirectionsViewModel.WhenAnyValue(x => x.IsValid)
-            .Subscribe(IsValid.OnNext)
+            .Subscribe(valid => IsValid.OnNext(valid && settingsFmcPhonesViewModel.IsValid))
             .DisposeWith(_cleanUp);
 
         settingsFmcPhonesViewModel.WhenAnyValue(x => x.IsValid)
-            .Subscribe(IsValid.OnNext)
+            .Subscribe(valid => IsValid.OnNext(valid && settingsRedirectionsViewModel.IsValid))
             .DisposeWith(_cleanUp);
     }
 
