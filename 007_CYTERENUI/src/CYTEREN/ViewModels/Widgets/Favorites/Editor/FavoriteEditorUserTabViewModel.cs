@@ -62,7 +62,9 @@ public class FavoriteEditorUserTabViewModel : DisposableReactiveValidationObject
             .Do(_ => _userSource.Clear())
             .Where(searchTerm => searchTerm?.Length >= 2)
             .Throttle(TimeSpan.FromMilliseconds(250))
-            .SelectMany(SearchUsersAsync)
+            .SelectMany(searchTerm => Observable.FromAsync(() => SearchUsersAsync(searchTerm))
+                .Catch(Observable.Return(new List<OneHubUser>()))
+                .TakeUntil(this.WhenAnyValue(x => x.SearchTerm).Skip(1)))
             .Subscribe(_userSource.AddRange)
             .DisposeWith(_cleanUp);
 
