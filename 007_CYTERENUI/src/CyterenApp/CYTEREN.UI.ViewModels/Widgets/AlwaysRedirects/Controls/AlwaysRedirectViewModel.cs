@@ -83,9 +83,9 @@ public class AlwaysRedirectViewModel : DisposableReactiveObject
 		}
 
 		var uciMailboxes = _uciRedirectSettingProxy.Mailboxes;
-		if (destinationType == UciRedirectSettingDestinationType.Number && uciMailboxes.Any())
+		if (destinationType == UciRedirectSettingDestinationType.Mailbox && uciMailboxes.Any())
 		{
-			destination = uciMailboxes.FirstOrDefault(x => x.MailboxId == destination)?.MailboxName;
+			destination = uciMailboxes.FirstOrDefault(x => x.MailboxId == destination)?.MailboxName ?? destination;
 		}
 
 		return destination;
