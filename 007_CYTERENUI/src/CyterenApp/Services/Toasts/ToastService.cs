@@ -372,9 +372,19 @@ text {text}");
             {
                 if (!string.IsNullOrEmpty(userId) && !string.IsNullOrEmpty(avatarHash))
                 {
-                    var avatarBytes = await _oneHubUserService.GetAvatarAsync(userId);
-                    avatar = await _avatarService.AddAsync(avatarHash, avatarBytes);
-                    avatarUri = new Uri(avatar.Path);
+                    try
+                    {
+                        var avatarBytes = await _oneHubUserService.GetAvatarAsync(userId);
+                        avatar = await _avatarService.AddAsync(avatarHash, avatarBytes);
+                        if (avatar != null)
+                        {
+                            avatarUri = new Uri(avatar.Path);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        _logger.Error(exception, "Could not get avatar for app logo");
+                    }
                 }
             }
 
