@@ -13,7 +13,12 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
     {
         public override SettingsSection SettingsSection => SettingsSection.CallManager;
 
-        public bool SetWindowToForegroundOnCall { get; set; }
+        private bool _setWindowToForegroundOnCall;
+        public bool SetWindowToForegroundOnCall
+        {
+            get => _setWindowToForegroundOnCall;
+            set => this.RaiseAndSetIfChanged(ref _setWindowToForegroundOnCall, value);
+        }
 
         public SettingsTelephonyCallManagerViewModel()
         {
