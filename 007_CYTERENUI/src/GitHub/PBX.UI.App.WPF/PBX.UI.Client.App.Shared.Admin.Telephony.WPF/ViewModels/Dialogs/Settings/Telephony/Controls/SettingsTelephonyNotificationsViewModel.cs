@@ -13,9 +13,19 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Telephony.Controls
     {
         public override SettingsSection SettingsSection => SettingsSection.TelephonyNotifications;
 
-        public bool ShowMissedCallNotification { get; set; }
+        private bool _showMissedCallNotification;
+        public bool ShowMissedCallNotification
+        {
+            get => _showMissedCallNotification;
+            set => this.RaiseAndSetIfChanged(ref _showMissedCallNotification, value);
+        }
 
-        public bool ShowMissedGroupCallNotification { get; set; }
+        private bool _showMissedGroupCallNotification;
+        public bool ShowMissedGroupCallNotification
+        {
+            get => _showMissedGroupCallNotification;
+            set => this.RaiseAndSetIfChanged(ref _showMissedGroupCallNotification, value);
+        }
 
         public SettingsTelephonyNotificationsViewModel()
         {
