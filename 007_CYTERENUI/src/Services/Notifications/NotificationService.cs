@@ -133,8 +133,15 @@ public sealed class NotificationService : INotificationService
             return;
         }
 
-        string faxFilePath = await _oneHubFaxService.DownloadFaxAsync(faxEntry.Id);
-        _ = TryShowNotification(new FaxNotification(faxEntry, faxFilePath));
+        try
+        {
+            string faxFilePath = await _oneHubFaxService.DownloadFaxAsync(faxEntry.Id);
+            _ = TryShowNotification(new FaxNotification(faxEntry, faxFilePath));
+        }
+        catch (Exception ex)
+        {
+            _logger.Error(ex, "Error while downloading incoming fax");
+        }
     }
 
     private async void NotifyAboutMissedCall(OneHubJournalEntry? journalEntry)
