@@ -235,7 +235,7 @@ namespace CYTEREN.UI.Services.Status
             OneHubChatState chatState = ownPresenceState.ChatState;
             if (chatState == OneHubChatState.Dnd ||
                 chatState == OneHubChatState.Xa ||
-                chatState == OneHubChatState.Away)
+                (chatState == OneHubChatState.Away && !_isAutoAway))
             {
                 return;
             }
