@@ -44,15 +44,65 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Personalization.Controls
         [Reactive]
         public bool ToggleViewHotKeyIsValid { get; set; }
         
-        public HotKey DialSelectedNumberHotKey { get; set; }
-        
-        public HotKey DialNumberFromClipboardHotKey { get; set; }
-        
-        public HotKey AcceptSoftphoneCallHotKey { get; set; }
-        
-        public HotKey DisconnectCurrentCallHotKey { get; set; }
+        private HotKey _dialSelectedNumberHotKey;
 
-        public HotKey ToggleViewHotKey { get; set; }
+        public HotKey DialSelectedNumberHotKey
+        {
+            get => _dialSelectedNumberHotKey;
+            set
+            {
+                _dialSelectedNumberHotKey = value;
+                DialSelectedNumberHotKeyIsValid = true;
+            }
+        }
+        
+        private HotKey _dialNumberFromClipboardHotKey;
+
+        public HotKey DialNumberFromClipboardHotKey
+        {
+            get => _dialNumberFromClipboardHotKey;
+            set
+            {
+                _dialNumberFromClipboardHotKey = value;
+                DialNumberFromClipboardHotKeyIsValid = true;
+            }
+        }
+        
+        private HotKey _acceptSoftphoneCallHotKey;
+
+        public HotKey AcceptSoftphoneCallHotKey
+        {
+            get => _acceptSoftphoneCallHotKey;
+            set
+            {
+                _acceptSoftphoneCallHotKey = value;
+                AcceptSoftphoneCallHotKeyIsValid = true;
+            }
+        }
+        
+        private HotKey _disconnectCurrentCallHotKey;
+
+        public HotKey DisconnectCurrentCallHotKey
+        {
+            get => _disconnectCurrentCallHotKey;
+            set
+            {
+                _disconnectCurrentCallHotKey = value;
+                DisconnectCurrentCallHotKeyIsValid = true;
+            }
+        }
+
+        private HotKey _toggleViewHotKey;
+
+        public HotKey ToggleViewHotKey
+        {
+            get => _toggleViewHotKey;
+            set
+            {
+                _toggleViewHotKey = value;
+                ToggleViewHotKeyIsValid = true;
+            }
+        }
 
         #endregion
 
