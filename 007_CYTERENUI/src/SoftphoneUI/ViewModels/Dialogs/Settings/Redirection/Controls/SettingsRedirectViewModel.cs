@@ -69,7 +69,7 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Redirection.Controls
 
             this
                 .WhenAnyValue(x => x.DestinationPhoneNumber, x => x.DestinationMailbox, 
-                    (phoneNumber, mailbox) => string.IsNullOrEmpty(phoneNumber) || mailbox == null)
+                    (phoneNumber, mailbox) => !string.IsNullOrEmpty(phoneNumber) || mailbox != null)
                 .Where(isDestination => !isDestination)
                 .Subscribe(_ => IsEnabled = false)
                 .DisposeWith(_cleanUp);
