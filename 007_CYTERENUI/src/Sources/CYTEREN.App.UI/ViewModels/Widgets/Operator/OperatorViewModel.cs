@@ -86,7 +86,8 @@ public class OperatorViewModel : WidgetViewModel, IContent
                                           .TransformMany(callGroup => callGroup.CallParticipants, callParticipant => callParticipant.CallParticipantId)
                                           .AutoRefreshOnObservable(callParticipant => callParticipant.CallStateChanged, TimeSpan.FromMilliseconds(150))
                                           .RemoveKey()
-                                          .AsObservableList();
+                                          .AsObservableList()
+                                          .DisposeWith(_cleanUp);
 
     // IncomingCalls View Models
     callParticipantList.Connect()
