@@ -247,6 +247,7 @@ public sealed class CallParticipantProxy : AbstractNotifyPropertyChanged, IDispo
         OwnName = callParticipant.OwnName;
         PeerNumber = callParticipant.PeerNumber;
         PeerName = callParticipant.PeerName;
+        PeerUserId = callParticipant.PeerUserId;
         PeerAvatarHash = callParticipant.PeerAvatarHash;
         ConsultationCallReference = callParticipant.ConsultationCallReference;
         ForwarderNumber = callParticipant.ForwarderNumber;
