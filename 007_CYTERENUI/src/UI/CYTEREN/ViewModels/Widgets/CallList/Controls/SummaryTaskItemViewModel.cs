@@ -30,7 +30,17 @@ namespace CYTEREN.UI.ViewModels.Widgets.CallList.Controls
 
             this.WhenAnyValue(x => x.IsCompleted)
                 .Skip(1)
-                .Subscribe(async (completed) => await _updateTaskAsync(completed))
+                .Subscribe(async (completed) =>
+                {
+                    try
+                    {
+                        await _updateTaskAsync(completed);
+                    }
+                    catch (Exception ex)
+                    {
+                        System.Diagnostics.Debug.WriteLine(ex);
+                    }
+                })
                 .DisposeWith(_cleanUp);
         }
 
