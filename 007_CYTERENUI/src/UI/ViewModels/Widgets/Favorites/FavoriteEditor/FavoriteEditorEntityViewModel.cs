@@ -88,6 +88,7 @@ public class FavoriteEditorEntityViewModel : DisposableReactiveObject
         : this(categoryViewModel)
     {
         Id = id;
+        _originPosition = position;
         _originName = name;
         _originPhoneNumber = phoneNumber;
 
