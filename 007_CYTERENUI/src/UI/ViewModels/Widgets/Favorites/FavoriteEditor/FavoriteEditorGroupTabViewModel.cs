@@ -45,7 +45,10 @@ public class FavoriteEditorGroupTabViewModel : DisposableReactiveValidationObjec
             .Do(_ => _groupSource.Clear())
             .Where(searchTerm => searchTerm?.Length >= 2)
             .Throttle(TimeSpan.FromMilliseconds(250))
-            .SelectMany(async searchTerm => await SearchGroupsAsync(searchTerm))
+            .Select(searchTerm => Observable.FromAsync(() => SearchGroupsAsync(searchTerm))
+                .TakeUntil(this.WhenAnyValue(x => x.SearchTerm).Where(term => term != searchTerm))
+                .Catch(Observable.Empty<List<OneHubGroup>>()))
+            .Switch()
             .Subscribe(groups => _groupSource.AddRange(groups))
             .DisposeWith(_cleanUp);
 
