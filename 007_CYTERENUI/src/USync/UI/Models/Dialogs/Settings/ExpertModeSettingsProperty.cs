@@ -41,7 +41,7 @@ namespace CYTEREN.UI.Models.Dialogs.Settings
                 {
                     try
                     {
-                        Value = Enum.Parse(_propertyInfo.PropertyType, Value as string ?? string.Empty, true) as Enum;
+                        Value = Enum.Parse(_propertyInfo.PropertyType, Value?.ToString() ?? string.Empty, true) as Enum;
                     }
                     catch (Exception)
                     {
