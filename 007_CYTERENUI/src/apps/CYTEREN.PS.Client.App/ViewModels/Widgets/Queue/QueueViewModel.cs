@@ -85,6 +85,7 @@ public class QueueViewModel : WidgetViewModel, IContentInfo<QueueContentInfo>
     private readonly ILogger _logger = NLogConfigurator.GetLogger4CurrentClass();
     private readonly CompositeDisposable _cleanUp = []; // dispose only when view model is removed
     private bool _disposed;
+    private OneHubGroupMembership? _groupMembership;
 
     public QueueViewModel(
         IOneHubConnectionService? oneHubConnectionService = null,
@@ -111,7 +112,7 @@ public class QueueViewModel : WidgetViewModel, IContentInfo<QueueContentInfo>
                 oneHubGroupService.GroupMembershipsChanged,
                 (contentInfo, groupMemberships) => GetAssociatedQueue(groupMemberships, contentInfo)
             )
-            .Where(groupMembership => groupMembership == null || GroupViewModel == null)
+            .Where(groupMembership => groupMembership == null || GroupViewModel == null || !groupMembership.Id.Equals(_groupMembership?.Id))
             .Do(_ => CleanGroup())
             .Select(CreateGroupViewModel)
             .ObserveOn(scheduler ?? RxApp.MainThreadScheduler)
@@ -158,6 +159,7 @@ public class QueueViewModel : WidgetViewModel, IContentInfo<QueueContentInfo>
 
     private GroupViewModel? CreateGroupViewModel(OneHubGroupMembership? oneHubGroupMembership)
     {
+        _groupMembership = oneHubGroupMembership;
         return oneHubGroupMembership == null ? null : new GroupViewModel(oneHubGroupMembership);
     }
 
