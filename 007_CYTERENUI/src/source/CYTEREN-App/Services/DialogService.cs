@@ -94,7 +94,7 @@ namespace CYTEREN.UI.Services
         {
             // 1. check if anything existing can be closed
             if (IsExisting<TViewModel>(contract))
-                Remove<TViewModel>();
+                Remove<TViewModel>(contract);
 
             if (viewModel is null)
                 return;
@@ -228,7 +228,7 @@ namespace CYTEREN.UI.Services
         {
             var viewModel = GetViewModel<TViewModel>();
 
-            var dialogResult = await this.OpenDialogAsync(viewModel, false, dialogOwner);
+            var dialogResult = await this.OpenDialogAsync(viewModel, disposeManually, dialogOwner);
             return dialogResult;
         }
 
