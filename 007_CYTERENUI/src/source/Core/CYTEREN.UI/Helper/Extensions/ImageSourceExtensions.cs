@@ -11,14 +11,26 @@ namespace CYTEREN.UI.Helper.Extensions
             if (imageSource == null)
                 return null;
 
+            var sourceBitmap = imageSource.ToBitmapSource();
             var greyscaleImage = new FormatConvertedBitmap();
             greyscaleImage.BeginInit();
-            greyscaleImage.Source = imageSource.ToBitmapSource();
+            greyscaleImage.Source = sourceBitmap;
             greyscaleImage.DestinationFormat = PixelFormats.Gray32Float;
             greyscaleImage.EndInit();
             greyscaleImage.Freeze();
 
-            return greyscaleImage;
+            var maskedVisual = new DrawingVisual();
+            using (var maskedContext = maskedVisual.RenderOpen())
+            {
+                maskedContext.PushOpacityMask(new ImageBrush(sourceBitmap));
+                maskedContext.DrawImage(greyscaleImage, new Rect(0, 0, sourceBitmap.Width, sourceBitmap.Height));
+                maskedContext.Pop();
+            }
+            var maskedBitmap = new RenderTargetBitmap(sourceBitmap.PixelWidth, sourceBitmap.PixelHeight, 96, 96, PixelFormats.Pbgra32);
+            maskedBitmap.Render(maskedVisual);
+            maskedBitmap.Freeze();
+
+            return maskedBitmap;
         }
 
         private static BitmapSource ToBitmapSource(this ImageSource imageSource)
