@@ -99,6 +99,11 @@ namespace CYTEREN.UI.ViewModels.Dialogs.Settings.Redirection.Controls
                 return true;
             }
 
+            if (Schedules.Count != _uciFmcPhone.Schedules.Count())
+            {
+                return true;
+            }
+
             return false;
         }
 
