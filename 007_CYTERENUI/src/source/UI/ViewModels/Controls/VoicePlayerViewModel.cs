@@ -173,6 +173,7 @@ namespace CYTEREN.UI.ViewModels.Controls
 			{
 				if (!await TryUpdateVoiceMailInfoAsync())
 				{
+					IsLoadingVoicemail = false;
 					return null;
 				}
 
@@ -185,6 +186,7 @@ namespace CYTEREN.UI.ViewModels.Controls
 			catch (Exception e)
 			{
 				_logger.Error(e);
+				_voicemailId = null;
 			}
 			return null;
 		}
@@ -237,13 +239,20 @@ namespace CYTEREN.UI.ViewModels.Controls
 				voiceFolder = UciVoiceFolder.Old;
 			}
 
-			if (_voicemailListService == null) //
+			try
 			{
-				await _uciVoicemailListService.MoveVoiceMailListEntryAsync(_voicemailId, voiceFolder);
-				return;
-			}
+				if (_voicemailListService == null) //
+				{
+					await _uciVoicemailListService.MoveVoiceMailListEntryAsync(_voicemailId, voiceFolder);
+					return;
+				}
 
-			await _voicemailListService.MoveEntryAsync(_voicemailId, voiceFolder);
+				await _voicemailListService.MoveEntryAsync(_voicemailId, voiceFolder);
+			}
+			catch (Exception e)
+			{
+				_logger.Error(e);
+			}
 		}
 
 		/// <summary>
