@@ -75,8 +75,8 @@ public partial class TranscriptionPopupView : ReactiveUserControl<TranscriptionP
                 OnCoreWebView2InitializationCompleted,
                 webView2 =>
                 {
+                    WebView2 = webView2;
                     ContainerWebView2.Child = webView2;
-                    InitializeWebView2();
                 },
                 ex => this.Log().Error(ex));
         });

@@ -128,8 +128,8 @@ namespace CYTEREN.UI.Views.Widgets.WebViews
                     await WebViewUtils.RecreateWebView2Async(WebView2, uri,
                         OnCoreWebView2InitializationCompleted, webView2 =>
                         {
+                            WebView2 = webView2;
                             ContainerWebView2.Child = webView2;
-                            InitializeWebView2();
                         }, ex => this.Log().Error(ex));
                 }
             ));

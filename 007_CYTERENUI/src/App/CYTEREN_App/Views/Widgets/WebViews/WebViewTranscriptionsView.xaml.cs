@@ -95,7 +95,7 @@ namespace CYTEREN.UI.Views.Widgets.WebViews
             {
                 ContainerWebView2.Child = null;
                 await WebViewUtils.RecreateWebView2Async(WebView2, ViewModel?.Uri,
-                    OnCoreWebView2InitializationCompleted, webView2 => ContainerWebView2.Child = webView2,
+                    OnCoreWebView2InitializationCompleted, webView2 => ContainerWebView2.Child = WebView2 = webView2,
                     ex => this.Log().Error(ex));
             }));
         }

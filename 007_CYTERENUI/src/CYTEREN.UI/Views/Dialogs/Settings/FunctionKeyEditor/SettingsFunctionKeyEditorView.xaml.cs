@@ -119,8 +119,8 @@ namespace CYTEREN.UI.Views.Dialogs.Settings.FunctionKeyEditor
                     OnCoreWebView2InitializationCompleted,
                     webView2 =>
                     {
+                        WebView2 = webView2;
                         ContainerWebView2.Child = webView2;
-                        InitializeWebView2();
                     },
                     ex => this.Log().Error(ex));
             }));

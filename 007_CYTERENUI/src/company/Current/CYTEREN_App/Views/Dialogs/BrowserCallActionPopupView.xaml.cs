@@ -73,7 +73,7 @@ public partial class BrowserCallActionPopupView : ReactiveUserControl<BrowserCal
             this.WebView2,
             this.ViewModel?.Uri!,
             this.OnCoreWebView2InitializationCompleted,
-            (webView2) => this.ContainerWebView2.Child = webView2,
+            (webView2) => this.ContainerWebView2.Child = this.WebView2 = webView2,
             ex => this.Log().Error(ex));
       });
    }
