@@ -257,7 +257,7 @@ namespace CYTEREN.UI.ViewModels.Widgets.Conferences.Dialogs
 
         private DateTime AddTimeToDate() =>
             SelectedDate.Add(TimeSpan.ParseExact(SelectedTime,
-                                                 TimeFormat,
+                                                 new[] { TimeFormat, "h\\:mm" },
                                                  CultureInfo.InvariantCulture));
 
         private List<OneHubConferenceParticipant> ConvertEntitiesToParticipants() => SelectedParticipantViewModels.Select(participant => new OneHubConferenceParticipant(participant.ParticipantId,
