@@ -4,8 +4,13 @@ using System.Reactive.Subjects;
 
 namespace CYTEREN.UI.ViewModels.Dialogs.Login;
 
-public interface ILoginRequestBus
+public sealed record LoginRequest(bool AutoLogin);
+
+public sealed class LoginRequestBus : ILoginRequestBus, IDisposable
 {
-    IObservable<LoginRequest> Requests { get; }
-    void Publish(LoginRequest request);
+    private readonly ISubject<LoginRequest> _subject =
+        Subject.Synchronize(new Subject<LoginRequest>());
+    public IObservable<LoginRequest> Requests => _subject.AsObservable();
+    public void Publish(LoginRequest request) => _subject.OnNext(request);
+    public void Dispose() => (_subject as IDisposable)?.Dispose();
 }
