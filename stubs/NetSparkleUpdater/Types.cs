@@ -53,7 +53,7 @@ namespace NetSparkleUpdater.Enums
 
     public enum SecurityMode
     {
-        UseIfPossible,
+        Strict,
     }
 }
 

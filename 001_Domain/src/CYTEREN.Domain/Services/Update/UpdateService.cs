@@ -264,7 +264,7 @@ namespace CYTEREN.Domain.Services.Update
         {
             UnInitializeSparkle();
 
-            _sparkleUpdater = new SparkleUpdater("https://www.update-cdn.example/cyteren/clients/Windows/appcast.xml", new Ed25519Checker(SecurityMode.UseIfPossible))
+            _sparkleUpdater = new SparkleUpdater("https://www.update-cdn.example/cyteren/clients/Windows/appcast.xml", new Ed25519Checker(SecurityMode.Strict))
                               {
                                   AppCastHandler = new UpdateHandler(serverVersion),
                                   UserInteractionMode = UserInteractionMode.DownloadNoInstall,
