@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading;
@@ -44,6 +45,8 @@ using CYTEREN.Domain.Services.Rest;
 using CYTEREN.Domain.Services.Uci;
 using CYTEREN.Domain.Services.Uci.Interfaces;
 using CYTEREN.Utils;
+
+using IO.Swagger.Model;
 
 namespace CYTEREN.Domain.IntegrationTests
 {
@@ -286,6 +289,19 @@ namespace CYTEREN.Domain.IntegrationTests
         }
 
         [Test]
+        public async Task ConferenceCreatedAfterTheRestSessionTimedOut()
+        {
+            var bob = await LoginAsync("bob");
+            using var logout = new HttpRequestMessage(HttpMethod.Delete, $"http://{PbxHost}:{Pbx.State.WebPort}/rest/login");
+            logout.Headers.Add("authToken", await bob.RestLogin.GetAuthTokenAsync());
+            (await new HttpClient().SendAsync(logout)).EnsureSuccessStatusCode();
+
+            await bob.Conferences.CreateConferenceAsync(new ManagedConference(Name: "Planning"), 2);
+
+            Assert.AreEqual("Planning", (string)Pbx.State.Conferences.Single().Body["name"]);
+        }
+
+        [Test]
         public async Task ConferenceKeepsAnOutsideParticipantAndCallsTheMarkedOnStart()
         {
             var bob = await LoginAsync("bob");
@@ -405,6 +421,7 @@ namespace CYTEREN.Domain.IntegrationTests
                 new UciRedirectService(uciConnectionService, eventService),
                 new UciFmcPhoneService(uciConnectionService, eventService),
                 restUsersService,
+                restLoginService,
                 new RestConferencesService(restLoginService, eventService),
                 new UciAccountService(uciConnectionService, eventService),
                 new ChatService(eventService, restUsersService, new UciGroupService(uciConnectionService, eventService)));
@@ -431,6 +448,6 @@ namespace CYTEREN.Domain.IntegrationTests
 
         private sealed record UserServices(EventService Events, UciConnectionService Connection, PhoneNumberConverterService Converter,
             UciCallService Calls, UciPhoneService Phone, UciQueueService Queue, UciRedirectService Redirects, UciFmcPhoneService FmcPhones,
-            RestUsersService Users, RestConferencesService Conferences, UciAccountService Accounts, ChatService Chat);
+            RestUsersService Users, RestLoginService RestLogin, RestConferencesService Conferences, UciAccountService Accounts, ChatService Chat);
     }
 }

@@ -73,13 +73,13 @@ public class RestConferencesService : RestService<ConferencesApi>, IRestConferen
 
     public async Task CreateConferenceAsync(ManagedConference managedConference, int? userId)
     {
-        await ExecuteApiRequestAsync(Api?.PostManagedConferenceAsync(userId, managedConference));
+        await ExecuteApiRequestAsync(() => Api?.PostManagedConferenceAsync(userId, managedConference));
     }
 
     public async Task EditConferenceAsync(ManagedConference managedConference, int? userId)
     {
         await ExecuteApiRequestAsync(
-            Api?.PutManagedConferenceAsync(userId, managedConference.ConferenceId, managedConference));
+            () => Api?.PutManagedConferenceAsync(userId, managedConference.ConferenceId, managedConference));
     }
 
     public async Task<ConferenceConfiguration> GetConferenceDefaultsAsync()
@@ -89,12 +89,12 @@ public class RestConferencesService : RestService<ConferencesApi>, IRestConferen
 
     public async Task DeleteConferenceAsync(int? userId, int? conferenceId)
     {
-        await ExecuteApiRequestAsync(Api?.DeleteManagedConferenceAsync(userId, conferenceId));
+        await ExecuteApiRequestAsync(() => Api?.DeleteManagedConferenceAsync(userId, conferenceId));
     }
 
     public async Task StartConferenceAsync(int? userId, int? conferenceId)
     {
         // null: Individual PIN start
-        await ExecuteApiRequestAsync(Api?.StartManagedConferenceAsync(userId, conferenceId, null));
+        await ExecuteApiRequestAsync(() => Api?.StartManagedConferenceAsync(userId, conferenceId, null));
     }
 }

@@ -53,12 +53,12 @@ namespace CYTEREN.Domain.Services.Rest
 
 		public async Task UpdateFunctionKeysAsync(List<FunctionKey> functionKeys)
 		{
-			await ExecuteApiRequestAsync(Api.UpdateFunctionKeySetAsync("0", functionKeys));
+			await ExecuteApiRequestAsync(() => Api.UpdateFunctionKeySetAsync("0", functionKeys));
 		}
 
 		public async Task SynchronizeFunctionKeysWithPhoneAsync(string phoneId)
 		{
-			await ExecuteApiRequestAsync(Api.PutFunctionKeySetOnPhoneAsync("0", phoneId));
+			await ExecuteApiRequestAsync(() => Api.PutFunctionKeySetOnPhoneAsync("0", phoneId));
 		}
 
 		public async Task<List<string>> GetPhonesForFunctionKeySetAsync()

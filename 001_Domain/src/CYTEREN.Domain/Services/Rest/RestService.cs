@@ -95,7 +95,7 @@ namespace CYTEREN.Domain.Services.Rest
 			}
 		}
 
-		protected async global::System.Threading.Tasks.Task ExecuteApiRequestAsync(Task apiRequest)
+		protected async global::System.Threading.Tasks.Task ExecuteApiRequestAsync(Func<Task> apiRequest)
 		{
 			try
 			{
@@ -115,7 +115,7 @@ namespace CYTEREN.Domain.Services.Rest
 					if (Api == null)
 						break;
 
-					await apiRequest;
+					await apiRequest();
 					break;
 				}
 				catch (ApiException apiException)
