@@ -60,7 +60,7 @@ namespace CYTEREN.Domain.IntegrationTests
         public bool SubscribeUserStates { get; set; }
         public bool ReadCallList { get; set; }
         public bool UseConfiguredFunctionKeys { get; set; }
-        private bool UseBlfSearch => !UseConfiguredFunctionKeys && !SubscribeUserStates;
+        private bool UseBlfSearch => !UseConfiguredFunctionKeys && !SubscribeUserStates && _uciFunctionKeyService != null; // no function key service off Windows (WPF images)
         public bool SipRegistered { get; private set; }
 
         public bool IsConnected =>
