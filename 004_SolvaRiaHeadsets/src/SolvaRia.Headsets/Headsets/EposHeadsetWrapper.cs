@@ -406,6 +406,7 @@ namespace SolvaRia.Headsets.Headsets
                     CleanUpSocket(true);
                     _socketConnectionEstablished = false;
                     _softPhoneRegistered = false;
+                    _receivedMessages = string.Empty;
                     _tcpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream,
                         ProtocolType.Tcp) { DontFragment = false, NoDelay = true };
                     _tcpSocket.Connect(IPAddress.Loopback, port);
@@ -459,8 +460,19 @@ namespace SolvaRia.Headsets.Headsets
                     return;
                 }
 
-                // We have valid data, let's process it.
-                OnMessageReceived(message);
+                // We have valid data, let's process it: each message is an XML document, and a read can end inside one or hold several.
+                _receivedMessages += message;
+                while (_receivedMessages.Length > 0)
+                {
+                    var next = _receivedMessages.IndexOf("<?xml version", 1, StringComparison.Ordinal);
+                    if ((next == -1) && !IsWholeXmlDocument(_receivedMessages))
+                    {
+                        break;
+                    }
+
+                    OnMessageReceived(next == -1 ? _receivedMessages : _receivedMessages.Substring(0, next));
+                    _receivedMessages = next == -1 ? string.Empty : _receivedMessages.Substring(next);
+                }
 
                 // Wait for new messages...
                 try
@@ -511,7 +523,28 @@ namespace SolvaRia.Headsets.Headsets
         private Process _eposProcess;
         private readonly ConcurrentDictionary<string, ConnectedHeadset> _connectedHeadsets = new ConcurrentDictionary<string, ConnectedHeadset>();
         private readonly byte[] _receiveBuffer = new byte[MaxReceiveBuffer];
+        private string _receivedMessages = string.Empty;
         private Socket _tcpSocket;
+
+        private static
+            bool
+            IsWholeXmlDocument(string message)
+        {
+            if (!message.StartsWith("<?xml version", StringComparison.Ordinal))
+            {
+                return false;
+            }
+
+            try
+            {
+                new XmlDocument().LoadXml(message);
+                return true;
+            }
+            catch (XmlException)
+            {
+                return false;
+            }
+        }
 
         private
             void
