@@ -63,6 +63,10 @@ namespace PbxStandIn
             {
                 // stopped
             }
+            catch (InvalidOperationException)
+            {
+                // stopped before the thread first accepted
+            }
         }
     }
 }
